@@ -1,0 +1,12 @@
+using UnityEngine;
+using IXNOTOR.EVENTS;
+using PROJNET;
+
+namespace IXNOTOR {
+    /// <summary>
+    /// Base type for layouts; everything it does comes from CGui.
+    /// </summary>
+    public abstract class CGuiLayout : CGui {
+    }
+
+} // namespace IXNOTOR
