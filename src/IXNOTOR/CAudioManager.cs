@@ -17,6 +17,7 @@ namespace IXNOTOR
 		BASS_ATTRIB_FREQ = 1,		// sample rate
 		BASS_ATTRIB_VOL  = 2,		// volume
 		}
+		public enum configs : int { }
 		[System.Runtime.InteropServices.DllImport ("bass")]		
 		public static extern bool BASS_Init(int device, int freq, int flag, System.IntPtr hwnd, System.IntPtr clsid);
 		[System.Runtime.InteropServices.DllImport ("bass")]		

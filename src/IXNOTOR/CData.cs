@@ -59,6 +59,13 @@ namespace IXNOTOR
 
 			return (T) Convert.ChangeType(this,typeof(T));
 		}
+
+		/// <summary>
+		/// The two-type Init with T the object's own type, for callers that do not use the result.
+		/// </summary>
+		public void Init<TP>(TP classdata) {
+			new Func<TP,CData>(Init<TP,CData>).Method.GetGenericMethodDefinition().MakeGenericMethod(typeof(TP), GetType()).Invoke(this, new object[] { classdata });
+		}
 	
 		
 		/// <summary>

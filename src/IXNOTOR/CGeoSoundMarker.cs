@@ -139,7 +139,7 @@ public class CGeoSoundMarker : MonoBehaviour {
 			marker.AddMarkerStatus(MarkerStatusFlag.Borne);
 
 		// Usertype
-		if (geoSound.usertype == CDataGeoSound.UserType.all )
+		if (geoSound.usertype == UserType.all )
 			marker.AddMarkerStatus(MarkerStatusFlag.Public);
 
 		// Mute

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System;
 using UnitySlippyMap;
 using EVENTS;
-using CorkUtil;
 
 namespace IXNOTOR
 {
@@ -152,9 +151,9 @@ namespace IXNOTOR
                 // Any exception while applying map settings is swallowed, so
                 // lastDisplayedChannelDoi keeps its old value when one of these steps fails.
                 try {
-                    Map.Instance.MapLight.GetComponent<Light>().intensity = CChannel.Instance.CurrentChannel.lightintensity;
+                    Map.Instance.MapLight.GetComponent<Light>().intensity = (float)CChannel.Instance.CurrentChannel.lightintensity;
                     Map.Instance.ZoomTo(CChannel.Instance.CurrentChannel.zoomlevel);
-					Marker.FadeDuration = CChannel.Instance.CurrentChannel.balisecrossfade;
+					Marker.FadeDuration = (float)CChannel.Instance.CurrentChannel.balisecrossfade;
                     IxnoTor.Instance.setCurrentMapTileProvider(CChannel.Instance.CurrentChannel.osmbaseurl, CChannel.Instance.CurrentChannel.osmbasetoken, CChannel.Instance.CurrentChannel.tileImageExtension);
 
                     lastDisplayedChannelDoi = CChannel.Instance.CurrentChannel.doi;
@@ -211,9 +210,9 @@ namespace IXNOTOR
                 // end makes CGuiGeoSound reload them for the new channel.
                 geoSound.FreeMarkers();
 
-                map.MapLight.GetComponent<Light>().intensity = CChannel.Instance.CurrentChannel.lightintensity;
+                map.MapLight.GetComponent<Light>().intensity = (float)CChannel.Instance.CurrentChannel.lightintensity;
                 map.ZoomTo(CChannel.Instance.CurrentChannel.zoomlevel);
-                Marker.FadeDuration = CChannel.Instance.CurrentChannel.balisecrossfade;
+                Marker.FadeDuration = (float)CChannel.Instance.CurrentChannel.balisecrossfade;
                 IxnoTor.Instance.setCurrentMapTileProvider(CChannel.Instance.CurrentChannel.osmbaseurl, CChannel.Instance.CurrentChannel.osmbasetoken, CChannel.Instance.CurrentChannel.tileImageExtension);
 
                 // Latitude 0 means the channel has no position of its own, so GPS stays as it is.
@@ -252,9 +251,9 @@ namespace IXNOTOR
                     // them see the new sync mode.
                     Marker.WaitSynchro = CChannel.Instance.isSynchro;
 
-                    map.MapLight.GetComponent<Light>().intensity = CChannel.Instance.CurrentChannel.lightintensity;
+                    map.MapLight.GetComponent<Light>().intensity = (float)CChannel.Instance.CurrentChannel.lightintensity;
                     map.ZoomTo(CChannel.Instance.CurrentChannel.zoomlevel);
-                    Marker.FadeDuration = CChannel.Instance.CurrentChannel.balisecrossfade;
+                    Marker.FadeDuration = (float)CChannel.Instance.CurrentChannel.balisecrossfade;
                     IxnoTor.Instance.setCurrentMapTileProvider(CChannel.Instance.CurrentChannel.osmbaseurl, CChannel.Instance.CurrentChannel.osmbasetoken, CChannel.Instance.CurrentChannel.tileImageExtension);
 
                     if (CChannel.Instance.CurrentChannel.latitude != 0)

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
-using IXNOTOR.EVENTS;
-using EJSON = SimpleJSON;
+using EVENTS;
 
 namespace IXNOTOR
 {
@@ -155,14 +154,14 @@ namespace IXNOTOR
 			// Size and position are worked out again whenever the screen orientation changes.
 			CGuiCameraHelper.Instance.OnOrientationChanged += new OnOrientationChangedEvent(computeSizeAndPosition);
 			// Register events.
-			IXNOTOR.EVENTS.CEvents.instance.AddListener<IXNOTOR.EVENTS.GameEvent>(DispatchEvent);
+			EVENTS.CEvents.instance.AddListener<EVENTS.GameEvent>(DispatchEvent);
 		}
 		public abstract void Init();
 		/// <summary>
 		/// Use for calling function by event in all GUIDialog
 		/// </summary>
 		/// <param name="e"> IXNOTOR.EVENTS.GameEvent </param>
-		public virtual void DispatchEvent(IXNOTOR.EVENTS.GameEvent e)
+		public virtual void DispatchEvent(EVENTS.GameEvent e)
 		{
 			// Events are routed by the runtime type name, so a subclass only answers events aimed
 			// at its own class name.

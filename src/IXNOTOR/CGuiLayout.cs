@@ -1,6 +1,5 @@
 using UnityEngine;
-using IXNOTOR.EVENTS;
-using PROJNET;
+using EVENTS;
 
 namespace IXNOTOR {
     /// <summary>

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using EVENTS;
 
-using TouchScript;
-using TouchScript.Gestures;
 
 
 namespace IXNOTOR {

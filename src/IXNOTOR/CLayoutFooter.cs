@@ -3,12 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using LibUser;
-using LibGeoSound;
 using UnitySlippyMap;
-using DiasGui.Graphic;
 using EVENTS;
-using LibDFramework;
 
 namespace IXNOTOR
 {
@@ -481,7 +477,7 @@ namespace IXNOTOR
 			float remainingTime;
 			if(remainingDuration != null)
 			{				
-				remainingTime = geo.duration - currentTime;
+				remainingTime = (float)geo.duration - currentTime;
 				// Remaining time is shown as m:ss, truncated. For 125.7 s it shows "2:05".
 				remainingDuration.Text = string.Format("{0}:{1:00}", (int)(remainingTime / 60), (int)(remainingTime % 60));
 			}
@@ -589,7 +585,7 @@ namespace IXNOTOR
 						float remainingTime;
 			            if(remainingDuration != null)
 			            {				
-				            remainingTime = map.GeoMarkers[doi].DataMonoGeoSound.duration - map.GeoMarkers[doi].MarkerAudioSource.time;
+				            remainingTime = (float)map.GeoMarkers[doi].DataMonoGeoSound.duration - map.GeoMarkers[doi].MarkerAudioSource.time;
 				            remainingDuration.Text = string.Format("{0}:{1:00}", (int)(remainingTime / 60), (int)(remainingTime % 60));
 			            }
 						
@@ -752,7 +748,7 @@ namespace IXNOTOR
 					
 					if(geoSoundRemainingTime != null)
 					{				
-						remainingTime = CGeoSound.Instance.CurrentPlayingGeosound.duration - CGeoSound.Instance.CurrentPlayingMarker.MarkerAudioSource.time;
+						remainingTime = (float)CGeoSound.Instance.CurrentPlayingGeosound.duration - CGeoSound.Instance.CurrentPlayingMarker.MarkerAudioSource.time;
 						geoSoundRemainingTime.Text = string.Format("{0}:{1:00}", (int)(remainingTime / 60), (int)(remainingTime % 60));
 						geoSoundRemainingTime.Color = CGraphic.CreateRGBAColor(CChannel.Instance.CurrentChannel.color, 255);
 					}
@@ -802,7 +798,7 @@ namespace IXNOTOR
 				
 				if(geoSoundRemainingTime != null)
 				{				
-					float remainingTime = CGeoSound.Instance.CurrentPlayingGeosound.duration - CGeoSound.Instance.CurrentPlayingMarker.MarkerAudioSource.time;
+					float remainingTime = (float)CGeoSound.Instance.CurrentPlayingGeosound.duration - CGeoSound.Instance.CurrentPlayingMarker.MarkerAudioSource.time;
 					geoSoundRemainingTime.Text = string.Format("{0}:{1:00}", (int)(remainingTime / 60), (int)(remainingTime % 60));
 				}
 			}

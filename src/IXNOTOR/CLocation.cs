@@ -1,4 +1,3 @@
-using ProjNet.Converters;
 using ProjNet.CoordinateSystems;
 using ProjNet.CoordinateSystems.Transformations;
 using System;

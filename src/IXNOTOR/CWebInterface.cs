@@ -2,10 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using PROJNET;
-using IXNOTOR.EVENTS;
-using EJSON = SimpleJSON;
-using AOT;
+using EVENTS;
 
 namespace IXNOTOR
 {

@@ -158,6 +158,11 @@ namespace IXNOTOR
 		BUTTON_INSITU,
 		BUTTON_FROMHOME,
 		HEADER_APPLICATION,
+		SETTINGS_TITLE,
+		REGISTRATION_TITLE,
+		PROFIL_TITLE,
+		CONNECTION_TITLE,
+		DECONNECTION_TITLE,
 		/// <summary>
 		/// Kept last as the fallback when a name matches no other member.
 		/// </summary>

@@ -14,6 +14,8 @@ namespace IXNOTOR
 	public enum UserType {
 		Pro,
 		Part,
+		free,
+		all,
 	}
 
 	/// <summary>

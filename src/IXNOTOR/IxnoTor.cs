@@ -144,13 +144,13 @@ namespace IXNOTOR
 
 		public void ToggleLanguage()
 		{
-			if (this.currentLanguage == Language.En)
+			if (this.currentLanguage == Language.en)
 			{
-				this.currentLanguage = Language.Fr;
+				this.currentLanguage = Language.fr;
 			}
 			else
 			{
-				this.currentLanguage = Language.En;
+				this.currentLanguage = Language.en;
 			}
 
 			this.toggleLanguageButton.Text = this.currentLanguage.ToString().ToUpper();
@@ -272,7 +272,7 @@ namespace IXNOTOR
 			osmLayer.BaseToken = SettingsManager.GetValue(Settings.MAP_OSM_TOKEN);
 			osmLayer.TileImageExtension = SettingsManager.GetValue(Settings.MAP_TILEIMAGEEXTENSION);
 			this.layers.Add(osmLayer);
-			this.SetMapCache();		
+			StartCoroutine(this.SetMapCache());		
 			yield break;
 		}
 

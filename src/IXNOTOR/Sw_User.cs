@@ -54,7 +54,7 @@ namespace IXNOTOR
 				public bool isUserPro {
 						get {
 								if (isConnected)
-										return currentUser.userType == IXNOTOR.UserType.pro ? true : false;
+										return currentUser.userType == IXNOTOR.UserType.Pro ? true : false;
 								else
 										return false;
 						}
@@ -182,7 +182,7 @@ namespace IXNOTOR
 			webRequest.addParameter("data[firstname]", userProfile.firstname);
 			webRequest.addParameter("data[lastname]", userProfile.lastname);
 			webRequest.addParameter("data[email]", userProfile.email);
-			if (userProfile.userType == UserType.pro)
+			if (userProfile.userType == UserType.Pro)
 			{
 				webRequest.addParameter("data[company]", userProfile.company);
 				webRequest.addParameter("data[information]", userProfile.information);

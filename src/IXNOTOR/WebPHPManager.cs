@@ -60,4 +60,21 @@ namespace IXNOTOR
 	public delegate void SharedGeoSoundSelectDelegate(CDataMonoGeoSound geoSound);
 	public delegate void SharedGeoSoundCloseDelegate();
 
+	public delegate void GeoSoundActionDelegate(string action, Dictionary<string, object> j);
+	public delegate void GeoSoundResultDelegate(string action, List<CDataGeoSound> geoSounds, CNavigControlInfo controlInfo);
+	public delegate void GeoSoundPanelDelegate(CDataGeoSound geoSound);
+	public delegate void GeoSoundPictureResultDelegate(string action, List<CDataGeoSoundPicture> pictures);
+	public delegate void GeoSoundPictureActionDelegate(string action, Dictionary<string, object> j);
+	public delegate void GeoSoundSelectDelegate(CDataMonoGeoSound geoSound);
+	public delegate void GeoSoundCloseDelegate();
+	public delegate void ChannelActionDelegate(Dictionary<string, object> j);
+	public delegate void ChannelResultDelegate(List<CDataChannel> channels);
+	public delegate void ChannelSelectDelegate(CDataMonoChannel channel);
+	public delegate void ChannelCloseDelegate();
+	public delegate void ContactSelectDelegate(CDataMonoUser contact);
+	public delegate void ContactCloseDelegate();
+	public delegate void ConfirmationDelegate(bool flag);
+	public delegate void ConfirmationControlDelegate(bool flag, dfControl control);
+	public delegate void DictionaryResultDelegate(List<CDataDictionary> entries);
+	public delegate void GpsDelegate(bool ok);
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using MiniJSON;
 
-using UnitySlippyMap.Map;
 using UnitySlippyMap;
 
 namespace IXNOTOR

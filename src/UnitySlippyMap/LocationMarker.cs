@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnitySlippyMap;
 using IXNOTOR;
-using IXNOTOR.UI;
 
 namespace UnitySlippyMap
 {

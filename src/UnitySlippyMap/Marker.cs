@@ -3,9 +3,6 @@ using UnitySlippyMap;
 using System.Collections.Generic;
 
 using IXNOTOR;
-using IXNOTOR.AjaxCalls;
-using IXNOTOR.Json;
-using IXNOTOR.UI.ContextualMenu;
 using EVENTS;
 
 namespace UnitySlippyMap

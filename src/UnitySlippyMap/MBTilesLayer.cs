@@ -1,0 +1,8 @@
+namespace UnitySlippyMap
+{
+	/// <summary>Offline tile layer read from an MBTiles file.</summary>
+	public class MBTilesLayer : Layer
+	{
+		public string Filepath { get; set; }
+	}
+}

@@ -1,0 +1,154 @@
+// Stand-in of the dfGUI library: UI root manager, input manager, event bindings, tweens, and the loader of text views.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace dfgui { public static class dfNamespace { } }
+
+public class dfGUIManager : MonoBehaviour
+{
+	public Vector2 GetScreenSize() { return new Vector2(Screen.width, Screen.height); }
+	// Copies the prefab under the UI root (keeping the prefab's name), active, in front.
+	public dfControl AddPrefab(GameObject prefab)
+	{
+		var go = (GameObject)UnityEngine.Object.Instantiate(prefab);
+		go.name = prefab.name;
+		go.transform.parent = transform;
+		go.SetActive(true);
+		var control = go.GetComponent<dfControl>();
+		control.BringToFront();
+		return control;
+	}
+}
+
+public class dfInputManager : MonoBehaviour
+{
+	public bool UseMouse = true;
+	// The control the pointer is over; set by whoever simulates the pointer.
+	public static dfControl ControlUnderMouse;
+}
+
+// A value (as a prefab copy needs its own).
+public struct dfComponentMemberInfo
+{
+	public Component Component;
+	public string MemberName;
+}
+
+// Binds a control's event (DataSource: control + event name) to a method (DataTarget: component + method name); the target is read when the event is raised.
+public class dfEventBinding : MonoBehaviour
+{
+	public dfComponentMemberInfo DataSource, DataTarget;
+	bool unbound;
+	public void Bind() { unbound = false; }
+	public void Unbind() { unbound = true; }
+	internal void Call(object[] args)
+	{
+		if (!unbound && DataTarget.Component != null) CallMethod(DataTarget.Component, DataTarget.MemberName, args);
+	}
+	// Calls the method of that name taking the longest matching prefix of args (dfGUI passes control, event args).
+	internal static bool CallMethod(object target, string name, object[] args)
+	{
+		var m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+			.Where(x => x.Name == name && !x.IsGenericMethodDefinition).Select(x => new { x, p = x.GetParameters() })
+			.Where(x => x.p.Length <= args.Length && x.p.Select((p, i) => args[i] == null ? !p.ParameterType.IsValueType : p.ParameterType.IsInstanceOfType(args[i])).All(ok => ok))
+			.OrderByDescending(x => x.p.Length).FirstOrDefault();
+		if (m == null) return false;
+		try { m.x.Invoke(target, args.Take(m.p.Length).ToArray()); }
+		catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+		return true;
+	}
+}
+
+public delegate void TweenNotification(dfTweenComponentBase sender);
+
+// A tween keeps its values and finishes Length seconds after Play, on the frame loop (nothing is animated).
+public class dfTweenComponentBase : MonoBehaviour
+{
+	public string TweenName = "";
+	public float Length = 1f;
+	public bool IsPlaying;
+	float elapsed;
+	public event TweenNotification TweenCompleted;
+	public void Play() { elapsed = 0; IsPlaying = true; }
+	public void Stop() { IsPlaying = false; }
+	public void Reset() { IsPlaying = false; elapsed = 0; }
+	void Update()
+	{
+		if (!IsPlaying || (elapsed += Time.deltaTime) < Length) return;
+		IsPlaying = false;
+		Finish();
+		if (TweenCompleted != null) TweenCompleted(this);
+	}
+	protected virtual void Finish() { }
+}
+public class dfTweenComponent<T> : dfTweenComponentBase
+{
+	public T StartValue, EndValue;
+}
+public class dfTweenFloat : dfTweenComponent<float> { }
+public class dfTweenVector3 : dfTweenComponent<Vector3> { }
+
+// Loads a text view: "Name: Type" or "Name: Type = text" a line, two spaces of indent a level, the first line the root.
+// Controls become child objects; any other component type is added to the enclosing control's object
+// (dfEventBinding: Name is the event; a tween: Name is TweenName; "= a=b; c=d" sets its fields).
+public static class dfView
+{
+	public static GameObject Load(string path)
+	{
+		GameObject root = null;
+		var stack = new List<GameObject>();
+		foreach (var raw in File.ReadAllLines(path))
+		{
+			if (raw.Trim().Length == 0 || raw.TrimStart().StartsWith("#")) continue;
+			int level = (raw.Length - raw.TrimStart(' ').Length) / 2;
+			string line = raw.Trim(), text = null;
+			int eq = line.IndexOf(" = ");
+			if (eq >= 0) { text = line.Substring(eq + 3); line = line.Substring(0, eq); }
+			int colon = line.LastIndexOf(':');
+			string name = line.Substring(0, colon).Trim(), typeName = line.Substring(colon + 1).Trim();
+			var type = FindType(typeName);
+			if (type == null) throw new Exception(path + ": unknown type " + typeName);
+			if (stack.Count > level) stack.RemoveRange(level, stack.Count - level);
+			var parent = stack.Count > 0 ? stack[stack.Count - 1] : null;
+			if (!typeof(dfControl).IsAssignableFrom(type))
+			{
+				var comp = parent.AddComponent(type);
+				if (comp is dfEventBinding) { var b = (dfEventBinding)comp; b.DataSource.Component = parent.GetComponent<dfControl>(); b.DataSource.MemberName = name; }
+				if (comp is dfTweenComponentBase) ((dfTweenComponentBase)comp).TweenName = name;
+				if (text != null) foreach (var kv in text.Split(';').Select(s => s.Split('=')).Where(s => s.Length == 2)) SetMember(comp, kv[0].Trim(), kv[1].Trim());
+				continue;
+			}
+			var go = new GameObject(name);
+			if (parent == null) { root = go; go.SetActive(false); }
+			else go.transform.parent = parent.transform;
+			var c = (dfControl)go.AddComponent(type);
+			c.Size = parent == null ? new Vector2(Screen.width, Screen.height) : new Vector2(parent.GetComponent<dfControl>().Width, 40);
+			if (parent != null) c.ZOrder = parent.transform.childCount - 1;
+			if (text != null)
+			{
+				if (c is dfDropdown) ((dfDropdown)c).Items = text.Split('|');
+				else if (c is dfSprite) ((dfSprite)c).SpriteName = text;
+				else c.Text = text;
+			}
+			stack.Add(go);
+		}
+		return root;
+	}
+	static Type FindType(string name)
+	{
+		return AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+			.FirstOrDefault(t => (t.FullName == name || t.Name == name) && typeof(Component).IsAssignableFrom(t));
+	}
+	static void SetMember(object o, string name, string value)
+	{
+		var f = o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		var p = f == null ? o.GetType().GetProperty(name) : null;
+		var t = f != null ? f.FieldType : p.PropertyType;
+		object v = t.IsEnum ? Enum.Parse(t, value) : Convert.ChangeType(value, t, System.Globalization.CultureInfo.InvariantCulture);
+		if (f != null) f.SetValue(o, v); else p.SetValue(o, v);
+	}
+}
