@@ -3,6 +3,8 @@ using IXNOTOR;
 using UnityEngine;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class RulesTests
 {
 	class OtherEvent : GameEvent { }

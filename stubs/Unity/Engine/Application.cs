@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine: Application, Screen, Debug, PlayerPrefs, Resources, QualitySettings, SystemInfo.
+// Stand-in of the Unity engine: Application, Screen, Debug, PlayerPrefs, Resources, QualitySettings.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,18 +7,12 @@ using System.Linq;
 namespace UnityEngine
 {
 	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-	public enum SystemLanguage { English = 10, French = 14, Unknown = 43 }
 
 	public static class Application
 	{
 		public static readonly List<string> OpenedURLs = new List<string>();
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-		public static bool isEditor => false;
-		public static bool isMobilePlatform => false;
 		public static bool runInBackground { get; set; }
-		public static int targetFrameRate { get; set; } = 30;
-		public static string version => "1.0";
-		public static SystemLanguage systemLanguage => SystemLanguage.French;
 		public static string persistentDataPath => Engine.DataFolder;
 		public static string temporaryCachePath => Dir("cache");
 		public static string dataPath => Dir("app");
@@ -39,29 +33,20 @@ namespace UnityEngine
 		public static int height { get; set; } = 1280;
 		public static float dpi { get; set; } = 160f;
 		public static int sleepTimeout { get; set; }
-		public static bool fullScreen { get; set; }
 		public static DeviceOrientation orientation { get; set; } = DeviceOrientation.Portrait;
 	}
 
 	public static class Debug
 	{
-		public static bool isDebugBuild => true;
 		static void Write(string level, object message) => Console.WriteLine(level + (message ?? "Null"));
 		public static void Log(object message) => Write("", message);
 		public static void Log(object message, Object context) => Write("", message);
-		public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
 		public static void LogWarning(object message) => Write("Warning: ", message);
 		public static void LogWarning(object message, Object context) => Write("Warning: ", message);
 		public static void LogError(object message) => Write("Error: ", message);
 		public static void LogError(object message, Object context) => Write("Error: ", message);
-		public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args));
 		public static void LogException(Exception exception) => Write("Exception: ", exception);
 		public static void LogException(Exception exception, Object context) => Write("Exception: ", exception);
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void Break() { }
 	}
 
 	public static class PlayerPrefs
@@ -97,7 +82,6 @@ namespace UnityEngine
 		public static void SetFloat(string key, float value) { V[key] = value.ToString(System.Globalization.CultureInfo.InvariantCulture); Save(); }
 		public static bool HasKey(string key) => V.ContainsKey(key);
 		public static void DeleteKey(string key) { V.Remove(key); Save(); }
-		public static void DeleteAll() { V.Clear(); Save(); }
 		public static void Save() => File.WriteAllLines(FilePath, V.Select(kv => Uri.EscapeDataString(kv.Key) + "\t" + Uri.EscapeDataString(kv.Value)));
 	}
 
@@ -124,20 +108,11 @@ namespace UnityEngine
 			return null;
 		}
 		public static T Load<T>(string path) where T : Object => Load(path) as T;
-		public static void UnloadUnusedAssets() { }
 	}
 
 	public static class QualitySettings
 	{
-		public static int currentLevel { get; private set; }
-		public static void SetQualityLevel(int index) => currentLevel = index;
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges) => currentLevel = index;
+		public static void SetQualityLevel(int index) { }
 	}
 
-	public static class SystemInfo
-	{
-		public static string deviceUniqueIdentifier => "stand-in-device";
-		public static string deviceModel => "stand-in";
-		public static string operatingSystem => Environment.OSVersion.ToString();
-	}
 }

@@ -14,12 +14,6 @@ namespace UnityEngine
 		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; } = 1f / 30f;
-		public static float unscaledTime => time;
-		public static float unscaledDeltaTime => deltaTime;
-		public static float smoothDeltaTime => deltaTime;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float timeSinceLevelLoad => time;
-		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; internal set; }
 		public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
 	}
@@ -54,6 +48,8 @@ namespace UnityEngine
 			Time.frameCount++;
 			foreach (var b in behaviours.ToArray())
 				if (b.isOn && !b.started && !b.destroyed) { b.started = true; Call(b, "Start"); }
+			foreach (var b in behaviours.ToArray())
+				if (b.isOn && b.started && !b.destroyed) Call(b, "FixedUpdate");
 			foreach (var b in behaviours.ToArray())
 				if (b.isOn && b.started && !b.destroyed) Call(b, "Update");
 			foreach (var inv in invokes.ToArray())
@@ -134,8 +130,7 @@ namespace UnityEngine
 		static bool Call(MonoBehaviour b, string name, bool hasArg = false, object arg = null)
 		{
 			var m = FindMethod(b.GetType(), name, hasArg ? 1 : 0);
-			if (m == null && hasArg && arg == null) m = FindMethod(b.GetType(), name, 0);
-			if (m == null && !hasArg) { m = FindMethod(b.GetType(), name, 1); if (m != null) { hasArg = true; arg = null; } }
+			if (m == null && hasArg) m = FindMethod(b.GetType(), name, 0);
 			if (m == null) return false;
 			try
 			{
@@ -235,12 +230,11 @@ namespace UnityEngine
 		}
 
 		static readonly HashSet<Type> engineTypes = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform) };
-		internal static Object Clone(Object original, Vector3? pos, Quaternion? rot, Transform parent)
+		internal static Object Clone(Object original)
 		{
 			if (!(original is GameObject) && !(original is Component))
 			{
-				var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-				CopyFields(original, copy, new Dictionary<Object, Object>());
+				var copy = (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
 				copy.name = original.name + "(Clone)";
 				return copy;
 			}
@@ -255,15 +249,12 @@ namespace UnityEngine
 			}
 			finally { cloning--; }
 			root.name = src.name + "(Clone)";
-			if (parent != null) root.transform.SetParent(parent, false);
-			if (pos.HasValue) root.transform.position = pos.Value;
-			if (rot.HasValue) root.transform.rotation = rot.Value;
 			SyncTree(root.transform);
 			return map[original];
 		}
 		static GameObject CopyTree(GameObject s, Transform parent, Dictionary<Object, Object> map)
 		{
-			var d = new GameObject(s.name, s.activeSelfFlag) { tag = s.tag, layer = s.layer };
+			var d = new GameObject(s.name, s.activeSelfFlag) { tag = s.tag };
 			map[s] = d;
 			foreach (var c in s.Live.ToList())
 			{

@@ -22,9 +22,6 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -34,7 +31,6 @@ namespace UnityEngine
 		public float longitude { get; set; }
 		public float altitude { get; set; }
 		public float horizontalAccuracy { get; set; }
-		public float verticalAccuracy { get; set; }
 		public double timestamp { get; set; }
 	}
 
@@ -44,22 +40,17 @@ namespace UnityEngine
 		public LocationServiceStatus status { get; set; }
 		public LocationInfo lastData { get; set; }
 		public void Start() => Start(10f, 10f);
-		public void Start(float desiredAccuracyInMeters) => Start(desiredAccuracyInMeters, 10f);
 		public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters) => status = isEnabledByUser ? LocationServiceStatus.Running : LocationServiceStatus.Failed;
 		public void Stop() => status = LocationServiceStatus.Stopped;
 		public void Feed(double latitude, double longitude, float altitude = 0f, float accuracy = 5f) =>
-			lastData = new LocationInfo { latitude = (float)latitude, longitude = (float)longitude, altitude = altitude, horizontalAccuracy = accuracy, verticalAccuracy = accuracy, timestamp = (DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds };
+			lastData = new LocationInfo { latitude = (float)latitude, longitude = (float)longitude, altitude = altitude, horizontalAccuracy = accuracy, timestamp = (DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds };
 	}
 
 	public class Compass
 	{
 		public bool enabled { get; set; }
 		public float trueHeading { get; set; }
-		public float magneticHeading { get; set; }
-		public float headingAccuracy { get; set; }
-		public Vector3 rawVector { get; set; }
-		public double timestamp { get; set; }
-		public void Feed(float heading) { trueHeading = magneticHeading = heading; timestamp = (DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds; }
+		public void Feed(float heading) => trueHeading = heading;
 	}
 
 	public static class Input
@@ -71,11 +62,8 @@ namespace UnityEngine
 		public static int touchCount => touches.Length;
 		public static bool multiTouchEnabled { get; set; } = true;
 		public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.Portrait;
-		public static Vector3 acceleration { get; set; }
 		public static LocationService location { get; private set; } = new LocationService();
 		public static Compass compass { get; private set; } = new Compass();
-		public static bool anyKey => keys.Count > 0;
-		public static bool anyKeyDown => downs.Count > 0;
 
 		public static void SetKey(KeyCode key, bool down)
 		{
@@ -95,11 +83,9 @@ namespace UnityEngine
 		public static bool GetKeyDown(string name) => GetKeyDown(Code(name));
 		public static bool GetKeyUp(string name) => GetKeyUp(Code(name));
 		public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 		public static Touch GetTouch(int index) => touches[index];
 		public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
-		public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 		public static void ResetInputAxes() { axes.Clear(); keys.Clear(); downs.Clear(); ups.Clear(); }
 
 		internal static void EndFrame() { downs.Clear(); ups.Clear(); }

@@ -84,18 +84,15 @@ namespace UnityEngine
 		public bool isDone => done;
 		public string error => done ? err : null;
 		public byte[] bytes => done ? data : new byte[0];
-		public int bytesDownloaded => (int)received;
 		public string text { get { if (!done) return ""; var s = Encoding.UTF8.GetString(data); return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s; } }
 		public float progress => done ? 1f : total > 0 ? (float)received / total : 0f;
 		public float uploadProgress => done || received > 0 || total >= 0 ? 1f : 0f;
 		public Texture2D texture { get { if (tex == null) { tex = new Texture2D(2, 2); if (done) tex.LoadImage(data); } return tex; } }
-		public AudioClip audioClip => GetAudioClip(true);
 		public AudioClip GetAudioClip(bool threeD) => GetAudioClip(threeD, false);
 		public AudioClip GetAudioClip(bool threeD, bool stream) => GetAudioClip(threeD, stream, AudioType.UNKNOWN);
 		public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType) => AudioClip.FromData(Path.GetFileNameWithoutExtension(url.Split('?')[0]), this);
 		public void Dispose() { if (!done) cancel.Cancel(); }
 		public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
-		public static string UnEscapeURL(string s) => WebUtility.UrlDecode(s);
 	}
 
 	public class WWWForm
@@ -135,8 +132,7 @@ namespace UnityEngine
 
 	public sealed class Ping
 	{
-		public Ping(string address) { ip = address; }
-		public string ip { get; }
+		public Ping(string address) { }
 		public bool isDone => true;
 		public int time => 0;
 	}
