@@ -37,6 +37,9 @@ public partial class WebServer
 	public int Port { get; private set; }
 	public string BaseUrl => "http://127.0.0.1:" + Port;
 	public static readonly byte[] BlankPng = Png(256, 256, 238);
+	/// <summary>One second of 8 kHz 16-bit mono silence: the seed's sounds.</summary>
+	public static readonly byte[] SilentWav = Encoding.ASCII.GetBytes("RIFF").Concat(BitConverter.GetBytes(36 + 16000)).Concat(Encoding.ASCII.GetBytes("WAVEfmt "))
+		.Concat(new byte[] { 16, 0, 0, 0, 1, 0, 1, 0, 0x40, 0x1f, 0, 0, 0x80, 0x3e, 0, 0, 2, 0, 16, 0 }).Concat(Encoding.ASCII.GetBytes("data")).Concat(BitConverter.GetBytes(16000)).Concat(new byte[16000]).ToArray();
 
 	/// <summary>Starts on 127.0.0.1:port (0 = a free port). seedFile null = seed.json beside the assembly.</summary>
 	public void Start(int port, string seedFile = null)
@@ -104,7 +107,7 @@ public partial class WebServer
 		if (path.StartsWith("/interface/") && path.EndsWith(".php"))
 			return A.TryGetValue(path[11..^4] + "/" + x.Get("_action"), out var f) ? f(x) : Err("nok");
 		if (files.TryGetValue(path, out var b)) return b;
-		return path.EndsWith(".png") ? BlankPng : null;
+		return path.EndsWith(".png") ? BlankPng : path.EndsWith(".wav") || path.EndsWith(".mp3") ? SilentWav : null;
 	}
 
 	static readonly JsonSerializerOptions Json = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };

@@ -1,0 +1,124 @@
+// The start: `dotnet run --project Player [baseUrl]` (no baseUrl: the web-service replacement starts in-process), then typed commands on standard input.
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using AndroidMediaBrowser;
+using UnitySlippyMap;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+	public static class Program
+	{
+		static void Main(string[] args)
+		{
+			IxnoServer.WebServer server = null;
+			var baseUrl = args.FirstOrDefault();
+			if (baseUrl == null) { server = new IxnoServer.WebServer(); server.Start(0); baseUrl = server.BaseUrl; Console.WriteLine("server " + baseUrl); }
+			Scene.Build(baseUrl);
+			var lines = new BlockingCollection<string>();
+			new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+			while (true)
+			{
+				if (lines.TryTake(out var line))
+				{
+					Console.WriteLine("> " + line);
+					try { if (!Run(line.Trim())) break; }
+					catch (Exception e) { Console.WriteLine("! " + (e.InnerException ?? e).Message); }
+				}
+				else if (lines.IsCompleted) { Frames(30); break; }
+				else Frames(1);
+			}
+			server?.Stop();
+		}
+
+		static void Frames(int n) { for (int i = 0; i < n; i++) { Engine.Step(); Thread.Sleep(33); } }
+
+		/// <summary>Runs one typed command; false on quit.</summary>
+		public static bool Run(string line)
+		{
+			var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (w.Length == 0 || w[0].StartsWith("#")) return true;
+			string rest(int i) => string.Join(" ", w.Skip(i));
+			switch (w[0])
+			{
+				case "quit": return false;
+				case "wait": Frames((int)(float.Parse(w[1], CultureInfo.InvariantCulture) * 30)); break;
+				case "call": Call(w[1], w[2], w.Skip(3).ToArray()); break;
+				case "click": Control(rest(1)).DoClick(); break;
+				case "type": Control(w[1]).DoTextChanged(rest(2)); break;
+				case "check": ((dfCheckbox)Control(w[1])).DoCheck(bool.Parse(w[2])); break;
+				case "select": ((dfDropdown)Control(w[1])).DoSelect(int.Parse(w[2])); break;
+				case "pick":
+					var p = w.Length > 2 ? rest(2) : null;
+					Console.WriteLine(w[1] == "image" ? ImageBrowser.Pick(p) : w[1] == "audio" ? AudioBrowser.Pick(p) : UniFileBrowser.Pick(p) ? "picked" : "no picker open");
+					break;
+				case "tap": Tap(w.Length > 2 ? D(w[1]) : Map.Instance.CenterWGS84[0], w.Length > 2 ? D(w[2]) : Map.Instance.CenterWGS84[1]); break;
+				case "show": Show(Control(rest(1)), ""); break;
+				case "map":
+					var m = Map.Instance;
+					Console.WriteLine($"centre {m.CenterWGS84[0]:F6} {m.CenterWGS84[1]:F6} zoom {m.CurrentZoom}");
+					foreach (var kv in m.GeoMarkers) Console.WriteLine($"  marker {kv.Key} {kv.Value.CoordinatesWGS84[0]:F6} {kv.Value.CoordinatesWGS84[1]:F6}");
+					break;
+				default: Console.WriteLine("commands: call <Component> <Method> [args], click|show <control>, type <control> <text>, check <control> true|false, select <control> <i>, pick image|audio|file <path>, tap [lon lat], map, wait <s>, quit"); break;
+			}
+			return true;
+		}
+
+		static double D(string s) => double.Parse(s, CultureInfo.InvariantCulture);
+
+		/// <summary>A control of the scene by name or path end (inactive ones too), visible ones first.</summary>
+		public static dfControl Control(string name)
+		{
+			return Scene.Roots.SelectMany(r => r.GetComponentsInChildren<dfControl>(true)).Concat(Object.FindObjectsOfType<dfControl>()).Distinct()
+				.Where(c => c.name == name || Path(c).EndsWith("/" + name)).OrderBy(c => c.IsVisible && c.gameObject.activeInHierarchy ? 0 : 1).FirstOrDefault()
+				?? throw new Exception("no control " + name);
+		}
+		static string Path(Component c) { var p = ""; for (var t = c.transform; t != null; t = t.parent) p = "/" + t.name + p; return p; }
+
+		/// <summary>Invokes a public method of a scene component as a dfGUI binding would; args converted to the parameter types (a dfControl by name).</summary>
+		public static void Call(string component, string method, params string[] args)
+		{
+			var target = Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(b => b.GetType().Name == component) ?? throw new Exception("no component " + component);
+			var m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).First(x => x.Name == method && x.GetParameters().Length == args.Length);
+			var values = m.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+			var r = m.Invoke(target, values);
+			if (r is IEnumerator e) target.StartCoroutine(e);
+			else if (r != null) Console.WriteLine(r);
+		}
+
+		static object Convert(string s, Type t)
+		{
+			if (typeof(dfControl).IsAssignableFrom(t)) return Control(s);
+			if (t == typeof(GameObject)) return GameObject.Find(s);
+			if (t.IsEnum) return Enum.Parse(t, s);
+			return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+		}
+
+		// Presses and releases the mouse over the marker nearest to lon/lat, as a finger on the screen.
+		static void Tap(double lon, double lat)
+		{
+			var mk = Map.Instance.GeoMarkers.Values.OrderBy(k => Math.Pow(k.CoordinatesWGS84[0] - lon, 2) + Math.Pow(k.CoordinatesWGS84[1] - lat, 2)).FirstOrDefault()
+				?? throw new Exception("no marker");
+			var pos = Camera.main.WorldToScreenPoint(mk.transform.position);
+			Console.WriteLine("tap " + mk.MarkerDoi + " at " + pos);
+			Input.SetMouse(pos, true);
+			Frames(3);
+			Input.SetMouse(pos, false);
+			Frames(2);
+		}
+
+		/// <summary>Prints a control and its children, indented, with type, text and visible/checked states.</summary>
+		public static void Show(dfControl c, string indent)
+		{
+			var state = (c.IsVisible ? "" : " hidden") + (c is dfCheckbox cb && cb.IsChecked ? " checked" : "") + (c.IsEnabled ? "" : " disabled");
+			Console.WriteLine($"{indent}{c.name}: {c.GetType().Name}{state}{(string.IsNullOrEmpty(c.Text) ? "" : " \"" + c.Text + "\"")}");
+			foreach (var ch in c.Controls) Show(ch, indent + "  ");
+		}
+	}
+}

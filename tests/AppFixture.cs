@@ -1,0 +1,32 @@
+using System;
+using System.Linq;
+using IXNOTOR;
+using UnityEngine;
+
+// Shared start of the app for tests: the server replacement on a free port, a fresh engine and data folder, the scene built by Player.
+public sealed class App : IDisposable
+{
+	public readonly IxnoServer.WebServer Server = new IxnoServer.WebServer();
+	public readonly IxnoTor Root;
+
+	public App()
+	{
+		Server.Start(0);
+		Engine.Reset();
+		Engine.DataFolder = System.IO.Directory.CreateTempSubdirectory("ixnotor").FullName;
+		Root = Player.Scene.Build(Server.BaseUrl);
+	}
+
+	public bool Until(Func<bool> done, int maxFrames = 3000) => Engine.RunUntil(done, maxFrames);
+
+	/// <summary>Steps until the launch is done: the featured channel current, the welcome panel closed by its button (markers wait while a panel is open), its geosounds on the map, the nearby sounds downloaded.</summary>
+	public bool Launched()
+	{
+		if (!Until(() => Root.applicationLaunched && CChannel.Instance.CurrentChannel.doi != CChannel.PUBLIC)) return false;
+		Player.Program.Control("WelcomeButton").DoClick();
+		var markers = UnitySlippyMap.Map.Instance.GeoMarkers.Values;
+		return Until(() => markers.Count > 0 && !markers.Any(m => m.GetComponent<CMarkerSoundLoader>().IsDownloading));
+	}
+
+	public void Dispose() { Engine.Reset(); Server.Stop(); }
+}
