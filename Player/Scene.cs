@@ -31,11 +31,6 @@ namespace Player
 		/// <summary>Points the app at the web service at baseUrl, creates the scene's objects with their inspector fields and activates them (Awake/OnEnable run; Start on the first frame).</summary>
 		public static IxnoTor Build(string baseUrl)
 		{
-			// A new start of the program in this process: the app's singletons and event bus would keep the last run's objects and state.
-			foreach (var t in typeof(IxnoTor).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
-				foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => f.Name is "_instance" or "instance" or "instanceInternal")) f.SetValue(null, null);
-			CApplication.CurrentApplication = null;
-			IxnoTor.MapInputLevel = 0;
 			PlayerPrefs.SetString("WebService_BaseUrl", baseUrl);
 			PlayerPrefs.SetString("Map_OsmBaseUrl", baseUrl + "/tiles/");
 			var dir = ViewsFolder();
