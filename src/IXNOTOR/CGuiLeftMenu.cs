@@ -54,23 +54,23 @@ public class CGuiLeftMenu : CGui {
 		{ "AGREEMENT",	new CDataMenuItem() { label = LabelID.AGREEMENT_MENUTITLE,	target = "CGuiAgreement" }},
 		{ "HELP",		new CDataMenuItem() { label = LabelID.HELP_MENUTITLE,		target = "CGuiHelp" }},
 		
-		{ "SETTINGS",			new CDataMenuItem() { onlyconnected=true, label = LabelID.SETTINGS_TITLE,		target = "CGuiSettings" } },
+		{ "SETTINGS",			new CDataMenuItem() { onlyconnected=true, label = LabelID.SETTINGS_TITLE,		target = "CGuiUserParameters" } },
 		
-		{ "REGISTRATION",	new CDataMenuItem() { onlynotconnected=true,action = GameEventType.Registration,
+		{ "REGISTRATION",	new CDataMenuItem() { onlynotconnected=true,action = GameEventType.OpenUserNewAccountPanel,
 													label =  LabelID.REGISTRATION_TITLE,	
-																		target = "CGuiRegistration" 	 }},
+																		target = "CGuiUserAccount" 	 }},
 		
-		{ "PROFIL",			new CDataMenuItem() { onlyconnected=true, 	action = GameEventType.Profil,
+		{ "PROFIL",			new CDataMenuItem() { onlyconnected=true, 	action = GameEventType.Open,
 													label = LabelID.PROFIL_TITLE, 	
-																		target = "CGuiRegistration" 	 }},
+																		target = "CGuiUserAccount" 	 }},
 		
-		{ "CONNECTION",		new CDataMenuItem() { onlynotconnected=true,action = GameEventType.Connection,
+		{ "CONNECTION",		new CDataMenuItem() { onlynotconnected=true,action = GameEventType.Open,
 													label = LabelID.CONNECTION_TITLE,
-																		target = "CGuiConnection" 	}},
+																		target = "CGuiUser" 	}},
 		
-		{ "DECONNECTION",	new CDataMenuItem() { onlyconnected=true, action = GameEventType.Deconnection,
+		{ "DECONNECTION",	new CDataMenuItem() { onlyconnected=true, action = GameEventType.Logout,
 													label =  LabelID.DECONNECTION_TITLE,
-																		target = "CGuiConnection" 	 }},
+																		target = "CGuiUser" 	 }},
 	};
 	
 	public bool viewCacheButtons = false;
