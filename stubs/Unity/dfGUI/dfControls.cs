@@ -68,7 +68,9 @@ public class dfSlicedSprite : dfSprite { }
 public class dfTextureSprite : dfControl
 {
 	public Texture Texture;
-	public Material Material;
+	Material material;
+	// The sprite's material, drawing its texture.
+	public Material Material { get { if (material == null) material = new Material(null); material.mainTexture = Texture; return material; } set { material = value; } }
 }
 
 public class dfWebSprite : dfTextureSprite

@@ -97,6 +97,7 @@ public class dfTweenVector3 : dfTweenComponent<Vector3> { }
 // (dfEventBinding: Name is the event; a tween: Name is TweenName; "= a=b; c=d" sets its fields).
 public static class dfView
 {
+	static GameObject holder;
 	public static GameObject Load(string path)
 	{
 		GameObject root = null;
@@ -123,7 +124,12 @@ public static class dfView
 				continue;
 			}
 			var go = new GameObject(name);
-			if (parent == null) { root = go; go.SetActive(false); }
+			if (parent == null)
+			{
+				// An active root under an inactive holder, as a prefab asset: its copies start active.
+				if (holder == null) { holder = new GameObject("Views"); holder.SetActive(false); }
+				root = go; go.transform.parent = holder.transform;
+			}
 			else go.transform.parent = parent.transform;
 			var c = (dfControl)go.AddComponent(type);
 			c.Size = parent == null ? new Vector2(Screen.width, Screen.height) : new Vector2(parent.GetComponent<dfControl>().Width, 40);
