@@ -76,10 +76,10 @@ namespace Player
 		public static dfControl Control(string name)
 		{
 			return Scene.Roots.SelectMany(r => r.GetComponentsInChildren<dfControl>(true)).Concat(Object.FindObjectsOfType<dfControl>()).Distinct()
-				.Where(c => c.name == name || Path(c).EndsWith("/" + name)).OrderBy(c => c.IsVisible && c.gameObject.activeInHierarchy ? 0 : 1).FirstOrDefault()
+				.Where(c => c.name.Replace("(Clone)", "") == name || Path(c).EndsWith("/" + name)).OrderBy(c => c.IsVisible && c.gameObject.activeInHierarchy ? 0 : 1).FirstOrDefault()
 				?? throw new Exception("no control " + name);
 		}
-		static string Path(Component c) { var p = ""; for (var t = c.transform; t != null; t = t.parent) p = "/" + t.name + p; return p; }
+		static string Path(Component c) { var p = ""; for (var t = c.transform; t != null; t = t.parent) p = "/" + t.name.Replace("(Clone)", "") + p; return p; }
 
 		/// <summary>Invokes a public method of a scene component as a dfGUI binding would; args converted to the parameter types (a dfControl by name).</summary>
 		public static void Call(string component, string method, params string[] args)

@@ -125,6 +125,7 @@ namespace Player
 			{
 				var ui = roots.Select(r => r.GetComponent<dfGUIManager>()).First(m => m != null);
 				live[file] = go = ui.AddPrefab(prefabs[file]).gameObject;
+				go.name = prefabs[file].name;
 			}
 			return sub == null ? go : Find(new[] { go }, sub);
 		}

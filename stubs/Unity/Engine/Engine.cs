@@ -93,6 +93,19 @@ namespace UnityEngine
 			Time.time = 0; Time.frameCount = 0;
 			Input.ResetAll();
 			Application.OpenedURLs.Clear();
+			ReloadScripts();
+		}
+
+		// As Unity reloads the scripts on each play: the static fields of the scripts' assemblies go back to their first values (no instances yet).
+		static Dictionary<FieldInfo, object> statics;
+		static void ReloadScripts()
+		{
+			var me = typeof(Engine).Assembly.GetName().Name;
+			statics ??= AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == me) && !a.GetReferencedAssemblies().Any(r => r.Name.StartsWith("xunit")))
+				.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters)
+				.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)).Where(f => !f.IsLiteral && !f.IsInitOnly)
+				.ToDictionary(f => f, f => f.GetValue(null) is var v && (v is Object || f.DeclaringType.IsInstanceOfType(v)) ? null : v);
+			foreach (var kv in statics) kv.Key.SetValue(null, kv.Value);
 		}
 
 		internal static void Register(GameObject g) => objects.Add(g);

@@ -15,7 +15,6 @@ public class dfGUIManager : MonoBehaviour
 	public dfControl AddPrefab(GameObject prefab)
 	{
 		var go = (GameObject)UnityEngine.Object.Instantiate(prefab);
-		go.name = prefab.name;
 		go.transform.parent = transform;
 		go.SetActive(true);
 		var control = go.GetComponent<dfControl>();
