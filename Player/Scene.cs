@@ -85,7 +85,7 @@ namespace Player
 			var cam = Find(roots, "Main Camera").transform;
 			cam.position = new Vector3(0f, 3f, 0f);
 			cam.rotation = Quaternion.Euler(90f, 0f, 0f);
-			app.GetComponent<CGuiGeoSound>().attenuationCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0f));
+			app.GetComponent<CGuiGeoSound>().attenuationCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 			foreach (var line in fields)
 			{
 				int dot = line.IndexOf('.'), eq = line.IndexOf(" = ");

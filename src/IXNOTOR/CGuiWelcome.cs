@@ -104,7 +104,7 @@ namespace IXNOTOR
 			}
 			// Bumps the counter so other screens know the texts changed and reload their labels.
 			IxnoTor.Instance.reloadTextRessource++;
-			this.updateLocalizedData(gameObject);
+			this.updateLocalizedData(goPanel);
 			// Closes the left menu so it is reopened with the new texts.
 			CEvents.instance.Raise(new GameEvent(GameEventType.Close, "CGuiLeftMenu"));
 		}

@@ -148,7 +148,7 @@ namespace UnitySlippyMap
 		public T SetLocationMarker<T>(GameObject go) where T : LocationMarker
 		{
 			T m = Attach<T>("[location marker]", go);
-			m.gameObject.AddComponent<SphereCollider>();
+			m.gameObject.AddComponent<SphereCollider>().radius = 0f;
 			locationMarker = m;
 			m.CoordinatesWGS84 = new double[] { centerWGS84[0], centerWGS84[1] };
 			return m;

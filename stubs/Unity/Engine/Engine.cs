@@ -50,6 +50,7 @@ namespace UnityEngine
 				if (b.isOn && !b.started && !b.destroyed) { b.started = true; Call(b, "Start"); }
 			foreach (var b in behaviours.ToArray())
 				if (b.isOn && b.started && !b.destroyed) Call(b, "FixedUpdate");
+			Physics.Step();
 			foreach (var b in behaviours.ToArray())
 				if (b.isOn && b.started && !b.destroyed) Call(b, "Update");
 			foreach (var inv in invokes.ToArray())

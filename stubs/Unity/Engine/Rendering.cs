@@ -88,10 +88,11 @@ namespace UnityEngine
 	{
 		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
+		internal Vector3 WorldCenter => transform.TransformPoint(center);
+		internal float WorldRadius { get { var s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
 		internal override bool Hit(Ray ray, out float distance)
 		{
-			var c = transform.TransformPoint(center); var s = transform.lossyScale;
-			float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
+			var c = WorldCenter; float r = WorldRadius;
 			var oc = ray.origin - c; float b = Vector3.Dot(oc, ray.direction), q = oc.sqrMagnitude - r * r, d = b * b - q;
 			distance = -b - Mathf.Sqrt(Mathf.Max(d, 0)); if (distance < 0) distance = -b + Mathf.Sqrt(Mathf.Max(d, 0));
 			return d >= 0 && distance >= 0;
@@ -113,6 +114,26 @@ namespace UnityEngine
 
 	public static class Physics
 	{
+		static readonly List<(SphereCollider a, SphereCollider b)> touching = new List<(SphereCollider, SphereCollider)>();
+		// The trigger messages of a physics step: OnTriggerEnter/Exit(other) to both objects when a trigger sphere starts or stops overlapping another (one of the two with a Rigidbody).
+		internal static void Step()
+		{
+			var all = Object.FindObjectsOfType<SphereCollider>().Where(c => c.enabled).ToList();
+			touching.RemoveAll(p => !all.Contains(p.a) || !all.Contains(p.b));
+			for (int i = 0; i < all.Count; i++)
+				for (int j = i + 1; j < all.Count; j++)
+				{
+					SphereCollider a = all[i], b = all[j];
+					if (!(a.isTrigger || b.isTrigger) || (a.GetComponent<Rigidbody>() == null && b.GetComponent<Rigidbody>() == null)) continue;
+					bool now = Vector3.Distance(a.WorldCenter, b.WorldCenter) <= a.WorldRadius + b.WorldRadius;
+					bool was = touching.Contains((a, b)) || touching.Contains((b, a));
+					if (now == was) continue;
+					if (now) touching.Add((a, b)); else touching.RemoveAll(p => p == (a, b) || p == (b, a));
+					string msg = now ? "OnTriggerEnter" : "OnTriggerExit";
+					Engine.Send(a.gameObject, msg, b);
+					Engine.Send(b.gameObject, msg, a);
+				}
+		}
 		public static RaycastHit[] RaycastAll(Ray ray)
 		{
 			var hits = new List<RaycastHit>();
