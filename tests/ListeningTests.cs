@@ -5,13 +5,10 @@ using IXNOTOR;
 using UnitySlippyMap;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 // The map, the listener's position and listening (issue 11).
 public class ListeningTests
 {
-	readonly ITestOutputHelper o;
-	public ListeningTests(ITestOutputHelper o) { this.o = o; }
 	// What a CButton of the screens does on a click.
 	static void Raise(GameEventType e, string target) => CEvents.instance.Raise(new GameEvent(e, target));
 	static CLocation Loc => IxnoTor.Instance.GetComponent<CLocation>();
@@ -32,18 +29,11 @@ public class ListeningTests
 		return new App();
 	}
 
-	void L(App app)
-	{
-		if (app.Launched()) return;
-		o.WriteLine($"launched {app.Root.applicationLaunched} ch {CChannel.Instance.CurrentChannel.doi} ready {CTextResources.IsLocalReady} level {IxnoTor.MapInputLevel} markers {M.GeoMarkers.Count} " + string.Join(",", M.GeoMarkers.Values.Select(m => m.GetComponent<CMarkerSoundLoader>().IsDownloading)));
-		Assert.Fail("launch");
-	}
-
 	[Fact]
 	public void GpsModeFollowsTheDeviceAndMapModeGoesBackToTheChannel()
 	{
 		using var app = NewApp();
-		L(app);
+		Assert.True(app.Launched());
 		Input.location.Feed(48.8880, 2.3840);
 		Player.Program.Control("SetGpsMode").DoClick();
 		Assert.True(app.Until(() => !Loc.Manual && Near(M.CenterWGS84, 2.3840, 48.8880)));
@@ -58,7 +48,7 @@ public class ListeningTests
 	public void TheListenerMovesByPadKeysAndNavigationButtons()
 	{
 		using var app = NewApp();
-		L(app);
+		Assert.True(app.Launched());
 		var start = Listener;
 		Input.mousePosition = new Vector3(100, 200, 0);
 		var drag = Player.Program.Control("LocationPad").DoDragStart(new Vector2(100, 100));
@@ -82,9 +72,8 @@ public class ListeningTests
 	public void TheMapPansZoomsAndTilts()
 	{
 		using var app = NewApp();
-		L(app);
+		Assert.True(app.Launched());
 		float zoom = M.CurrentZoom;
-		IxnoTor.Instance.GetComponentInChildren<CLayoutZoom>();
 		UnityEngine.Object.FindObjectOfType<CLayoutZoom>().MapZoomInClic();
 		Assert.Equal(zoom - 1, M.CurrentZoom);
 		Input.SetKey(KeyCode.Z, true);
@@ -109,7 +98,7 @@ public class ListeningTests
 	public void EnteringAGeosoundPlaysItAtItsAttenuatedVolumeAndLeavingStopsIt()
 	{
 		using var app = NewApp();
-		L(app);
+		Assert.True(app.Launched());
 		Assert.True(CFileCacheManager.Instance.IsFileCached(Canal.DataMonoGeoSound.soundFile));
 		Assert.False(Canal.IsPlaying());
 		Loc.JumpToPosition(2.38515, 48.88758);
@@ -117,15 +106,14 @@ public class ListeningTests
 		var d = Vector3.Distance(GameObject.Find("[location marker]").transform.position, Canal.transform.position);
 		Assert.Equal(1 - d / Canal.GetComponent<SphereCollider>().radius, Canal.PlayingSoundVolume, 2);
 		Assert.True(app.Until(() => Player.Program.Control("Footer/GeoSoundBlock/Title").Text == "Canal water"));
-		Player.Program.Control("Footer/GeoSoundBlock/SoundCheckBox").DoClick();
-		IxnoTor.Instance.GetComponentInChildren<CLayoutFooter>();
-		var footer = UnityEngine.Object.FindObjectOfType<CLayoutFooter>();
-		footer.MutePlayingGeoSound();
-		Assert.True(app.Until(() => Canal.PlayingSoundVolume == Marker.MIN_VOLUME));
-		footer.UnMutePlayingGeoSound();
-		Assert.True(app.Until(() => Canal.PlayingSoundVolume > 0.1f));
-		footer.TogglePlayingGeoSound();
-		Assert.True(app.Until(() => Player.Program.Control("SoundScrollPanel").Controls.Count == 2));
+		UnityEngine.Object.FindObjectOfType<CLayoutFooter>().TogglePlayingGeoSound();
+		var rows = Player.Program.Control("SoundScrollPanel");
+		Assert.True(app.Until(() => rows.Controls.Count == 2));
+		var mute = rows.Controls.Single(r => r.GetComponent<CDataMonoGeoSound>().doi == "gs-canal").Find<dfCheckbox>("SoundCheckBox");
+		mute.DoClick();
+		Assert.True(app.Until(() => Canal.PlayingSoundVolume == Marker.MIN_VOLUME && mute.IsChecked));
+		mute.DoClick();
+		Assert.True(app.Until(() => Canal.PlayingSoundVolume > 0.1f && !mute.IsChecked));
 		Loc.JumpToPosition(2.3800, 48.8800);
 		Assert.True(app.Until(() => !Canal.IsPlaying()));
 	}
@@ -134,17 +122,23 @@ public class ListeningTests
 	public void TheChannelPlaysAsAPlaylist()
 	{
 		using var app = NewApp();
-		L(app);
-		Raise(GameEventType.TogglePlayChannel, "CGuiLeftMenu");
+		Assert.True(app.Launched());
+		Player.Program.Control("TogglePlayChannel").DoClick();
 		Assert.True(app.Until(() => IxnoTor.Instance.PlayListMode));
-		o.WriteLine(string.Join(" ", M.GeoMarkers.Values.Select(m => m.MarkerDoi + " " + m.MarkerSoundPlaying + " " + m.IsPlaying())));
+		var first = M.GeoMarkers.Values.Single(m => m.MarkerSoundPlaying);
+		Assert.True(app.Until(() => Near(Listener, first.CoordinatesWGS84[0], first.CoordinatesWGS84[1])));
+		Raise(GameEventType.PlayListNextGeoSound, "CLayoutFooter");
+		var second = M.GeoMarkers.Values.Single(m => m != first && m.MarkerSoundPlaying);
+		Assert.True(app.Until(() => Near(Listener, second.CoordinatesWGS84[0], second.CoordinatesWGS84[1])));
+		Raise(GameEventType.PlayListNextGeoSound, "CLayoutFooter");
+		Assert.False(IxnoTor.Instance.PlayListMode);
 	}
 
 	[Fact]
 	public void WithTheCacheFilledTheListsComeBackOffline()
 	{
 		using var app = NewApp();
-		L(app);
+		Assert.True(app.Launched());
 		var footer = UnityEngine.Object.FindObjectOfType<CLayoutFooter>();
 		Raise(GameEventType.ToggleCreateCacheMode, "CGuiLeftMenu");
 		Assert.True(WebController.Instance.CreateCacheMode);
@@ -182,7 +176,7 @@ public class ListeningTests
 	public void TheInformationPanelsOpenFromTheMenusAndQuitAsksFirst()
 	{
 		using var app = NewApp();
-		L(app);
+		Assert.True(app.Launched());
 		Raise(GameEventType.Open, "CGuiLeftMenu");
 		foreach (var (item, panel) in new[] { ("ABOUT", "AboutPanel"), ("HELP", "HelpPanel"), ("LEGAL", "LegalPanel"), ("AGREEMENT", "AgreementPanel") })
 		{
