@@ -4,8 +4,8 @@ using UnityEngine;
 namespace IXNOTOR
 {
 	/// <summary>
-	/// Touches and the mouse as one list of events per frame: BEGIN on the press frame, DOWN on the
-	/// next frame, HOLD on each later frame while pressed, UP on release.
+	/// Touches and the mouse as one list of events per frame: DOWN on the press frame, HOLD on each
+	/// later frame while pressed, UP on release.
 	/// </summary>
 	public static class CInputs
 	{
@@ -56,8 +56,7 @@ namespace IXNOTOR
 			foreach (KeyValuePair<int, Vector2> p in pressed)
 			{
 				TouchEvent last;
-				TouchState state = !active.TryGetValue(p.Key, out last) ? TouchState.BEGIN
-					: last.state == TouchState.BEGIN ? TouchState.DOWN : TouchState.HOLD;
+				TouchState state = !active.TryGetValue(p.Key, out last) ? TouchState.DOWN : TouchState.HOLD;
 				active[p.Key] = new TouchEvent { id = p.Key, state = state, position = p.Value };
 				events.Add(active[p.Key]);
 			}

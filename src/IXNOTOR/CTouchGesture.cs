@@ -36,7 +36,7 @@ namespace IXNOTOR
 			{
 				foreach (CInputs.TouchEvent e in CInputs.GetTouchEvents())
 				{
-					if (e.state == CInputs.TouchState.BEGIN && !tracking)
+					if (e.state == CInputs.TouchState.DOWN && !tracking)
 					{
 						tracking = true;
 						id = e.id;
