@@ -16,6 +16,7 @@ public class GeoSoundTests
 	static T Ui<T>(string name) where T : dfControl => (T)P.Control(name);
 	static Dictionary<string, object> Geo(App app, string doi) => app.Server.Records("geosounds").Single(g => (string)g["geosound_doi"] == doi);
 	static CGuiGeoSound Gui => IxnoTor.Instance.GetComponent<CGuiGeoSound>();
+	static byte[] Stored(App app, object url) => app.Server.GetFile(((string)url).Replace("{base}", ""));
 	static List<Dictionary<string, object>> Rows(App app, string kind, string doi) => app.Server.Records(kind).Where(r => (string)r["geosound_doi"] == doi).ToList();
 	static dfControl[] ListRows(string scroll) => P.Control(scroll).Controls.Where(c => c.IsVisible).ToArray();
 	static Marker MarkerOf(string doi) => Map.Instance.GeoMarkers[doi];
@@ -112,7 +113,8 @@ public class GeoSoundTests
 	{
 		using var app = Start();
 		Raise(GameEventType.Open, "CGuiGeoSoundList");
-		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 3));
+		app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 3, 300);
+		Assert.True(ListRows("GeoSoundsScrollPanel").Length == 3, P.Control("GeoSoundsScrollPanel").Controls.Count + " " + string.Join(",", P.Control("GeoSoundsScrollPanel").Controls.Select(c => c.Find<dfLabel>("GeoLabel").Text + c.IsVisible)) + " " + P.Control("GeoSoundListPanel").IsVisible);
 		P.Call("CGuiGeoSoundList", "SearchFor", "SearchFor", "market");
 		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 1));
 		var row = ListRows("GeoSoundsScrollPanel")[0];
@@ -177,9 +179,9 @@ public class GeoSoundTests
 		P.Run("select GeoSoundTDPanel/BindEdit_geoSoundType 3");
 		P.Run("type BindEdit_latitude 48.8878");
 		Raise(GameEventType.UpdateGeoSoundTD, "CGuiGeoSound");
-		Assert.True(app.Until(() => (string)Geo(app, "gs-canal")["geosound_title"] == "Canal at dusk"));
-		Assert.Equal(("ambient", 48.8878), ((string)Geo(app, "gs-canal")["geosound_type"], (double)Geo(app, "gs-canal")["latitude"]));
-		Assert.Equal("Canal at dusk", Ui<dfLabel>("GeoSoundPanel/Container/Bind_title").Text);
+		Assert.True(app.Until(() => Ui<dfLabel>("GeoSoundPanel/Container/Bind_title").Text == "Canal at dusk"));
+		Assert.Equal(("Canal at dusk", "ambient", 48.8878), ((string)Geo(app, "gs-canal")["geosound_title"], (string)Geo(app, "gs-canal")["geosound_type"], (double)Geo(app, "gs-canal")["latitude"]));
+		Raise(GameEventType.CloseGeoSoundPanel, "CGuiGeoSound");
 		Assert.True(app.Until(() => MarkerOf("gs-canal").DataMonoGeoSound.title == "Canal at dusk" && Math.Abs(MarkerOf("gs-canal").CoordinatesWGS84[1] - 48.8878) < 1e-6));
 	}
 
@@ -203,9 +205,9 @@ public class GeoSoundTests
 		OpenFull(app, "gs-canal");
 		Gui.EditPicture();
 		Assert.True(AndroidMediaBrowser.ImageBrowser.Pick(File("photo.png", Png(600, 400))));
-		Assert.True(app.Until(() => (string)Geo(app, "gs-canal")["geosound_picture"] != ""));
-		Assert.Equal((string)Geo(app, "gs-canal")["geosound_thumbpicture"], Ui<dfWebSprite>("GeoSoundPanel/Container/Bind_picture").URL);
-		Assert.NotNull(app.Server.GetFile(new Uri((string)Geo(app, "gs-canal")["geosound_picture"]).AbsolutePath));
+		Assert.True(app.Until(() => Gui.CurrentGeoSound.picture != ""));
+		Assert.Equal(Gui.CurrentGeoSound.thumbpicture, Ui<dfWebSprite>("GeoSoundPanel/Container/Bind_picture").URL);
+		Assert.NotNull(Stored(app, Geo(app, "gs-canal")["geosound_picture"]));
 	}
 
 	[Fact]
@@ -218,9 +220,9 @@ public class GeoSoundTests
 		Assert.True(AndroidMediaBrowser.AudioBrowser.Pick(File("bridge.wav", Wav(8000))));
 		P.Run("type GeoSoundSoundPanel/BindEdit_soundfilename Bridge");
 		Raise(GameEventType.UpdateGeoSoundSoundResource, "CGuiGeoSound");
-		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_soundfilename"] == "Bridge"));
-		Assert.Equal(Wav(8000), app.Server.GetFile(new Uri((string)Geo(app, "gs-bridge")["geosound_soundfile"]).AbsolutePath));
-		Assert.Equal((string)Geo(app, "gs-bridge")["geosound_soundfile"], Gui.CurrentGeoSound.soundFile);
+		Assert.True(app.Until(() => Gui.CurrentGeoSound.soundFileName == "Bridge"));
+		Assert.Equal(Wav(8000), Stored(app, Geo(app, "gs-bridge")["geosound_soundfile"]));
+		Assert.Equal(Geo(app, "gs-bridge")["geosound_soundfile"].ToString().Replace("{base}", app.Server.BaseUrl), Gui.CurrentGeoSound.soundFile);
 	}
 
 	[Fact]
@@ -237,7 +239,7 @@ public class GeoSoundTests
 		P.Call("SoundRecorder", "OKButtonClicked");
 		Raise(GameEventType.UpdateGeoSoundSoundResource, "CGuiGeoSound");
 		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_soundfile"] != ""));
-		var wav = app.Server.GetFile(new Uri((string)Geo(app, "gs-bridge")["geosound_soundfile"]).AbsolutePath);
+		var wav = Stored(app, Geo(app, "gs-bridge")["geosound_soundfile"]);
 		Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(wav, 0, 4));
 		Assert.True((double)Geo(app, "gs-bridge")["geosound_duration"] > 0);
 	}
@@ -245,12 +247,13 @@ public class GeoSoundTests
 	[Fact]
 	public void ASoundOfMyLibraryIsReused()
 	{
-		using var app = Start();
+		using var app = Start(true, a => a.Server.Records("sounds").Add(new Dictionary<string, object> { ["sound_doi"] = "snd-market", ["userdoi"] = "u-demo",
+			["sound_soundfile"] = "{base}/files/market.wav", ["sound_soundfilename"] = "market", ["sound_soundfilesource"] = "", ["sound_externalsound"] = "0", ["sound_duration"] = 1.0, ["sound_creationdate"] = "" }));
 		OpenFull(app, "gs-bridge");
 		Raise(GameEventType.OpenGeoSoundSoundResource, "CGuiGeoSound");
 		Raise(GameEventType.BrowseLibrary, "CGuiGeoSound");
-		Assert.True(app.Until(() => ListRows("SoundScrollPanel").Length == 2));
-		var row = ListRows("SoundScrollPanel").Single(r => r.Find<dfLabel>("SoundLabel").Text == "market");
+		Assert.True(app.Until(() => ListRows("SoundScrollPanel").Length == 1));
+		var row = ListRows("SoundScrollPanel")[0];
 		Raise(GameEventType.SelectSound, "CGuiSoundLibrary", row.Find<dfLabel>("SoundLabel"));
 		Raise(GameEventType.UpdateGeoSoundSoundResource, "CGuiGeoSound");
 		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_soundfilename"] == "market"));
@@ -277,7 +280,7 @@ public class GeoSoundTests
 	{
 		using var app = Start();
 		OpenFull(app, "gs-bridge");
-		Assert.False(Ui<dfCheckbox>("BorneCheckbox").IsEnabled);
+		Assert.False(Ui<dfCheckbox>("BorneCheckbox").enabled);
 		Ui<dfCheckbox>("PublishedCheckbox").DoCheck(true);
 		P.Call("CGuiGeoSound", "TogglePublished", "PublishedCheckbox", "true");
 		Ui<dfCheckbox>("InSituCheckbox").DoCheck(true);

@@ -95,8 +95,10 @@ public class dfTweenVector3 : dfTweenComponent<Vector3> { }
 // Loads a text view: "Name: Type" or "Name: Type = text" a line, two spaces of indent a level, the first line the root.
 // Controls become child objects; any other component type is added to the enclosing control's object
 // (dfEventBinding: Name is the event; a tween: Name is TweenName; "= a=b; c=d" sets its fields).
+// The root stays active, as a prefab asset is, under an inactive holder, so Instantiate gives an active copy.
 public static class dfView
 {
+	static GameObject holder;
 	public static GameObject Load(string path)
 	{
 		GameObject root = null;
@@ -123,7 +125,7 @@ public static class dfView
 				continue;
 			}
 			var go = new GameObject(name);
-			if (parent == null) { root = go; go.SetActive(false); }
+			if (parent == null) { root = go; if (!holder) { holder = new GameObject("[views]"); holder.SetActive(false); } go.transform.parent = holder.transform; }
 			else go.transform.parent = parent.transform;
 			var c = (dfControl)go.AddComponent(type);
 			c.Size = parent == null ? new Vector2(Screen.width, Screen.height) : new Vector2(parent.GetComponent<dfControl>().Width, 40);
