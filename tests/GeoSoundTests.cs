@@ -10,8 +10,10 @@ using Xunit;
 using P = Player.Program;
 
 // Jobs on geosounds: consulting (sheet, full panel, lists, favourites) and authoring (create, edit, sound, flags, move, delete, link).
-public class GeoSoundTests
+public class GeoSoundTests : IDisposable
 {
+	public void Dispose() => FreshStatics();
+
 	static void Raise(GameEventType t, string target, dfControl c = null) => CEvents.instance.Raise(new GameEvent(t, target, c));
 	static T Ui<T>(string name) where T : dfControl => (T)P.Control(name);
 	static Dictionary<string, object> Geo(App app, string doi) => app.Server.Records("geosounds").Single(g => (string)g["geosound_doi"] == doi);
@@ -45,7 +47,7 @@ public class GeoSoundTests
 		pristine = types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			.Where(f => !f.IsLiteral && !f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
 	}
-	internal static void FreshStatics()
+	static void FreshStatics()
 	{
 		foreach (var (f, v) in pristine)
 			f.SetValue(null, v is System.Collections.ICollection c && c.Count == 0 ? Activator.CreateInstance(v.GetType()) : v);
@@ -113,8 +115,7 @@ public class GeoSoundTests
 	{
 		using var app = Start();
 		Raise(GameEventType.Open, "CGuiGeoSoundList");
-		app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 3, 300);
-		Assert.True(ListRows("GeoSoundsScrollPanel").Length == 3, P.Control("GeoSoundsScrollPanel").Controls.Count + " " + string.Join(",", P.Control("GeoSoundsScrollPanel").Controls.Select(c => c.Find<dfLabel>("GeoLabel").Text + c.IsVisible)) + " " + P.Control("GeoSoundListPanel").IsVisible);
+		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 3));
 		P.Call("CGuiGeoSoundList", "SearchFor", "SearchFor", "market");
 		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 1));
 		var row = ListRows("GeoSoundsScrollPanel")[0];
@@ -122,8 +123,7 @@ public class GeoSoundTests
 		Raise(GameEventType.FindLocationOnTheMap, "CGuiGeoSoundList", row.Find<dfLabel>("GeoLabel"));
 		Assert.True(app.Until(() => Math.Abs(Map.Instance.CenterWGS84[0] - 2.3862) < 1e-4 && Math.Abs(Map.Instance.CenterWGS84[1] - 48.8869) < 1e-4));
 		P.Call("CGuiGeoSoundList", "ToggleSharedWithMe");
-		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 0, 100) || true);
-		Assert.Empty(ListRows("GeoSoundsScrollPanel"));
+		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 0));
 	}
 
 	[Fact]
@@ -222,7 +222,7 @@ public class GeoSoundTests
 		Raise(GameEventType.UpdateGeoSoundSoundResource, "CGuiGeoSound");
 		Assert.True(app.Until(() => Gui.CurrentGeoSound.soundFileName == "Bridge"));
 		Assert.Equal(Wav(8000), Stored(app, Geo(app, "gs-bridge")["geosound_soundfile"]));
-		Assert.Equal(Geo(app, "gs-bridge")["geosound_soundfile"].ToString().Replace("{base}", app.Server.BaseUrl), Gui.CurrentGeoSound.soundFile);
+		Assert.Equal(Wav(8000), app.Server.GetFile(new Uri(Gui.CurrentGeoSound.soundFile).AbsolutePath));
 	}
 
 	[Fact]
@@ -252,8 +252,8 @@ public class GeoSoundTests
 		OpenFull(app, "gs-bridge");
 		Raise(GameEventType.OpenGeoSoundSoundResource, "CGuiGeoSound");
 		Raise(GameEventType.BrowseLibrary, "CGuiGeoSound");
-		Assert.True(app.Until(() => ListRows("SoundScrollPanel").Length == 1));
-		var row = ListRows("SoundScrollPanel")[0];
+		Assert.True(app.Until(() => ListRows("SoundLibraryPanel/SoundScrollPanel").Length == 1));
+		var row = ListRows("SoundLibraryPanel/SoundScrollPanel")[0];
 		Raise(GameEventType.SelectSound, "CGuiSoundLibrary", row.Find<dfLabel>("SoundLabel"));
 		Raise(GameEventType.UpdateGeoSoundSoundResource, "CGuiGeoSound");
 		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_soundfilename"] == "market"));
@@ -285,7 +285,8 @@ public class GeoSoundTests
 		P.Call("CGuiGeoSound", "TogglePublished", "PublishedCheckbox", "true");
 		Ui<dfCheckbox>("InSituCheckbox").DoCheck(true);
 		P.Call("CGuiGeoSound", "ToggleInSitu", "InSituCheckbox", "true");
-		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_published"] == "1" && (string)Geo(app, "gs-bridge")["geosound_insitu"] == "1"));
+		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_published"] == "1" && (string)Geo(app, "gs-bridge").GetValueOrDefault("geosound_insitu") == "1"));
+		Raise(GameEventType.CloseGeoSoundPanel, "CGuiGeoSound");
 		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey("gs-bridge") && MarkerOf("gs-bridge").CheckMarkerStatus(MarkerStatusFlag.InSitu)));
 	}
 
