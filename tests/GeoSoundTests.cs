@@ -21,6 +21,7 @@ public class GeoSoundTests : IDisposable
 	static byte[] Stored(App app, object url) => app.Server.GetFile(((string)url).Replace("{base}", ""));
 	static List<Dictionary<string, object>> Rows(App app, string kind, string doi) => app.Server.Records(kind).Where(r => (string)r["geosound_doi"] == doi).ToList();
 	static dfControl[] ListRows(string scroll) => P.Control(scroll).Controls.Where(c => c.IsVisible).ToArray();
+	static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Step(); }
 	static Marker MarkerOf(string doi) => Map.Instance.GeoMarkers[doi];
 
 	// The full panel of one of demo's geosounds, opened as a list row or the map does.
@@ -164,8 +165,7 @@ public class GeoSoundTests : IDisposable
 		using var app = Start();
 		CChannel.Instance.SetCurrentChannelToPublic();
 		Gui.CreateGeoSound();
-		app.Until(() => false, 30);
-		Assert.True(P.Control("InformationMessagePanel").IsVisible);
+		Assert.True(app.Until(() => P.Control("InformationMessagePanel").IsVisible));
 		Assert.Equal(3, app.Server.Records("geosounds").Count);
 	}
 
@@ -191,7 +191,6 @@ public class GeoSoundTests : IDisposable
 		using var app = Start();
 		OpenFull(app, "gs-canal");
 		Raise(GameEventType.OpenGeoSoundTDPanel, "CGuiGeoSound");
-		P.Run("type BindEdit_title ");
 		Ui<dfTextbox>("BindEdit_title").DoTextChanged("");
 		Raise(GameEventType.UpdateGeoSoundTD, "CGuiGeoSound");
 		Assert.True(app.Until(() => P.Control("ErrorPanel").IsVisible));
@@ -232,9 +231,9 @@ public class GeoSoundTests : IDisposable
 		OpenFull(app, "gs-bridge");
 		Raise(GameEventType.OpenGeoSoundSoundResource, "CGuiGeoSound");
 		Raise(GameEventType.BrowseMicrophone, "CGuiGeoSound");
-		app.Until(() => false, 2);
+		Frames(2);
 		P.Call("SoundRecorder", "ToggleRecord");
-		app.Until(() => false, 30);
+		Frames(30);
 		P.Call("SoundRecorder", "ToggleRecord");
 		P.Call("SoundRecorder", "OKButtonClicked");
 		Raise(GameEventType.UpdateGeoSoundSoundResource, "CGuiGeoSound");
@@ -300,16 +299,16 @@ public class GeoSoundTests : IDisposable
 		Input.SetMouse(pos, true);
 		Assert.True(app.Until(() => CGuiGeoSoundMarker.Instance.gameObject.activeSelf, 200));
 		Input.SetMouse(pos, false);
-		app.Until(() => false, 2);
+		Frames(2);
 		Input.SetMouse(pos, true);
-		app.Until(() => false, 2);
+		Frames(2);
 		Input.SetMouse(pos + new Vector3(60, 0, 0), true);
-		app.Until(() => false, 2);
+		Frames(2);
 		Input.SetMouse(pos + new Vector3(60, 0, 0), false);
 		CGuiGeoSoundMarker.Instance.radius = 70; CGuiGeoSoundMarker.Instance.volume = 0.5; // what the sliders' bindings write
-		app.Until(() => false, 2);
+		Frames(2);
 		Input.SetMouse(new Vector3(20, 20, 0), true);
-		app.Until(() => false, 2);
+		Frames(2);
 		Input.SetMouse(new Vector3(20, 20, 0), false);
 		Assert.True(app.Until(() => (double)Geo(app, "gs-canal")["radius"] == 70 && (double)Geo(app, "gs-canal")["geosound_volume"] == 0.5));
 		Assert.True((double)Geo(app, "gs-canal")["longitude"] > 2.3852);
