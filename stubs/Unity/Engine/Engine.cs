@@ -97,16 +97,16 @@ namespace UnityEngine
 			ReloadScripts();
 		}
 
-		// As Unity reloads the scripts on each play: the static fields of the scripts' assemblies go back to their first values (no instances yet).
+		// As Unity reloads the scripts on each play: the static fields of the scripts' assemblies (closed generic bases too) go back to their first values (no instances yet; empty collections anew).
 		static Dictionary<FieldInfo, object> statics;
 		static void ReloadScripts()
 		{
 			var me = typeof(Engine).Assembly.GetName().Name;
 			statics ??= AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == me) && !a.GetReferencedAssemblies().Any(r => r.Name.StartsWith("xunit")))
-				.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters)
+				.SelectMany(a => a.GetTypes()).SelectMany(t => new[] { t, t.BaseType?.Assembly == t.Assembly ? t.BaseType : null }).Where(t => t != null && !t.ContainsGenericParameters).Distinct()
 				.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)).Where(f => !f.IsLiteral && !f.IsInitOnly)
 				.ToDictionary(f => f, f => f.GetValue(null) is var v && (v is Object || f.DeclaringType.IsInstanceOfType(v)) ? null : v);
-			foreach (var kv in statics) kv.Key.SetValue(null, kv.Value);
+			foreach (var kv in statics) kv.Key.SetValue(null, kv.Value is ICollection c && c.Count == 0 && !(c is Array) ? Activator.CreateInstance(c.GetType()) : kv.Value);
 		}
 
 		internal static void Register(GameObject g) => objects.Add(g);
