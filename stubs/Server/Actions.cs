@@ -500,7 +500,9 @@ public partial class WebServer
 		{
 			if (Find("geosounds", "geosound_doi", x.Get("geosounddoi")) == null) return Err("ERROR_unknown_geosound");
 			Unlink("courselinks", "soundcourse_doi", S(c, "soundcourse_doi"), "geosound_doi", x.Get("geosounddoi"));
-			L("courselinks").Add(new Rec { ["soundcourse_doi"] = S(c, "soundcourse_doi"), ["geosound_doi"] = x.Get("geosounddoi"), ["geosoundrank"] = (long)x.I("geosoundrank") });
+			// Rank 0 (the client's selector link) appends the sound after the course's last one.
+			long rank = x.I("geosoundrank") > 0 ? x.I("geosoundrank") : CourseGeos(S(c, "soundcourse_doi")).Select(g => (long)g["geosoundrank"]).DefaultIfEmpty(0).Max() + 1;
+			L("courselinks").Add(new Rec { ["soundcourse_doi"] = S(c, "soundcourse_doi"), ["geosound_doi"] = x.Get("geosounddoi"), ["geosoundrank"] = rank });
 			return Ok();
 		});
 		A["soundcourse/unlinkGeoSound"] = OwnC((x, c) => { Unlink("courselinks", "soundcourse_doi", S(c, "soundcourse_doi"), "geosound_doi", x.Get("geosounddoi")); return Ok(); });

@@ -97,6 +97,7 @@ public class dfTweenVector3 : dfTweenComponent<Vector3> { }
 // (dfEventBinding: Name is the event; a tween: Name is TweenName; "= a=b; c=d" sets its fields).
 public static class dfView
 {
+	static GameObject holder;
 	public static GameObject Load(string path)
 	{
 		GameObject root = null;
@@ -123,7 +124,8 @@ public static class dfView
 				continue;
 			}
 			var go = new GameObject(name);
-			if (parent == null) { root = go; go.SetActive(false); }
+			// The root stays active, as a prefab asset's root is, so its copies are; it sleeps under an inactive holder.
+			if (parent == null) { root = go; if (holder == null) { holder = new GameObject("[Views]"); holder.SetActive(false); } go.transform.parent = holder.transform; }
 			else go.transform.parent = parent.transform;
 			var c = (dfControl)go.AddComponent(type);
 			c.Size = parent == null ? new Vector2(Screen.width, Screen.height) : new Vector2(parent.GetComponent<dfControl>().Width, 40);
