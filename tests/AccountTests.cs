@@ -12,7 +12,7 @@ public class AccountTests
 	{
 		var app = new App();
 		Assert.True(app.Launched());
-		if (login != null) { LogIn(login, password); Assert.True(app.Until(() => CUser.Instance.IsConnected && !Shown("LoginPanel"))); }
+		if (login != null) Assert.True(app.LogIn(login, password) && app.Until(() => !Shown("LoginPanel")));
 		return app;
 	}
 	static void Run(params string[] lines) { foreach (var l in lines) Player.Program.Run(l); }

@@ -19,15 +19,6 @@ public class ChannelTests
 		return app;
 	}
 
-	static void LogIn(App app, string login)
-	{
-		app.Root.GetComponent<CGuiUser>().OpenLoginPanel();
-		Player.Program.Control("login").DoTextChanged(login);
-		Player.Program.Control("password").DoTextChanged(login);
-		CEvents.instance.Raise(new GameEvent(GameEventType.Login, "CGuiUser"));
-		Assert.True(app.Until(() => CUser.Instance.IsConnected));
-	}
-
 	[Fact]
 	public void ChoosingAChannelInTheSelectorReloadsTheMapForIt()
 	{
@@ -69,7 +60,7 @@ public class ChannelTests
 	public void AProUserCreatesAChannelAndEditsIt()
 	{
 		using var app = Start();
-		LogIn(app, "guide");
+		Assert.True(app.LogIn("guide"));
 		app.Root.GetComponent<CGuiChannelSelector>().OpenChannelSelectorPanel();
 		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Ourcq") != null));
 		Assert.True(Player.Program.Control("AddButton").enabled);
@@ -90,7 +81,7 @@ public class ChannelTests
 	public void OnlyAProUserMayAddAChannelAndOnlyItsOwnerMayEditIt()
 	{
 		using var app = Start();
-		LogIn(app, "demo");
+		Assert.True(app.LogIn("demo"));
 		app.Root.GetComponent<CGuiChannelSelector>().OpenChannelSelectorPanel();
 		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Ourcq") != null));
 		Assert.False(Player.Program.Control("AddButton").enabled);

@@ -42,11 +42,7 @@ public class GeoSoundTests
 		seed?.Invoke(app);
 		Assert.True(app.Launched());
 		if (!login) return app;
-		P.Call("CGuiUser", "OpenLoginPanel");
-		Ui<dfTextbox>("login").DoTextChanged("demo");
-		Ui<dfTextbox>("password").DoTextChanged("demo");
-		Raise(GameEventType.Login, "CGuiUser");
-		Assert.True(app.Until(() => CUser.Instance.IsConnected));
+		Assert.True(app.LogIn("demo"));
 		return app;
 	}
 

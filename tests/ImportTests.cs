@@ -14,16 +14,6 @@ using Xunit;
 
 public class ImportTests
 {
-	// Logs demo/demo in through the login panel, as its login button does.
-	static void Login(App app)
-	{
-		IxnoTor.Instance.GetComponent<CGuiUser>().OpenLoginPanel();
-		Player.Program.Control("LoginPanel/login").DoTextChanged("demo");
-		Player.Program.Control("LoginPanel/password").DoTextChanged("demo");
-		CEvents.instance.Raise(new GameEvent(GameEventType.Login, "CGuiUser"));
-		Assert.True(app.Until(() => CUser.Instance.IsConnected));
-	}
-
 	static string SampleScene()
 	{
 		var dir = Directory.CreateTempSubdirectory("sdscene").FullName;
@@ -43,7 +33,7 @@ public class ImportTests
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
-		Login(app);
+		Assert.True(app.LogIn("demo"));
 		int before = app.Server.Records("geosounds").Count;
 		Player.Program.Control("NavigationPanel/ImportSDScene").DoClick();
 		Assert.True(UniFileBrowser.Pick(SampleScene()));
@@ -63,7 +53,7 @@ public class ImportTests
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
-		Login(app);
+		Assert.True(app.LogIn("demo"));
 		var channel = CChannel.Instance.CurrentChannel.doi;
 		var walker = new Dictionary<string, object> { ["channel_doi"] = channel, ["latitude"] = 48.8869, ["longitude"] = 2.3899, ["heading"] = 90.0 };
 		lock (app.Server.Sync) app.Server.Records("locations").Add(walker);

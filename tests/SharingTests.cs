@@ -19,11 +19,7 @@ public class SharingTests
 	{
 		var app = new App();
 		Assert.True(app.Launched());
-		Raise(E.Open, "CGuiUser");
-		Panel<CGuiUser>().Find("login").DoTextChanged("demo");
-		Panel<CGuiUser>().Find("password").DoTextChanged("demo");
-		Raise(E.Login, "CGuiUser");
-		Assert.True(app.Until(() => CUser.Instance.IsConnected && !Panel<CGuiUser>().gameObject.activeSelf));
+		Assert.True(app.LogIn("demo") && app.Until(() => !Panel<CGuiUser>().gameObject.activeSelf));
 		return app;
 	}
 

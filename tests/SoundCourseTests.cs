@@ -31,11 +31,7 @@ public class SoundCourseTests : IDisposable
 	{
 		app = new App();
 		Assert.True(app.Launched());
-		IxnoTor.Instance.GetComponent<CGuiUser>().OpenLoginPanel();
-		C("login").DoTextChanged(user);
-		C("password").DoTextChanged(user);
-		Raise(GameEventType.Login, "CGuiUser");
-		Assert.True(app.Until(() => CUser.Instance.IsConnected));
+		Assert.True(app.LogIn(user));
 	}
 
 	dfScrollPanel OpenList(int count = 1)
