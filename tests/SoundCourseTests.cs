@@ -184,8 +184,8 @@ public class SoundCourseTests : IDisposable
 		Assert.True(IxnoTor.Instance.SelectGeoSoundFromMapMode && course.EndSelectFromMapButton.enabled && !C("SoundCoursePanel").IsVisible);
 		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey("gs-bridge")));
 		var bridge = Map.Instance.GeoMarkers["gs-bridge"];
-		Player.Program.Run("tap 2.3845 48.8881");
-		if (Links().Length == 2) course.LinkGeoSoundFromMap(bridge.DataMonoGeoSound, bridge); // the tap does not reach it yet (issue 12)
+		Assert.True(app.Until(() => bridge.GetComponent<SphereCollider>().radius != 0.5f));
+		Player.Program.Run(FormattableString.Invariant($"tap {bridge.CoordinatesWGS84[0]} {bridge.CoordinatesWGS84[1]}"));
 		Assert.True(app.Until(() => course.GeoMarkers.Count == 3));
 		var canal = Map.Instance.GeoMarkers["gs-canal"];
 		course.UnLinkGeoSoundFromMap(canal.DataMonoGeoSound, canal);
