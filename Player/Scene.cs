@@ -37,34 +37,16 @@ namespace Player
 			Resources.ViewsFolder = dir;
 			roots.Clear(); prefabs.Clear(); live.Clear();
 			var fields = new List<string>();
-			var stack = new List<GameObject>();
+			var trees = new List<string>();
 			foreach (var raw in File.ReadAllLines(Path.Combine(dir, "index.txt")))
 			{
 				if (raw.Trim().Length == 0 || raw.StartsWith("#") || raw.StartsWith("Resources:")) continue;
-				if (!raw.StartsWith("scene:") && !raw.StartsWith(" ")) { fields.Add(raw); continue; }
-				var line = raw.StartsWith("scene:") ? raw.Substring(6).Trim() : raw.Trim();
-				int level = raw.StartsWith("scene:") ? 0 : (raw.Length - raw.TrimStart().Length) / 2;
-				string members = null;
-				int eq = line.IndexOf(" = ");
-				if (eq >= 0) { members = line.Substring(eq + 3); line = line.Substring(0, eq); }
-				int colon = line.LastIndexOf(':');
-				string name = line.Substring(0, colon).Trim();
-				var type = FindType(line.Substring(colon + 1).Trim());
-				stack.RemoveRange(level, stack.Count - level);
-				Component c;
-				if (level > 0 && !typeof(dfControl).IsAssignableFrom(type)) c = stack[level - 1].AddComponent(type);
-				else
-				{
-					var go = new GameObject(name);
-					if (level == 0) { go.SetActive(false); roots.Add(go); go.tag = name == "Main Camera" ? "MainCamera" : name == "UI Camera" ? "UICamera" : go.tag; }
-					else go.transform.parent = stack[level - 1].transform;
-					c = go.AddComponent(type);
-					stack.Add(go);
-				}
-				if (c is dfTweenComponentBase tw) tw.TweenName = name;
-				if (members != null) foreach (var kv in members.Split(';').Select(s => s.Split('=')))
-						Set(c, kv[0].Trim(), kv[1].Trim());
+				if (raw.StartsWith("scene:")) trees.Add(raw.Substring(6).Trim());
+				else if (raw.StartsWith(" ")) trees.Add(raw);
+				else fields.Add(raw);
 			}
+			roots.AddRange(dfView.Build(trees, "index.txt", null));
+			foreach (var r in roots) r.tag = r.name == "Main Camera" ? "MainCamera" : r.name == "UI Camera" ? "UICamera" : r.tag;
 			var app = roots.Select(r => r.GetComponent<IxnoTor>()).First(a => a != null);
 			// The inspector values that are no views: plain prefabs (kept under an inactive holder, as assets are) and numbers.
 			var holder = new GameObject("Prefabs");
@@ -89,7 +71,7 @@ namespace Player
 			foreach (var line in fields)
 			{
 				int dot = line.IndexOf('.'), eq = line.IndexOf(" = ");
-				var type = FindType(line.Substring(0, dot));
+				var type = dfView.FindType(line.Substring(0, dot));
 				string field = line.Substring(dot + 1, eq - dot - 1).Trim();
 				var value = Resolve(line.Substring(eq + 3).Trim(), dir);
 				var targets = roots.Concat(prefabs.Values).SelectMany(r => r.GetComponentsInChildren(type, true)).Distinct().ToList();
@@ -140,12 +122,6 @@ namespace Player
 				if (p == path || p.EndsWith("/" + path)) return t.gameObject;
 			}
 			throw new Exception("index.txt: no object " + path);
-		}
-
-		static Type FindType(string name)
-		{
-			return new[] { typeof(IxnoTor).Assembly, typeof(GameObject).Assembly }.SelectMany(a => a.GetTypes())
-				.First(t => (t.Name == name || t.FullName == name) && typeof(Component).IsAssignableFrom(t));
 		}
 
 		// Sets a field or property (walking base types); a GameObject value becomes the GameObject, its Transform or its component of the member's type.

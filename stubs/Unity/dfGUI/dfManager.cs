@@ -99,9 +99,17 @@ public static class dfView
 	static GameObject holder;
 	public static GameObject Load(string path)
 	{
-		GameObject root = null;
+		// An active root under an inactive holder, as a prefab asset: its copies start active.
+		if (holder == null) { holder = new GameObject("Views"); holder.SetActive(false); }
+		return Build(File.ReadAllLines(path), path, holder.transform)[0];
+	}
+
+	// Builds the trees the lines describe. A first-level line makes a root: under parent, or inactive when there is none.
+	public static List<GameObject> Build(IEnumerable<string> lines, string source, Transform parentOfRoots)
+	{
+		var roots = new List<GameObject>();
 		var stack = new List<GameObject>();
-		foreach (var raw in File.ReadAllLines(path))
+		foreach (var raw in lines)
 		{
 			if (raw.Trim().Length == 0 || raw.TrimStart().StartsWith("#")) continue;
 			int level = (raw.Length - raw.TrimStart(' ').Length) / 2;
@@ -111,39 +119,40 @@ public static class dfView
 			int colon = line.LastIndexOf(':');
 			string name = line.Substring(0, colon).Trim(), typeName = line.Substring(colon + 1).Trim();
 			var type = FindType(typeName);
-			if (type == null) throw new Exception(path + ": unknown type " + typeName);
+			if (type == null) throw new Exception(source + ": unknown type " + typeName);
 			if (stack.Count > level) stack.RemoveRange(level, stack.Count - level);
 			var parent = stack.Count > 0 ? stack[stack.Count - 1] : null;
-			if (!typeof(dfControl).IsAssignableFrom(type))
+			Component comp;
+			if (parent != null && !typeof(dfControl).IsAssignableFrom(type))
 			{
-				var comp = parent.AddComponent(type);
+				comp = parent.AddComponent(type);
 				if (comp is dfEventBinding) { var b = (dfEventBinding)comp; b.DataSource.Component = parent.GetComponent<dfControl>(); b.DataSource.MemberName = name; }
-				if (comp is dfTweenComponentBase) ((dfTweenComponentBase)comp).TweenName = name;
-				if (text != null) foreach (var kv in text.Split(';').Select(s => s.Split('=')).Where(s => s.Length == 2)) SetMember(comp, kv[0].Trim(), kv[1].Trim());
-				continue;
 			}
-			var go = new GameObject(name);
-			if (parent == null)
+			else
 			{
-				// An active root under an inactive holder, as a prefab asset: its copies start active.
-				if (holder == null) { holder = new GameObject("Views"); holder.SetActive(false); }
-				root = go; go.transform.parent = holder.transform;
+				var go = new GameObject(name);
+				if (parent != null) go.transform.parent = parent.transform;
+				else { roots.Add(go); if (parentOfRoots != null) go.transform.parent = parentOfRoots; else go.SetActive(false); }
+				comp = go.AddComponent(type);
+				stack.Add(go);
 			}
-			else go.transform.parent = parent.transform;
-			var c = (dfControl)go.AddComponent(type);
-			c.Size = parent == null ? new Vector2(Screen.width, Screen.height) : new Vector2(parent.GetComponent<dfControl>().Width, 40);
-			if (parent != null) c.ZOrder = parent.transform.childCount - 1;
-			if (text != null)
+			if (comp is dfTweenComponentBase) ((dfTweenComponentBase)comp).TweenName = name;
+			var c = comp as dfControl;
+			if (c != null)
 			{
-				if (c is dfDropdown) ((dfDropdown)c).Items = text.Split('|');
-				else if (c is dfSprite) ((dfSprite)c).SpriteName = text;
-				else c.Text = text;
+				var pc = parent != null ? parent.GetComponent<dfControl>() : null;
+				c.Size = pc == null ? new Vector2(Screen.width, Screen.height) : new Vector2(pc.Width, 40);
+				if (parent != null) c.ZOrder = parent.transform.childCount - 1;
 			}
-			stack.Add(go);
+			if (text == null) continue;
+			if (c == null) foreach (var kv in text.Split(';').Select(s => s.Split('=')).Where(s => s.Length == 2)) SetMember(comp, kv[0].Trim(), kv[1].Trim());
+			else if (c is dfDropdown) ((dfDropdown)c).Items = text.Split('|');
+			else if (c is dfSprite) ((dfSprite)c).SpriteName = text;
+			else c.Text = text;
 		}
-		return root;
+		return roots;
 	}
-	static Type FindType(string name)
+	public static Type FindType(string name)
 	{
 		return AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
 			.FirstOrDefault(t => (t.FullName == name || t.Name == name) && typeof(Component).IsAssignableFrom(t));
