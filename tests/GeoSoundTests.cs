@@ -7,12 +7,12 @@ using IXNOTOR;
 using UnitySlippyMap;
 using UnityEngine;
 using Xunit;
+using static App;
 using P = Player.Program;
 
 // Jobs on geosounds: consulting (sheet, full panel, lists, favourites) and authoring (create, edit, sound, flags, move, delete, link).
 public class GeoSoundTests
 {
-	static void Raise(GameEventType t, string target, dfControl c = null) => CEvents.instance.Raise(new GameEvent(t, target, c));
 	static T Ui<T>(string name) where T : dfControl => (T)P.Control(name);
 	static Dictionary<string, object> Geo(App app, string doi) => app.Server.Records("geosounds").Single(g => (string)g["geosound_doi"] == doi);
 	static CGuiGeoSound Gui => IxnoTor.Instance.GetComponent<CGuiGeoSound>();

@@ -5,12 +5,12 @@ using IXNOTOR;
 using UnitySlippyMap;
 using UnityEngine;
 using Xunit;
+using static App;
 
 // The map, the listener's position and listening (issue 11).
 public class ListeningTests
 {
 	// What a CButton of the screens does on a click.
-	static void Raise(GameEventType e, string target) => CEvents.instance.Raise(new GameEvent(e, target));
 	static CLocation Loc => IxnoTor.Instance.GetComponent<CLocation>();
 	static Map M => Map.Instance;
 	static double[] Listener => new[] { M.GetLocationMarkerLongitude(), M.GetLocationMarkerLatitude() };

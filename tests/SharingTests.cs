@@ -3,13 +3,12 @@ using System.Linq;
 using EVENTS;
 using IXNOTOR;
 using Xunit;
+using static App;
 using E = EVENTS.GameEventType;
 
 // Jobs on sharing, contacts, history, favourites and my resources, by the logged-in demo user.
 public class SharingTests
 {
-	// What a CButton on the panel does: raises its event for the screen, with the control clicked.
-	static void Raise(E type, string target, dfControl control = null) => CEvents.instance.Raise(new GameEvent(type, target, control));
 	static dfPanel Panel<T>() where T : CGuiDialog => IxnoTor.Instance.GetComponent<T>().goPanel.GetComponent<dfPanel>();
 	static dfScrollPanel List<T>(string name) where T : CGuiDialog => Panel<T>().Find<dfScrollPanel>(name);
 	static string[] Labels(dfScrollPanel list, string label) => list.Controls.Select(r => r.Find(label).Text).ToArray();

@@ -7,6 +7,7 @@ using IXNOTOR;
 using UnityEngine;
 using UnitySlippyMap;
 using Xunit;
+using static App;
 
 // Jobs 61-71 of screens.md: sound courses, from the screens' buttons (the views' CButtons) through the app to the server replacement.
 public class SoundCourseTests : IDisposable
@@ -17,8 +18,6 @@ public class SoundCourseTests : IDisposable
 	static dfControl C(string name) => Player.Program.Control(name);
 	static dfScrollPanel Rows(string name) => (dfScrollPanel)C(name);
 	static string[] Labels(dfScrollPanel p, string label) => p.Controls.Select(r => r.Find<dfLabel>(label).Text).ToArray();
-	// The event a prefab CButton or menu item raises, where the view has none (login, menus, shared rows and panels).
-	static void Raise(GameEventType t, string target, dfControl c = null) => CEvents.instance.Raise(new GameEvent(t, target, c));
 	Dictionary<string, object> Course(string doi) { lock (app.Server.Sync) return app.Server.Records("soundcourses").FirstOrDefault(c => (string)c["soundcourse_doi"] == doi); }
 	string[] Links(string doi = "sc-quay")
 	{
