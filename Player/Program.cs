@@ -31,6 +31,7 @@ namespace Player
 					try { if (!Run(line.Trim())) break; }
 					catch (Exception e) { Console.WriteLine("! " + (e.InnerException ?? e).Message); }
 				}
+				else if (Application.isQuitting) { Console.WriteLine("quit"); break; }
 				else if (lines.IsCompleted) { Frames(30); break; }
 				else Frames(1);
 			}
@@ -52,32 +53,51 @@ namespace Player
 				case "call": Call(w[1], w[2], w.Skip(3).ToArray()); break;
 				case "click": Control(rest(1)).DoClick(); break;
 				case "type": Control(w[1]).DoTextChanged(rest(2)); break;
-				case "check": ((dfCheckbox)Control(w[1])).DoCheck(bool.Parse(w[2])); break;
-				case "select": ((dfDropdown)Control(w[1])).DoSelect(int.Parse(w[2])); break;
+				case "check": ((dfCheckbox)Control(string.Join(" ", w.Skip(1).SkipLast(1)))).DoCheck(bool.Parse(w[^1])); break;
+				case "select": ((dfDropdown)Control(string.Join(" ", w.Skip(1).SkipLast(1)))).DoSelect(int.Parse(w[^1])); break;
+				case "drag": var to = rest(1).Split(" to "); Control(to[0]).DoDrag(Control(to[1])); break;
 				case "pick":
 					var p = w.Length > 2 ? rest(2) : null;
-					Console.WriteLine(w[1] == "image" ? ImageBrowser.Pick(p) : w[1] == "audio" ? AudioBrowser.Pick(p) : UniFileBrowser.Pick(p) ? "picked" : "no picker open");
+					Console.WriteLine(w[1] == "image" ? ImageBrowser.Pick(p) : w[1] == "audio" ? AudioBrowser.Pick(p) : (w[1] == "intent" ? AndroidJavaObject.Pick(p) : UniFileBrowser.Pick(p)) ? "picked" : "no picker open");
 					break;
 				case "tap": Tap(w.Length > 2 ? D(w[1]) : Map.Instance.CenterWGS84[0], w.Length > 2 ? D(w[2]) : Map.Instance.CenterWGS84[1]); break;
+				case "hold":
+					var at = w.Length > 3 ? 3 : 1;
+					Tap(at == 3 ? D(w[1]) : Map.Instance.CenterWGS84[0], at == 3 ? D(w[2]) : Map.Instance.CenterWGS84[1], D(w[at]), w.Length > at + 2 ? new Vector3((float)D(w[at + 1]), (float)D(w[at + 2])) : Vector3.zero);
+					break;
+				case "gps": Input.location.Feed(D(w[2]), D(w[1])); if (w.Length > 3) Input.compass.Feed((float)D(w[3])); break;
+				case "back": Input.SetKey(KeyCode.Escape, true); Frames(1); Input.SetKey(KeyCode.Escape, false); break;
 				case "show": Show(Control(rest(1)), ""); break;
 				case "map":
 					var m = Map.Instance;
 					Console.WriteLine($"centre {m.CenterWGS84[0]:F6} {m.CenterWGS84[1]:F6} zoom {m.CurrentZoom}");
 					foreach (var kv in m.GeoMarkers) Console.WriteLine($"  marker {kv.Key} {kv.Value.CoordinatesWGS84[0]:F6} {kv.Value.CoordinatesWGS84[1]:F6}");
 					break;
-				default: Console.WriteLine("commands: call <Component> <Method> [args], click|show <control>, type <control> <text>, check <control> true|false, select <control> <i>, pick image|audio|file <path>, tap [lon lat], map, wait <s>, quit"); break;
+				default: Console.WriteLine("commands: call <Component> <Method> [args], click|show <control>, type <control> <text>, check <control> true|false, select <control> <i>, drag <control> to <control>, pick image|audio|file|intent <path>, tap [lon lat], hold [lon lat] <s> [dx dy], gps <lon> <lat> [heading], back, map, wait <s>, quit (a control: name or path end, name@N the Nth shown, name@text the one in the row showing text)"); break;
 			}
 			return true;
 		}
 
 		static double D(string s) => double.Parse(s, CultureInfo.InvariantCulture);
 
-		/// <summary>A control of the scene by name or path end (inactive ones too), visible ones first.</summary>
+		/// <summary>A control of the scene by name or path end (inactive ones too), visible ones first; name@N is the Nth shown one (a list's rows),
+		/// name@text the shown one nearest to a control showing that text (the row of that label).</summary>
 		public static dfControl Control(string name)
 		{
-			return Scene.Roots.SelectMany(r => r.GetComponentsInChildren<dfControl>(true)).Concat(Object.FindObjectsOfType<dfControl>()).Distinct()
-				.Where(c => c.name.Replace("(Clone)", "") == name || Path(c).EndsWith("/" + name)).OrderBy(c => c.IsVisible && c.gameObject.activeInHierarchy ? 0 : 1).FirstOrDefault()
-				?? throw new Exception("no control " + name);
+			var row = name.Contains('@') ? name.Substring(name.IndexOf('@') + 1) : null;
+			if (row != null) name = name.Substring(0, name.IndexOf('@'));
+			var all = Scene.Roots.SelectMany(r => r.GetComponentsInChildren<dfControl>(true)).Concat(Object.FindObjectsOfType<dfControl>()).Distinct().ToList();
+			bool shown(dfControl c) => c.IsVisible && c.gameObject.activeInHierarchy;
+			var found = all.Where(c => c.name.Replace("(Clone)", "") == name || Path(c).EndsWith("/" + name)).ToList();
+			if (row == null) found = found.OrderBy(c => shown(c) ? 0 : 1).ToList();
+			else if (int.TryParse(row, out var n)) found = found.Where(shown).Skip(n - 1).ToList();
+			else
+			{
+				// The depth of the nearest parent holding a shown control with that text (deeper is nearer).
+				int depth(dfControl c) { for (var a = c.Parent; a != null; a = a.Parent) if (a.GetComponentsInChildren<dfControl>().Any(x => x.Text == row && shown(x))) return Path(a).Count(ch => ch == '/'); return -1; }
+				found = found.Where(shown).Select(c => (c, d: depth(c))).Where(x => x.d >= 0).OrderByDescending(x => x.d).Select(x => x.c).ToList();
+			}
+			return found.FirstOrDefault() ?? throw new Exception("no control " + name + (row == null ? "" : "@" + row));
 		}
 		static string Path(Component c) { var p = ""; for (var t = c.transform; t != null; t = t.parent) p = "/" + t.name.Replace("(Clone)", "") + p; return p; }
 
@@ -85,8 +105,9 @@ namespace Player
 		public static void Call(string component, string method, params string[] args)
 		{
 			var target = Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(b => b.GetType().Name == component) ?? throw new Exception("no component " + component);
-			var m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).First(x => x.Name == method && x.GetParameters().Length == args.Length);
-			var values = m.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+			var m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+				.First(x => x.Name == method && x.GetParameters().Length >= args.Length && x.GetParameters().Skip(args.Length).All(p => p.HasDefaultValue));
+			var values = m.GetParameters().Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
 			var r = m.Invoke(target, values);
 			if (r is IEnumerator e) target.StartCoroutine(e);
 			else if (r != null) Console.WriteLine(r);
@@ -100,23 +121,24 @@ namespace Player
 			return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
 		}
 
-		// Presses and releases the mouse over the marker nearest to lon/lat, as a finger on the screen.
-		static void Tap(double lon, double lat)
+		// Presses and releases the mouse over the marker nearest to lon/lat, as a finger on the screen; held for some seconds, then moved by (dx, dy) pixels before it is lifted.
+		static void Tap(double lon, double lat, double seconds = 0, Vector3 move = default)
 		{
 			var mk = Map.Instance.GeoMarkers.Values.OrderBy(k => Math.Pow(k.CoordinatesWGS84[0] - lon, 2) + Math.Pow(k.CoordinatesWGS84[1] - lat, 2)).FirstOrDefault()
 				?? throw new Exception("no marker");
 			var pos = Camera.main.WorldToScreenPoint(mk.transform.position);
 			Console.WriteLine("tap " + mk.MarkerDoi + " at " + pos);
 			Input.SetMouse(pos, true);
-			Frames(3);
-			Input.SetMouse(pos, false);
+			Frames(3 + (int)(seconds * 30));
+			for (int i = 1; i <= 10 && move != Vector3.zero; i++) { Input.SetMouse(pos + move * (i / 10f), true); Frames(1); }
+			Input.SetMouse(pos + move, false);
 			Frames(2);
 		}
 
 		/// <summary>Prints a control and its children, indented, with type, text and visible/checked states.</summary>
 		public static void Show(dfControl c, string indent)
 		{
-			var state = (c.IsVisible ? "" : " hidden") + (c is dfCheckbox cb && cb.IsChecked ? " checked" : "") + (c.IsEnabled ? "" : " disabled");
+			var state = (c.IsVisible ? "" : " hidden") + (c is dfCheckbox cb && cb.IsChecked ? " checked" : "") + (c.IsUsable ? "" : " disabled");
 			Console.WriteLine($"{indent}{c.name}: {c.GetType().Name}{state}{(string.IsNullOrEmpty(c.Text) ? "" : " \"" + c.Text + "\"")}");
 			foreach (var ch in c.Controls) Show(ch, indent + "  ");
 		}

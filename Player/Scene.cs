@@ -94,11 +94,13 @@ namespace Player
 			foreach (var type in types) t.gameObject.AddComponent(type);
 		}
 
-		static GameObject Resolve(string v, string dir)
+		// A view, a control in it, a scene object, or a plain value (a bool, a number, a string: no view file named).
+		static object Resolve(string v, string dir)
 		{
 			GameObject go;
 			string sub = null;
 			if (v.StartsWith("scene:")) return Find(roots, v.Substring(6));
+			if (!v.Contains(".txt")) return v;
 			int slash = v.IndexOf('/');
 			if (slash >= 0) { sub = v.Substring(slash + 1); v = v.Substring(0, slash); }
 			var file = v.TrimStart('@');

@@ -40,10 +40,16 @@ namespace UnityEngine
 		public LocationServiceStatus status { get; set; }
 		public LocationInfo lastData { get; set; }
 		public void Start() => Start(10f, 10f);
-		public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters) => status = isEnabledByUser ? LocationServiceStatus.Running : LocationServiceStatus.Failed;
+		// Started, it initialises until the device gives a first fix (Feed), then runs.
+		public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters) => status = !isEnabledByUser ? LocationServiceStatus.Failed : fed ? LocationServiceStatus.Running : LocationServiceStatus.Initializing;
 		public void Stop() => status = LocationServiceStatus.Stopped;
-		public void Feed(double latitude, double longitude, float altitude = 0f, float accuracy = 5f) =>
+		bool fed;
+		public void Feed(double latitude, double longitude, float altitude = 0f, float accuracy = 5f)
+		{
+			fed = true;
+			if (status == LocationServiceStatus.Initializing) status = LocationServiceStatus.Running;
 			lastData = new LocationInfo { latitude = (float)latitude, longitude = (float)longitude, altitude = altitude, horizontalAccuracy = accuracy, timestamp = (DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds };
+		}
 	}
 
 	public class Compass

@@ -134,15 +134,17 @@ public class dfControl : MonoBehaviour
 		}
 	}
 
-	// Simulated user actions.
+	// Simulated user actions; a disabled control (or one whose component is disabled) takes none.
+	public bool IsUsable { get { return IsEnabled && enabled; } }
 	public virtual dfMouseEventArgs DoClick()
 	{
+		if (!IsUsable) return new dfMouseEventArgs(this) { Used = true };
 		Bubble("MouseUp", new dfMouseEventArgs(this));
 		var a = new dfMouseEventArgs(this);
 		Bubble("Click", a);
 		return a;
 	}
-	public void DoTextChanged(string value) { Text = value; }
+	public void DoTextChanged(string value) { if (IsUsable) Text = value; }
 	public dfDragEventArgs DoDragStart(Vector2 position = default(Vector2)) { var a = new dfDragEventArgs(this) { Position = position }; Bubble("DragStart", a); return a; }
 	public void DoDragEnter(dfDragEventArgs a) { a.Used = false; Bubble("DragEnter", a); }
 	public void DoDragDrop(dfDragEventArgs a) { a.Used = false; Bubble("DragDrop", a); }

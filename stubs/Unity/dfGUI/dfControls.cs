@@ -36,9 +36,9 @@ public class dfCheckbox : dfControl
 		get { return isChecked; }
 		set { if (value == isChecked) return; isChecked = value; Raise("CheckChanged", CheckChanged, value); }
 	}
-	public void DoCheck(bool value) { IsChecked = value; }
+	public void DoCheck(bool value) { if (IsUsable) IsChecked = value; }
 	// A click toggles the box after the click handlers have run.
-	public override dfMouseEventArgs DoClick() { var a = base.DoClick(); IsChecked = !IsChecked; return a; }
+	public override dfMouseEventArgs DoClick() { var a = base.DoClick(); if (IsUsable) IsChecked = !IsChecked; return a; }
 }
 
 public class dfScrollPanel : dfControl
@@ -110,7 +110,7 @@ public class dfDropdown : dfControl
 		get { return selectedIndex >= 0 && selectedIndex < Items.Length ? Items[selectedIndex] : null; }
 		set { SelectedIndex = System.Array.IndexOf(Items, value); }
 	}
-	public void DoSelect(int index) { SelectedIndex = index; }
+	public void DoSelect(int index) { if (IsUsable) SelectedIndex = index; }
 }
 
 public class dfSlider : dfControl
@@ -122,7 +122,7 @@ public class dfSlider : dfControl
 		get { return value; }
 		set { if (value == this.value) return; this.value = value; Raise("ValueChanged", ValueChanged, value); }
 	}
-	public void DoValueChanged(float v) { Value = v; }
+	public void DoValueChanged(float v) { if (IsUsable) Value = v; }
 }
 
 public class dfProgressBar : dfControl

@@ -41,11 +41,14 @@ public struct dfComponentMemberInfo
 public class dfEventBinding : MonoBehaviour
 {
 	public dfComponentMemberInfo DataSource, DataTarget;
+	// A view's binding names its target's type: the scene's component of that type, found when the event is raised.
+	public string TargetType;
 	bool unbound;
 	public void Bind() { unbound = false; }
 	public void Unbind() { unbound = true; }
 	internal void Call(object[] args)
 	{
+		if (DataTarget.Component == null && TargetType != null) DataTarget.Component = (Component)FindObjectOfType(dfView.FindType(TargetType));
 		if (!unbound && DataTarget.Component != null) CallMethod(DataTarget.Component, DataTarget.MemberName, args);
 	}
 	// Calls the method of that name taking the longest matching prefix of args (dfGUI passes control, event args).
@@ -93,7 +96,7 @@ public class dfTweenVector3 : dfTweenComponent<Vector3> { }
 
 // Loads a text view: "Name: Type" or "Name: Type = text" a line, two spaces of indent a level, the first line the root.
 // Controls become child objects; any other component type is added to the enclosing control's object
-// (dfEventBinding: Name is the event; a tween: Name is TweenName; "= a=b; c=d" sets its fields).
+// (dfEventBinding: Name is the event, "= Component.Method" its target in the scene; a tween: Name is TweenName; "= a=b; c=d" sets its fields).
 public static class dfView
 {
 	static GameObject holder;
@@ -145,7 +148,8 @@ public static class dfView
 				if (parent != null) c.ZOrder = parent.transform.childCount - 1;
 			}
 			if (text == null) continue;
-			if (c == null) foreach (var kv in text.Split(';').Select(s => s.Split('=')).Where(s => s.Length == 2)) SetMember(comp, kv[0].Trim(), kv[1].Trim());
+			if (comp is dfEventBinding && !text.Contains("=")) { var b = (dfEventBinding)comp; b.TargetType = text.Substring(0, text.LastIndexOf('.')); b.DataTarget.MemberName = text.Substring(text.LastIndexOf('.') + 1); }
+			else if (c == null) foreach (var kv in text.Split(';').Select(s => s.Split('=')).Where(s => s.Length == 2)) SetMember(comp, kv[0].Trim(), kv[1].Trim());
 			else if (c is dfDropdown) ((dfDropdown)c).Items = text.Split('|');
 			else if (c is dfSprite) ((dfSprite)c).SpriteName = text;
 			else c.Text = text;
