@@ -612,9 +612,8 @@ namespace UnitySlippyMap
 						
 						// Cancels a pending delayed stop so a quick re-entry is not cut off.
 						this.CancelInvoke("Stop");
-						// Actual start, play-history and play-count calls happen only when idle
-						// and outside playlist mode.
-						if(!this.AudioManager.IsPlaying() && !IxnoTor.Instance.PlayListMode){
+						// Actual start, play-history and play-count calls happen only when idle.
+						if(!this.AudioManager.IsPlaying()){
 					
 							this.AudioManager.Play();
 							this.markerSoundPlaying = true;
