@@ -30,7 +30,9 @@ namespace UnityEngine
 		public int samples { get; private set; }
 		public int channels { get; private set; } = 1;
 		public int frequency { get; private set; } = 44100;
-		public float length => frequency > 0 ? (float)samples / frequency : 0;
+		// A downloaded clip's length is read from its WAV header: data bytes over bytes a second.
+		public float length => source != null ? WavSeconds(source.bytes) : frequency > 0 ? (float)samples / frequency : 0;
+		static float WavSeconds(byte[] b) => b.Length > 44 && BitConverter.ToInt32(b, 28) > 0 ? (b.Length - 44f) / BitConverter.ToInt32(b, 28) : 0;
 		public bool isReadyToPlay => source == null || source.isDone;
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
 			=> new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, sampleData = new float[lengthSamples * channels] };
@@ -51,20 +53,30 @@ namespace UnityEngine
 	{
 		readonly Dictionary<int, float> spatializer = new Dictionary<int, float>();
 		public AudioClip clip { get; set; }
-		public bool isPlaying { get; private set; }
+		bool playing;
+		float at, since;
+		public bool isPlaying { get { Advance(); return playing; } }
 		public float volume { get; set; } = 1f;
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
-		public float time { get; set; }
+		public float time { get { Advance(); return at; } set { Advance(); at = value; } }
 		public float spatialBlend { get; set; }
 		public bool spatialize { get; set; }
 		public float minDistance { get; set; } = 1f;
 		public AudioRolloffMode rolloffMode { get; set; }
-		public void Play() { isPlaying = true; }
+		public void Play() { Advance(); playing = true; }
 		public void Play(ulong delay) => Play();
-		public void Stop() { isPlaying = false; time = 0; }
-		public void Pause() { isPlaying = false; }
+		public void Stop() { playing = false; at = 0; }
+		public void Pause() { Advance(); playing = false; }
+		// A playing source's time moves on with the frame loop up to its clip's length: there a looping clip starts again, another stops.
+		void Advance()
+		{
+			float len = clip != null ? clip.length : 0, t = at + Time.time - since;
+			since = Time.time;
+			if (!playing || len <= 0) return;
+			if (t < len) at = t; else if (loop) at = t % len; else { playing = false; at = 0; }
+		}
 		public bool SetSpatializerFloat(int index, float value) { spatializer[index] = value; return true; }
 	}
 
