@@ -1,105 +1,150 @@
 using System.Linq;
-using EVENTS;
 using IXNOTOR;
 using UnityEngine;
 using UnitySlippyMap;
 using Xunit;
+using Rec = System.Collections.Generic.Dictionary<string, object>;
 
+// Channels and guides (jobs 15-21), from the header, the left menu and the panels' controls.
 public class ChannelTests
 {
 	static CChannel Ch => CChannel.Instance;
 	static bool OnMap(params string[] dois) => Map.Instance.GeoMarkers.Keys.OrderBy(k => k).SequenceEqual(dois.OrderBy(k => k));
 	static dfPanel Row(string scroll, string title) => Object.FindObjectsOfType<CDataMonoChannel>().Select(m => m.GetComponent<dfPanel>())
 		.FirstOrDefault(p => p.Parent != null && p.Parent.name == scroll && p.GetComponent<CDataMonoChannel>().title == title);
+	static void Run(params string[] lines) { foreach (var l in lines) Player.Program.Run(l); }
+	static dfControl C(string name) => Player.Program.Control(name);
+	static bool Shown(string panel) => C(panel).gameObject.activeInHierarchy;
+	// Half a second, as a user takes before the next touch (the left menu's slide is over).
+	static void Wait(App app) => app.Until(() => false, 15);
+	static Rec Channel(App app, string title) { lock (app.Server.Sync) return app.Server.Records("channels").SingleOrDefault(c => (string)c["channel_title"] == title); }
 
-	static App Start()
+	static App Start(string login = null)
 	{
 		var app = new App();
 		Assert.True(app.Launched());
+		if (login != null) Assert.True(app.LogIn(login));
 		return app;
+	}
+
+	// The left menu's CANAUX opens the selector with its rows.
+	static void OpenSelector(App app)
+	{
+		Run("click ChannelsButton");
+		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Ourcq") != null));
 	}
 
 	[Fact]
 	public void ChoosingAChannelInTheSelectorReloadsTheMapForIt()
 	{
 		using var app = Start();
-		app.Root.GetComponent<CGuiChannelSelector>().OpenChannelSelectorPanel();
-		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Ourcq") != null));
-		Row("ChannelScrollPanel", "Ourcq").Find<dfCheckbox>("ChannelCheckbox").DoCheck(true);
+		OpenSelector(app);
+		Run("check ChannelCheckbox@Ourcq true");
 		Assert.True(app.Until(() => OnMap("gs-market")));
 		Assert.Equal("ch-ourcq", Ch.CurrentChannel.doi);
 		Assert.Equal(new[] { 2.3862, 48.8869 }, Map.Instance.CenterWGS84.Select(v => System.Math.Round(v, 4)));
+		Assert.True(app.Until(() => !Shown("ChannelSelectorPanel")));
+		Assert.True(app.Until(() => C("Footer/GeoSoundBlock/Title").Text == "Market voices" && C("Footer/GeoSoundBlock").IsVisible), "the footer shows the sound in the channel's colour");
 	}
 
 	[Fact]
 	public void ChoosingAChannelInTheHeaderAppliesItsMapSettings()
 	{
 		using var app = Start();
-		Object.FindObjectOfType<CLayoutHeader>().ToggleChannelListPanel();
+		Run("click ChannelTitle");
 		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Ourcq") != null));
 		Row("ChannelScrollPanel", "Ourcq").DoClick();
 		Assert.True(app.Until(() => OnMap("gs-market")));
 		Assert.Equal(18, Map.Instance.CurrentZoom);
 		Assert.Equal(".png", Object.FindObjectOfType<OSMTileLayer>().TileImageExtension);
-		Assert.Equal("Ourcq (Quay)", Player.Program.Control("ChannelTitle").Text);
+		Assert.Equal("Ourcq (Quay)", C("ChannelTitle").Text);
+		Run("click ChannelTitle");
+		Assert.True(app.Until(() => Row("ChannelScrollPanel", "La Villette") != null));
+		Row("ChannelScrollPanel", "La Villette").DoClick();
+		Assert.True(app.Until(() => OnMap("gs-canal", "gs-market") && C("ChannelTitle").Text == "La Villette (Bassin)"));
+		Assert.Equal(17, Map.Instance.CurrentZoom);
 	}
 
 	[Fact]
 	public void AChannelSheetShowsTheChannelAndSharesItsLink()
 	{
 		using var app = Start();
-		Object.FindObjectOfType<CLayoutHeader>().ToggleChannelListPanel();
+		Run("click ChannelTitle");
 		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Ourcq") != null));
-		Row("ChannelScrollPanel", "Ourcq").Find("InfoButton").DoClick();
-		Assert.Equal("The market on the quay.", Player.Program.Control("FlatChannelPanel/Scroll Panel/Bind_description").Text);
-		Player.Program.Control("ShareButton").DoClick();
+		Run("click InfoButton@Ourcq");
+		Assert.Equal("The market on the quay.", C("FlatChannelPanel/Scroll Panel/Bind_description").Text);
+		Run("click ShareButton");
 		Assert.EndsWith(System.Uri.EscapeDataString("IxnoTorPlayer.php?channeldoi=ch-ourcq"), Application.OpenedURLs.Last());
+		Run("click FlatChannelPanel/CloseWindow");
+		Assert.True(app.Until(() => !Shown("FlatChannelPanel")));
+		OpenSelector(app);
+		Run("click InfoButton@La Villette");
+		Assert.True(Shown("FlatChannelPanel"));
+		Assert.Equal("Bassin", C("FlatChannelPanel/Scroll Panel/Bind_subtitle").Text);
 	}
 
 	[Fact]
-	public void AProUserCreatesAChannelAndEditsIt()
+	public void AProUserCreatesAChannelAndEditsOneKeepingItsSubtitle()
 	{
-		using var app = Start();
-		Assert.True(app.LogIn("guide"));
-		app.Root.GetComponent<CGuiChannelSelector>().OpenChannelSelectorPanel();
-		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Ourcq") != null));
-		Assert.True(Player.Program.Control("AddButton").enabled);
-		Player.Program.Control("AddButton").DoClick();
-		Player.Program.Control("BindEdit_title").DoTextChanged("Night");
-		Player.Program.Control("CreateButton").DoClick();
+		using var app = Start("guide");
+		OpenSelector(app);
+		Run("click AddButton", "type BindEdit_title Night", "type BindEdit_subtitle Evening", "click CreateButton");
 		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Night") != null));
-		var made = app.Server.Records("channels").Single(c => (string)c["channel_title"] == "Night");
+		var made = Channel(app, "Night");
 		Assert.Equal("u-guide", made["channel_ownerdoi"]);
-		Row("ChannelScrollPanel", "Night").Find("EditButton").DoClick();
-		Player.Program.Control("BindEdit_title").DoTextChanged("Night walk");
-		Player.Program.Control("UpdateButton").DoClick();
-		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Night walk") != null));
-		Assert.Equal("Night walk", made["channel_title"]);
+		Assert.Equal("Evening", made["channel_subtitle"]);
+		Run("click EditButton@Ourcq");
+		Assert.Equal("Quay", C("BindEdit_subtitle").Text);
+		Run("type BindEdit_title Ourcq market", "click UpdateButton");
+		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Ourcq market") != null));
+		Assert.Equal("Quay", Channel(app, "Ourcq market")["channel_subtitle"]);
+		Run("click EditButton@Night");
+		Assert.True(Shown("EditChannelPanel"));
+		Run("click EditChannelPanel/CloseButton", "click ChannelSelectorPanel/CloseButton");
+		Assert.True(app.Until(() => !Shown("EditChannelPanel") && !Shown("ChannelSelectorPanel")));
 	}
 
 	[Fact]
-	public void OnlyAProUserMayAddAChannelAndOnlyItsOwnerMayEditIt()
+	public void AChannelWithoutTitleIsRefused()
 	{
-		using var app = Start();
-		Assert.True(app.LogIn("demo"));
-		app.Root.GetComponent<CGuiChannelSelector>().OpenChannelSelectorPanel();
-		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Ourcq") != null));
-		Assert.False(Player.Program.Control("AddButton").enabled);
-		Assert.True(Row("ChannelScrollPanel", "La Villette").Find("EditButton").enabled);
-		Assert.False(Row("ChannelScrollPanel", "Ourcq").Find("EditButton").enabled);
+		using var app = Start("guide");
+		OpenSelector(app);
+		Run("click AddButton", "type BindEdit_subtitle Evening", "click CreateButton");
+		Assert.True(app.Until(() => Shown("ErrorPanel") && C("ErrorPanel/InformationMessageContent").Text == CTextResources.Instance.getError("ERROR_empty_title"), 300));
+		lock (app.Server.Sync) Assert.Equal(2, app.Server.Records("channels").Count);
+		Assert.True(Shown("EditChannelPanel"));
+	}
+
+	[Fact]
+	public void APartUserMayNotAddAChannelAndOnlyItsOwnerMayEditIt()
+	{
+		using var app = Start("demo");
+		OpenSelector(app);
+		Run("click AddButton", "click EditButton@Ourcq");
+		Assert.False(Shown("EditChannelPanel"));
+		Run("click EditButton@La Villette");
+		Assert.True(Shown("EditChannelPanel"));
+		Assert.Equal("La Villette", C("BindEdit_title").Text);
 	}
 
 	[Fact]
 	public void ChoosingAGuideGoesToItsFeaturedChannelAndShowsItInTheMenu()
 	{
 		using var app = Start();
-		Object.FindObjectOfType<CGuiApplication>().loadPages();
+		Run("click ApplicationsButton");
 		Assert.True(app.Until(() => GameObject.Find("app-ourcq") != null));
-		var item = GameObject.Find("app-ourcq").GetComponent<dfPanel>();
-		Assert.Contains("getApplicationIcon&application_doi=app-ourcq", item.Find<dfWebSprite>("Picture").URL);
-		item.DoClick();
+		Assert.Contains("getApplicationIcon&application_doi=app-ourcq", GameObject.Find("app-ourcq").GetComponent<dfPanel>().Find<dfWebSprite>("Picture").URL);
+		Wait(app);
+		Run("click app-ourcq");
 		Assert.True(app.Until(() => Ch.CurrentChannel.doi == "ch-ourcq"));
 		Assert.Equal("app-ourcq", app.Root.application_doi);
-		Assert.True(app.Until(() => Player.Program.Control("INFO/Bind_title").Text == "Ourcq walk"));
+		Assert.True(app.Until(() => C("INFO/Bind_title").Text == "Ourcq walk"));
+		Wait(app);
+		Run("click ApplicationsButton", "click YOUR_DOI_KEY");
+		Assert.True(app.Until(() => Ch.CurrentChannel.doi == "ch-villette" && C("INFO/Bind_title").Text == "IxnoTor"));
+		Run("click ApplicationsButton");
+		Assert.True(CGuiApplication.Instance.panelOpen);
+		Run("click ApplicationPanel/CloseWindow");
+		Assert.False(CGuiApplication.Instance.panelOpen);
 	}
 }

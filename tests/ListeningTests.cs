@@ -7,53 +7,68 @@ using UnityEngine;
 using Xunit;
 using static App;
 
-// The map, the listener's position and listening (issue 11).
+// The map, the listener's position and listening (jobs 22-29), from the views' controls.
 public class ListeningTests
 {
-	// What a CButton of the screens does on a click.
 	static CLocation Loc => IxnoTor.Instance.GetComponent<CLocation>();
 	static Map M => Map.Instance;
 	static double[] Listener => new[] { M.GetLocationMarkerLongitude(), M.GetLocationMarkerLatitude() };
 	static bool Near(double[] p, double lon, double lat, double eps = 1e-5) => Math.Abs(p[0] - lon) < eps && Math.Abs(p[1] - lat) < eps;
 	static Marker Canal => M.GeoMarkers["gs-canal"];
-	// A fresh app in the same process as in a new run: the plain singletons (holding a destroyed WebController), the event bus (holding destroyed listeners), the file cache (kept by reference), the loaded-sound count and the map input level start anew.
+	static Marker Market => M.GeoMarkers["gs-market"];
+	static void Run(params string[] lines) { foreach (var l in lines) Player.Program.Run(l); }
+	static dfControl C(string name) => Player.Program.Control(name);
+	static void Wait(App app, float seconds) => app.Until(() => false, (int)(seconds * 30));
+	// A finger drags the map from the marker to the listener, so that the listener stands on it.
+	static void DragUnderListener(Marker m)
+	{
+		var d = Camera.main.WorldToScreenPoint(GameObject.Find("[location marker]").transform.position) - Camera.main.WorldToScreenPoint(m.transform.position);
+		Run(FormattableString.Invariant($"hold {m.CoordinatesWGS84[0]} {m.CoordinatesWGS84[1]} 0 {d.x} {d.y}"));
+	}
+	// The header's button opens the left menu (closed first when open, so that it is built anew), once its slide is over.
+	static void OpenMenu(App app)
+	{
+		var menu = UnityEngine.Object.FindObjectOfType<CGuiLeftMenu>();
+		if (menu.IsOpen) { Wait(app, 0.5f); Run("click MenuButton"); }
+		Wait(app, 0.5f);
+		Run("click MenuButton");
+		Assert.True(menu.IsOpen);
+	}
+
 	[Fact]
 	public void GpsModeFollowsTheDeviceAndMapModeGoesBackToTheChannel()
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
-		Input.location.Feed(48.8880, 2.3840);
-		Player.Program.Control("SetGpsMode").DoClick();
+		Run("gps 2.3840 48.8880", "click SetGpsMode");
 		Assert.True(app.Until(() => !Loc.Manual && Near(M.CenterWGS84, 2.3840, 48.8880)));
-		Input.location.Feed(48.8890, 2.3830);
+		Run("gps 2.3830 48.8890 90");
 		Assert.True(app.Until(() => Near(M.CenterWGS84, 2.3830, 48.8890)));
-		Player.Program.Control("SetMapMode").DoClick();
+		Run("click SetMapMode");
 		Assert.True(Loc.Manual);
 		Assert.True(app.Until(() => Near(M.CenterWGS84, 2.3855842, 48.8873776)));
 	}
 
 	[Fact]
-	public void TheListenerMovesByPadKeysAndNavigationButtons()
+	public void TheListenerMovesByPadKeysAndTheMap()
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
 		var start = Listener;
 		Input.mousePosition = new Vector3(100, 200, 0);
-		var drag = Player.Program.Control("LocationPad").DoDragStart(new Vector2(100, 100));
+		var drag = C("LocationPad").DoDragStart(new Vector2(100, 100));
 		app.Until(() => false, 30);
-		Player.Program.Control("LocationPad").DoDragEnd(drag);
+		C("LocationPad").DoDragEnd(drag);
 		Assert.True(Listener[1] > start[1] + 1e-4, "the pad dragged north");
 		var before = Listener;
 		Input.SetKey(KeyCode.UpArrow, true);
 		app.Until(() => false, 30);
 		Input.SetKey(KeyCode.UpArrow, false);
 		Assert.True(Listener[1] > before[1], "the up arrow walks north");
-		M.CenterWGS84 = new[] { 2.3870, 48.8860 };
-		Player.Program.Control("NavigationPanel/BringToLoc").DoClick();
-		Assert.True(app.Until(() => Near(Listener, 2.3870, 48.8860)));
-		M.CenterWGS84 = new[] { 2.3800, 48.8800 };
-		Player.Program.Control("NavigationPanel/GoToLoc").DoClick();
-		Assert.True(Near(M.CenterWGS84, Listener[0], Listener[1]));
+		var centre = M.CenterWGS84;
+		Run("hold 2.3862 48.8869 0 -200 0", "click BringToLoc");
+		Assert.True(M.CenterWGS84[0] > centre[0] + 1e-3, "the map dragged east");
+		Assert.True(app.Until(() => Near(Listener, M.CenterWGS84[0], M.CenterWGS84[1])));
 	}
 
 	[Fact]
@@ -62,24 +77,22 @@ public class ListeningTests
 		using var app = new App();
 		Assert.True(app.Launched());
 		float zoom = M.CurrentZoom;
-		UnityEngine.Object.FindObjectOfType<CLayoutZoom>().MapZoomInClic();
+		Run("click ZoomIn");
 		Assert.Equal(zoom - 1, M.CurrentZoom);
+		Run("click ZoomOut", "click ZoomOut");
+		Assert.Equal(zoom + 1, M.CurrentZoom);
 		Input.SetKey(KeyCode.Z, true);
 		app.Until(() => false, 2);
 		Input.SetKey(KeyCode.Z, false);
-		Assert.True(M.CurrentZoom > zoom - 1);
+		Assert.True(M.CurrentZoom > zoom + 1);
 		var centre = M.CenterWGS84;
-		Input.SetMouse(new Vector3(400, 300, 0), true);
-		app.Until(() => false, 2);
-		Input.SetMouse(new Vector3(300, 300, 0), true);
-		app.Until(() => false, 2);
-		Input.SetMouse(new Vector3(300, 300, 0), false);
-		app.Until(() => false, 2);
+		Run("hold 2.3862 48.8869 0 -100 0");
 		Assert.True(M.CenterWGS84[0] > centre[0], "dragging left moves the map east");
 		var tilt = Camera.main.transform.forward.z;
-		IxnoTor.Instance.ToggleViewMode();
+		Run("click ToggleViewButton");
 		app.Until(() => false, 30);
 		Assert.NotEqual(tilt, Camera.main.transform.forward.z, 1);
+		Assert.Equal("icon-2d", C("Sprite2D3D").GetComponent<dfSprite>().SpriteName);
 	}
 
 	[Fact]
@@ -89,37 +102,49 @@ public class ListeningTests
 		Assert.True(app.Launched());
 		Assert.True(CFileCacheManager.Instance.IsFileCached(Canal.DataMonoGeoSound.soundFile));
 		Assert.False(Canal.IsPlaying());
-		Loc.JumpToPosition(2.38515, 48.88758);
+		DragUnderListener(Canal);
 		Assert.True(app.Until(() => Canal.IsPlaying() && Canal.PlayingSoundVolume > 0.1f));
 		var d = Vector3.Distance(GameObject.Find("[location marker]").transform.position, Canal.transform.position);
 		Assert.Equal(1 - d / Canal.GetComponent<SphereCollider>().radius, Canal.PlayingSoundVolume, 2);
-		Assert.True(app.Until(() => Player.Program.Control("Footer/GeoSoundBlock/Title").Text == "Canal water"));
-		UnityEngine.Object.FindObjectOfType<CLayoutFooter>().TogglePlayingGeoSound();
-		var rows = Player.Program.Control("SoundScrollPanel");
-		Assert.True(app.Until(() => rows.Controls.Count == 2));
-		var mute = rows.Controls.Single(r => r.GetComponent<CDataMonoGeoSound>().doi == "gs-canal").Find<dfCheckbox>("SoundCheckBox");
-		mute.DoClick();
-		Assert.True(app.Until(() => Canal.PlayingSoundVolume == Marker.MIN_VOLUME && mute.IsChecked));
-		mute.DoClick();
-		Assert.True(app.Until(() => Canal.PlayingSoundVolume > 0.1f && !mute.IsChecked));
-		Loc.JumpToPosition(2.3800, 48.8800);
+		Assert.True(app.Until(() => C("Footer/GeoSoundBlock/Title").Text == "Canal water"));
+		DragUnderListener(Market);
+		Assert.True(app.Until(() => Market.IsPlaying() && C("Footer/GeoSoundBlock/Title").Text == "Market voices"));
 		Assert.True(app.Until(() => !Canal.IsPlaying()));
+		Assert.True(app.Until(() => !Market.IsPlaying() && !C("Footer/GeoSoundBlock").IsVisible, 90), "the one-shot beacon ends by itself");
 	}
 
 	[Fact]
-	public void TheChannelPlaysAsAPlaylist()
+	public void TheFooterListsTheNearbySoundsMutesThePlayingOneAndOpensASheet()
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
-		Player.Program.Control("TogglePlayChannel").DoClick();
-		Assert.True(app.Until(() => IxnoTor.Instance.PlayListMode));
-		var first = M.GeoMarkers.Values.Single(m => m.MarkerSoundPlaying);
-		Assert.True(app.Until(() => Near(Listener, first.CoordinatesWGS84[0], first.CoordinatesWGS84[1])));
-		Raise(GameEventType.PlayListNextGeoSound, "CLayoutFooter");
-		var second = M.GeoMarkers.Values.Single(m => m != first && m.MarkerSoundPlaying);
-		Assert.True(app.Until(() => Near(Listener, second.CoordinatesWGS84[0], second.CoordinatesWGS84[1])));
-		Raise(GameEventType.PlayListNextGeoSound, "CLayoutFooter");
-		Assert.False(IxnoTor.Instance.PlayListMode);
+		DragUnderListener(Canal);
+		Assert.True(app.Until(() => Canal.IsPlaying() && Canal.PlayingSoundVolume > 0.1f));
+		Run("click SoundListButton");
+		var rows = C("SoundScrollPanel");
+		Assert.True(app.Until(() => rows.Controls.Count == 2 && C("SoundCheckBox@Canal water").IsVisible));
+		var mute = (dfCheckbox)C("SoundCheckBox@Canal water");
+		Run("click SoundCheckBox@Canal water");
+		Assert.True(app.Until(() => Canal.PlayingSoundVolume == Marker.MIN_VOLUME && mute.IsChecked));
+		Run("click Footer/GeoSoundBlock/SoundCheckBox");
+		Assert.True(app.Until(() => Canal.PlayingSoundVolume > 0.1f && !mute.IsChecked));
+		Run("click Title@Market voices");
+		Assert.True(app.Until(() => C("FlatGeoSoundPanel").gameObject.activeInHierarchy));
+		Assert.Contains(C("FlatGeoSoundPanel").GetComponentsInChildren<dfLabel>(), l => l.Text == "Market voices");
+	}
+
+	[Fact]
+	public void TheChannelPlaysAsAPlaylistEachSoundToItsEnd()
+	{
+		using var app = new App();
+		Assert.True(app.Launched());
+		Run("click TogglePlayChannel");
+		Assert.True(app.Until(() => IxnoTor.Instance.PlayListMode && Market.IsPlaying() && C("Footer/GeoSoundBlock/Title").Text == "Market voices"));
+		Assert.True(Near(Listener, 2.3862, 48.8869, 1e-4));
+		Assert.True(app.Until(() => Canal.IsPlaying() && Near(Listener, 2.3851, 48.8876, 1e-4), 60));
+		Assert.True(app.Until(() => C("Footer/GeoSoundBlock/Title").Text == "Canal water"));
+		Assert.True(IxnoTor.Instance.PlayListMode);
+		Assert.True(app.Until(() => !IxnoTor.Instance.PlayListMode, 60));
 	}
 
 	[Fact]
@@ -127,19 +152,20 @@ public class ListeningTests
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
-		var footer = UnityEngine.Object.FindObjectOfType<CLayoutFooter>();
-		Raise(GameEventType.ToggleCreateCacheMode, "CGuiLeftMenu");
+		Run("click ToggleCacheMode");
 		Assert.True(WebController.Instance.CreateCacheMode);
-		footer.TogglePlayingGeoSound();
-		var rows = Player.Program.Control("SoundScrollPanel");
+		Run("click SoundListButton");
+		var rows = C("SoundScrollPanel");
 		Assert.True(app.Until(() => rows.Controls.Count == 2));
-		footer.TogglePlayingGeoSound();
+		Run("click SoundListButton");
 		app.Until(() => rows.Controls.Count == 0);
 		app.Server.Stop();
-		Raise(GameEventType.ToggleOfflineMode, "CGuiLeftMenu");
+		Run("click ToggleOfflineMode");
 		Assert.True(WebController.Instance.OfflineMode && !WebController.Instance.CreateCacheMode);
-		footer.TogglePlayingGeoSound();
+		Run("click SoundListButton");
 		Assert.True(app.Until(() => rows.Controls.Count == 2));
+		Run("click ChannelTitle");
+		Assert.False(app.Until(() => C("ChannelListPanel/ChannelScrollPanel").Controls.Count > 0, 60), "the channel list was not cached");
 	}
 
 	[Fact]
@@ -151,11 +177,11 @@ public class ListeningTests
 		Assert.Equal("BIENVENUE", title.Text);
 		CGuiWelcome.Instance.OnSelectedIndexChanged(Player.Program.Control("LanguageSelector"), 1);
 		Assert.True(app.Until(() => title.Text == "WELCOME"));
-		Raise(GameEventType.Open, "CGuiLeftMenu");
+		OpenMenu(app);
 		Assert.Equal("On site", Player.Program.Control("SetGpsMode").Text);
 		IxnoTor.Instance.ToggleLanguage();
 		Assert.True(app.Until(() => CTextResources.IsLocalReady));
-		Raise(GameEventType.Open, "CGuiLeftMenu");
+		OpenMenu(app);
 		Assert.Equal("Sur place", Player.Program.Control("SetGpsMode").Text);
 		Assert.Equal("FR", Player.Program.Control("ToggleLanguageButton").Text);
 	}
@@ -165,7 +191,7 @@ public class ListeningTests
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
-		Raise(GameEventType.Open, "CGuiLeftMenu");
+		OpenMenu(app);
 		foreach (var (item, panel) in new[] { ("ABOUT", "AboutPanel"), ("HELP", "HelpPanel"), ("LEGAL", "LegalPanel"), ("AGREEMENT", "AgreementPanel") })
 		{
 			Player.Program.Control("MenuPanel/" + item).DoClick();
