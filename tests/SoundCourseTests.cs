@@ -165,9 +165,9 @@ public class SoundCourseTests : IDisposable
 		var offered = Rows("GeoSoundSelectorPanel/GeoSoundsScrollPanel");
 		Assert.True(app.Until(() => offered.Controls.Count > 0));
 		Assert.Equal(new[] { "Lift bridge" }, Labels(offered, "GeoLabel"));
-		Raise(GameEventType.SelectGeoSound, "CGuiGeoSoundSelector", offered.Controls[0].Find("GeoLabel"));
+		offered.Controls[0].Find("GeoLabel").DoClick();
 		Assert.True(app.Until(() => Links().Length == 3));
-		Raise(GameEventType.Close, "CGuiGeoSoundSelector");
+		C("GeoSoundSelectorPanel/CloseButton").DoClick();
 		Assert.True(app.Until(() => geos.Controls.Count == 3));
 		Assert.Equal(new[] { "gs-canal:1", "gs-market:2", "gs-bridge:3" }, Links());
 		Assert.Equal(new[] { "Canal water", "Market voices", "Lift bridge" }, Labels(geos, "GeoLabel"));
