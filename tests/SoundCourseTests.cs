@@ -78,13 +78,19 @@ public class SoundCourseTests : IDisposable
 	}
 
 	[Fact]
-	public void InASoundCourseChannelTheMarkersShowTheirRanks()
+	public void ASoundCourseChannelChosenInTheHeaderShowsItsRanksAndItsPath()
 	{
 		app = new App();
-		app.Server.Records("channels")[0]["channel_soundcourse"] = "1";
 		Assert.True(app.Launched());
-		Assert.True(app.Until(() => CDisplaySoundCourseMarker.SoundCourseDisplayed));
+		Player.Program.Run("call CLayoutHeader ToggleChannelListPanel");
+		Assert.True(app.Until(() => Rows("ChannelListPanel/ChannelScrollPanel").Controls.Count == 3));
+		Rows("ChannelListPanel/ChannelScrollPanel").Controls.Single(r => r.Find("Title").Text == "Quay walk").DoClick();
+		Assert.True(app.Until(() => CChannel.Instance.isSoundCourse && Map.Instance.GeoMarkers.Count == 2));
+		// Drawn by the playing sound's update within seconds, not at the marker refresh 30 s later.
+		Assert.True(app.Until(() => CDisplaySoundCourseMarker.SoundCourseDisplayed, 90));
 		Assert.Equal(new[] { "gs-canal:1", "gs-market:2" }, CDisplaySoundCourseMarker.GeoMarkers.OrderBy(kv => kv.Key).Select(kv => kv.Value.marker.MarkerDoi + ":" + kv.Value.rankLabel.Text));
+		var bar = Map.Instance.GeoMarkers["gs-canal"].transform.Find("GEOSOUND(Clone)/Cylinder(Clone)");
+		Assert.True(bar.gameObject.activeSelf && bar.localScale.y > 0);
 	}
 
 	[Fact]

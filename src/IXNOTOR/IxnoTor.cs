@@ -426,13 +426,17 @@ namespace IXNOTOR
 			return first;
 		}
 
+		private IEnumerator coDisplaySoundCoursePath;
+
 		private void updatePlayingGeoSound()
 		{
 			if (CChannel.Instance.isSoundCourse)
 			{
 				if (!CDisplaySoundCourseMarker.SoundCourseDisplayed)
 				{
-					CDisplaySoundCourseMarker.DisplaySoundCoursePath(UnitySlippyMap.Map.Instance.Markers.Count);
+					if (coDisplaySoundCoursePath != null) StopCoroutine(coDisplaySoundCoursePath);
+					coDisplaySoundCoursePath = CDisplaySoundCourseMarker.DisplaySoundCoursePath(UnitySlippyMap.Map.Instance.Markers.Count);
+					StartCoroutine(coDisplaySoundCoursePath);
 				}
 			}
 
