@@ -2,20 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using EVENTS;
 using IXNOTOR;
 using UnityEngine;
 using UnitySlippyMap;
 using Xunit;
-using static App;
 
-// Jobs 61-71 of screens.md: sound courses, from the screens' buttons (the views' CButtons) through the app to the server replacement.
+// Jobs 61-71 of screens.md: sound courses, from the views' controls, as typed in the Player, through the app to the server replacement.
 public class SoundCourseTests : IDisposable
 {
 	App app;
 	public void Dispose() => app?.Dispose();
 
 	static dfControl C(string name) => Player.Program.Control(name);
+	static void Run(params string[] lines) { foreach (var l in lines) Player.Program.Run(l); }
 	static dfScrollPanel Rows(string name) => (dfScrollPanel)C(name);
 	static string[] Labels(dfScrollPanel p, string label) => p.Controls.Select(r => r.Find<dfLabel>(label).Text).ToArray();
 	Dictionary<string, object> Course(string doi) { lock (app.Server.Sync) return app.Server.Records("soundcourses").FirstOrDefault(c => (string)c["soundcourse_doi"] == doi); }
@@ -33,20 +32,31 @@ public class SoundCourseTests : IDisposable
 		Assert.True(app.LogIn(user));
 	}
 
-	dfScrollPanel OpenList(int count = 1)
+	/// <summary>The list, opened by the navigation panel's PARCOURS button: the guide's empty course above demo's quay walk.</summary>
+	dfScrollPanel OpenList()
 	{
-		Raise(GameEventType.Open, "CGuiSoundCourseList");
+		Run("click SoundCourses");
 		var rows = Rows("SoundCoursesScrollPanel");
-		Assert.True(app.Until(() => rows.Controls.Count == count));
+		Assert.True(app.Until(() => rows.Controls.Count == 2));
 		return rows;
 	}
 
 	dfScrollPanel OpenQuay()
 	{
-		OpenList().Controls[0].Find("SoundCourseLabel").DoClick();
+		OpenList();
+		Run("click SoundCourseLabel@Along the quay");
 		var geos = Rows("GeoSoundsScrollPanel");
 		Assert.True(app.Until(() => geos.Controls.Count == 2));
 		return geos;
+	}
+
+	// A finger on the marker once it is shown (its collider sized to its radius).
+	void Tap(string doi)
+	{
+		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey(doi)));
+		var m = Map.Instance.GeoMarkers[doi];
+		Assert.True(app.Until(() => m.GetComponent<SphereCollider>().radius != 0.5f));
+		Run(FormattableString.Invariant($"tap {m.CoordinatesWGS84[0]} {m.CoordinatesWGS84[1]}"));
 	}
 
 	[Fact]
@@ -55,19 +65,31 @@ public class SoundCourseTests : IDisposable
 		Start();
 		lock (app.Server.Sync) app.Server.Records("soundcourses").Add(new Dictionary<string, object>(Course("sc-quay")) { ["soundcourse_doi"] = "sc-draft", ["soundcourse_title"] = "Draft", ["soundcourse_published"] = "0" });
 		var rows = OpenList();
-		Assert.Equal(new[] { "Along the quay" }, Labels(rows, "SoundCourseLabel"));
-		Assert.True(rows.Controls[0].IsVisible);
-		Assert.True(rows.Controls[0].Find("DeleteSoundCourse").enabled);
+		Assert.Equal(new[] { "Market morning", "Along the quay" }, Labels(rows, "SoundCourseLabel"));
+		Assert.False(C("DeleteSoundCourse@Market morning").enabled);
+		Assert.True(C("DeleteSoundCourse@Along the quay").enabled);
+		// A Part user's create: the button is disabled and takes no click.
 		Assert.False(C("CreateButton").enabled);
+		Run("click CreateButton", "wait 1");
+		Assert.Equal(3, app.Server.Records("soundcourses").Count);
+		Assert.False(C("SoundCoursePanel").IsVisible);
+		Run("click SoundCourseListPanel/CloseButton");
+		Assert.False(C("SoundCourseListPanel").IsVisible);
 		IxnoTor.Instance.GetComponent<CGuiChannelSelector>().SetCurrentChanel(CChannel.PRIVATE);
-		Assert.Equal(new[] { "Draft", "Along the quay" }, Labels(OpenList(2), "SoundCourseLabel"));
+		Run("click SoundCourses");
+		Assert.True(app.Until(() => Labels(rows, "SoundCourseLabel").SequenceEqual(new[] { "Draft", "Along the quay" })));
 	}
 
 	[Fact]
-	public void ACoursePathIsDrawnOnTheMapFromItsFirstSound()
+	public void ACoursePathIsDrawnOnTheMapFromItsFirstSoundAndAnEmptyOneShowsNothing()
 	{
 		Start();
-		OpenList().Controls[0].Find("FindLocation").DoClick();
+		OpenList();
+		var centre = Map.Instance.CenterWGS84.ToArray();
+		Run("click FindLocation@Market morning", "wait 1");
+		Assert.True(C("SoundCourseListPanel").IsVisible);
+		Assert.Equal(centre, Map.Instance.CenterWGS84);
+		Run("click FindLocation@Along the quay");
 		var markers = IxnoTor.Instance.GetComponent<CGuiSoundCourseList>();
 		Assert.True(app.Until(() => markers.GeoMarkers?.Count == 2 && !C("SoundCourseListPanel").IsVisible));
 		Assert.Equal(new[] { 2.3851, 48.8876 }, Map.Instance.CenterWGS84);
@@ -109,9 +131,9 @@ public class SoundCourseTests : IDisposable
 		Start("guide");
 		OpenList();
 		Assert.True(C("CreateButton").enabled);
-		C("CreateButton").DoClick();
+		Run("click CreateButton");
 		Dictionary<string, object> made = null;
-		Assert.True(app.Until(() => (made = app.Server.Records("soundcourses").FirstOrDefault(c => (string)c["userdoi"] == "u-guide")) != null && C("SoundCoursePanel").IsVisible));
+		Assert.True(app.Until(() => (made = app.Server.Records("soundcourses").FirstOrDefault(c => (string)c["userdoi"] == "u-guide" && (string)c["soundcourse_doi"] != "sc-market")) != null && C("SoundCoursePanel").IsVisible));
 		Assert.StartsWith("Nouveau parcours - ", (string)made["soundcourse_title"]);
 		Assert.Equal(made["soundcourse_title"], C("SoundCoursePanel/Bind_title").Text);
 		Assert.True(C("SoundCoursePanel/AddButton").enabled);
@@ -122,16 +144,14 @@ public class SoundCourseTests : IDisposable
 	{
 		Start();
 		OpenQuay();
-		C("SoundCoursePanel/EditNPSE").DoClick();
+		Run("click EditNPSE");
 		Assert.Equal("Along the quay", C("SoundCourseTDPanel/BindEdit_title").Text);
-		C("SoundCourseTDPanel/BindEdit_title").DoTextChanged("Quay walk");
-		C("SoundCourseTDPanel/BindEdit_description").DoTextChanged("Two sounds");
-		C("SoundCourseTDPanel/UpdateButton").DoClick();
+		Run("type BindEdit_title Quay walk", "type BindEdit_description Two sounds", "click UpdateButton");
 		Assert.True(app.Until(() => !C("SoundCourseTDPanel").IsVisible));
 		Assert.Equal(("Quay walk", "Two sounds"), ((string)Course("sc-quay")["soundcourse_title"], (string)Course("sc-quay")["soundcourse_description"]));
 		Assert.Equal("Quay walk", C("SoundCoursePanel/Bind_title").Text);
-		C("SoundCoursePanel/CloseButton").DoClick();
-		Assert.Equal("Quay walk", C("SoundCourseLabel").Text);
+		Run("click SoundCoursePanel/CloseButton");
+		Assert.Equal("Quay walk", C("SoundCourseLabel@2").Text);
 	}
 
 	[Fact]
@@ -139,12 +159,12 @@ public class SoundCourseTests : IDisposable
 	{
 		Start();
 		OpenQuay();
-		C("SoundCoursePanel/EditNPSE").DoClick();
-		C("SoundCourseTDPanel/BindEdit_title").DoTextChanged("");
-		C("SoundCourseTDPanel/UpdateButton").DoClick();
+		Run("click EditNPSE", "type BindEdit_title", "click UpdateButton");
 		Assert.True(app.Until(() => C("ErrorPanel").IsVisible));
 		Assert.True(C("SoundCourseTDPanel").IsVisible);
 		Assert.Equal("Along the quay", Course("sc-quay")["soundcourse_title"]);
+		Run("click SoundCourseTDPanel/CloseButton");
+		Assert.False(C("SoundCourseTDPanel").IsVisible);
 	}
 
 	[Fact]
@@ -154,8 +174,7 @@ public class SoundCourseTests : IDisposable
 		OpenQuay();
 		var png = Path.Combine(Engine.DataFolder, "pick.png");
 		File.WriteAllBytes(png, IxnoServer.WebServer.BlankPng);
-		C("SoundCoursePanel/UpdatePicture").DoClick();
-		Assert.True(AndroidMediaBrowser.ImageBrowser.Pick(png));
+		Run("click UpdatePicture", "pick image " + png);
 		Assert.True(app.Until(() => (string)Course("sc-quay")["soundcourse_thumbpicture"] != ""));
 		var url = (string)Course("sc-quay")["soundcourse_thumbpicture"];
 		Assert.NotNull(app.Server.GetFile(url.Replace("{base}", "")));
@@ -163,20 +182,38 @@ public class SoundCourseTests : IDisposable
 	}
 
 	[Fact]
-	public void ASoundPickedFromTheListIsAddedAtTheEnd()
+	public void APickedFileThatIsNoImageIsRefused()
 	{
 		Start();
+		OpenQuay();
+		var txt = Path.Combine(Engine.DataFolder, "notes.txt");
+		File.WriteAllText(txt, "not a picture");
+		Run("click UpdatePicture", "pick image " + txt);
+		Assert.True(app.Until(() => C("ErrorPanel").IsVisible));
+		Assert.Equal("L'image n'est pas dans un format supporté", C("ErrorPanel/InformationMessageContent").Text);
+		Assert.Equal("", Course("sc-quay")["soundcourse_thumbpicture"]);
+	}
+
+	[Fact]
+	public void SoundsPickedFromTheListAreAddedAtTheEnd()
+	{
+		Start();
+		lock (app.Server.Sync) app.Server.Records("geosounds").Add(new Dictionary<string, object>(app.Server.Records("geosounds").Single(g => (string)g["geosound_doi"] == "gs-bridge"))
+			{ ["geosound_doi"] = "gs-lock", ["geosound_title"] = "Canal lock", ["geosound_creationdate"] = "2024-05-07 12:00:00" });
 		var geos = OpenQuay();
-		C("SoundCoursePanel/AddButton").DoClick();
+		Run("click AddButton");
 		var offered = Rows("GeoSoundSelectorPanel/GeoSoundsScrollPanel");
-		Assert.True(app.Until(() => offered.Controls.Count > 0));
-		Assert.Equal(new[] { "Lift bridge" }, Labels(offered, "GeoLabel"));
-		offered.Controls[0].Find("GeoLabel").DoClick();
+		Assert.True(app.Until(() => offered.Controls.Count == 2));
+		// Only my sounds not in the course yet: neither Canal water (linked) nor Market voices (the guide's).
+		Assert.Equal(new[] { "Canal lock", "Lift bridge" }, Labels(offered, "GeoLabel"));
+		Run("click GeoLabel@Lift bridge");
 		Assert.True(app.Until(() => Links().Length == 3));
-		C("GeoSoundSelectorPanel/CloseButton").DoClick();
-		Assert.True(app.Until(() => geos.Controls.Count == 3));
-		Assert.Equal(new[] { "gs-canal:1", "gs-market:2", "gs-bridge:3" }, Links());
-		Assert.Equal(new[] { "Canal water", "Market voices", "Lift bridge" }, Labels(geos, "GeoLabel"));
+		Run("click GeoLabel@Canal lock");
+		Assert.True(app.Until(() => Links().Length == 4));
+		Run("click GeoSoundSelectorPanel/CloseButton");
+		Assert.True(app.Until(() => geos.Controls.Count == 4));
+		Assert.Equal(new[] { "gs-canal:1", "gs-market:2", "gs-bridge:3", "gs-lock:4" }, Links());
+		Assert.Equal(new[] { "Canal water", "Market voices", "Lift bridge", "Canal lock" }, Labels(geos, "GeoLabel"));
 	}
 
 	[Fact]
@@ -184,18 +221,18 @@ public class SoundCourseTests : IDisposable
 	{
 		Start();
 		var geos = OpenQuay();
-		C("SoundCoursePanel/AddFromMapButton").DoClick();
+		Run("click AddFromMapButton");
 		var course = IxnoTor.Instance.GetComponent<CGuiSoundCourse>();
 		Assert.True(IxnoTor.Instance.SelectGeoSoundFromMapMode && course.EndSelectFromMapButton.enabled && !C("SoundCoursePanel").IsVisible);
-		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey("gs-bridge")));
-		var bridge = Map.Instance.GeoMarkers["gs-bridge"];
-		Assert.True(app.Until(() => bridge.GetComponent<SphereCollider>().radius != 0.5f));
-		Player.Program.Run(FormattableString.Invariant($"tap {bridge.CoordinatesWGS84[0]} {bridge.CoordinatesWGS84[1]}"));
+		Tap("gs-bridge");
 		Assert.True(app.Until(() => course.GeoMarkers.Count == 3));
-		var canal = Map.Instance.GeoMarkers["gs-canal"];
-		course.UnLinkGeoSoundFromMap(canal.DataMonoGeoSound, canal);
+		// A linked sound is not linked twice: its tap shows the info marker, whose Delete unlinks it.
+		Tap("gs-canal");
+		Assert.Equal("Canal water", C("GeoSoundInfoMarker/Title").Text);
+		Assert.Equal(3, Links().Length);
+		Run("click GeoSoundInfoMarker/Delete");
 		Assert.True(app.Until(() => Links().SequenceEqual(new[] { "gs-market:1", "gs-bridge:2" })));
-		C("SelectGeoSoundFromMap").DoClick();
+		Run("click SelectGeoSoundFromMap");
 		Assert.True(app.Until(() => Labels(geos, "GeoLabel").SequenceEqual(new[] { "Market voices", "Lift bridge" })));
 		Assert.False(IxnoTor.Instance.SelectGeoSoundFromMapMode);
 	}
@@ -205,9 +242,9 @@ public class SoundCourseTests : IDisposable
 	{
 		Start();
 		var geos = OpenQuay();
-		geos.Controls[0].Find("UnlinkGeoSound").DoClick();
+		Run("click UnlinkGeoSound@Canal water");
 		Assert.True(C("ConfirmationPanel").IsVisible);
-		Raise(GameEventType.Validate, "CGuiConfirmation");
+		Run("click ValidateButton");
 		Assert.True(app.Until(() => Links().Length == 1));
 		Assert.Equal(new[] { "Market voices" }, Labels(geos, "GeoLabel"));
 	}
@@ -217,21 +254,37 @@ public class SoundCourseTests : IDisposable
 	{
 		Start();
 		var geos = OpenQuay();
-		geos.Controls[0].DoDrag(geos.Controls[1]);
+		Run("drag SoundCourseGeoSoundRow@1 to SoundCourseGeoSoundRow@2");
 		Assert.Equal(new[] { "Market voices", "Canal water" }, Labels(geos, "GeoLabel"));
-		C("SoundCoursePanel/CloseButton").DoClick();
+		Run("click SoundCoursePanel/CloseButton");
 		Assert.True(app.Until(() => Links().SequenceEqual(new[] { "gs-market:1", "gs-canal:2" })));
 	}
 
 	[Fact]
-	public void ACourseIsDeletedOnceConfirmed()
+	public void ACourseRowTicksAFavouriteOpensItsSoundAndFindsItOnTheMap()
+	{
+		Start();
+		OpenQuay();
+		Run("check FavoritesCheckbox@Market voices true");
+		Assert.True(app.Until(() => app.Server.Records("favorites").Any(f => (string)f["userdoi"] == "u-demo" && (string)f["geosound_doi"] == "gs-market")));
+		Run("click GeoLabel@Canal water");
+		Assert.True(app.Until(() => C("GeoSoundPanel").IsVisible && C("GeoSoundPanel/Container/Bind_title").Text == "Canal water"));
+		Run("click FindLocation@Market voices");
+		Assert.Equal(new[] { 2.3862, 48.8869 }, Map.Instance.CenterWGS84);
+		Assert.False(C("SoundCoursePanel").IsVisible || C("SoundCourseListPanel").IsVisible);
+	}
+
+	[Fact]
+	public void ACourseIsDeletedOnceConfirmedByItsOwnerOnly()
 	{
 		Start();
 		var rows = OpenList();
-		rows.Controls[0].Find("DeleteSoundCourse").DoClick();
-		Raise(GameEventType.Validate, "CGuiConfirmation");
-		Assert.True(app.Until(() => Course("sc-quay") == null && rows.Controls.Count == 0));
+		Run("click DeleteSoundCourse@Market morning");
+		Assert.False(C("ConfirmationPanel").IsVisible);
+		Run("click DeleteSoundCourse@Along the quay", "click ValidateButton");
+		Assert.True(app.Until(() => Course("sc-quay") == null && rows.Controls.Count == 1));
 		Assert.Empty(Links());
+		Assert.NotNull(Course("sc-market"));
 	}
 
 	[Fact]
@@ -240,9 +293,8 @@ public class SoundCourseTests : IDisposable
 		Start("guide");
 		var geos = OpenQuay();
 		Assert.False(C("SoundCoursePanel/AddButton").enabled || C("SoundCoursePanel/AddFromMapButton").enabled || C("SoundCoursePanel/EditNPSE").enabled || C("SoundCoursePanel/UpdatePicture").enabled);
-		geos.Controls[0].DoDrag(geos.Controls[1]);
-		C("SoundCoursePanel/CloseButton").DoClick();
-		Assert.False(Rows("SoundCoursesScrollPanel").Controls[0].Find("DeleteSoundCourse").enabled);
+		Run("drag SoundCourseGeoSoundRow@1 to SoundCourseGeoSoundRow@2", "click SoundCoursePanel/CloseButton");
+		Assert.False(C("DeleteSoundCourse@Along the quay").enabled);
 		app.Until(() => false, 30);
 		Assert.Equal(new[] { "gs-canal:1", "gs-market:2" }, Links());
 	}
