@@ -2,6 +2,9 @@ using System;
 using System.Linq;
 using IXNOTOR;
 using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Shared start of the app for tests: the server replacement on a free port, a fresh engine and data folder, the scene built by Player.
 public sealed class App : IDisposable

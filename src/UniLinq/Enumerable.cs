@@ -1,3 +1,4 @@
+// Replacement of the UniLinq library's Enumerable: the members the code calls, on System.Linq's terms.
 using System;
 using System.Collections.Generic;
 

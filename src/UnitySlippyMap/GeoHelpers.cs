@@ -1,3 +1,4 @@
+// Replacement of the UnitySlippyMap library's GeoHelpers: earth sizes and distances.
 using System;
 
 namespace UnitySlippyMap

@@ -1,3 +1,4 @@
+// Replacement of the UnitySlippyMap library's Layer: a map layer refreshed while the map is dirty.
 using UnityEngine;
 
 namespace UnitySlippyMap

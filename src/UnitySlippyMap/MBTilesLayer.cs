@@ -1,3 +1,4 @@
+// Replacement of the UnitySlippyMap library's MBTilesLayer: an offline layer named by its MBTiles file.
 namespace UnitySlippyMap
 {
 	/// <summary>Offline tile layer read from an MBTiles file.</summary>

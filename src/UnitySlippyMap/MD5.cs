@@ -1,3 +1,4 @@
+// Replacement of the UnitySlippyMap library's MD5 helper: the hex MD5 of a string.
 using System.Text;
 
 namespace UnitySlippyMap

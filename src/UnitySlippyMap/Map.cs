@@ -1,3 +1,4 @@
+// Replacement of the UnitySlippyMap library's Map: centre in WGS84 and EPSG:900913 (ProjNET), zoom, layers, markers, input and GUI delegates.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,19 +1,7 @@
-using System;
-using System.Threading;
-
+// Replacement of the UnityThreading library's ActionThread: only its type is used (CGeoSound keeps a field of it).
 namespace UnityThreading
 {
-	/// <summary>
-	/// Runs an action on its own background thread.
-	/// </summary>
 	public class ActionThread
 	{
-		private Thread thread;
-
-		public ActionThread(Action action)
-		{
-			thread = new Thread(() => action()) { IsBackground = true };
-			thread.Start();
-		}
 	}
 }

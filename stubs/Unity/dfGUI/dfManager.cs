@@ -6,8 +6,6 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
-namespace dfgui { public static class dfNamespace { } }
-
 public class dfGUIManager : MonoBehaviour
 {
 	public Vector2 GetScreenSize() { return new Vector2(Screen.width, Screen.height); }
