@@ -79,6 +79,7 @@ public class CGuiLeftMenu : CGui {
 	private dfPanel infoPanel;
 	
 	private string currentApplicationDoi = string.Empty;
+	private bool currentConnected;
 
 	private Color white = new Color(1, 1, 1);
 	private Color black = new Color(0, 0, 0);
@@ -567,10 +568,11 @@ public class CGuiLeftMenu : CGui {
 
 		_LeftMenuPanel.ZOrder = 50;
 
-		// The menu is rebuilt only when the application or language has changed since the last
-		// build.
-		if (IxnoTor.Instance.application_doi != currentApplicationDoi || IxnoTor.Instance.currentLanguage != currentLanguage[this.gameObject.name]) {
+		// The menu is rebuilt only when the application, language or login state has changed since
+		// the last build.
+		if (IxnoTor.Instance.application_doi != currentApplicationDoi || IxnoTor.Instance.currentLanguage != currentLanguage[this.gameObject.name] || CUser.Instance.IsConnected != currentConnected) {
 			currentApplicationDoi = IxnoTor.Instance.application_doi;
+			currentConnected = CUser.Instance.IsConnected;
 			currentLanguage[this.gameObject.name] = IxnoTor.Instance.currentLanguage;
 			updateMenu();			
 		}
