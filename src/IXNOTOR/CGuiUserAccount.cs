@@ -203,10 +203,8 @@ namespace IXNOTOR
 				case EVENTS.GameEventType.UpdateUserAccountLP:
 					UpdateUserAccountLP();
 					break;
-				// The generic "new account" event skips the chooser panel and opens the basic
-				// account form directly.
 				case EVENTS.GameEventType.OpenUserNewAccountPanel:
-					OpenUserNewBasicAccountPanel();
+					OpenPanel(goUserNewAccountPanel);
 					break;
 				case EVENTS.GameEventType.CloseUserNewAccountPanel:
 					CloseUserNewAccountPanel();
