@@ -1,10 +1,10 @@
 using System.Linq;
-using EVENTS;
 using IXNOTOR;
 using UnityEngine;
 using Xunit;
 using Rec = System.Collections.Generic.Dictionary<string, object>;
 
+// Language, information screens and the account screens (jobs 2-14), driven by their controls.
 public class AccountTests
 {
 	// The app launched, logged in as login/password through the login panel when given.
@@ -16,20 +16,58 @@ public class AccountTests
 		return app;
 	}
 	static void Run(params string[] lines) { foreach (var l in lines) Player.Program.Run(l); }
-	static void LogIn(string login, string password) => Run("call CGuiUser OpenLoginPanel", "type login " + login, "type password " + password, "click LoginButton");
-	static void Close(string dialog) => CEvents.instance.Raise(new GameEvent(GameEventType.Close, dialog));
+	static void LogIn(string login, string password) => Run("click Login", "type login " + login, "type password " + password, "click LoginButton");
+	// The left menu reopened: no control of the views opens it yet (the header's menu control is another issue's).
+	static void OpenMenu() => Run("call CGuiLeftMenu OpenLeftMenu");
 	static dfControl C(string name) => Player.Program.Control(name);
 	static bool Shown(string panel) => C(panel).gameObject.activeInHierarchy;
 	static string Text(string name) => C(name).Text;
 	static Rec User(App app, string login) => app.Server.Records("users").Single(u => (string)u["_login"] == login);
 	static bool ErrorShown(App app, string error) => app.Until(() => Shown("ErrorPanel") && Text("ErrorPanel/InformationMessageContent") == CTextResources.Instance.getError(error), 300);
+	static bool Closed(App app, string panel) => app.Until(() => !Shown(panel), 300);
+
+	[Fact]
+	public void TheLanguageSelectorAndTheLanguageButtonSwitchTheLanguage()
+	{
+		using var app = new App();
+		Assert.True(app.Until(() => app.Root.applicationLaunched && CGuiWelcome.Instance != null && Shown("WelcomePanel")));
+		Run("select LanguageSelector 1");
+		Assert.True(app.Until(() => Text("WelcomeTitle") == "WELCOME"));
+		Assert.Equal(Language.en, app.Root.currentLanguage);
+		Run("click ToggleLanguageButton");
+		Assert.Equal((Language.fr, "FR"), (app.Root.currentLanguage, Text("ToggleLanguageButton")));
+		Run("click ToggleLanguageButton");
+		Assert.Equal((Language.en, "EN"), (app.Root.currentLanguage, Text("ToggleLanguageButton")));
+	}
+
+	[Fact]
+	public void TheInformationPanelsOpenFromTheMenuAndTheNavigationBarAndCloseByTheirButtons()
+	{
+		using var app = Start();
+		foreach (var (opener, panel, close) in new[] { ("MenuPanel/ABOUT", "AboutPanel", "CloseButton"), ("MenuPanel/HELP", "HelpPanel", "CloseWindow"),
+			("MenuPanel/LEGAL", "LegalPanel", "CloseButton"), ("MenuPanel/AGREEMENT", "AgreementPanel", "Container/CloseButton"), ("Intro", "IntroPanel", "CloseButton"),
+			("ExploreMode", "ExploreModePanel", "CloseButton") })
+		{
+			Run("click " + opener);
+			Assert.True(app.Until(() => Shown(panel), 300), panel);
+			if (panel == "IntroPanel")
+			{
+				Run("click IntroPanel/SetGpsMode");
+				Assert.Equal(CTextResources.Instance.getLabel(LabelID.INTRO_CONTENT_INSITU), Text("IntroContent"));
+				Run("click IntroPanel/SetMapMode");
+				Assert.Equal(CTextResources.Instance.getLabel(LabelID.INTRO_CONTENT_FROMHOME), Text("IntroContent"));
+			}
+			Run("click " + panel + "/" + close);
+			Assert.True(Closed(app, panel), panel);
+		}
+	}
 
 	[Fact]
 	public void LogInShowsTheUserConnectedWithTheConditionsAcceptedAndTheParametersFetched()
 	{
 		using var app = Start();
 		User(app, "demo")["_cgu_1.0"] = 0L;
-		LogIn("demo", "demo");
+		Run("click MenuPanel/CONNECTION", "type login demo", "type password demo", "click LoginButton");
 		Assert.True(app.Until(() => CUser.Instance.IsConnected && C("NavigationPanel/AddGeoSound").gameObject.activeSelf && !Shown("LoginPanel")));
 		Assert.Equal("u-demo", CUser.Instance.CurrentUser.userdoi);
 		Assert.True(app.Until(() => (long)User(app, "demo")["_cgu_1.0"] == 1 && CUserParameters.Instance.CurrentUserParameters.totalContact == 1));
@@ -41,44 +79,55 @@ public class AccountTests
 		using var app = Start();
 		LogIn("demo", "nope");
 		Assert.True(ErrorShown(app, "ERROR_wronglogin"));
-		Close("CGuiError");
+		Run("click ErrorPanel/CloseButton");
+		Assert.True(Closed(app, "ErrorPanel"));
 		LogIn("", "");
 		Assert.True(ErrorShown(app, "ERROR_empty_login"));
 		Assert.False(CUser.Instance.IsConnected);
+		Run("click ErrorPanel/CloseButton", "click LoginPanel/CloseButton");
+		Assert.True(Closed(app, "LoginPanel"));
 	}
 
 	[Fact]
-	public void LogOutAfterConfirming()
+	public void LogOutAfterConfirmingOnly()
 	{
 		using var app = Start("demo", "demo");
-		Run("call CGuiUser DoLogout");
+		Run("click Logout");
 		Assert.True(app.Until(() => Shown("ConfirmationPanel")));
-		Run("click ValidateButton");
+		Run("click ConfirmationPanel/CancelButton");
+		Assert.True(Closed(app, "ConfirmationPanel") && CUser.Instance.IsConnected);
+		Run("click Logout", "click ValidateButton");
 		Assert.True(app.Until(() => !CUser.Instance.IsConnected));
 		Assert.Equal(0, PlayerPrefs.GetInt("UserLogged"));
 	}
 
 	[Fact]
-	public void LostPasswordSendsAMailToTheUser()
+	public void LostPasswordSendsAMailToAKnownAddressOnly()
 	{
 		using var app = Start();
-		Run("call CGuiUser OpenLoginPanel", "click LostPasswordButton", "type email demo@example.org", "click SendButton");
-		Assert.True(app.Until(() => Shown("ConfirmationPanel")));
-		Run("click ValidateButton");
+		Run("click Login", "click LostPasswordButton", "type email nobody@example.org", "click SendButton", "click ValidateButton");
+		Assert.True(app.Until(() => Shown("ErrorPanel") && Shown("LostPasswordPanel")));
+		Run("click ErrorPanel/CloseButton", "type email demo@example.org", "click SendButton", "click ValidateButton");
 		Assert.True(app.Until(() => app.Server.Records("mails").Any(m => (string)m["to"] == "demo@example.org") && !Shown("LostPasswordPanel")));
+		Run("click LostPasswordButton", "click LostPasswordPanel/CloseButton");
+		Assert.True(Closed(app, "LostPasswordPanel"));
 	}
 
 	[Fact]
 	public void AcceptingTheConditionsClosesTheAgreementAndRejectingThemLogsOut()
 	{
-		using var app = Start("demo", "demo");
+		using var app = Start();
+		Run("click Agreement", "click OKButton");
+		Assert.True(app.Until(() => Shown("ErrorPanel"), 300) && Shown("AgreementPanel"));
+		Run("click ErrorPanel/CloseButton", "click AgreementPanel/Container/CloseButton");
 		var demo = User(app, "demo");
-		Run("call CGuiAgreement OpenAgreementForAccepting");
-		Assert.True(C("AgreementPanel/Container/OKButton").gameObject.activeSelf && !C("AgreementPanel/Container/CloseButton").gameObject.activeSelf);
-		Run("call CGuiUser AcceptConditions");
-		Assert.True(app.Until(() => !Shown("AgreementPanel")));
-		Assert.Equal(1L, demo["_cgu_1.0"]);
-		Run("call CGuiAgreement OpenAgreementForAccepting", "call CGuiUser RejectConditions");
+		demo["_cgu_1.0"] = 0L;
+		LogIn("demo", "demo");
+		Assert.True(app.Until(() => CUser.Instance.IsConnected && (long)demo["_cgu_1.0"] == 1));
+		demo["_cgu_1.0"] = 0L;
+		Run("click Agreement", "click OKButton");
+		Assert.True(app.Until(() => !Shown("AgreementPanel") && (long)demo["_cgu_1.0"] == 1));
+		Run("click Agreement", "click DeclineButton");
 		Assert.True(app.Until(() => !Shown("AgreementPanel") && !CUser.Instance.IsConnected));
 		Assert.Equal(2L, demo["_cgu_1.0"]);
 	}
@@ -87,13 +136,14 @@ public class AccountTests
 	public void BasicAndPremiumAccountRequestsReachTheServerAndThankTheUser()
 	{
 		using var app = Start();
-		Run("call CGuiUserAccount OpenUserNewBasicAccountPanel", "type BindEdit_login neo", "type BindEdit_password pw", "type BindEdit_confpassword pw",
+		Run("click MenuPanel/REGISTRATION");
+		Assert.True(Shown("UserNewAccountPanel") && !Shown("UserNewBasicAccountPanel"));
+		Run("click BasicButton", "type BindEdit_login neo", "type BindEdit_password pw", "type BindEdit_confpassword pw",
 			"type BindEdit_firstname Neo", "type BindEdit_lastname Anderson", "type BindEdit_email neo@example.org", "type BindEdit_confemail neo@example.org",
 			"click UserNewBasicAccountPanel/UpdateButton");
-		Assert.True(app.Until(() => Shown("InformationMessagePanel") && !Shown("UserNewBasicAccountPanel")));
+		Assert.True(app.Until(() => Shown("InformationMessagePanel") && !Shown("UserNewBasicAccountPanel") && !Shown("UserNewAccountPanel")));
 		Assert.Contains(app.Server.Records("users"), u => (string)u["_login"] == "neo" && (string)u["email"] == "neo@example.org");
-		Close("CGuiInformationMessage");
-		Run("call CGuiUserAccount OpenUserNewPremiumAccountPanel", "type BindEdit_company Acme", "type BindEdit_firstname Ann",
+		Run("click InformationMessagePanel/CloseButton", "click Login", "click CreateAccountButton", "click PremiumButton", "type BindEdit_company Acme", "type BindEdit_firstname Ann",
 			"type BindEdit_lastname Pro", "type BindEdit_email ann@example.org", "type BindEdit_confemail ann@example.org", "click UserNewPremiumAccountPanel/UpdateButton");
 		Assert.True(app.Until(() => app.Server.Records("requests").Any(r => (string)r["company"] == "Acme" && (string)r["flagpro"] == "1") && !Shown("UserNewPremiumAccountPanel")));
 	}
@@ -102,107 +152,118 @@ public class AccountTests
 	public void AnAccountRequestWithBadFieldsShowsTheErrorAndKeepsTheForm()
 	{
 		using var app = Start();
-		Run("call CGuiUserAccount OpenUserNewBasicAccountPanel", "type BindEdit_firstname Neo", "type BindEdit_lastname A", "type BindEdit_email neo@example.org",
+		Run("click MenuPanel/REGISTRATION", "click BasicButton", "type BindEdit_firstname Neo", "type BindEdit_lastname A", "type BindEdit_email neo@example.org",
 			"type BindEdit_confemail neo@other.org", "click UserNewBasicAccountPanel/UpdateButton");
 		Assert.True(ErrorShown(app, "ERROR_notequal_email"));
-		Close("CGuiError");
-		Run("type BindEdit_confemail neo@example.org", "click UserNewBasicAccountPanel/UpdateButton");
+		Run("click ErrorPanel/CloseButton", "type BindEdit_confemail neo@example.org", "click UserNewBasicAccountPanel/UpdateButton");
 		Assert.True(ErrorShown(app, "ERROR_empty_login"));
 		Assert.True(Shown("UserNewBasicAccountPanel"));
 		Assert.Equal(2, app.Server.Records("users").Count);
+		Run("click ErrorPanel/CloseButton", "click UserNewBasicAccountPanel/CloseButton", "click UserNewAccountPanel/CancelButton");
+		Assert.True(Closed(app, "UserNewBasicAccountPanel") && Closed(app, "UserNewAccountPanel"));
 	}
 
 	[Fact]
 	public void MyAccountShowsMyData()
 	{
 		using var app = Start("guide", "guide");
-		Run("call CGuiUserAccount OpenUserAccountPanel");
+		Run("click Account");
 		Assert.True(Shown("UserAccountPanel"));
 		Assert.Equal(("Anna", "guide@example.org", "Canal sounds"), (Text("Bind_firstname"), Text("Bind_email"), Text("Bind_company")));
+		Run("click UserAccountPanel/CloseButton");
+		Assert.True(Closed(app, "UserAccountPanel"));
 	}
 
 	[Fact]
-	public void EditingMyProfileStoresItAndShowsIt()
+	public void EditingMyProfileStoresItAndShowsItUnlessTheEmailIsInvalid()
 	{
 		using var app = Start("guide", "guide");
-		Run("call CGuiUserAccount OpenUserAccountPanel", "call CGuiUserAccount OpenUserAccountNPSEPanel", "type BindEdit_firstname Anne", "type BindEdit_company Canal",
-			"call CGuiUserAccount UpdateUserAccountNPSE");
+		Run("click Account", "click EditInformation", "type BindEdit_firstname Anne", "type BindEdit_company Canal", "type BindEdit_email anne",
+			"click UserAccountNPSEPanel/UpdateButton");
+		Assert.True(ErrorShown(app, "ERROR_invalid_email") && Shown("UserAccountNPSEPanel"));
+		Run("click ErrorPanel/CloseButton", "type BindEdit_email anne@example.org", "click UserAccountNPSEPanel/UpdateButton");
 		Assert.True(app.Until(() => !Shown("UserAccountNPSEPanel")));
 		Assert.Equal(("Anne", "Canal"), ((string)User(app, "guide")["firstname"], (string)User(app, "guide")["company"]));
 		Assert.Equal("Anne", Text("UserAccountPanel/Bind_firstname"));
 	}
 
 	[Fact]
-	public void ChangingLoginAndPasswordStoresThemForTheNextLogin()
+	public void ChangingLoginAndPasswordStoresThemForTheNextLoginOnceConfirmed()
 	{
 		using var app = Start("demo", "demo");
-		Run("call CGuiUserAccount OpenUserAccountPanel", "call CGuiUserAccount OpenUserAccountLPPanel", "type BindEdit_login demo2", "type BindEdit_oldpassword demo",
-			"type BindEdit_newpassword secret", "type BindEdit_confnewpassword secret", "call CGuiUserAccount UpdateUserAccountLP");
+		Run("click Account", "click EditLogin", "type BindEdit_login demo2", "type BindEdit_oldpassword demo",
+			"type BindEdit_newpassword secret", "type BindEdit_confnewpassword secre", "click UserAccountLPPanel/UpdateButton");
+		Assert.True(ErrorShown(app, "ERROR_notequal_password") && Shown("UserAccountLPPanel"));
+		Run("click ErrorPanel/CloseButton", "type BindEdit_confnewpassword secret", "click UserAccountLPPanel/UpdateButton");
 		Assert.True(app.Until(() => !Shown("UserAccountLPPanel")));
 		var demo = app.Server.Records("users").Single(u => (string)u["userdoi"] == "u-demo");
 		Assert.Equal(("demo2", "secret"), ((string)demo["_login"], (string)demo["_password"]));
 		Assert.Equal(("demo2", "secret"), (PlayerPrefs.GetString("UserLogin"), PlayerPrefs.GetString("UserPassword")));
+		Assert.Equal("demo2", Text("UserAccountPanel/Bind_login"));
 	}
 
 	[Fact]
-	public void MyAvatarComesFromAPickedPictureOrTheWebcam()
+	public void MyAvatarComesFromAPickedPictureOrTheWebcamButNotFromAnotherFile()
 	{
 		using var app = Start("demo", "demo");
 		var png = System.IO.Path.Combine(Application.temporaryCachePath, "me.png");
+		var txt = System.IO.Path.Combine(Application.temporaryCachePath, "me.txt");
 		System.IO.File.WriteAllBytes(png, IxnoServer.WebServer.BlankPng);
-		Run("call CGuiUserAccount OpenUserAccountPanel", "call CGuiUserAccount EditAvatar", "pick image " + png);
+		System.IO.File.WriteAllText(txt, "not a picture");
 		var demo = User(app, "demo");
+		Run("click Account", "click UpdateAvatar", "pick image " + txt);
+		Assert.True(ErrorShown(app, "ERROR_invalid_imageselected") && (string)demo["avatarfilename"] == "");
+		Run("click ErrorPanel/CloseButton", "click UpdateAvatar", "pick image " + png);
 		var sprite = (dfWebSprite)C("UserAccountPanel/Bind_avatarfilename");
 		Assert.True(app.Until(() => (string)demo["avatarfilename"] != "" && sprite.URL == ((string)demo["avatarfilename"]).Replace("{base}", app.Server.BaseUrl)));
 		var first = (string)demo["avatarfilename"];
-		Run("call CGuiWebCam OpenWebCamPanel", "call CGuiWebCam ToggleVideoPhoto");
+		Run("click WebCamButton", "click ToggleVideoPhoto");
 		Assert.True(app.Until(() => (string)demo["avatarfilename"] != first));
+		Run("click WebCamPanel/CloseButton");
+		Assert.True(Closed(app, "WebCamPanel"));
 	}
 
 	[Fact]
 	public void MyQuotasAreShownAndTheHistorySwitchIsSaved()
 	{
 		using var app = Start("demo", "demo");
-		Run("call CGuiUserParameters OpenUserParametersPanel");
+		OpenMenu();
+		Run("click MenuPanel/SETTINGS");
 		var rows = C("ParametersScrollPanel");
 		Assert.True(app.Until(() => rows.Controls.Count == 5));
 		var contacts = rows.Controls.Single(r => r.Find<dfLabel>("Item")?.Text == CTextResources.Instance.getLabel(LabelID.maxContact));
 		Assert.Equal(("100", "1", true), (contacts.Find<dfLabel>("Value").Text, contacts.Find<dfLabel>("ExtraValue").Text, contacts.IsVisible));
-		Run("check historyOnOff false", "call CGuiUserParameters UpdateUserParameters");
+		Run("check historyOnOff false", "click UserParametersPanel/SaveButton");
 		Assert.True(app.Until(() => !Shown("UserParametersPanel")));
 		Assert.Equal("0", IxnoServer.WebServer.S(User(app, "demo"), "_historyOnOff"));
 	}
 
 	[Fact]
-	public void TheLeftMenuAccountItemsOpenTheirScreensOrLogOut()
+	public void TheLeftMenuFollowsLoginAndLogout()
 	{
 		using var app = Start();
-		Run("call CGuiLeftMenu OpenLeftMenu", "click CONNECTION");
-		Assert.True(app.Until(() => Shown("LoginPanel")));
-		Run("call CGuiUser CloseLoginPanel", "click REGISTRATION");
-		Assert.True(app.Until(() => Shown("UserNewBasicAccountPanel")));
-		Run("call CGuiUserAccount CloseUserNewBasicAccountPanel");
+		string[] Items() => C("MenuPanel").Controls.Where(c => c.gameObject.activeInHierarchy).Select(c => c.name).Where(n => n.ToUpper() == n && n != "INFO").ToArray();
+		Assert.Equal(new[] { "ABOUT", "LEGAL", "AGREEMENT", "HELP", "REGISTRATION", "CONNECTION" }, Items());
 		LogIn("demo", "demo");
 		Assert.True(app.Until(() => CUser.Instance.IsConnected && !Shown("LoginPanel")));
-		Run("call CGuiLeftMenu updateMenu", "click SETTINGS");
-		Assert.True(app.Until(() => Shown("UserParametersPanel")));
-		Run("call CGuiUserParameters CloseUserParametersPanel", "click PROFIL");
+		OpenMenu();
+		Assert.True(app.Until(() => Items().SequenceEqual(new[] { "ABOUT", "LEGAL", "AGREEMENT", "HELP", "SETTINGS", "PROFIL", "DECONNECTION" })));
+		Run("click MenuPanel/PROFIL");
 		Assert.True(app.Until(() => Shown("UserAccountPanel")));
-		Close("CGuiUserAccount");
-		Run("click DECONNECTION");
-		Assert.True(app.Until(() => Shown("ConfirmationPanel")));
+		Run("click UserAccountPanel/CloseButton", "click MenuPanel/DECONNECTION", "click ValidateButton");
+		Assert.True(app.Until(() => !CUser.Instance.IsConnected));
+		OpenMenu();
+		Assert.True(app.Until(() => Items().Contains("CONNECTION") && !Items().Contains("DECONNECTION")));
 	}
 
 	[Fact]
-	public void AnEventNamingADialogReachesOnlyThatDialog()
+	public void AClosingButtonClosesOnlyItsOwnDialog()
 	{
 		using var app = Start();
-		var dialogs = new[] { "LoginPanel", "UserAccountPanel", "UserParametersPanel", "AgreementPanel", "AboutPanel" };
-		CEvents.instance.Raise(new GameEvent(GameEventType.Open, "CGuiUser"));
-		app.Until(() => false, 5);
-		Assert.Equal(new[] { "LoginPanel" }, dialogs.Where(Shown));
-		CEvents.instance.Raise(new GameEvent(GameEventType.Close, "CGuiAbout"));
-		app.Until(() => false, 5);
+		Run("click Login", "click MenuPanel/ABOUT");
+		Assert.True(app.Until(() => Shown("AboutPanel") && Shown("LoginPanel")));
+		Run("click AboutPanel/CloseButton");
+		Assert.True(Closed(app, "AboutPanel"));
 		Assert.True(Shown("LoginPanel"));
 	}
 }

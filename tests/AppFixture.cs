@@ -28,10 +28,10 @@ public sealed class App : IDisposable
 		return Until(() => markers.Count > 0 && !markers.Any(m => m.GetComponent<CMarkerSoundLoader>().IsDownloading));
 	}
 
-	/// <summary>Logs in through the login panel, typing as the user does and clicking its Login button.</summary>
+	/// <summary>Logs in through the login panel, opened by the navigation bar's Login button, typing as the user does and clicking its Login button.</summary>
 	public bool LogIn(string login, string password = null)
 	{
-		foreach (var line in new[] { "call CGuiUser OpenLoginPanel", "type login " + login, "type password " + (password ?? login), "click LoginButton" }) Player.Program.Run(line);
+		foreach (var line in new[] { "click Login", "type login " + login, "type password " + (password ?? login), "click LoginButton" }) Player.Program.Run(line);
 		return Until(() => CUser.Instance.IsConnected);
 	}
 
