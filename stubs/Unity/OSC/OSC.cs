@@ -89,6 +89,8 @@ namespace OSC.NET
 
 		public OSCPacket Receive()
 		{
+			// The receiving thread ends with the player, as a native player's threads do.
+			System.Threading.Thread.CurrentThread.IsBackground = true;
 			IPEndPoint from = null;
 			byte[] data = udp.Receive(ref from);
 			return data.Length == 0 ? null : OSCPacket.Unpack(data);
