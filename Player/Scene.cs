@@ -54,7 +54,7 @@ namespace Player
 			roots.Add(holder);
 			GameObject Prefab(string n, params Type[] types) { var g = new GameObject(n, types); g.transform.parent = holder.transform; return g; }
 			app.backGroundPlane = new GameObject("BackGroundPlane").transform;
-			app.userPrefab = Prefab("UserMarker").transform;
+			app.userPrefab = Prefab("UserMarker", typeof(AudioListener), typeof(VRAudioKit.HoaAudioListener)).transform;
 			app.spherePrefab = Prefab("Sphere", typeof(MeshRenderer)).transform;
 			Child(app.spherePrefab, "Cloner/Radius", typeof(MeshRenderer));
 			Child(app.spherePrefab, "VoidSprite/Group/Layer/Circle", typeof(RageSpline), typeof(MeshRenderer));
