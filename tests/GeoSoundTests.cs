@@ -144,7 +144,7 @@ public class GeoSoundTests
 		CChannel.Instance.SetCurrentChannelToPublic();
 		Gui.CreateGeoSound();
 		Assert.True(app.Until(() => P.Control("InformationMessagePanel").IsVisible));
-		Assert.Equal(3, app.Server.Records("geosounds").Count);
+		Assert.Equal(4, app.Server.Records("geosounds").Count);
 	}
 
 	[Fact]
