@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using EVENTS;
 using IXNOTOR;
 using OSC.NET;
 using UnitySlippyMap;
@@ -58,14 +57,14 @@ public class ImportTests
 		var walker = new Dictionary<string, object> { ["channel_doi"] = channel, ["latitude"] = 48.8869, ["longitude"] = 2.3899, ["heading"] = 90.0 };
 		lock (app.Server.Sync) app.Server.Records("locations").Add(walker);
 		app.Root.readGPSData = true;
-		CEvents.instance.Raise(new GameEvent(GameEventType.SetGPSMode, "CGuiLeftMenu"));
+		Player.Program.Run("click SetGpsMode");
 		Assert.True(app.Until(() => Math.Abs(Map.Instance.CenterWGS84[1] - 48.8869) < 1e-5 && Math.Abs(Map.Instance.CenterWGS84[0] - 2.3899) < 1e-5));
 
-		CEvents.instance.Raise(new GameEvent(GameEventType.SetMapMode, "CGuiLeftMenu"));
+		Player.Program.Run("click SetMapMode");
 		app.Root.readGPSData = false;
 		app.Root.sendGPSData = true;
 		Input.location.Feed(48.8881, 2.3861);
-		CEvents.instance.Raise(new GameEvent(GameEventType.SetGPSMode, "CGuiLeftMenu"));
+		Player.Program.Run("click SetGpsMode");
 		Assert.True(app.Until(() => { lock (app.Server.Sync) return Math.Abs(Convert.ToDouble(walker["latitude"]) - 48.8881) < 1e-4; }));
 		Assert.Equal(2.3861, Convert.ToDouble(walker["longitude"]), 4);
 	}
@@ -88,10 +87,10 @@ public class ImportTests
 	}
 
 	[Fact]
-	public void AnOSCMessageSentOverUDPIsBroadcastOnTheMainThread()
+	public void AnOSCMessageSentOverUDPToTheScenesReceiverIsBroadcastOnTheMainThread()
 	{
 		using var app = new App();
-		var receiver = COSCReceiver.Instance;
+		var receiver = GameObject.Find("[OSCReceiver]").GetComponent<COSCReceiver>();
 		var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
 		receiver.port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
 		probe.Close();
@@ -109,7 +108,7 @@ public class ImportTests
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
-		UnityEngine.Object.FindObjectsOfType<NavigationPanel>().Single().test();
+		Player.Program.Run("call NavigationPanel test");
 		Assert.True(AndroidJavaObject.Pick("/sdcard/Music/walk.mp3"));
 		var panel = IxnoTor.Instance.GetComponent<CGuiInformationMessage>().goPanel;
 		Assert.True(panel.activeInHierarchy);
