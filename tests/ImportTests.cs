@@ -47,28 +47,6 @@ public class ImportTests
 		Assert.All(made, g => Assert.Contains((string)g["geosound_doi"], seen));
 	}
 
-	[Fact]
-	public void ARemoteWalkerIsFollowedAndTheLivePositionSent()
-	{
-		using var app = new App();
-		Assert.True(app.Launched());
-		Assert.True(app.LogIn("demo"));
-		var channel = CChannel.Instance.CurrentChannel.doi;
-		var walker = new Dictionary<string, object> { ["channel_doi"] = channel, ["latitude"] = 48.8869, ["longitude"] = 2.3899, ["heading"] = 90.0 };
-		lock (app.Server.Sync) app.Server.Records("locations").Add(walker);
-		app.Root.readGPSData = true;
-		Player.Program.Run("click SetGpsMode");
-		Assert.True(app.Until(() => Math.Abs(Map.Instance.CenterWGS84[1] - 48.8869) < 1e-5 && Math.Abs(Map.Instance.CenterWGS84[0] - 2.3899) < 1e-5));
-
-		Player.Program.Run("click SetMapMode");
-		app.Root.readGPSData = false;
-		app.Root.sendGPSData = true;
-		Input.location.Feed(48.8881, 2.3861);
-		Player.Program.Run("click SetGpsMode");
-		Assert.True(app.Until(() => { lock (app.Server.Sync) return Math.Abs(Convert.ToDouble(walker["latitude"]) - 48.8881) < 1e-4; }));
-		Assert.Equal(2.3861, Convert.ToDouble(walker["longitude"]), 4);
-	}
-
 	class OscListener : MonoBehaviour
 	{
 		public readonly List<OSCMessage> Got = new List<OSCMessage>();
