@@ -15,8 +15,6 @@ public class ChannelTests
 	static void Run(params string[] lines) { foreach (var l in lines) Player.Program.Run(l); }
 	static dfControl C(string name) => Player.Program.Control(name);
 	static bool Shown(string panel) => C(panel).gameObject.activeInHierarchy;
-	// Half a second, as a user takes before the next touch (the left menu's slide is over).
-	static void Wait(App app) => app.Until(() => false, 15);
 	static Rec Channel(App app, string title) { lock (app.Server.Sync) return app.Server.Records("channels").SingleOrDefault(c => (string)c["channel_title"] == title); }
 
 	static App Start(string login = null)
@@ -111,7 +109,7 @@ public class ChannelTests
 		OpenSelector(app);
 		Run("click AddButton", "type BindEdit_subtitle Evening", "click CreateButton");
 		Assert.True(app.Until(() => Shown("ErrorPanel") && C("ErrorPanel/InformationMessageContent").Text == CTextResources.Instance.getError("ERROR_empty_title"), 300));
-		lock (app.Server.Sync) Assert.Equal(2, app.Server.Records("channels").Count);
+		lock (app.Server.Sync) Assert.DoesNotContain(app.Server.Records("channels"), c => (string)c["channel_subtitle"] == "Evening");
 		Assert.True(Shown("EditChannelPanel"));
 	}
 
@@ -134,12 +132,10 @@ public class ChannelTests
 		Run("click ApplicationsButton");
 		Assert.True(app.Until(() => GameObject.Find("app-ourcq") != null));
 		Assert.Contains("getApplicationIcon&application_doi=app-ourcq", GameObject.Find("app-ourcq").GetComponent<dfPanel>().Find<dfWebSprite>("Picture").URL);
-		Wait(app);
 		Run("click app-ourcq");
 		Assert.True(app.Until(() => Ch.CurrentChannel.doi == "ch-ourcq"));
 		Assert.Equal("app-ourcq", app.Root.application_doi);
 		Assert.True(app.Until(() => C("INFO/Bind_title").Text == "Ourcq walk"));
-		Wait(app);
 		Run("click ApplicationsButton", "click YOUR_DOI_KEY");
 		Assert.True(app.Until(() => Ch.CurrentChannel.doi == "ch-villette" && C("INFO/Bind_title").Text == "IxnoTor"));
 		Run("click ApplicationsButton");

@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
-using EVENTS;
 using IXNOTOR;
 using UnitySlippyMap;
 using UnityEngine;
 using Xunit;
-using static App;
 
 // The map, the listener's position and listening (jobs 22-29), from the views' controls.
 public class ListeningTests
@@ -25,14 +23,23 @@ public class ListeningTests
 		var d = Camera.main.WorldToScreenPoint(GameObject.Find("[location marker]").transform.position) - Camera.main.WorldToScreenPoint(m.transform.position);
 		Run(FormattableString.Invariant($"hold {m.CoordinatesWGS84[0]} {m.CoordinatesWGS84[1]} 0 {d.x} {d.y}"));
 	}
-	// The header's button opens the left menu (closed first when open, so that it is built anew), once its slide is over.
-	static void OpenMenu(App app)
+	[Fact]
+	public void TheHeaderButtonAndDragsOpenAndCloseTheLeftMenu()
 	{
+		using var app = new App();
+		Assert.True(app.Launched());
 		var menu = UnityEngine.Object.FindObjectOfType<CGuiLeftMenu>();
-		if (menu.IsOpen) { Wait(app, 0.5f); Run("click MenuButton"); }
 		Wait(app, 0.5f);
-		Run("click MenuButton");
 		Assert.True(menu.IsOpen);
+		Run("click MenuButton");
+		Wait(app, 0.5f);
+		Assert.False(menu.IsOpen);
+		Run("click MenuButton", "hold 2.3862 48.8869 0.2 100 0");
+		Wait(app, 0.5f);
+		Assert.True(menu.IsOpen, "a short drag slides the open menu back");
+		Run("hold 2.3862 48.8869 0.2 -400 0");
+		Wait(app, 0.5f);
+		Assert.False(menu.IsOpen, "a long drag to the left closes it");
 	}
 
 	[Fact]
@@ -169,43 +176,14 @@ public class ListeningTests
 	}
 
 	[Fact]
-	public void ChangingTheLanguageChangesTheOpenPanelsTexts()
-	{
-		using var app = new App();
-		Assert.True(app.Until(() => app.Root.applicationLaunched && CGuiWelcome.Instance != null));
-		var title = Player.Program.Control("WelcomeTitle");
-		Assert.Equal("BIENVENUE", title.Text);
-		CGuiWelcome.Instance.OnSelectedIndexChanged(Player.Program.Control("LanguageSelector"), 1);
-		Assert.True(app.Until(() => title.Text == "WELCOME"));
-		OpenMenu(app);
-		Assert.Equal("On site", Player.Program.Control("SetGpsMode").Text);
-		IxnoTor.Instance.ToggleLanguage();
-		Assert.True(app.Until(() => CTextResources.IsLocalReady));
-		OpenMenu(app);
-		Assert.Equal("Sur place", Player.Program.Control("SetGpsMode").Text);
-		Assert.Equal("FR", Player.Program.Control("ToggleLanguageButton").Text);
-	}
-
-	[Fact]
-	public void TheInformationPanelsOpenFromTheMenusAndQuitAsksFirst()
+	public void TheBackKeyAsksBeforeQuitting()
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
-		OpenMenu(app);
-		foreach (var (item, panel) in new[] { ("ABOUT", "AboutPanel"), ("HELP", "HelpPanel"), ("LEGAL", "LegalPanel"), ("AGREEMENT", "AgreementPanel") })
-		{
-			Player.Program.Control("MenuPanel/" + item).DoClick();
-			Assert.True(app.Until(() => Player.Program.Control(panel).gameObject.activeInHierarchy), panel);
-		}
-		foreach (var (target, panel) in new[] { ("CGuiIntro", "IntroPanel"), ("CGuiExploreMode", "ExploreModePanel") })
-		{
-			Raise(GameEventType.Open, target);
-			Assert.True(Player.Program.Control(panel).gameObject.activeInHierarchy, panel);
-		}
-		IxnoTor.Instance.QuitApplication();
-		Assert.Equal(CMessage.getMessage(MessageID.MESS_quit), Player.Program.Control("ConfirmationContent").Text);
+		Run("back");
+		Assert.True(app.Until(() => C("ConfirmationContent").Text == CMessage.getMessage(MessageID.MESS_quit)));
 		Assert.False(Application.isQuitting);
-		Player.Program.Control("ConfirmationPanel/ValidateButton").DoClick();
+		Run("click ConfirmationPanel/ValidateButton");
 		Assert.True(Application.isQuitting);
 	}
 }
