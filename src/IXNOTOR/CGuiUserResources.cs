@@ -414,7 +414,7 @@ namespace IXNOTOR
 
         /// <summary>
         /// Passing true asks for confirmation first. The confirmed call then sends the delete for
-        /// the row's user.
+        /// the row's user and removes the row.
         /// </summary>
         void DeleteContact(bool flagDisplayConfPanel, dfControl control)
         {             
@@ -431,6 +431,7 @@ namespace IXNOTOR
                 if (user != null)
                 {                  
                     CUserContact.Instance.deleteUserContact(user.userdoi, DeleteContactDelegate);
+                    contactsScrollPanel.RemoveControl(control.Parent);
                     UpdateScrollPanelPosition(contactsScrollPanel);
                 }
             }
