@@ -1,150 +1,286 @@
 using System.Collections.Generic;
 using System.Linq;
-using EVENTS;
 using IXNOTOR;
 using Xunit;
-using static App;
-using E = EVENTS.GameEventType;
+using Rec = System.Collections.Generic.Dictionary<string, object>;
 
-// Jobs on sharing, contacts, history, favourites and my resources, by the logged-in demo user.
+// Jobs 49-60 of screens.md: sharing, contacts, history, favourites and my resources, by the demo user through the views' controls.
 public class SharingTests
 {
-	static dfPanel Panel<T>() where T : CGuiDialog => IxnoTor.Instance.GetComponent<T>().goPanel.GetComponent<dfPanel>();
-	static dfScrollPanel List<T>(string name) where T : CGuiDialog => Panel<T>().Find<dfScrollPanel>(name);
+	static void Run(params string[] lines) { foreach (var l in lines) Player.Program.Run(l); }
+	static dfControl C(string name) => Player.Program.Control(name);
+	static bool Shown(string panel) => C(panel).gameObject.activeInHierarchy;
+	static dfScrollPanel List(string path) => (dfScrollPanel)C(path);
 	static string[] Labels(dfScrollPanel list, string label) => list.Controls.Select(r => r.Find(label).Text).ToArray();
-	static List<Dictionary<string, object>> Mine(App app, string kind) => app.Server.Records(kind).Where(r => (string)r["userdoi"] == "u-demo").ToList();
+	static List<Rec> Records(App app, string kind, string user = "u-demo") { lock (app.Server.Sync) return app.Server.Records(kind).Where(r => (string)r["userdoi"] == user).ToList(); }
+	static List<Rec> Shares(App app) { lock (app.Server.Sync) return app.Server.Records("shares").ToList(); }
+	static bool ErrorShown(App app, string error) => app.Until(() => Shown("ErrorPanel") && C("ErrorPanel/InformationMessageContent").Text == CTextResources.Instance.getError(error), 300);
 
 	static App LoggedIn()
 	{
 		var app = new App();
 		Assert.True(app.Launched());
-		Assert.True(app.LogIn("demo") && app.Until(() => !Panel<CGuiUser>().gameObject.activeSelf));
+		Assert.True(app.LogIn("demo") && app.Until(() => !Shown("LoginPanel")));
 		return app;
 	}
 
+	/// <summary>A second contact of demo: the guide's colleague, as an accepted share would leave it.</summary>
+	static void SecondContact(App app)
+	{
+		lock (app.Server.Sync)
+		{
+			app.Server.Records("users").Add(new Rec { ["userdoi"] = "u-neo", ["firstname"] = "Neo", ["lastname"] = "Walker", ["email"] = "neo@example.org", ["company"] = "", ["information"] = "",
+				["avatarfilename"] = "", ["thumbavatarfilename"] = "", ["userType"] = "Part" });
+			app.Server.Records("contacts").Add(new Rec { ["userdoi"] = "u-demo", ["linkeduserdoi"] = "u-neo" });
+		}
+	}
+
+	/// <summary>Two favourites and two history entries of demo, as the geosound panel leaves them.</summary>
+	static void FavouritesAndHistory(App app)
+	{
+		foreach (var doi in new[] { "gs-canal", "gs-market" })
+		{
+			CUserFavorites.Instance.createUserFavorites(doi, j => { });
+			Assert.True(app.Until(() => Records(app, "favorites").Any(f => (string)f["geosound_doi"] == doi)));
+			CUserHistory.Instance.createUserHistoryViewed(doi, j => { });
+			Assert.True(app.Until(() => Records(app, "history").Any(h => (string)h["geosound_doi"] == doi)));
+		}
+	}
+
+	/// <summary>The share dialog of Lift bridge, opened from its sheet, which the dashboard opens.</summary>
+	static dfScrollPanel OpenShareDialog(App app)
+	{
+		Run("click Resources");
+		Assert.True(app.Until(() => Labels(List("UserResourcesPanel/GeoSoundsScrollPanel"), "GeoLabel").Contains("Lift bridge")));
+		Run("click GeoLabel@Lift bridge");
+		Assert.True(app.Until(() => C("ShareGeoSoundButton").IsUsable));
+		Run("click ShareGeoSoundButton", "click SelectButton");
+		Assert.True(app.Until(() => List("UserContactSelectorPanel/ContactsScrollPanel").Controls.Count == 1));
+		Run("click ContactSelectorRow/ContactLabel@GUIDE Anna", "click UserContactSelectorPanel/CloseButton");
+		Assert.False(Shown("UserContactSelectorPanel"));
+		return List("ShareGeoSoundPanel/ContactsScrollPanel");
+	}
+
+	static dfScrollPanel OpenList(App app, string button, string list, int count)
+	{
+		Run("click " + button);
+		var rows = List(list);
+		Assert.True(app.Until(() => rows.Controls.Count == count));
+		return rows;
+	}
+
 	[Fact]
-	public void SharingWithAContactAndAnAddressStoresBothAndPublishesTheSoundAnEmptyListIsRefused()
+	public void Job49_SharingWithAPickedContactAndAnAddressStoresBothAndPublishesTheSound()
 	{
 		using var app = LoggedIn();
-		Raise(E.Open, "CGuiUserResources");
-		var mine = List<CGuiUserResources>("GeoSoundsScrollPanel");
-		Assert.True(app.Until(() => Labels(mine, "GeoLabel").Contains("Lift bridge")));
-		Raise(E.OpenGeoSoundPanel, "CGuiUserResources", mine.Controls.Single(r => r.Find("GeoLabel").Text == "Lift bridge").Find("GeoLabel"));
-		Raise(E.Open, "CGuiShareGeoSound");
-		var share = Panel<CGuiShareGeoSound>();
-		share.Find("SelectButton").DoClick();
-		var picks = List<CGuiUserContactSelector>("ContactsScrollPanel");
-		Assert.True(app.Until(() => picks.Controls.Count == 1));
-		Raise(E.SelectContact, "CGuiUserContactSelector", picks.Controls[0].Find("ContactLabel"));
-		Raise(E.Close, "CGuiUserContactSelector");
-		Assert.Equal(new[] { "GUIDE Anna" }, Labels(share.Find<dfScrollPanel>("ContactsScrollPanel"), "ContactLabel"));
-		share.Find("UserEmailTextbox").DoTextChanged("friend@example.org");
-		share.Find("ShareButton").DoClick();
-		Assert.True(app.Until(() => !share.gameObject.activeSelf));
-		var shares = app.Server.Records("shares").Where(s => (string)s["geosound_doi"] == "gs-bridge").Select(s => ((string)s["touserdoi"], (string)s["toemail"], (string)s["pending"]));
+		var picked = OpenShareDialog(app);
+		Assert.Equal(new[] { "GUIDE Anna" }, Labels(picked, "ContactLabel"));
+		Run("type UserEmailTextbox friend@example.org", "click ShareButton");
+		Assert.True(app.Until(() => !Shown("ShareGeoSoundPanel")));
+		var shares = Shares(app).Where(s => (string)s["geosound_doi"] == "gs-bridge").Select(s => ((string)s["touserdoi"], (string)s["toemail"], (string)s["pending"]));
 		Assert.Equal(new[] { ("u-guide", "", "0"), ("", "friend@example.org", "1") }, shares);
-		Assert.True(app.Until(() => (string)app.Server.Records("geosounds").Single(g => (string)g["geosound_doi"] == "gs-bridge")["geosound_published"] == "1"));
-
-		Raise(E.Open, "CGuiShareGeoSound");
-		share.Find("UserEmailTextbox").DoTextChanged("");
-		Assert.True(app.Until(() => share.Find<dfScrollPanel>("ContactsScrollPanel").Controls.Count == 0));
-		share.Find("ShareButton").DoClick();
-		Assert.True(app.Until(() => Panel<CGuiError>().gameObject.activeSelf));
-		Assert.True(share.gameObject.activeSelf);
-		Assert.Equal(3, app.Server.Records("shares").Count);
+		Assert.True(app.Until(() => (string)Records(app, "geosounds").Single(g => (string)g["geosound_doi"] == "gs-bridge")["geosound_published"] == "1"));
 	}
 
 	[Fact]
-	public void ASoundSharedWithMeIsListedAcceptedAndItsSharerShown()
+	public void AShareWithTheOnlyPickedContactRemovedAndNoAddressOrWithABadAddressIsRefusedAndTheDialogStays()
 	{
 		using var app = LoggedIn();
-		Raise(E.Open, "CGuiSharedGeoSound");
-		var list = List<CGuiSharedGeoSound>("GeoSoundsScrollPanel");
-		Assert.True(app.Until(() => list.Controls.Count == 1));
-		var row = list.Controls[0];
-		var accept = row.Find("AddUserContactButton");
-		Assert.Equal(("Market voices", true), (row.Find("GeoLabel").Text, accept.enabled));
-		accept.DoClick();
-		Assert.False(accept.enabled);
-		Assert.True(app.Until(() => (string)app.Server.Records("shares").Single()["pending"] == "0"));
-
-		Raise(E.OpenContactPanel, "CGuiSharedGeoSound", row.Find("GeoLabel"));
-		var card = Panel<CGuiUserContact>();
-		Assert.True(app.Until(() => card.gameObject.activeSelf));
-		Assert.Equal(("Guide", "Canal sounds"), (card.Find("Bind_lastname").Text, card.Find("Bind_company").Text));
+		var picked = OpenShareDialog(app);
+		Run("click ShareContactRow/DeleteContact@GUIDE Anna", "type UserEmailTextbox ", "click ShareButton");
+		Assert.Empty(picked.Controls);
+		Assert.True(ErrorShown(app, "ERROR_empty_recipients"));
+		Run("type UserEmailTextbox friend.example.org", "click ShareButton");
+		Assert.True(ErrorShown(app, "ERROR_invalid_email"));
+		Assert.True(Shown("ShareGeoSoundPanel"));
+		Assert.Single(Shares(app));
 	}
 
 	[Fact]
-	public void MyContactsAreListedOneIsViewedThenDeletedAfterConfirmation()
+	public void Job50_SharedSoundsListTheOneSharedWithMeAndTheOneIShared()
 	{
 		using var app = LoggedIn();
-		Raise(E.Open, "CGuiUserContactList");
-		var list = List<CGuiUserContactList>("ContactsScrollPanel");
-		Assert.True(app.Until(() => list.Controls.Count > 0));
-		Assert.Equal(new[] { "GUIDE Anna" }, Labels(list, "ContactLabel"));
-
-		Raise(E.OpenContactPanel, "CGuiUserContactList", list.Controls[0].Find("ContactLabel"));
-		var card = Panel<CGuiUserContact>();
-		Assert.Equal(("Anna", "guide@example.org", true), (card.Find("Bind_firstname").Text, card.Find("Bind_email").Text, card.Find("Bind_company").enabled));
-		Raise(E.Close, "CGuiUserContact");
-
-		Raise(E.DeleteContact, "CGuiUserContactList", list.Controls[0].Find("ContactLabel"));
-		Assert.True(Panel<CGuiConfirmation>().gameObject.activeSelf);
-		Raise(E.Validate, "CGuiConfirmation");
-		Assert.Empty(list.Controls);
-		Assert.True(app.Until(() => Mine(app, "contacts").Count == 0));
+		lock (app.Server.Sync) app.Server.Records("shares").Add(new Rec { ["geosound_doi"] = "gs-canal", ["fromuserdoi"] = "u-demo", ["touserdoi"] = "u-guide", ["toemail"] = "", ["pending"] = "0" });
+		var rows = OpenList(app, "SharedGeoSounds", "SharedGeoSoundPanel/GeoSoundsScrollPanel", 2);
+		Assert.Equal(new[] { "Canal water", "Market voices" }, Labels(rows, "GeoLabel"));
+		Assert.Equal(("Anna Guide", true, false), (rows.Controls[0].Find("SharedWithLabel").Text, rows.Controls[0].Find("SharedWith").enabled, rows.Controls[1].Find("SharedWith").enabled));
+		Assert.Equal(new[] { false, true }, rows.Controls.Select(r => r.Find("AddUserContactButton").enabled));
+		Run("click SharedGeoSoundPanel/CloseButton");
+		Assert.True(app.Until(() => !Shown("SharedGeoSoundPanel")));
 	}
 
 	[Fact]
-	public void MyHistoryIsBrowsedOneEntryDeletedThenCleared()
+	public void Job51_ASoundSharedWithMeIsAccepted()
 	{
 		using var app = LoggedIn();
-		CUserHistory.Instance.createUserHistoryViewed("gs-canal", j => { });
-		Assert.True(app.Until(() => Mine(app, "history").Count == 1));
-		CUserHistory.Instance.createUserHistoryViewed("gs-market", j => { });
-		Assert.True(app.Until(() => Mine(app, "history").Count == 2));
-		Raise(E.Open, "CGuiUserHistoryList");
-		var list = List<CGuiUserHistoryList>("HistoryScrollPanel");
-		Assert.True(app.Until(() => list.Controls.Count == 2));
-		Assert.All(Labels(list, "GeoLabel"), l => Assert.Matches(@"^\d{4}-\d\d-\d\d .* - (Canal water|Market voices)$", l));
-
-		Raise(E.DeleteHistory, "CGuiUserHistoryList", list.Controls.Single(r => r.Find("GeoLabel").Text.EndsWith("Canal water")).Find("GeoLabel"));
-		Assert.Single(list.Controls);
-		Assert.True(app.Until(() => Mine(app, "history").Select(h => (string)h["geosound_doi"]).SequenceEqual(new[] { "gs-market" })));
-		Panel<CGuiUserHistoryList>().Find("ClearButton").DoClick();
-		Assert.True(app.Until(() => Mine(app, "history").Count == 0 && list.Controls.Count == 0));
+		OpenList(app, "SharedGeoSounds", "SharedGeoSoundPanel/GeoSoundsScrollPanel", 1);
+		Run("click AddUserContactButton@Market voices");
+		Assert.False(C("AddUserContactButton@Market voices").enabled);
+		Assert.True(app.Until(() => (string)Shares(app).Single()["pending"] == "0"));
+		Assert.False(Shown("ErrorPanel"));
 	}
 
 	[Fact]
-	public void AFavouriteIsListedThenRemoved()
+	public void AcceptingAShareISentIsRefused()
 	{
 		using var app = LoggedIn();
-		CUserFavorites.Instance.createUserFavorites("gs-market", j => { });
-		Assert.True(app.Until(() => Mine(app, "favorites").Count == 1));
-		Raise(E.Open, "CGuiUserFavoritesList");
-		var list = List<CGuiUserFavoritesList>("FavoritesScrollPanel");
-		Assert.True(app.Until(() => list.Controls.Count == 1));
-		Assert.Equal(("Market voices", "Anna Guide"), (list.Controls[0].Find("GeoLabel").Text, list.Controls[0].Find("GeoAuthor").Text));
-		Raise(E.DeleteFavorites, "CGuiUserFavoritesList", list.Controls[0].Find("GeoLabel"));
-		Assert.Empty(list.Controls);
-		Assert.True(app.Until(() => Mine(app, "favorites").Count == 0));
-		Assert.False(Panel<CGuiError>().gameObject.activeSelf);
+		lock (app.Server.Sync) app.Server.Records("shares").Add(new Rec { ["geosound_doi"] = "gs-bridge", ["fromuserdoi"] = "u-demo", ["touserdoi"] = "", ["toemail"] = "friend@example.org", ["pending"] = "1" });
+		OpenList(app, "SharedGeoSounds", "SharedGeoSoundPanel/GeoSoundsScrollPanel", 2);
+		Run("click AddUserContactButton@Lift bridge");
+		Assert.True(ErrorShown(app, "ERROR_unknown_geosound"));
+		Assert.Equal(new[] { "1", "1" }, Shares(app).Select(s => (string)s["pending"]));
 	}
 
 	[Fact]
-	public void MyResourcesDashboardFillsItsFiveLists()
+	public void Job52_TheSharerOfASoundIsShown()
 	{
 		using var app = LoggedIn();
-		CUserFavorites.Instance.createUserFavorites("gs-market", j => { });
-		CUserHistory.Instance.createUserHistoryViewed("gs-canal", j => { });
-		Assert.True(app.Until(() => Mine(app, "favorites").Count == 1 && Mine(app, "history").Count == 1));
-		Raise(E.Open, "CGuiUserResources");
-		dfScrollPanel L(string name) => List<CGuiUserResources>(name);
-		Assert.True(app.Until(() => new[] { "GeoSounds", "Favorites", "History", "Contacts", "SoundCourses" }.All(n => L(n + "ScrollPanel").Controls.Count > 0)));
-		Assert.Equal(new[] { "Canal water", "Lift bridge" }, Labels(L("GeoSoundsScrollPanel"), "GeoLabel").OrderBy(t => t));
-		Assert.Equal(new[] { "Market voices" }, Labels(L("FavoritesScrollPanel"), "GeoLabel"));
-		Assert.EndsWith(" - Canal water", Labels(L("HistoryScrollPanel"), "GeoLabel").Single());
-		Assert.Equal(new[] { "GUIDE Anna" }, Labels(L("ContactsScrollPanel"), "ContactLabel"));
-		Assert.Equal(new[] { "Along the quay" }, Labels(L("SoundCoursesScrollPanel"), "SoundCourseLabel"));
+		OpenList(app, "SharedGeoSounds", "SharedGeoSoundPanel/GeoSoundsScrollPanel", 1);
+		Run("click ContactButton@Market voices");
+		Assert.True(app.Until(() => Shown("UserContactPanel")));
+		Assert.Equal(("Guide", "Canal sounds"), (C("UserContactPanel/Bind_lastname").Text, C("UserContactPanel/Bind_company").Text));
+	}
+
+	[Fact]
+	public void Job53_MyTwoContactsAreListed()
+	{
+		using var app = LoggedIn();
+		SecondContact(app);
+		var rows = OpenList(app, "Contacts", "UserContactListPanel/ContactsScrollPanel", 2);
+		Assert.Equal(new[] { "GUIDE Anna", "WALKER Neo" }, Labels(rows, "ContactLabel"));
+		Run("click UserContactListPanel/CloseButton");
+		Assert.True(app.Until(() => !Shown("UserContactListPanel")));
+	}
+
+	[Fact]
+	public void Job54_AContactCardShowsTheCompanyOnlyForAProfessional()
+	{
+		using var app = LoggedIn();
+		SecondContact(app);
+		OpenList(app, "Contacts", "UserContactListPanel/ContactsScrollPanel", 2);
+		Run("click ContactRow/ContactLabel@GUIDE Anna");
+		Assert.Equal(("Anna", "guide@example.org", true), (C("UserContactPanel/Bind_firstname").Text, C("UserContactPanel/Bind_email").Text, C("UserContactPanel/Bind_company").enabled));
+		Run("click UserContactPanel/CloseButton");
+		Assert.True(app.Until(() => !Shown("UserContactPanel")));
+		Run("click ContactRow/ContactLabel@WALKER Neo");
+		Assert.Equal(("Neo", false), (C("UserContactPanel/Bind_firstname").Text, C("UserContactPanel/Bind_company").enabled));
+	}
+
+	[Fact]
+	public void Job55_AContactIsDeletedAfterConfirmation()
+	{
+		using var app = LoggedIn();
+		SecondContact(app);
+		var rows = OpenList(app, "Contacts", "UserContactListPanel/ContactsScrollPanel", 2);
+		Run("click ContactRow/DeleteContact@GUIDE Anna");
+		Assert.True(Shown("ConfirmationPanel"));
+		Run("click ValidateButton");
+		Assert.Equal(new[] { "WALKER Neo" }, Labels(rows, "ContactLabel"));
+		Assert.True(app.Until(() => Records(app, "contacts").Select(c => (string)c["linkeduserdoi"]).SequenceEqual(new[] { "u-neo" })));
+	}
+
+	[Fact]
+	public void ListsOpenedLoggedOutShowTheNotConnectedError()
+	{
+		using var app = new App();
+		Assert.True(app.Launched());
+		foreach (var button in new[] { "SharedGeoSounds", "Contacts", "History", "Favorites", "Resources" })
+		{
+			Run("click " + button);
+			Assert.True(ErrorShown(app, "ERROR_notconnected"), button);
+			Run("back");
+			Assert.True(app.Until(() => !Shown("ErrorPanel")));
+		}
+	}
+
+	[Fact]
+	public void Job56_MyHistoryIsBrowsed()
+	{
+		using var app = LoggedIn();
+		FavouritesAndHistory(app);
+		var rows = OpenList(app, "History", "UserHistoryListPanel/HistoryScrollPanel", 2);
+		Assert.All(Labels(rows, "GeoLabel"), l => Assert.Matches(@"^\d{4}-\d\d-\d\d .* - (Canal water|Market voices)$", l));
+		Assert.Equal(new[] { "Anna Guide", "Demo User" }, Labels(rows, "GeoAuthor").OrderBy(a => a));
+		Assert.All(rows.Controls, r => Assert.True(((dfCheckbox)r.Find("FavoritesCheckbox")).IsChecked));
+	}
+
+	[Fact]
+	public void Job57_AHistoryEntryIsDeletedAndAnotherUnfavourited()
+	{
+		using var app = LoggedIn();
+		FavouritesAndHistory(app);
+		var rows = OpenList(app, "History", "UserHistoryListPanel/HistoryScrollPanel", 2);
+		Run("check HistoryRow/FavoritesCheckbox@Demo User false");
+		Assert.True(app.Until(() => Records(app, "favorites").Select(f => (string)f["geosound_doi"]).SequenceEqual(new[] { "gs-market" })));
+		Run("click HistoryRow/DeleteHistory@Anna Guide");
+		Assert.EndsWith(" - Canal water", Labels(rows, "GeoLabel").Single());
+		Assert.True(app.Until(() => Records(app, "history").Select(h => (string)h["geosound_doi"]).SequenceEqual(new[] { "gs-canal" })));
+	}
+
+	[Fact]
+	public void Job58_MyHistoryIsCleared()
+	{
+		using var app = LoggedIn();
+		FavouritesAndHistory(app);
+		var rows = OpenList(app, "History", "UserHistoryListPanel/HistoryScrollPanel", 2);
+		Run("click ClearButton");
+		Assert.True(app.Until(() => Records(app, "history").Count == 0 && rows.Controls.Count == 0));
+		Assert.Equal(2, Records(app, "favorites").Count);
+	}
+
+	[Fact]
+	public void Job59_MyResourcesDashboardFillsItsFiveLists()
+	{
+		using var app = LoggedIn();
+		FavouritesAndHistory(app);
+		Run("click Resources");
+		dfScrollPanel L(string name) => List("UserResourcesPanel/" + name + "ScrollPanel");
+		Assert.True(app.Until(() => new[] { "GeoSounds", "Favorites", "History", "Contacts", "SoundCourses" }.All(n => L(n).Controls.Count > 0)));
+		Assert.Equal(new[] { "Canal water", "Lift bridge" }, Labels(L("GeoSounds"), "GeoLabel").OrderBy(t => t));
+		Assert.Equal(new[] { "Canal water", "Market voices" }, Labels(L("Favorites"), "GeoLabel").OrderBy(t => t));
+		Assert.Equal(2, L("History").Controls.Count);
+		Assert.Equal(new[] { "GUIDE Anna" }, Labels(L("Contacts"), "ContactLabel"));
+		Assert.Equal(new[] { "Along the quay" }, Labels(L("SoundCourses"), "SoundCourseLabel"));
+		Run("click UserResourcesPanel/CloseButton");
+		Assert.True(app.Until(() => !Shown("UserResourcesPanel")));
+	}
+
+	[Fact]
+	public void Job60_AFavouriteIsRemovedFromTheFavouritesList()
+	{
+		using var app = LoggedIn();
+		FavouritesAndHistory(app);
+		var rows = OpenList(app, "Favorites", "UserFavoritesListPanel/FavoritesScrollPanel", 2);
+		Assert.Equal(new[] { "Demo User", "Anna Guide" }, Labels(rows, "GeoAuthor"));
+		Run("click DeleteFavorites@Market voices");
+		Assert.Equal(new[] { "Canal water" }, Labels(rows, "GeoLabel"));
+		Assert.True(app.Until(() => Records(app, "favorites").Select(f => (string)f["geosound_doi"]).SequenceEqual(new[] { "gs-canal" })));
+		Assert.False(Shown("ErrorPanel"));
+	}
+
+	[Fact]
+	public void OnTheDashboardAFavouriteIsRemovedAndTheHistoryTicksFollow()
+	{
+		using var app = LoggedIn();
+		FavouritesAndHistory(app);
+		Run("click Resources");
+		var history = List("UserResourcesPanel/HistoryScrollPanel");
+		Assert.True(app.Until(() => history.Controls.Count == 2 && List("UserResourcesPanel/FavoritesScrollPanel").Controls.Count == 2));
+		Run("click ResourcesFavoriteRow/DeleteFavorites@Market voices");
+		Assert.True(app.Until(() => history.Controls.Count == 2 && history.Controls.Count(r => ((dfCheckbox)r.Find("FavoritesCheckbox")).IsChecked) == 1));
+		Assert.Equal(new[] { "gs-canal" }, Records(app, "favorites").Select(f => (string)f["geosound_doi"]));
+	}
+
+	[Fact]
+	public void OnTheDashboardADeletedContactLeavesTheList()
+	{
+		using var app = LoggedIn();
+		SecondContact(app);
+		Run("click Resources");
+		var contacts = List("UserResourcesPanel/ContactsScrollPanel");
+		Assert.True(app.Until(() => contacts.Controls.Count == 2));
+		Run("click ResourcesContactRow/DeleteContact@GUIDE Anna", "click ValidateButton");
+		Assert.Equal(new[] { "WALKER Neo" }, Labels(contacts, "ContactLabel"));
+		Assert.True(app.Until(() => Records(app, "contacts").Count == 1));
 	}
 }
