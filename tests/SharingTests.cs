@@ -188,7 +188,7 @@ public class SharingTests
 		{
 			Run("click " + button);
 			Assert.True(ErrorShown(app, "ERROR_notconnected"), button);
-			Run("back");
+			Run("click ErrorPanel/CloseButton");
 			Assert.True(app.Until(() => !Shown("ErrorPanel")));
 		}
 	}
