@@ -46,7 +46,7 @@ public class dfEventBinding : MonoBehaviour
 	bool unbound;
 	public void Bind() { unbound = false; }
 	public void Unbind() { unbound = true; }
-	internal void Call(object[] args)
+	internal virtual void Call(object[] args)
 	{
 		if (DataTarget.Component == null && TargetType != null) DataTarget.Component = (Component)FindObjectOfType(dfView.FindType(TargetType));
 		if (!unbound && DataTarget.Component != null) CallMethod(DataTarget.Component, DataTarget.MemberName, args);
@@ -62,6 +62,17 @@ public class dfEventBinding : MonoBehaviour
 		try { m.x.Invoke(target, args.Take(m.p.Length).ToArray()); }
 		catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
 		return true;
+	}
+}
+
+// Binds a control's value to a field of a scene component: a view's line names the event carrying the value, and the field takes it.
+public class dfPropertyBinding : dfEventBinding
+{
+	internal override void Call(object[] args)
+	{
+		if (DataTarget.Component == null) DataTarget.Component = (Component)FindObjectOfType(dfView.FindType(TargetType));
+		var f = DataTarget.Component.GetType().GetField(DataTarget.MemberName);
+		f.SetValue(DataTarget.Component, Convert.ChangeType(args[1], f.FieldType));
 	}
 }
 
@@ -96,7 +107,7 @@ public class dfTweenVector3 : dfTweenComponent<Vector3> { }
 
 // Loads a text view: "Name: Type" or "Name: Type = text" a line, two spaces of indent a level, the first line the root.
 // Controls become child objects; any other component type is added to the enclosing control's object
-// (dfEventBinding: Name is the event, "= Component.Method" its target in the scene; a tween: Name is TweenName; "= a=b; c=d" sets its fields).
+// (dfEventBinding: Name is the event, "= Component.Method" its target in the scene, or "= Component.field" for a dfPropertyBinding; a tween: Name is TweenName; "= a=b; c=d" sets its fields, or a control's, e.g. "= Width=1440").
 public static class dfView
 {
 	static GameObject holder;
@@ -149,7 +160,7 @@ public static class dfView
 			}
 			if (text == null) continue;
 			if (comp is dfEventBinding && !text.Contains("=")) { var b = (dfEventBinding)comp; b.TargetType = text.Substring(0, text.LastIndexOf('.')); b.DataTarget.MemberName = text.Substring(text.LastIndexOf('.') + 1); }
-			else if (c == null) foreach (var kv in text.Split(';').Select(s => s.Split('=')).Where(s => s.Length == 2)) SetMember(comp, kv[0].Trim(), kv[1].Trim());
+			else if (c == null || text.Contains("=")) foreach (var kv in text.Split(';').Select(s => s.Split('=')).Where(s => s.Length == 2)) SetMember(comp, kv[0].Trim(), kv[1].Trim());
 			else if (c is dfDropdown) ((dfDropdown)c).Items = text.Split('|');
 			else if (c is dfSprite) ((dfSprite)c).SpriteName = text;
 			else c.Text = text;
