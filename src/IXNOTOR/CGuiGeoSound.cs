@@ -523,6 +523,8 @@ namespace IXNOTOR
         {
             dfPanel panel = goGeoSoundSoundPanel.GetComponent<dfPanel>();
             panel.Find<dfButton>("UpdateButton").Disable();
+            _filePath = null;
+            libraryMode = false;
             panel.Find<dfTextbox>("BindEdit_soundfile").Text = string.Empty;
             panel.Find<dfTextbox>("BindEdit_soundfilename").Text = currentGeoSound.soundFileName;
             dfDropdown geoSoundType = panel.Find<dfDropdown>("BindEdit_geoSoundType");
@@ -569,6 +571,7 @@ namespace IXNOTOR
                 libraryMode = false;
                 panel.Find<dfTextbox>("BindEdit_soundfile").Text = pathToFile;
                 _filePath = pathToFile;
+                panel.Find<dfButton>("UpdateButton").Enable();
             }
 	    }
 
@@ -579,6 +582,7 @@ namespace IXNOTOR
             panel.Find<dfTextbox>("BindEdit_soundfilename").Text = sound.soundFileName;
             selectedSoundDoi = sound.doi;
             libraryMode = true;
+            panel.Find<dfButton>("UpdateButton").Enable();
             IxnoTor.Instance.GetComponent<CGuiSoundLibrary>().CloseSoundLibraryPanel();
         }
 
@@ -598,6 +602,7 @@ namespace IXNOTOR
                 libraryMode = false;
                 panel.Find<dfTextbox>("BindEdit_soundfile").Text = CLabel.getLabel(LabelID.NEWFILERECORDED);
                 _filePath = pathToFile;
+                panel.Find<dfButton>("UpdateButton").Enable();
             }
         }
 
@@ -612,10 +617,10 @@ namespace IXNOTOR
             // An index outside GeoSoundType falls back to balise.
             GeoSoundType geoSoundType = (Enum.IsDefined(typeof (GeoSoundType), i)) ? (GeoSoundType) i : GeoSoundType.balise;
 
-		    Globals.waiting.SetWaitingMessage(CMessage.getMessage(MessageID.MESS_loadinginprogress)).OpenWaitingPanel();
-		    if (pathToFile == string.Empty) {
+		    if (string.IsNullOrEmpty(pathToFile)) {
 				return;
 			}
+		    Globals.waiting.SetWaitingMessage(CMessage.getMessage(MessageID.MESS_loadinginprogress)).OpenWaitingPanel();
             if (libraryMode)
             {
                 Debug.Log("Lib mode: "+pathToFile);
