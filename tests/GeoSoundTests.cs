@@ -1,32 +1,40 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using EVENTS;
 using IXNOTOR;
 using UnitySlippyMap;
 using UnityEngine;
 using Xunit;
-using static App;
 using P = Player.Program;
 
-// Jobs on geosounds: consulting (sheet, full panel, lists, favourites) and authoring (create, edit, sound, flags, move, delete, link).
+// Jobs on geosounds, driven by the views' controls: consulting (sheet, full panel, lists, favourites) and authoring (create, edit, sound, flags, move, delete, link).
 public class GeoSoundTests
 {
 	static T Ui<T>(string name) where T : dfControl => (T)P.Control(name);
+	static void Run(params string[] lines) { foreach (var l in lines) P.Run(l); }
 	static Dictionary<string, object> Geo(App app, string doi) => app.Server.Records("geosounds").Single(g => (string)g["geosound_doi"] == doi);
 	static CGuiGeoSound Gui => IxnoTor.Instance.GetComponent<CGuiGeoSound>();
 	static byte[] Stored(App app, object url) => app.Server.GetFile(((string)url).Replace("{base}", ""));
 	static List<Dictionary<string, object>> Rows(App app, string kind, string doi) => app.Server.Records(kind).Where(r => (string)r["geosound_doi"] == doi).ToList();
 	static dfControl[] ListRows(string scroll) => P.Control(scroll).Controls.Where(c => c.IsVisible).ToArray();
+	static string[] Titles(string scroll) => ListRows(scroll).Select(r => r.Find<dfLabel>("GeoLabel").Text).ToArray();
 	static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Step(); }
 	static Marker MarkerOf(string doi) => Map.Instance.GeoMarkers[doi];
+	static bool Shown(string panel) => P.Control(panel).IsVisible;
 
-	// The full panel of one of demo's geosounds, opened as a list row or the map does.
-	static void OpenFull(App app, string doi)
+	// The left menu's list of the channel's sounds, until it shows that many rows.
+	static void OpenList(App app, int rows = 3)
 	{
-		Gui.OpenGeoSoundPanel(doi);
-		Assert.True(app.Until(() => Gui.CurrentGeoSound?.doi == doi && P.Control("GeoSoundPanel").IsVisible));
+		Run("click GeoSounds");
+		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == rows));
+	}
+
+	// The full panel of a sound, opened from its row of the list.
+	static void OpenFull(App app, string title, int rows = 3)
+	{
+		OpenList(app, rows);
+		Run("click GeoLabel@" + title);
+		Assert.True(app.Until(() => Gui.CurrentGeoSound?.title == title && Shown("GeoSoundPanel")));
 	}
 
 	static string File(string name, byte[] data) { var f = System.IO.Path.Combine(Application.temporaryCachePath, name); System.IO.Directory.CreateDirectory(Application.temporaryCachePath); System.IO.File.WriteAllBytes(f, data); return f; }
@@ -36,105 +44,151 @@ public class GeoSoundTests
 	static byte[] Png(int w, int h) => new byte[] { 0x89, 0x50, 0x4E, 0x47, 13, 10, 26, 10, 0, 0, 0, 13 }.Concat("IHDR"u8.ToArray())
 		.Concat(BitConverter.GetBytes(w).Reverse()).Concat(BitConverter.GetBytes(h).Reverse()).Concat(new byte[] { 8, 6, 0, 0, 0, 0, 0, 0, 0 }).ToArray();
 
-	static App Start(bool login = true, Action<App> seed = null)
+	static App Start(string user = "demo", Action<App> seed = null)
 	{
 		var app = new App();
 		seed?.Invoke(app);
 		Assert.True(app.Launched());
-		if (!login) return app;
-		Assert.True(app.LogIn("demo"));
+		if (user != null) Assert.True(app.LogIn(user));
 		return app;
 	}
 
 	// A finger on the marker once it is shown (its collider sized to its radius).
-	static void Tap(App app, string doi)
+	static void Tap(App app, string doi, string command = "tap", string after = "")
 	{
-		var m = Map.Instance.GeoMarkers[doi];
-		Assert.True(app.Until(() => m.GetComponent<SphereCollider>().radius != 0.5f));
-		P.Run(FormattableString.Invariant($"tap {m.CoordinatesWGS84[0]} {m.CoordinatesWGS84[1]}"));
+		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey(doi) && MarkerOf(doi).GetComponent<SphereCollider>().radius != 0.5f));
+		P.Run(FormattableString.Invariant($"{command} {MarkerOf(doi).CoordinatesWGS84[0]} {MarkerOf(doi).CoordinatesWGS84[1]}{after}"));
 	}
 
 	[Fact]
-	public void TappingAMarkerOpensItsSheetWithViewsCountedAndTheCarousel()
+	public void TappingAMarkerOpensItsSheetWithTheViewCountedAndTheCarouselListed()
 	{
-		using var app = Start(false, a => Geo(a, "gs-canal")["geosound_url"] = "www.example.org/canal");
+		using var app = Start(null);
 		Tap(app, "gs-canal");
-		app.Until(() => Ui<dfPanel>("Next").enabled, 200);
-		Assert.True(Ui<dfPanel>("Next").enabled, $"{P.Control("Next")} {Ui<dfLabel>("FlatGeoSoundPanel/HeaderTitle").Text} {CError.Instance.IsError("listGeoSoundPicture")} {string.Join(",", app.Server.Records("pictures").Select(p => string.Join(";", p.Select(kv => kv.Key + "=" + kv.Value))))}");
+		Assert.True(app.Until(() => Ui<dfPanel>("Next").enabled));
 		Assert.Equal("Canal water", Ui<dfLabel>("FlatGeoSoundPanel/HeaderTitle").Text);
 		Assert.True(app.Until(() => (long)Geo(app, "gs-canal")["geosound_nbview"] == 4));
-		var picture = Ui<dfWebSprite>("Bind_picture");
-		Raise(GameEventType.NextPage, "CGuiFlatGeoSound");
-		Assert.Contains("pic-canal", picture.URL);
+		Run("click FlatGeoSoundPanel/CloseButton");
+		Assert.True(app.Until(() => !Shown("FlatGeoSoundPanel")));
+	}
+
+	[Fact]
+	public void TheSheetsCarouselTurnsAndItsPictureZooms()
+	{
+		using var app = Start(null);
+		Tap(app, "gs-canal");
+		Assert.True(app.Until(() => Ui<dfPanel>("Next").enabled));
+		Run("click Next");
+		Assert.Contains("pic-canal", Ui<dfWebSprite>("Bind_picture").URL);
+		Run("click Bind_picture");
+		Assert.True(Shown("ZoomPicture"));
 		Assert.EndsWith("width=0&height=0", Ui<dfWebSprite>("ZoomImage").URL);
-		Raise(GameEventType.PreviousPage, "CGuiFlatGeoSound");
+		Run("click ZoomImage", "click Previous");
+		Assert.False(Shown("ZoomPicture"));
 		Assert.Null(Ui<dfWebSprite>("ZoomImage").URL);
-		Assert.False(Ui<dfScrollPanel>("ZoomPicture").IsVisible);
-		P.Call("CGuiFlatGeoSound", "OpenURL");
-		Raise(GameEventType.ShareOnFaceBook, "CGuiFlatGeoSound");
-		Assert.Contains("http://www.example.org/canal", Application.OpenedURLs);
-		Assert.Contains(Application.OpenedURLs, u => u.Contains("facebook.com/sharer") && u.Contains("gs-canal"));
+	}
+
+	[Fact]
+	public void TheSheetOpensItsWebsiteOnlyWhenItHasOne()
+	{
+		using var app = Start(null, a => Geo(a, "gs-canal")["geosound_url"] = "www.example.org/canal");
+		Tap(app, "gs-market");
+		Assert.True(app.Until(() => Ui<dfLabel>("FlatGeoSoundPanel/HeaderTitle").Text == "Market voices"));
+		Run("click WebSite", "click FlatGeoSoundPanel/CloseButton");
+		Tap(app, "gs-canal");
+		Assert.True(app.Until(() => Ui<dfLabel>("FlatGeoSoundPanel/HeaderTitle").Text == "Canal water"));
+		Run("click WebSite");
+		Assert.Equal(new[] { "http://www.example.org/canal" }, Application.OpenedURLs.Where(u => !u.Contains("facebook")));
+	}
+
+	[Fact]
+	public void ASoundIsSharedOnFacebookFromTheSheetAndFromTheFullPanel()
+	{
+		using var app = Start(seed: a => Geo(a, "gs-canal")["geosound_class"] = "geosound");
+		Tap(app, "gs-market");
+		Assert.True(app.Until(() => Ui<dfLabel>("FlatGeoSoundPanel/HeaderTitle").Text == "Market voices"));
+		Run("click ShareButton", "click FlatGeoSoundPanel/CloseButton");
+		OpenFull(app, "Canal water");
+		Assert.True(Ui<dfSprite>("ShareGeoSoundOnFacebook").IsVisible);
+		Run("click ShareGeoSoundOnFacebook");
+		Assert.Equal(new[] { "gs-market", "gs-canal" }, Application.OpenedURLs.Where(u => u.Contains("facebook.com/sharer")).Select(u => u.Split("%3D").Last()));
 	}
 
 	[Fact]
 	public void TheFullPanelRecordsTheViewInTheHistoryAndPlaysItsSound()
 	{
 		using var app = Start();
-		OpenFull(app, "gs-canal");
-		Assert.Equal("Canal water", Ui<dfLabel>("GeoSoundPanel/Container/Bind_title").Text);
+		OpenFull(app, "Canal water");
 		Assert.True(app.Until(() => Rows(app, "history", "gs-canal").Count == 1 && (long)Geo(app, "gs-canal")["geosound_nbview"] == 4));
 		Assert.True(app.Until(() => Ui<dfSprite>("GeoSoundPanel/Container/AudioSource").IsVisible));
-		Raise(GameEventType.ToggleSound, "CGuiGeoSound");
+		Run("click SoundTitle");
 		Assert.True(GameObject.Find("GeoSoundPanel/Container/AudioSource").GetComponent<AudioSource>().isPlaying);
+		Run("click GeoSoundPanel/Container/AudioSource");
+		Assert.False(GameObject.Find("GeoSoundPanel/Container/AudioSource").GetComponent<AudioSource>().isPlaying);
 	}
 
 	[Fact]
-	public void TheChannelListIsSearchedFilteredAndLocatesASoundOnTheMap()
+	public void TheChannelListIsSearchedAndFilteredToTheSoundsSharedWithMe()
 	{
-		using var app = Start();
-		Raise(GameEventType.Open, "CGuiGeoSoundList");
+		using var app = Start(seed: a => a.Server.Records("shares")[0]["pending"] = "0");
+		OpenList(app);
+		Run("type SearchFor market");
+		Assert.True(app.Until(() => Titles("GeoSoundsScrollPanel").SequenceEqual(new[] { "Market voices" })));
+		Run("type SearchFor");
 		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 3));
-		P.Call("CGuiGeoSoundList", "SearchFor", "SearchFor", "market");
-		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 1));
-		var row = ListRows("GeoSoundsScrollPanel")[0];
-		Assert.Equal("Market voices", row.Find<dfLabel>("GeoLabel").Text);
-		Raise(GameEventType.FindLocationOnTheMap, "CGuiGeoSoundList", row.Find<dfLabel>("GeoLabel"));
-		Assert.True(app.Until(() => Math.Abs(Map.Instance.CenterWGS84[0] - 2.3862) < 1e-4 && Math.Abs(Map.Instance.CenterWGS84[1] - 48.8869) < 1e-4));
-		P.Call("CGuiGeoSoundList", "ToggleSharedWithMe");
-		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 0));
+		Run("check SharedWithMe true");
+		Assert.True(app.Until(() => Titles("GeoSoundsScrollPanel").SequenceEqual(new[] { "Market voices" })));
+		Run("click GeoSoundListPanel/CloseButton");
+		Assert.True(app.Until(() => !Shown("GeoSoundListPanel")));
 	}
 
 	[Fact]
-	public void AFavouriteIsAddedInThePanelAndRemovedInTheList()
+	public void ASoundIsLocatedOnTheMapFromTheListAndFromItsSheet()
 	{
 		using var app = Start();
-		OpenFull(app, "gs-canal");
-		Ui<dfCheckbox>("FavoriteCheckbox").DoCheck(true);
-		P.Call("CGuiGeoSound", "ToggleFavorites", "FavoriteCheckbox", "true");
+		OpenList(app);
+		Run("click FindLocation@Market voices");
+		Assert.True(app.Until(() => Math.Abs(Map.Instance.CenterWGS84[0] - 2.3862) < 1e-4 && Math.Abs(Map.Instance.CenterWGS84[1] - 48.8869) < 1e-4 && !Shown("GeoSoundListPanel")));
+		Tap(app, "gs-canal");
+		Assert.True(app.Until(() => Shown("FlatGeoSoundPanel")));
+		Run("click FlatGeoSoundPanel/FindLocation");
+		Assert.True(app.Until(() => Math.Abs(Map.Instance.CenterWGS84[0] - 2.3851) < 1e-4 && !Shown("FlatGeoSoundPanel")));
+	}
+
+	[Fact]
+	public void AFavouriteIsTickedInThePanelAndTheInfoBoxAndUntickedInTheList()
+	{
+		using var app = Start(seed: a => Geo(a, "gs-bridge")["geosound_borne"] = "1");
+		OpenFull(app, "Canal water", 2);
+		Run("check FavoriteCheckbox true");
 		Assert.True(app.Until(() => Rows(app, "favorites", "gs-canal").Count == 1 && !string.IsNullOrEmpty(Gui.CurrentGeoSound.favoriteDoi)));
-		Raise(GameEventType.Open, "CGuiGeoSoundList");
-		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 3));
-		var fav = ListRows("GeoSoundsScrollPanel").Single(r => r.Find<dfLabel>("GeoLabel").Text == "Canal water").Find<dfCheckbox>("FavoritesCheckbox");
-		Assert.True(fav.IsChecked);
-		fav.IsChecked = false;
-		Raise(GameEventType.ToggleFavorites, "CGuiGeoSoundList", fav);
-		Assert.True(app.Until(() => Rows(app, "favorites", "gs-canal").Count == 0));
+		Run("click GeoSoundPanel/Container/CloseButton", "click GeoSoundListPanel/CloseButton");
+		OpenList(app, 2);
+		Assert.True(Ui<dfCheckbox>("FavoritesCheckbox@Canal water").IsChecked);
+		Run("check FavoritesCheckbox@Canal water false", "click GeoSoundListPanel/CloseButton");
+		Assert.True(app.Until(() => Rows(app, "favorites", "gs-canal").Count == 0 && !Shown("GeoSoundListPanel")));
+		Tap(app, "gs-bridge");
+		Assert.True(app.Until(() => CGuiGeoSoundInfoMarker.Instance.gameObject.activeSelf));
+		Run("check GeoSoundInfoMarker/FavoritesCheckbox true");
+		Assert.True(app.Until(() => Rows(app, "favorites", "gs-bridge").Count == 1));
 	}
 
 	[Fact]
-	public void AGeosoundIsCreatedAtTheMapCentreLinkedToTheChannelAndShownOnTheMap()
+	public void GeosoundsAreCreatedAtTheMapCentreFromTheNavigationBarAndTheList()
 	{
 		using var app = Start();
 		var centre = Map.Instance.CenterWGS84;
 		int geosounds = app.Server.Records("geosounds").Count, links = app.Server.Records("chanlinks").Count;
 		Assert.True(app.Until(() => P.Control("NavigationPanel/AddGeoSound").gameObject.activeSelf));
-		P.Run("click NavigationPanel/AddGeoSound");
+		Run("click NavigationPanel/AddGeoSound");
 		Assert.True(app.Until(() => app.Server.Records("geosounds").Count == geosounds + 1 && app.Server.Records("chanlinks").Count == links + 1));
 		var g = app.Server.Records("geosounds").Last();
-		var doi = (string)g["geosound_doi"];
 		Assert.Equal((centre[0], centre[1], "u-demo"), ((double)g["longitude"], (double)g["latitude"], (string)g["userdoi"]));
-		Assert.Contains(app.Server.Records("chanlinks"), l => (string)l["geosound_doi"] == doi && (string)l["channel_doi"] == "ch-villette");
-		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey(doi)));
+		Assert.Contains(app.Server.Records("chanlinks"), l => (string)l["geosound_doi"] == (string)g["geosound_doi"] && (string)l["channel_doi"] == "ch-villette");
+		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey((string)g["geosound_doi"])));
+		OpenList(app, 4);
+		Run("click CreateButton");
+		Assert.True(app.Until(() => app.Server.Records("geosounds").Count == geosounds + 2 && !Shown("GeoSoundListPanel")));
 	}
 
 	[Fact]
@@ -142,8 +196,8 @@ public class GeoSoundTests
 	{
 		using var app = Start();
 		CChannel.Instance.SetCurrentChannelToPublic();
-		Gui.CreateGeoSound();
-		Assert.True(app.Until(() => P.Control("InformationMessagePanel").IsVisible));
+		Run("click NavigationPanel/AddGeoSound");
+		Assert.True(app.Until(() => Shown("InformationMessagePanel")));
 		Assert.Equal(3, app.Server.Records("geosounds").Count);
 	}
 
@@ -151,37 +205,37 @@ public class GeoSoundTests
 	public void TextTypeAndCoordinatesAreEditedAndTheMarkerFollows()
 	{
 		using var app = Start();
-		OpenFull(app, "gs-canal");
-		Raise(GameEventType.OpenGeoSoundTDPanel, "CGuiGeoSound");
-		P.Run("type BindEdit_title Canal at dusk");
-		P.Run("select GeoSoundTDPanel/BindEdit_geoSoundType 3");
-		P.Run("type BindEdit_latitude 48.8878");
-		Raise(GameEventType.UpdateGeoSoundTD, "CGuiGeoSound");
-		Assert.True(app.Until(() => Ui<dfLabel>("GeoSoundPanel/Container/Bind_title").Text == "Canal at dusk"));
+		OpenFull(app, "Canal water");
+		Run("click EditNPSE", "type BindEdit_title Canal at dusk", "select GeoSoundTDPanel/BindEdit_geoSoundType 3", "type BindEdit_latitude 48.8878", "click GeoSoundTDPanel/UpdateButton");
+		Assert.True(app.Until(() => Ui<dfLabel>("GeoSoundPanel/Container/Bind_title").Text == "Canal at dusk" && !Shown("GeoSoundTDPanel")));
 		Assert.Equal(("Canal at dusk", "ambient", 48.8878), ((string)Geo(app, "gs-canal")["geosound_title"], (string)Geo(app, "gs-canal")["geosound_type"], (double)Geo(app, "gs-canal")["latitude"]));
-		Raise(GameEventType.CloseGeoSoundPanel, "CGuiGeoSound");
+		Run("click GeoSoundPanel/Container/CloseButton", "click GeoSoundListPanel/CloseButton");
 		Assert.True(app.Until(() => MarkerOf("gs-canal").DataMonoGeoSound.title == "Canal at dusk" && Math.Abs(MarkerOf("gs-canal").CoordinatesWGS84[1] - 48.8878) < 1e-6));
 	}
 
 	[Fact]
-	public void AnEmptyTitleIsRefusedWithTheError()
+	public void AnEmptyTitleIsRefusedWithTheErrorAndTheFormIsClosedUnsaved()
 	{
 		using var app = Start();
-		OpenFull(app, "gs-canal");
-		Raise(GameEventType.OpenGeoSoundTDPanel, "CGuiGeoSound");
-		Ui<dfTextbox>("BindEdit_title").DoTextChanged("");
-		Raise(GameEventType.UpdateGeoSoundTD, "CGuiGeoSound");
-		Assert.True(app.Until(() => P.Control("ErrorPanel").IsVisible));
+		OpenFull(app, "Canal water");
+		Run("click EditNPSE", "type BindEdit_title", "click GeoSoundTDPanel/UpdateButton");
+		Assert.True(app.Until(() => Shown("ErrorPanel")));
+		Assert.Equal("Vous n'avez pas indiqué de titre", Ui<dfLabel>("ErrorPanel/InformationMessageContent").Text);
 		Assert.Equal("Canal water", (string)Geo(app, "gs-canal")["geosound_title"]);
+		Run("click GeoSoundTDPanel/CloseButton");
+		Assert.True(app.Until(() => !Shown("GeoSoundTDPanel")));
 	}
 
 	[Fact]
-	public void APickedImageBecomesThePicture()
+	public void APickedImageBecomesThePictureAndAnotherFileIsRefused()
 	{
 		using var app = Start();
-		OpenFull(app, "gs-canal");
-		Gui.EditPicture();
-		Assert.True(AndroidMediaBrowser.ImageBrowser.Pick(File("photo.png", Png(600, 400))));
+		OpenFull(app, "Canal water");
+		var before = Geo(app, "gs-canal").GetValueOrDefault("geosound_picture");
+		Run("click UpdatePicture", "pick image " + File("notes.png", "not a picture"u8.ToArray()));
+		Assert.True(app.Until(() => Shown("ErrorPanel")));
+		Assert.Equal(before, Geo(app, "gs-canal").GetValueOrDefault("geosound_picture"));
+		Run("click UpdatePicture", "pick image " + File("photo.png", Png(600, 400)));
 		Assert.True(app.Until(() => Gui.CurrentGeoSound.picture != ""));
 		Assert.Equal(Gui.CurrentGeoSound.thumbpicture, Ui<dfWebSprite>("GeoSoundPanel/Container/Bind_picture").URL);
 		Assert.NotNull(Stored(app, Geo(app, "gs-canal")["geosound_picture"]));
@@ -191,30 +245,42 @@ public class GeoSoundTests
 	public void APickedSoundFileIsUploadedAndTheMarkerPlaysIt()
 	{
 		using var app = Start();
-		OpenFull(app, "gs-bridge");
-		Raise(GameEventType.OpenGeoSoundSoundResource, "CGuiGeoSound");
-		Raise(GameEventType.BrowseSound, "CGuiGeoSound");
-		Assert.True(AndroidMediaBrowser.AudioBrowser.Pick(File("bridge.wav", Wav(8000))));
-		P.Run("type GeoSoundSoundPanel/BindEdit_soundfilename Bridge");
-		Raise(GameEventType.UpdateGeoSoundSoundResource, "CGuiGeoSound");
-		Assert.True(app.Until(() => Gui.CurrentGeoSound.soundFileName == "Bridge"));
+		OpenFull(app, "Lift bridge");
+		Run("click EditMp3Sound", "click BrowseSound", "pick audio " + File("bridge.wav", Wav(8000)), "type GeoSoundSoundPanel/BindEdit_soundfilename Bridge", "click GeoSoundSoundPanel/UpdateButton");
+		Assert.True(app.Until(() => Gui.CurrentGeoSound.soundFileName == "Bridge" && !Shown("GeoSoundSoundPanel") && !Shown("WaitingPanel")));
 		Assert.Equal(Wav(8000), Stored(app, Geo(app, "gs-bridge")["geosound_soundfile"]));
 		Assert.Equal(Wav(8000), app.Server.GetFile(new Uri(Gui.CurrentGeoSound.soundFile).AbsolutePath));
+	}
+
+	// OK waits for a sound chosen since the panel opened: nothing is sent again, and no waiting panel is left up.
+	[Fact]
+	public void WithNoSoundChosenOkSendsNothingEvenAfterAnEarlierUpload()
+	{
+		using var app = Start();
+		OpenFull(app, "Lift bridge");
+		Run("click EditMp3Sound", "click BrowseSound", "pick audio " + File("bridge.wav", Wav(8000)), "click GeoSoundSoundPanel/UpdateButton");
+		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_soundfile"] != "" && !Shown("GeoSoundSoundPanel")));
+		Run("click GeoSoundPanel/Container/CloseButton", "click GeoLabel@Canal water");
+		Assert.True(app.Until(() => Gui.CurrentGeoSound?.title == "Canal water" && Shown("GeoSoundPanel")));
+		var canal = Geo(app, "gs-canal")["geosound_soundfile"];
+		Run("click EditMp3Sound", "click BrowseSound", "pick audio", "click GeoSoundSoundPanel/UpdateButton");
+		Frames(30);
+		Assert.False(Ui<dfButton>("GeoSoundSoundPanel/UpdateButton").IsEnabled);
+		Assert.False(Shown("WaitingPanel"));
+		Assert.True(Shown("GeoSoundSoundPanel"));
+		Assert.Equal(canal, Geo(app, "gs-canal")["geosound_soundfile"]);
 	}
 
 	[Fact]
 	public void ARecordedSoundIsSavedAsWavAndUploaded()
 	{
 		using var app = Start();
-		OpenFull(app, "gs-bridge");
-		Raise(GameEventType.OpenGeoSoundSoundResource, "CGuiGeoSound");
-		Raise(GameEventType.BrowseMicrophone, "CGuiGeoSound");
+		OpenFull(app, "Lift bridge");
+		Run("click EditMp3Sound", "click BrowseMicrophone");
 		Frames(2);
-		P.Call("SoundRecorder", "ToggleRecord");
+		Run("click RecordButton");
 		Frames(30);
-		P.Call("SoundRecorder", "ToggleRecord");
-		P.Call("SoundRecorder", "OKButtonClicked");
-		Raise(GameEventType.UpdateGeoSoundSoundResource, "CGuiGeoSound");
+		Run("click RecordButton", "click OKButton", "click GeoSoundSoundPanel/UpdateButton");
 		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_soundfile"] != ""));
 		var wav = Stored(app, Geo(app, "gs-bridge")["geosound_soundfile"]);
 		Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(wav, 0, 4));
@@ -224,31 +290,34 @@ public class GeoSoundTests
 	[Fact]
 	public void ASoundOfMyLibraryIsReused()
 	{
-		using var app = Start(true, a => a.Server.Records("sounds").Add(new Dictionary<string, object> { ["sound_doi"] = "snd-market", ["userdoi"] = "u-demo",
+		using var app = Start(seed: a => a.Server.Records("sounds").Add(new Dictionary<string, object> { ["sound_doi"] = "snd-market", ["userdoi"] = "u-demo",
 			["sound_soundfile"] = "{base}/files/market.wav", ["sound_soundfilename"] = "market", ["sound_soundfilesource"] = "", ["sound_externalsound"] = "0", ["sound_duration"] = 1.0, ["sound_creationdate"] = "" }));
-		OpenFull(app, "gs-bridge");
-		Raise(GameEventType.OpenGeoSoundSoundResource, "CGuiGeoSound");
-		Raise(GameEventType.BrowseLibrary, "CGuiGeoSound");
+		OpenFull(app, "Lift bridge");
+		Run("click EditMp3Sound", "click BrowseLibrary");
 		Assert.True(app.Until(() => ListRows("SoundLibraryPanel/SoundScrollPanel").Length == 1));
-		var row = ListRows("SoundLibraryPanel/SoundScrollPanel")[0];
-		Raise(GameEventType.SelectSound, "CGuiSoundLibrary", row.Find<dfLabel>("SoundLabel"));
-		Raise(GameEventType.UpdateGeoSoundSoundResource, "CGuiGeoSound");
+		Run("click SoundLabel@market");
+		Assert.True(app.Until(() => !Shown("SoundLibraryPanel")));
+		Run("click GeoSoundSoundPanel/UpdateButton");
 		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_soundfilename"] == "market"));
 		Assert.Equal(Geo(app, "gs-market")["geosound_soundfile"], Geo(app, "gs-bridge")["geosound_soundfile"]);
 	}
 
 	[Fact]
-	public void AStreamedUrlIsCheckedThenSet()
+	public void AStreamedUrlIsCheckedThenSetAndABadOneRefused()
 	{
 		using var app = Start();
-		OpenFull(app, "gs-bridge");
-		Raise(GameEventType.OpenGeoSoundSoundCloudResource, "CGuiGeoSound");
-		P.Run("type BindEdit_soundcloudfile https://stream.example.org/live/bridge-ambience");
-		Raise(GameEventType.CheckGeoSoundSoundCloudResource, "CGuiGeoSound");
+		OpenFull(app, "Lift bridge");
+		Run("click EditSoundCloudSound");
+		Assert.False(Shown("GeoSoundSoundCloudPanel")); // the code keeps its entry disabled, so the form is opened as the code does
+		P.Call("CGuiGeoSound", "OpenGeoSoundSoundCloudResource");
+		Run("type BindEdit_soundcloudfile not a stream", "click CheckButton");
+		Assert.True(app.Until(() => Shown("ErrorPanel")));
+		Assert.False(Ui<dfButton>("GeoSoundSoundCloudPanel/UpdateButton").IsEnabled);
+		Run("type BindEdit_soundcloudfile https://stream.example.org/live/bridge-ambience", "click CheckButton");
 		Assert.True(app.Until(() => Ui<dfButton>("GeoSoundSoundCloudPanel/UpdateButton").IsEnabled));
 		Assert.Equal("bridge ambience", Ui<dfTextbox>("GeoSoundSoundCloudPanel/BindEdit_soundfilename").Text);
-		Raise(GameEventType.UpdateGeoSoundSoundCloudResource, "CGuiGeoSound");
-		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["externalsound"] == "1"));
+		Run("click GeoSoundSoundCloudPanel/UpdateButton");
+		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["externalsound"] == "1" && !Shown("GeoSoundSoundCloudPanel")));
 		Assert.Equal("https://stream.example.org/live/bridge-ambience", Geo(app, "gs-bridge")["geosound_soundfile"]);
 	}
 
@@ -256,70 +325,90 @@ public class GeoSoundTests
 	public void PublishedAndInSituFlagsReachTheServerAndTheMarker()
 	{
 		using var app = Start();
-		OpenFull(app, "gs-bridge");
-		Assert.False(Ui<dfCheckbox>("BorneCheckbox").enabled);
-		Ui<dfCheckbox>("PublishedCheckbox").DoCheck(true);
-		P.Call("CGuiGeoSound", "TogglePublished", "PublishedCheckbox", "true");
-		Ui<dfCheckbox>("InSituCheckbox").DoCheck(true);
-		P.Call("CGuiGeoSound", "ToggleInSitu", "InSituCheckbox", "true");
+		OpenFull(app, "Lift bridge");
+		Run("check PublishedCheckbox true", "check InSituCheckbox true");
 		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_published"] == "1" && (string)Geo(app, "gs-bridge").GetValueOrDefault("geosound_insitu") == "1"));
-		Raise(GameEventType.CloseGeoSoundPanel, "CGuiGeoSound");
+		Run("click GeoSoundPanel/Container/CloseButton", "click GeoSoundListPanel/CloseButton");
 		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey("gs-bridge") && MarkerOf("gs-bridge").CheckMarkerStatus(MarkerStatusFlag.InSitu)));
 	}
 
 	[Fact]
-	public void HoldingAMarkerMovesItAndSetsItsRadiusAndVolume()
+	public void OnlyAProMakesASoundABoundary()
+	{
+		using (var demo = Start())
+		{
+			OpenFull(demo, "Lift bridge");
+			Run("check BorneCheckbox true");
+			Frames(30);
+			Assert.Equal("0", (string)Geo(demo, "gs-bridge")["geosound_borne"]);
+		}
+		using var app = Start("guide");
+		OpenFull(app, "Market voices", 2);
+		Run("check BorneCheckbox true");
+		Assert.True(app.Until(() => (string)Geo(app, "gs-market")["geosound_borne"] == "1"));
+	}
+
+	[Fact]
+	public void HoldingMyMarkerMovesItAndItsSlidersSetRadiusAndVolume()
 	{
 		using var app = Start();
-		var m = MarkerOf("gs-canal");
-		Assert.True(app.Until(() => m.GetComponent<SphereCollider>().radius != 0.5f));
-		var pos = Camera.main.WorldToScreenPoint(m.transform.position);
-		Input.SetMouse(pos, true);
-		Assert.True(app.Until(() => CGuiGeoSoundMarker.Instance.gameObject.activeSelf, 200));
-		Input.SetMouse(pos, false);
+		Tap(app, "gs-canal", "hold", " 2 60 0");
+		Assert.True(CGuiGeoSoundMarker.Instance.gameObject.activeSelf);
+		Ui<dfSlider>("RadiusSlider").DoValueChanged(70);
+		Ui<dfSlider>("VolumeSlider").DoValueChanged(0.5f);
 		Frames(2);
-		Input.SetMouse(pos, true);
-		Frames(2);
-		Input.SetMouse(pos + new Vector3(60, 0, 0), true);
-		Frames(2);
-		Input.SetMouse(pos + new Vector3(60, 0, 0), false);
-		CGuiGeoSoundMarker.Instance.radius = 70; CGuiGeoSoundMarker.Instance.volume = 0.5; // what the sliders' bindings write
-		Frames(2);
-		Input.SetMouse(new Vector3(20, 20, 0), true);
-		Frames(2);
-		Input.SetMouse(new Vector3(20, 20, 0), false);
+		Run("click BringToLoc");
 		Assert.True(app.Until(() => (double)Geo(app, "gs-canal")["radius"] == 70 && (double)Geo(app, "gs-canal")["geosound_volume"] == 0.5));
+		Assert.False(CGuiGeoSoundMarker.Instance.gameObject.activeSelf);
 		Assert.True((double)Geo(app, "gs-canal")["longitude"] > 2.3852);
-		Assert.Equal((double)Geo(app, "gs-canal")["longitude"], m.CoordinatesWGS84[0], 6);
-		Assert.Equal(70, m.RadiusInMeters);
+		Assert.Equal((double)Geo(app, "gs-canal")["longitude"], MarkerOf("gs-canal").CoordinatesWGS84[0], 6);
+		Assert.Equal(70, MarkerOf("gs-canal").RadiusInMeters);
+	}
+
+	[Fact]
+	public void ASoundOfAnotherUserIsNotMovedByHoldingIt()
+	{
+		using var app = Start();
+		Tap(app, "gs-market", "hold", " 2 60 0");
+		Assert.False(CGuiGeoSoundMarker.Instance.gameObject.activeSelf);
+		Assert.Equal(2.3862, MarkerOf("gs-market").CoordinatesWGS84[0], 6);
 	}
 
 	[Fact]
 	public void ABoundaryMarkerIsDeletedFromItsInfoBox()
 	{
-		using var app = Start(true, a => Geo(a, "gs-canal")["geosound_borne"] = "1");
+		using var app = Start(seed: a => Geo(a, "gs-canal")["geosound_borne"] = "1");
 		Tap(app, "gs-canal");
 		Assert.True(app.Until(() => CGuiGeoSoundInfoMarker.Instance.gameObject.activeSelf));
-		P.Call("CGuiGeoSoundInfoMarker", "DeleteGeoSound", "Delete", null);
-		Raise(GameEventType.Validate, "CGuiConfirmation");
+		Run("click GeoSoundInfoMarker/Delete", "click ValidateButton");
 		Assert.True(app.Until(() => !app.Server.Records("geosounds").Any(g => (string)g["geosound_doi"] == "gs-canal")));
 		Assert.False(Map.Instance.GeoMarkers.ContainsKey("gs-canal"));
 		Assert.Empty(Rows(app, "chanlinks", "gs-canal"));
 	}
 
 	[Fact]
+	public void MySoundIsDeletedFromTheListAndAnotherUsersCannotBe()
+	{
+		using var app = Start();
+		OpenList(app);
+		Assert.False(Ui<dfButton>("DeleteGeoSound@Market voices").IsUsable);
+		Run("click DeleteGeoSound@Lift bridge", "click ValidateButton");
+		Assert.True(app.Until(() => !app.Server.Records("geosounds").Any(g => (string)g["geosound_doi"] == "gs-bridge")));
+		Assert.Equal(new[] { "Market voices", "Canal water" }, Titles("GeoSoundsScrollPanel"));
+	}
+
+	[Fact]
 	public void MySoundIsAddedToTheCurrentChannel()
 	{
-		using var app = Start(true, a => a.Server.Records("geosounds").Add(new Dictionary<string, object>(Geo(a, "gs-bridge")) { ["geosound_doi"] = "gs-lock", ["geosound_title"] = "Lock gates" }));
-		Raise(GameEventType.Open, "CGuiGeoSoundList");
-		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 3));
-		Raise(GameEventType.OpenGeoSoundSelector, "CGuiGeoSoundList");
+		using var app = Start(seed: a => a.Server.Records("geosounds").Add(new Dictionary<string, object>(Geo(a, "gs-bridge")) { ["geosound_doi"] = "gs-lock", ["geosound_title"] = "Lock gates" }));
+		OpenList(app);
+		P.Call("CGuiGeoSoundList", "OpenGeoSoundSelector");
 		Assert.True(app.Until(() => ListRows("GeoSoundSelectorPanel/GeoSoundsScrollPanel").Length == 1));
 		var row = ListRows("GeoSoundSelectorPanel/GeoSoundsScrollPanel")[0];
 		Assert.Equal("Lock gates", row.Find<dfLabel>("GeoLabel").Text);
-		Raise(GameEventType.SelectGeoSound, "CGuiGeoSoundSelector", row.Find<dfLabel>("GeoLabel"));
+		App.Raise(EVENTS.GameEventType.SelectGeoSound, "CGuiGeoSoundSelector", row.Find<dfLabel>("GeoLabel"));
 		Assert.True(app.Until(() => Rows(app, "chanlinks", "gs-lock").Count == 1));
-		Raise(GameEventType.Close, "CGuiGeoSoundSelector");
+		App.Raise(EVENTS.GameEventType.Close, "CGuiGeoSoundSelector");
 		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 4));
 	}
 }
