@@ -398,17 +398,26 @@ public class GeoSoundTests
 	}
 
 	[Fact]
-	public void MySoundIsAddedToTheCurrentChannel()
+	public void AProAddsHisSoundToTheCurrentChannelThroughTheSelector()
 	{
-		using var app = Start(seed: a => a.Server.Records("geosounds").Add(new Dictionary<string, object>(Geo(a, "gs-bridge")) { ["geosound_doi"] = "gs-lock", ["geosound_title"] = "Lock gates" }));
+		using (var demo = Start())
+		{
+			OpenList(demo);
+			Frames(30);
+			Assert.False(Ui<dfButton>("AddButton").IsUsable);
+		}
+		using var app = Start(seed: a =>
+		{
+			a.Server.Records("users").Single(u => (string)u["userdoi"] == "u-demo")["userType"] = "Pro";
+			a.Server.Records("geosounds").Add(new Dictionary<string, object>(Geo(a, "gs-bridge")) { ["geosound_doi"] = "gs-lock", ["geosound_title"] = "Lock gates" });
+		});
 		OpenList(app);
-		P.Call("CGuiGeoSoundList", "OpenGeoSoundSelector");
-		Assert.True(app.Until(() => ListRows("GeoSoundSelectorPanel/GeoSoundsScrollPanel").Length == 1));
-		var row = ListRows("GeoSoundSelectorPanel/GeoSoundsScrollPanel")[0];
-		Assert.Equal("Lock gates", row.Find<dfLabel>("GeoLabel").Text);
-		App.Raise(EVENTS.GameEventType.SelectGeoSound, "CGuiGeoSoundSelector", row.Find<dfLabel>("GeoLabel"));
+		Assert.True(app.Until(() => Ui<dfButton>("AddButton").IsUsable));
+		Run("click AddButton");
+		Assert.True(app.Until(() => Titles("GeoSoundSelectorPanel/GeoSoundsScrollPanel").SequenceEqual(new[] { "Lock gates" })));
+		Run("click GeoLabel@Lock gates");
 		Assert.True(app.Until(() => Rows(app, "chanlinks", "gs-lock").Count == 1));
-		App.Raise(EVENTS.GameEventType.Close, "CGuiGeoSoundSelector");
-		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 4));
+		Run("click GeoSoundSelectorPanel/CloseButton");
+		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == 4 && !Shown("GeoSoundSelectorPanel")));
 	}
 }
