@@ -343,7 +343,7 @@ public class GeoSoundTests
 			Assert.Equal("0", (string)Geo(demo, "gs-bridge")["geosound_borne"]);
 		}
 		using var app = Start("guide");
-		OpenFull(app, "Market voices", 2);
+		OpenFull(app, "Market voices");
 		Run("check BorneCheckbox true");
 		Assert.True(app.Until(() => (string)Geo(app, "gs-market")["geosound_borne"] == "1"));
 	}
