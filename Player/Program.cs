@@ -55,6 +55,7 @@ namespace Player
 				case "type": Control(w[1]).DoTextChanged(rest(2)); break;
 				case "check": ((dfCheckbox)Control(string.Join(" ", w.Skip(1).SkipLast(1)))).DoCheck(bool.Parse(w[^1])); break;
 				case "select": ((dfDropdown)Control(string.Join(" ", w.Skip(1).SkipLast(1)))).DoSelect(int.Parse(w[^1])); break;
+				case "slide": ((dfSlider)Control(string.Join(" ", w.Skip(1).SkipLast(1)))).DoValueChanged((float)D(w[^1])); break;
 				case "drag": var to = rest(1).Split(" to "); Control(to[0]).DoDrag(Control(to[1])); break;
 				case "pick":
 					var p = w.Length > 2 ? rest(2) : null;
@@ -73,7 +74,7 @@ namespace Player
 					Console.WriteLine($"centre {m.CenterWGS84[0]:F6} {m.CenterWGS84[1]:F6} zoom {m.CurrentZoom}");
 					foreach (var kv in m.GeoMarkers) Console.WriteLine($"  marker {kv.Key} {kv.Value.CoordinatesWGS84[0]:F6} {kv.Value.CoordinatesWGS84[1]:F6}");
 					break;
-				default: Console.WriteLine("commands: call <Component> <Method> [args], click|show <control>, type <control> <text>, check <control> true|false, select <control> <i>, drag <control> to <control>, pick image|audio|file|intent <path>, tap [lon lat], hold [lon lat] <s> [dx dy], gps <lon> <lat> [heading], back, map, wait <s>, quit (a control: name or path end, name@N the Nth shown, name@text the one in the row showing text)"); break;
+				default: Console.WriteLine("commands: call <Component> <Method> [args], click|show <control>, type <control> <text>, check <control> true|false, select <control> <i>, slide <control> <value>, drag <control> to <control>, pick image|audio|file|intent <path>, tap [lon lat], hold [lon lat] <s> [dx dy], gps <lon> <lat> [heading], back, map, wait <s>, quit (a control: name or path end, name@N the Nth shown, name@text the one in the row showing text)"); break;
 			}
 			return true;
 		}

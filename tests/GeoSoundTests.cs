@@ -354,8 +354,7 @@ public class GeoSoundTests
 		using var app = Start();
 		Tap(app, "gs-canal", "hold", " 2 60 0");
 		Assert.True(CGuiGeoSoundMarker.Instance.gameObject.activeSelf);
-		Ui<dfSlider>("RadiusSlider").DoValueChanged(70);
-		Ui<dfSlider>("VolumeSlider").DoValueChanged(0.5f);
+		Run("slide RadiusSlider 70", "slide VolumeSlider 0.5");
 		Frames(2);
 		Run("click BringToLoc");
 		Assert.True(app.Until(() => (double)Geo(app, "gs-canal")["radius"] == 70 && (double)Geo(app, "gs-canal")["geosound_volume"] == 0.5));
