@@ -95,7 +95,7 @@ namespace Player
 			else
 			{
 				// The depth of the nearest parent holding a shown control with that text (deeper is nearer).
-				int depth(dfControl c) { for (var a = c.Parent; a != null; a = a.Parent) if (a.GetComponentsInChildren<dfControl>().Any(x => x.Text == row && shown(x))) return Path(a).Count(ch => ch == '/'); return -1; }
+				int depth(dfControl c) { for (var a = c; a != null; a = a.Parent) if (a.GetComponentsInChildren<dfControl>().Any(x => x.Text == row && shown(x))) return Path(a).Count(ch => ch == '/'); return -1; }
 				found = found.Where(shown).Select(c => (c, d: depth(c))).Where(x => x.d >= 0).OrderByDescending(x => x.d).Select(x => x.c).ToList();
 			}
 			return found.FirstOrDefault() ?? throw new Exception("no control " + name + (row == null ? "" : "@" + row));
