@@ -17,8 +17,8 @@ public class AccountTests
 	}
 	static void Run(params string[] lines) { foreach (var l in lines) Player.Program.Run(l); }
 	static void LogIn(string login, string password) => Run("click Login", "type login " + login, "type password " + password, "click LoginButton");
-	// The left menu reopened: no control of the views opens it yet (the header's menu control is another issue's).
-	static void OpenMenu() => Run("call CGuiLeftMenu OpenLeftMenu");
+	// The left menu reopened by the header's menu button (closing it first when it is open).
+	static void OpenMenu() { if (UnityEngine.Object.FindObjectOfType<CGuiLeftMenu>().IsOpen) Run("click MenuButton"); Run("click MenuButton"); }
 	static dfControl C(string name) => Player.Program.Control(name);
 	static bool Shown(string panel) => C(panel).gameObject.activeInHierarchy;
 	static string Text(string name) => C(name).Text;

@@ -104,7 +104,7 @@ public class SoundCourseTests : IDisposable
 	{
 		app = new App();
 		Assert.True(app.Launched());
-		Player.Program.Run("call CLayoutHeader ToggleChannelListPanel");
+		Player.Program.Run("click ChannelTitle");
 		Assert.True(app.Until(() => Rows("ChannelListPanel/ChannelScrollPanel").Controls.Count == 3));
 		Rows("ChannelListPanel/ChannelScrollPanel").Controls.Single(r => r.Find("Title").Text == "Quay walk").DoClick();
 		Assert.True(app.Until(() => CChannel.Instance.isSoundCourse && Map.Instance.GeoMarkers.Count == 2));
