@@ -38,8 +38,5 @@ public sealed class App : IDisposable
 		return Until(() => CUser.Instance.IsConnected);
 	}
 
-	/// <summary>What a CButton does: raises its event for the named screen, with the control clicked.</summary>
-	public static void Raise(EVENTS.GameEventType type, string target, dfControl control = null) => EVENTS.CEvents.instance.Raise(new EVENTS.GameEvent(type, target, control));
-
 	public void Dispose() { Engine.Reset(); Server.Stop(); }
 }

@@ -4,7 +4,7 @@ using IXNOTOR;
 using Xunit;
 using Rec = System.Collections.Generic.Dictionary<string, object>;
 
-// Jobs 49-60 of screens.md: sharing, contacts, history, favourites and my resources, by the demo user through the views' controls.
+// Sharing, contacts, history, favourites and my resources, by the demo user through the views' controls.
 public class SharingTests
 {
 	static void Run(params string[] lines) { foreach (var l in lines) Player.Program.Run(l); }

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnitySlippyMap;
 using Xunit;
 
-// Jobs 61-71 of screens.md: sound courses, from the views' controls, as typed in the Player, through the app to the server replacement.
+// Sound courses, from the views' controls, as typed in the Player, through the app to the server replacement.
 public class SoundCourseTests : IDisposable
 {
 	App app;
