@@ -46,6 +46,9 @@ namespace Player
 			var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			if (w.Length == 0 || w[0].StartsWith("#")) return true;
 			string rest(int i) => string.Join(" ", w.Skip(i));
+			// The control named before the last word (the value), and the place named by lon lat at word 1 or else the map centre.
+			dfControl before() => Control(string.Join(" ", w.Skip(1).SkipLast(1)));
+			double[] place(bool given) => given ? new[] { D(w[1]), D(w[2]) } : Map.Instance.CenterWGS84;
 			switch (w[0])
 			{
 				case "quit": return false;
@@ -53,18 +56,18 @@ namespace Player
 				case "call": Call(w[1], w[2], w.Skip(3).ToArray()); break;
 				case "click": Control(rest(1)).DoClick(); break;
 				case "type": Control(w[1]).DoTextChanged(rest(2)); break;
-				case "check": ((dfCheckbox)Control(string.Join(" ", w.Skip(1).SkipLast(1)))).DoCheck(bool.Parse(w[^1])); break;
-				case "select": ((dfDropdown)Control(string.Join(" ", w.Skip(1).SkipLast(1)))).DoSelect(int.Parse(w[^1])); break;
-				case "slide": ((dfSlider)Control(string.Join(" ", w.Skip(1).SkipLast(1)))).DoValueChanged((float)D(w[^1])); break;
+				case "check": ((dfCheckbox)before()).DoCheck(bool.Parse(w[^1])); break;
+				case "select": ((dfDropdown)before()).DoSelect(int.Parse(w[^1])); break;
+				case "slide": ((dfSlider)before()).DoValueChanged((float)D(w[^1])); break;
 				case "drag": var to = rest(1).Split(" to "); Control(to[0]).DoDrag(Control(to[1])); break;
 				case "pick":
 					var p = w.Length > 2 ? rest(2) : null;
 					Console.WriteLine(w[1] == "image" ? ImageBrowser.Pick(p) : w[1] == "audio" ? AudioBrowser.Pick(p) : (w[1] == "intent" ? AndroidJavaObject.Pick(p) : UniFileBrowser.Pick(p)) ? "picked" : "no picker open");
 					break;
-				case "tap": Tap(w.Length > 2 ? D(w[1]) : Map.Instance.CenterWGS84[0], w.Length > 2 ? D(w[2]) : Map.Instance.CenterWGS84[1]); break;
+				case "tap": Tap(place(w.Length > 2)); break;
 				case "hold":
 					var at = w.Length > 3 ? 3 : 1;
-					Tap(at == 3 ? D(w[1]) : Map.Instance.CenterWGS84[0], at == 3 ? D(w[2]) : Map.Instance.CenterWGS84[1], D(w[at]), w.Length > at + 2 ? new Vector3((float)D(w[at + 1]), (float)D(w[at + 2])) : Vector3.zero);
+					Tap(place(at == 3), D(w[at]), w.Length > at + 2 ? new Vector3((float)D(w[at + 1]), (float)D(w[at + 2])) : Vector3.zero);
 					break;
 				case "gps": Input.location.Feed(D(w[2]), D(w[1])); if (w.Length > 3) Input.compass.Feed((float)D(w[3])); break;
 				case "back": Input.SetKey(KeyCode.Escape, true); Frames(1); Input.SetKey(KeyCode.Escape, false); break;
@@ -123,9 +126,9 @@ namespace Player
 		}
 
 		// Presses and releases the mouse over the marker nearest to lon/lat, as a finger on the screen; held for some seconds, then moved by (dx, dy) pixels before it is lifted.
-		static void Tap(double lon, double lat, double seconds = 0, Vector3 move = default)
+		static void Tap(double[] at, double seconds = 0, Vector3 move = default)
 		{
-			var mk = Map.Instance.GeoMarkers.Values.OrderBy(k => Math.Pow(k.CoordinatesWGS84[0] - lon, 2) + Math.Pow(k.CoordinatesWGS84[1] - lat, 2)).FirstOrDefault()
+			var mk = Map.Instance.GeoMarkers.Values.OrderBy(k => Math.Pow(k.CoordinatesWGS84[0] - at[0], 2) + Math.Pow(k.CoordinatesWGS84[1] - at[1], 2)).FirstOrDefault()
 				?? throw new Exception("no marker");
 			var pos = Camera.main.WorldToScreenPoint(mk.transform.position);
 			Console.WriteLine("tap " + mk.MarkerDoi + " at " + pos);

@@ -44,10 +44,17 @@ public class dfEventBinding : MonoBehaviour
 	bool unbound;
 	public void Bind() { unbound = false; }
 	public void Unbind() { unbound = true; }
+	protected Component Target
+	{
+		get
+		{
+			if (DataTarget.Component == null && TargetType != null) DataTarget.Component = (Component)FindObjectOfType(dfView.FindType(TargetType));
+			return DataTarget.Component;
+		}
+	}
 	internal virtual void Call(object[] args)
 	{
-		if (DataTarget.Component == null && TargetType != null) DataTarget.Component = (Component)FindObjectOfType(dfView.FindType(TargetType));
-		if (!unbound && DataTarget.Component != null) CallMethod(DataTarget.Component, DataTarget.MemberName, args);
+		if (!unbound && Target != null) CallMethod(Target, DataTarget.MemberName, args);
 	}
 	// Calls the method of that name taking the longest matching prefix of args (dfGUI passes control, event args).
 	internal static bool CallMethod(object target, string name, object[] args)
@@ -68,9 +75,8 @@ public class dfPropertyBinding : dfEventBinding
 {
 	internal override void Call(object[] args)
 	{
-		if (DataTarget.Component == null) DataTarget.Component = (Component)FindObjectOfType(dfView.FindType(TargetType));
-		var f = DataTarget.Component.GetType().GetField(DataTarget.MemberName);
-		f.SetValue(DataTarget.Component, Convert.ChangeType(args[1], f.FieldType));
+		var f = Target.GetType().GetField(DataTarget.MemberName);
+		f.SetValue(Target, Convert.ChangeType(args[1], f.FieldType));
 	}
 }
 
