@@ -142,7 +142,7 @@ namespace Player
 		/// <summary>Prints a control and its children, indented, with type, text and visible/checked states.</summary>
 		public static void Show(dfControl c, string indent)
 		{
-			var state = (c.IsVisible ? "" : " hidden") + (c is dfCheckbox cb && cb.IsChecked ? " checked" : "") + (c.IsUsable ? "" : " disabled");
+			var state = (c.IsVisible ? "" : " hidden") + (c is dfCheckbox cb && cb.IsChecked ? " checked" : "") + (c.IsEnabled && c.enabled ? "" : " disabled");
 			Console.WriteLine($"{indent}{c.name}: {c.GetType().Name}{state}{(string.IsNullOrEmpty(c.Text) ? "" : " \"" + c.Text + "\"")}");
 			foreach (var ch in c.Controls) Show(ch, indent + "  ");
 		}

@@ -206,9 +206,8 @@ public class AccountTests
 	public void MyAvatarComesFromAPickedPictureOrTheWebcamButNotFromAnotherFile()
 	{
 		using var app = Start("demo", "demo");
-		var png = System.IO.Path.Combine(Application.temporaryCachePath, "me.png");
+		var png = App.Picture("me.png");
 		var txt = System.IO.Path.Combine(Application.temporaryCachePath, "me.txt");
-		System.IO.File.WriteAllBytes(png, IxnoServer.WebServer.BlankPng);
 		System.IO.File.WriteAllText(txt, "not a picture");
 		var demo = User(app, "demo");
 		Run("click Account", "click UpdateAvatar", "pick image " + txt);
@@ -217,6 +216,7 @@ public class AccountTests
 		var sprite = (dfWebSprite)C("UserAccountPanel/Bind_avatarfilename");
 		Assert.True(app.Until(() => (string)demo["avatarfilename"] != "" && sprite.URL == ((string)demo["avatarfilename"]).Replace("{base}", app.Server.BaseUrl)));
 		var first = (string)demo["avatarfilename"];
+		Assert.Equal("255,0,0 0,0,255", App.Corners(app.Server.GetFile(first.Replace("{base}", ""))));
 		Run("click WebCamButton", "click ToggleVideoPhoto");
 		Assert.True(app.Until(() => (string)demo["avatarfilename"] != first));
 		Run("click WebCamPanel/CloseButton");

@@ -38,5 +38,23 @@ public sealed class App : IDisposable
 		return Until(() => CUser.Instance.IsConnected);
 	}
 
+	/// <summary>A picked picture: a PNG file in the data folder, red above and blue below.</summary>
+	public static string Picture(string name, int w = 600, int h = 400)
+	{
+		var t = new Texture2D(w, h);
+		t.SetPixels(Enumerable.Range(0, w * h).Select(i => i / w < h / 2 ? new Color(0, 0, 1) : new Color(1, 0, 0)).ToArray());
+		var f = System.IO.Path.Combine(Engine.DataFolder, name);
+		System.IO.File.WriteAllBytes(f, t.EncodeToPNG());
+		return f;
+	}
+
+	/// <summary>The red, green and blue of a stored PNG's top-left and bottom-left pixels.</summary>
+	public static string Corners(byte[] png)
+	{
+		var i = StbImageSharp.ImageResult.FromMemory(png, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+		string at(int o) => $"{i.Data[o]},{i.Data[o + 1]},{i.Data[o + 2]}";
+		return at(0) + " " + at((i.Height - 1) * i.Width * 4);
+	}
+
 	public void Dispose() { Engine.Reset(); Server.Stop(); }
 }

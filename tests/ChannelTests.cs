@@ -51,14 +51,18 @@ public class ChannelTests
 		using var app = Start();
 		Run("click ChannelTitle");
 		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Ourcq") != null));
-		Row("ChannelScrollPanel", "Ourcq").DoClick();
-		Assert.True(app.Until(() => OnMap("gs-market")));
+		Run("wait 1", "click Title@Ourcq");
+		Assert.True(app.Until(() => OnMap("gs-market") && !Shown("ChannelListPanel")));
 		Assert.Equal(18, Map.Instance.CurrentZoom);
 		Assert.Equal(".png", Object.FindObjectOfType<OSMTileLayer>().TileImageExtension);
 		Assert.Equal("Ourcq (Quay)", C("ChannelTitle").Text);
 		Run("click ChannelTitle");
 		Assert.True(app.Until(() => Row("ChannelScrollPanel", "La Villette") != null));
-		Row("ChannelScrollPanel", "La Villette").DoClick();
+		Run("wait 1", "click ChannelTitle");
+		Assert.True(app.Until(() => !Shown("ChannelListPanel")), "the title closes the list");
+		Run("click ChannelTitle");
+		Assert.True(app.Until(() => Row("ChannelScrollPanel", "La Villette") != null));
+		Run("wait 1", "click HeaderChannelRow@La Villette");
 		Assert.True(app.Until(() => OnMap("gs-canal", "gs-market") && C("ChannelTitle").Text == "La Villette (Bassin)"));
 		Assert.Equal(17, Map.Instance.CurrentZoom);
 	}
@@ -132,7 +136,10 @@ public class ChannelTests
 		Run("click ApplicationsButton");
 		Assert.True(app.Until(() => GameObject.Find("app-ourcq") != null));
 		Assert.Contains("getApplicationIcon&application_doi=app-ourcq", GameObject.Find("app-ourcq").GetComponent<dfPanel>().Find<dfWebSprite>("Picture").URL);
-		Run("click app-ourcq");
+		Run("click ApplicationPanel/CloseWindow", "click ApplicationsButton", "click ApplicationPanel/CloseWindow", "click ApplicationsButton");
+		app.Until(() => false, 30);
+		Assert.Single(Object.FindObjectsOfType<CDataMonoApplication>(), a => a.name == "app-ourcq");
+		Run("click app-ourcq/Title");
 		Assert.True(app.Until(() => Ch.CurrentChannel.doi == "ch-ourcq"));
 		Assert.Equal("app-ourcq", app.Root.application_doi);
 		Assert.True(app.Until(() => C("INFO/Bind_title").Text == "Ourcq walk"));

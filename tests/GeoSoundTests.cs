@@ -41,9 +41,6 @@ public class GeoSoundTests
 	static byte[] Wav(int samples) => new byte[] { 82, 73, 70, 70 }.Concat(BitConverter.GetBytes(36 + 2 * samples)).Concat("WAVEfmt "u8.ToArray()).Concat(BitConverter.GetBytes(16))
 		.Concat(BitConverter.GetBytes((short)1)).Concat(BitConverter.GetBytes((short)1)).Concat(BitConverter.GetBytes(8000)).Concat(BitConverter.GetBytes(16000))
 		.Concat(BitConverter.GetBytes((short)2)).Concat(BitConverter.GetBytes((short)16)).Concat("data"u8.ToArray()).Concat(BitConverter.GetBytes(2 * samples)).Concat(new byte[2 * samples]).ToArray();
-	static byte[] Png(int w, int h) => new byte[] { 0x89, 0x50, 0x4E, 0x47, 13, 10, 26, 10, 0, 0, 0, 13 }.Concat("IHDR"u8.ToArray())
-		.Concat(BitConverter.GetBytes(w).Reverse()).Concat(BitConverter.GetBytes(h).Reverse()).Concat(new byte[] { 8, 6, 0, 0, 0, 0, 0, 0, 0 }).ToArray();
-
 	static App Start(string user = "demo", Action<App> seed = null)
 	{
 		var app = new App();
@@ -195,7 +192,10 @@ public class GeoSoundTests
 	public void CreatingIsRefusedOnThePublicChannel()
 	{
 		using var app = Start();
-		CChannel.Instance.SetCurrentChannelToPublic();
+		Run("click ChannelsButton");
+		Assert.True(app.Until(() => ListRows("ChannelScrollPanel").Length > 0));
+		Run("check ChannelCheckbox@Ressources publiques true");
+		Assert.True(app.Until(() => CChannel.Instance.CurrentChannel.doi == CChannel.PUBLIC && Shown("NavigationPanel/AddGeoSound")));
 		Run("click NavigationPanel/AddGeoSound");
 		Assert.True(app.Until(() => Shown("InformationMessagePanel")));
 		Assert.Equal(4, app.Server.Records("geosounds").Count);
@@ -235,10 +235,10 @@ public class GeoSoundTests
 		Run("click UpdatePicture", "pick image " + File("notes.png", "not a picture"u8.ToArray()));
 		Assert.True(app.Until(() => Shown("ErrorPanel")));
 		Assert.Equal(before, Geo(app, "gs-canal").GetValueOrDefault("geosound_picture"));
-		Run("click UpdatePicture", "pick image " + File("photo.png", Png(600, 400)));
+		Run("click UpdatePicture", "pick image " + App.Picture("photo.png"));
 		Assert.True(app.Until(() => Gui.CurrentGeoSound.picture != ""));
 		Assert.Equal(Gui.CurrentGeoSound.thumbpicture, Ui<dfWebSprite>("GeoSoundPanel/Container/Bind_picture").URL);
-		Assert.NotNull(Stored(app, Geo(app, "gs-canal")["geosound_picture"]));
+		Assert.Equal("255,0,0 0,0,255", App.Corners(Stored(app, Geo(app, "gs-canal")["geosound_picture"])));
 	}
 
 	[Fact]

@@ -86,8 +86,8 @@ public class ImportTests
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
-		Player.Program.Run("call NavigationPanel test");
-		Assert.True(AndroidJavaObject.Pick("/sdcard/Music/walk.mp3"));
+		Player.Program.Run("click Test");
+		Player.Program.Run("pick intent /sdcard/Music/walk.mp3");
 		var panel = IxnoTor.Instance.GetComponent<CGuiInformationMessage>().goPanel;
 		Assert.True(panel.activeInHierarchy);
 		Assert.Contains(panel.GetComponentsInChildren<dfLabel>(true), l => l.Text == "Request code : 130");

@@ -83,15 +83,15 @@ public class ListeningTests
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
-		float zoom = M.CurrentZoom;
-		Run("click ZoomIn");
-		Assert.Equal(zoom - 1, M.CurrentZoom);
-		Run("click ZoomOut", "click ZoomOut");
-		Assert.Equal(zoom + 1, M.CurrentZoom);
+		Assert.Equal(17, M.CurrentZoom);
+		Run("click ZoomIn", "click ZoomIn", "click ZoomIn");
+		Assert.Equal(19, M.CurrentZoom);
+		Run("click ZoomOut");
+		Assert.Equal(18, M.CurrentZoom);
 		Input.SetKey(KeyCode.Z, true);
 		app.Until(() => false, 2);
 		Input.SetKey(KeyCode.Z, false);
-		Assert.True(M.CurrentZoom > zoom + 1);
+		Assert.True(M.CurrentZoom > 18);
 		var centre = M.CenterWGS84;
 		Run("hold 2.3862 48.8869 0 -100 0");
 		Assert.True(M.CenterWGS84[0] > centre[0], "dragging left moves the map east");
@@ -135,6 +135,10 @@ public class ListeningTests
 		Assert.True(app.Until(() => Canal.PlayingSoundVolume == Marker.MIN_VOLUME && mute.IsChecked));
 		Run("click Footer/GeoSoundBlock/SoundCheckBox");
 		Assert.True(app.Until(() => Canal.PlayingSoundVolume > 0.1f && !mute.IsChecked));
+		Run("wait 1", "click SoundListButton");
+		Assert.True(app.Until(() => !C("SoundListPanel").gameObject.activeInHierarchy), "the button closes the list");
+		Run("wait 1", "click SoundListButton");
+		Assert.True(app.Until(() => rows.Controls.Count == 2 && C("SoundListPanel").gameObject.activeInHierarchy));
 		Run("click Title@Market voices");
 		Assert.True(app.Until(() => C("FlatGeoSoundPanel").gameObject.activeInHierarchy));
 		Assert.Contains(C("FlatGeoSoundPanel").GetComponentsInChildren<dfLabel>(), l => l.Text == "Market voices");

@@ -75,7 +75,10 @@ public class SoundCourseTests : IDisposable
 		Assert.False(C("SoundCoursePanel").IsVisible);
 		Run("click SoundCourseListPanel/CloseButton");
 		Assert.False(C("SoundCourseListPanel").IsVisible);
-		IxnoTor.Instance.GetComponent<CGuiChannelSelector>().SetCurrentChanel(CChannel.PRIVATE);
+		Run("click ChannelsButton");
+		Assert.True(app.Until(() => C("ChannelScrollPanel").Controls.Count > 0));
+		Run("check ChannelCheckbox@Mes ressources true");
+		Assert.True(app.Until(() => CChannel.Instance.CurrentChannel.doi == CChannel.PRIVATE));
 		Run("click SoundCourses");
 		Assert.True(app.Until(() => Labels(rows, "SoundCourseLabel").SequenceEqual(new[] { "Draft", "Along the quay" })));
 	}
@@ -172,12 +175,10 @@ public class SoundCourseTests : IDisposable
 	{
 		Start();
 		OpenQuay();
-		var png = Path.Combine(Engine.DataFolder, "pick.png");
-		File.WriteAllBytes(png, IxnoServer.WebServer.BlankPng);
-		Run("click UpdatePicture", "pick image " + png);
+		Run("click UpdatePicture", "pick image " + App.Picture("pick.png"));
 		Assert.True(app.Until(() => (string)Course("sc-quay")["soundcourse_thumbpicture"] != ""));
 		var url = (string)Course("sc-quay")["soundcourse_thumbpicture"];
-		Assert.NotNull(app.Server.GetFile(url.Replace("{base}", "")));
+		Assert.Equal("255,0,0 0,0,255", App.Corners(app.Server.GetFile(url.Replace("{base}", ""))));
 		Assert.True(app.Until(() => ((dfWebSprite)C("SoundCoursePanel/Bind_picture")).URL == url.Replace("{base}", app.Server.BaseUrl)));
 	}
 

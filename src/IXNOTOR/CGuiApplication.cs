@@ -147,7 +147,9 @@ namespace IXNOTOR
 
 			mainPanel.ZOrder = 55;
 			CGui.ixnoTor.SelectApplicationMode = true;
-			CApplication.Instance.listApplication(new ApplicationResultDelegate(populateApplicationListDelegate));
+			// The pages are built once; later openings only turn selection mode on again.
+			if (pageList.Count == 0)
+				CApplication.Instance.listApplication(new ApplicationResultDelegate(populateApplicationListDelegate));
 			
 		}
 

@@ -18,8 +18,7 @@ namespace IXNOTOR
 		
 		public void MapZoomOutClic()
 		{
-			// Zoom(1) is used for zoom out and Zoom(-1) for zoom in.
-			map.Zoom(1);
+			map.Zoom(-1);
 		}
 
 		public void MapZoomOut()
@@ -29,13 +28,13 @@ namespace IXNOTOR
 			foreach (var t in CInputs.GetTouchEvents())
 			{
 				if (t.state == CInputs.TouchState.BEGIN || t.state == CInputs.TouchState.HOLD)
-					map.Zoom(1);
+					map.Zoom(-1);
 			}
 		}
 
 		public void MapZoomInClic()
 		{
-			map.Zoom(-1);
+			map.Zoom(1);
 		}
 		
 		public void MapZoomIn()
@@ -43,7 +42,7 @@ namespace IXNOTOR
 			foreach (var t in CInputs.GetTouchEvents())
 			{
 				if (t.state == CInputs.TouchState.BEGIN || t.state == CInputs.TouchState.HOLD)
-					map.Zoom(-1);
+					map.Zoom(1);
 			}
 		}
 	}

@@ -166,20 +166,16 @@ namespace UnityEngine
 		public void Apply() { }
 		public bool Resize(int w, int h) { Reshape(w, h); return true; }
 
+		// PNG or JPEG decoded by StbImageSharp (top row first) into rows from the bottom, as EncodeToPNG reads them.
 		public bool LoadImage(byte[] data)
 		{
-			int w = 0, h = 0;
-			if (data != null && data.Length > 24 && data[0] == 0x89 && data[1] == 'P')
-			{ w = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19]; h = data[20] << 24 | data[21] << 16 | data[22] << 8 | data[23]; }
-			else if (data != null && data.Length > 4 && data[0] == 0xFF && data[1] == 0xD8)
-				for (int i = 2; i + 9 < data.Length && data[i] == 0xFF;)
-				{
-					int m = data[i + 1], len = data[i + 2] << 8 | data[i + 3];
-					if (m >= 0xC0 && m <= 0xCF && m != 0xC4 && m != 0xC8 && m != 0xCC) { h = data[i + 5] << 8 | data[i + 6]; w = data[i + 7] << 8 | data[i + 8]; break; }
-					i += 2 + len;
-				}
-			if (w <= 0 || h <= 0) { Reshape(8, 8); return false; }
-			Reshape(w, h);
+			StbImageSharp.ImageResult img;
+			try { img = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
+			catch (Exception) { Reshape(8, 8); return false; }
+			Reshape(img.Width, img.Height);
+			var d = img.Data;
+			for (int y = 0; y < height; y++)
+				for (int x = 0; x < width; x++) { int i = ((height - 1 - y) * width + x) * 4; pixels[y * width + x] = new Color32(d[i], d[i + 1], d[i + 2], d[i + 3]); }
 			return true;
 		}
 

@@ -123,19 +123,19 @@ public class dfControl : MonoBehaviour
 	{
 		foreach (var mb in GetComponents<MonoBehaviour>()) if (mb != null) dfEventBinding.CallMethod(mb, message, args);
 	}
-	// Mouse and drag events bubble to the parents until used; the control passed is the one acted on.
+	// Mouse and drag events bubble to the parents until used; each level passes itself as the control, the one acted on is args.Source.
 	void Bubble(string name, dfControlEventArgs args)
 	{
 		for (var c = this; c != null && !args.Used; c = c.Parent)
 		{
 			Delegate h = name == "Click" ? c.Click : name == "MouseUp" ? c.MouseUp
 				: name == "DragStart" ? c.DragStart : name == "DragEnd" ? c.DragEnd : name == "DragDrop" ? c.DragDrop : (Delegate)c.DragEnter;
-			c.Raise(name, h, this, args);
+			c.Raise(name, h, c, args);
 		}
 	}
 
-	// Simulated user actions; a disabled control (or one whose component is disabled) takes none.
-	public bool IsUsable { get { return IsEnabled && enabled; } }
+	// Simulated user actions; a disabled control (or one whose component is disabled) or one not shown takes none.
+	public bool IsUsable { get { return IsEnabled && enabled && IsVisible && gameObject.activeInHierarchy; } }
 	public virtual dfMouseEventArgs DoClick()
 	{
 		if (!IsUsable) return new dfMouseEventArgs(this) { Used = true };
@@ -152,6 +152,7 @@ public class dfControl : MonoBehaviour
 	// A whole drag of this control onto target (null: dropped nowhere).
 	public dfDragEventArgs DoDrag(dfControl target)
 	{
+		if (!IsUsable) return new dfDragEventArgs(this) { Used = true };
 		var a = DoDragStart();
 		if (target != null) { target.DoDragEnter(a); target.DoDragDrop(a); }
 		DoDragEnd(a);
