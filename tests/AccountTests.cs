@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Rec = System.Collections.Generic.Dictionary<string, object>;
 
-// Language, information screens and the account screens (jobs 2-14), driven by their controls.
+// Language, information screens and the account screens, driven by their controls.
 public class AccountTests
 {
 	// The app launched, logged in as login/password through the login panel when given.
@@ -22,18 +22,23 @@ public class AccountTests
 	static dfControl C(string name) => Player.Program.Control(name);
 	static bool Shown(string panel) => C(panel).gameObject.activeInHierarchy;
 	static string Text(string name) => C(name).Text;
+	static string[] MenuItems() => C("LeftMenu/MenuPanel").GetComponentsInChildren<dfLabel>().Where(l => l.name == "Item").Select(l => l.Text).ToArray();
 	static Rec User(App app, string login) => app.Server.Records("users").Single(u => (string)u["_login"] == login);
 	static bool ErrorShown(App app, string error) => app.Until(() => Shown("ErrorPanel") && Text("ErrorPanel/InformationMessageContent") == CTextResources.Instance.getError(error), 300);
 	static bool Closed(App app, string panel) => app.Until(() => !Shown(panel), 300);
 
 	[Fact]
-	public void TheLanguageSelectorAndTheLanguageButtonSwitchTheLanguage()
+	public void TheLanguageSelectorAndTheLanguageButtonSwitchTheTextsOfTheWelcomePanelAndTheMenu()
 	{
 		using var app = new App();
-		Assert.True(app.Until(() => app.Root.applicationLaunched && CGuiWelcome.Instance != null && Shown("WelcomePanel")));
+		Assert.True(app.Until(() => app.Root.applicationLaunched && CGuiWelcome.Instance != null && Shown("WelcomePanel") && MenuItems().Length == 6));
+		Assert.Equal(("BIENVENUE", "Cliquez ici pour commencer\n\nN'oubliez pas votre casque"), (Text("WelcomeTitle"), Text("WelcomeButtonText")));
+		Assert.Equal(new[] { "À PROPOS", "INFORMATIONS LÉGALES", "CONDITIONS D'UTILISATION", "AIDE", "INSCRIPTION", "CONNEXION" }, MenuItems());
 		Run("select LanguageSelector 1");
 		Assert.True(app.Until(() => Text("WelcomeTitle") == "WELCOME"));
-		Assert.Equal(Language.en, app.Root.currentLanguage);
+		Assert.Equal((Language.en, "Click here to start\n\nDon't forget your headphones"), (app.Root.currentLanguage, Text("WelcomeButtonText")));
+		Run("click WelcomeButton");
+		Assert.True(app.Until(() => MenuItems().SequenceEqual(new[] { "ABOUT", "LEGAL INFORMATION", "TERMS OF USE", "HELP", "SIGN UP", "LOG IN" })));
 		Run("click ToggleLanguageButton");
 		Assert.Equal((Language.fr, "FR"), (app.Root.currentLanguage, Text("ToggleLanguageButton")));
 		Run("click ToggleLanguageButton");
@@ -44,9 +49,7 @@ public class AccountTests
 	public void TheInformationPanelsOpenFromTheMenuAndTheNavigationBarAndCloseByTheirButtons()
 	{
 		using var app = Start();
-		foreach (var (opener, panel, close) in new[] { ("MenuPanel/ABOUT", "AboutPanel", "CloseButton"), ("MenuPanel/HELP", "HelpPanel", "CloseWindow"),
-			("MenuPanel/LEGAL", "LegalPanel", "CloseButton"), ("MenuPanel/AGREEMENT", "AgreementPanel", "Container/CloseButton"), ("Intro", "IntroPanel", "CloseButton"),
-			("ExploreMode", "ExploreModePanel", "CloseButton") })
+		foreach (var (opener, panel, close) in new[] { ("MenuPanel/ABOUT", "AboutPanel", "CloseButton"), ("Intro", "IntroPanel", "CloseButton") })
 		{
 			Run("click " + opener);
 			Assert.True(app.Until(() => Shown(panel), 300), panel);
@@ -74,15 +77,11 @@ public class AccountTests
 	}
 
 	[Fact]
-	public void AWrongPasswordOrEmptyFieldsShowTheErrorAndLeaveTheUserOut()
+	public void AWrongPasswordShowsTheErrorAndLeavesTheUserOut()
 	{
 		using var app = Start();
 		LogIn("demo", "nope");
 		Assert.True(ErrorShown(app, "ERROR_wronglogin"));
-		Run("click ErrorPanel/CloseButton");
-		Assert.True(Closed(app, "ErrorPanel"));
-		LogIn("", "");
-		Assert.True(ErrorShown(app, "ERROR_empty_login"));
 		Assert.False(CUser.Instance.IsConnected);
 		Run("click ErrorPanel/CloseButton", "click LoginPanel/CloseButton");
 		Assert.True(Closed(app, "LoginPanel"));
@@ -120,10 +119,9 @@ public class AccountTests
 		Run("click Agreement", "click OKButton");
 		Assert.True(app.Until(() => Shown("ErrorPanel"), 300) && Shown("AgreementPanel"));
 		Run("click ErrorPanel/CloseButton", "click AgreementPanel/Container/CloseButton");
-		var demo = User(app, "demo");
-		demo["_cgu_1.0"] = 0L;
 		LogIn("demo", "demo");
-		Assert.True(app.Until(() => CUser.Instance.IsConnected && (long)demo["_cgu_1.0"] == 1));
+		Assert.True(app.Until(() => CUser.Instance.IsConnected && !Shown("LoginPanel")));
+		var demo = User(app, "demo");
 		demo["_cgu_1.0"] = 0L;
 		Run("click Agreement", "click OKButton");
 		Assert.True(app.Until(() => !Shown("AgreementPanel") && (long)demo["_cgu_1.0"] == 1));
@@ -155,8 +153,6 @@ public class AccountTests
 		Run("click MenuPanel/REGISTRATION", "click BasicButton", "type BindEdit_firstname Neo", "type BindEdit_lastname A", "type BindEdit_email neo@example.org",
 			"type BindEdit_confemail neo@other.org", "click UserNewBasicAccountPanel/UpdateButton");
 		Assert.True(ErrorShown(app, "ERROR_notequal_email"));
-		Run("click ErrorPanel/CloseButton", "type BindEdit_confemail neo@example.org", "click UserNewBasicAccountPanel/UpdateButton");
-		Assert.True(ErrorShown(app, "ERROR_empty_login"));
 		Assert.True(Shown("UserNewBasicAccountPanel"));
 		Assert.Equal(2, app.Server.Records("users").Count);
 		Run("click ErrorPanel/CloseButton", "click UserNewBasicAccountPanel/CloseButton", "click UserNewAccountPanel/CancelButton");

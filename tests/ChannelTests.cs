@@ -5,7 +5,7 @@ using UnitySlippyMap;
 using Xunit;
 using Rec = System.Collections.Generic.Dictionary<string, object>;
 
-// Channels and guides (jobs 15-21), from the header, the left menu and the panels' controls.
+// Channels and guides, from the header, the left menu and the panels' controls.
 public class ChannelTests
 {
 	static CChannel Ch => CChannel.Instance;

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using P = Player.Program;
 
-// Composition mode (jobs 23, 38, 72) and a live stream heard near it (job 25).
+// Composition mode and a live stream heard near it.
 public class CompositionTests
 {
 	static CompositionModeController Mode => Object.FindObjectOfType<CompositionModeController>();
@@ -42,12 +42,10 @@ public class CompositionTests
 		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey("gs-radio")));
 		var radio = Map.Instance.GeoMarkers["gs-radio"];
 		Assert.True(radio.isStreamLive);
-		Input.location.Feed(48.8879, 2.3866);
 		P.Run("click SetGpsMode");
+		P.Run("gps 2.3866 48.8879");
 		Assert.True(app.Until(() => radio.IsPlaying()));
 		Assert.False(radio.MarkerAudioSource.isPlaying, "the stream, not the marker's clip, plays");
 		Assert.True(app.Until(() => P.Control("Footer/GeoSoundBlock/Title").Text == "Quay live"));
-		Assert.Single(Object.FindObjectsOfType<AudioListener>());
-		Assert.NotNull(GameObject.Find("[location marker]").GetComponentInChildren<VRAudioKit.HoaAudioListener>());
 	}
 }

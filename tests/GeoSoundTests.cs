@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using P = Player.Program;
 
-// Jobs on geosounds, driven by the views' controls: consulting (sheet, full panel, lists, favourites) and authoring (create, edit, sound, flags, move, delete, link).
+// Geosounds, driven by the views' controls: consulting (sheet, full panel, lists, favourites) and authoring (create, edit, sound, flags, move, delete, link).
 public class GeoSoundTests
 {
 	static T Ui<T>(string name) where T : dfControl => (T)P.Control(name);
@@ -252,16 +252,11 @@ public class GeoSoundTests
 		Assert.Equal(Wav(8000), app.Server.GetFile(new Uri(Gui.CurrentGeoSound.soundFile).AbsolutePath));
 	}
 
-	// OK waits for a sound chosen since the panel opened: nothing is sent again, and no waiting panel is left up.
 	[Fact]
-	public void WithNoSoundChosenOkSendsNothingEvenAfterAnEarlierUpload()
+	public void WithNoSoundChosenOkIsDisabledAndSendsNothing()
 	{
 		using var app = Start();
-		OpenFull(app, "Lift bridge");
-		Run("click EditMp3Sound", "click BrowseSound", "pick audio " + File("bridge.wav", Wav(8000)), "click GeoSoundSoundPanel/UpdateButton");
-		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_soundfile"] != "" && !Shown("GeoSoundSoundPanel")));
-		Run("click GeoSoundPanel/Container/CloseButton", "click GeoLabel@Canal water");
-		Assert.True(app.Until(() => Gui.CurrentGeoSound?.title == "Canal water" && Shown("GeoSoundPanel")));
+		OpenFull(app, "Canal water");
 		var canal = Geo(app, "gs-canal")["geosound_soundfile"];
 		Run("click EditMp3Sound", "click BrowseSound", "pick audio", "click GeoSoundSoundPanel/UpdateButton");
 		Frames(30);

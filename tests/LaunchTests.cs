@@ -22,7 +22,7 @@ public class LaunchTests
 		Assert.All(Map.Instance.GeoMarkers.Values, m => Assert.True(m.MarkerSoundReady, m.MarkerDoi + " sound not downloaded"));
 	}
 
-	// Job 74: in GPS mode a device set to send its position stores it for the channel; one set to read follows the stored one.
+	// In GPS mode a device set to send its position stores it for the channel; one set to read follows the stored one.
 	[Fact]
 	public void TheLivePositionIsSentThenReadBack()
 	{

@@ -5,7 +5,7 @@ using UnitySlippyMap;
 using UnityEngine;
 using Xunit;
 
-// The map, the listener's position and listening (jobs 22-29), from the views' controls.
+// The map, the listener's position and listening, from the views' controls.
 public class ListeningTests
 {
 	static CLocation Loc => IxnoTor.Instance.GetComponent<CLocation>();

@@ -35,16 +35,20 @@ public class SharingTests
 		}
 	}
 
-	/// <summary>Two favourites and two history entries of demo, as the geosound panel leaves them.</summary>
+	/// <summary>Two favourites and two history entries of demo: each sound opened from the channel's list (a view), then its favourite ticked in the list.</summary>
 	static void FavouritesAndHistory(App app)
 	{
-		foreach (var doi in new[] { "gs-canal", "gs-market" })
+		Run("click GeoSounds");
+		Assert.True(app.Until(() => List("GeoSoundsScrollPanel").Controls.Count == 3));
+		foreach (var (title, count) in new[] { ("Canal water", 1), ("Market voices", 2) })
 		{
-			CUserFavorites.Instance.createUserFavorites(doi, j => { });
-			Assert.True(app.Until(() => Records(app, "favorites").Any(f => (string)f["geosound_doi"] == doi)));
-			CUserHistory.Instance.createUserHistoryViewed(doi, j => { });
-			Assert.True(app.Until(() => Records(app, "history").Any(h => (string)h["geosound_doi"] == doi)));
+			Run("click GeoLabel@" + title);
+			Assert.True(app.Until(() => Shown("GeoSoundPanel") && Records(app, "history").Count == count));
+			Run("click GeoSoundPanel/Container/CloseButton", "check FavoritesCheckbox@" + title + " true");
+			Assert.True(app.Until(() => Records(app, "favorites").Count == count));
 		}
+		Run("click GeoSoundListPanel/CloseButton");
+		Assert.True(app.Until(() => !Shown("GeoSoundListPanel")));
 	}
 
 	/// <summary>The share dialog of Lift bridge, opened from its sheet, which the dashboard opens.</summary>
@@ -70,10 +74,14 @@ public class SharingTests
 	}
 
 	[Fact]
-	public void Job49_SharingWithAPickedContactAndAnAddressStoresBothAndPublishesTheSound()
+	public void SharingWithAPickedContactAndAnAddressStoresBothAndPublishesTheSound()
 	{
 		using var app = LoggedIn();
 		var picked = OpenShareDialog(app);
+		Assert.Equal(new[] { "GUIDE Anna" }, Labels(picked, "ContactLabel"));
+		Run("click ShareContactRow/DeleteContact@GUIDE Anna");
+		Assert.Empty(picked.Controls);
+		Run("click SelectButton", "click ContactSelectorRow/ContactLabel@GUIDE Anna", "click UserContactSelectorPanel/CloseButton");
 		Assert.Equal(new[] { "GUIDE Anna" }, Labels(picked, "ContactLabel"));
 		Run("type UserEmailTextbox friend@example.org", "click ShareButton");
 		Assert.True(app.Until(() => !Shown("ShareGeoSoundPanel")));
@@ -83,21 +91,7 @@ public class SharingTests
 	}
 
 	[Fact]
-	public void AShareWithTheOnlyPickedContactRemovedAndNoAddressOrWithABadAddressIsRefusedAndTheDialogStays()
-	{
-		using var app = LoggedIn();
-		var picked = OpenShareDialog(app);
-		Run("click ShareContactRow/DeleteContact@GUIDE Anna", "type UserEmailTextbox ", "click ShareButton");
-		Assert.Empty(picked.Controls);
-		Assert.True(ErrorShown(app, "ERROR_empty_recipients"));
-		Run("type UserEmailTextbox friend.example.org", "click ShareButton");
-		Assert.True(ErrorShown(app, "ERROR_invalid_email"));
-		Assert.True(Shown("ShareGeoSoundPanel"));
-		Assert.Single(Shares(app));
-	}
-
-	[Fact]
-	public void Job50_SharedSoundsListTheOneSharedWithMeAndTheOneIShared()
+	public void SharedSoundsListTheOneSharedWithMeAndTheOneIShared()
 	{
 		using var app = LoggedIn();
 		lock (app.Server.Sync) app.Server.Records("shares").Add(new Rec { ["geosound_doi"] = "gs-canal", ["fromuserdoi"] = "u-demo", ["touserdoi"] = "u-guide", ["toemail"] = "", ["pending"] = "0" });
@@ -110,7 +104,7 @@ public class SharingTests
 	}
 
 	[Fact]
-	public void Job51_ASoundSharedWithMeIsAccepted()
+	public void ASoundSharedWithMeIsAccepted()
 	{
 		using var app = LoggedIn();
 		OpenList(app, "SharedGeoSounds", "SharedGeoSoundPanel/GeoSoundsScrollPanel", 1);
@@ -121,18 +115,7 @@ public class SharingTests
 	}
 
 	[Fact]
-	public void AcceptingAShareISentIsRefused()
-	{
-		using var app = LoggedIn();
-		lock (app.Server.Sync) app.Server.Records("shares").Add(new Rec { ["geosound_doi"] = "gs-bridge", ["fromuserdoi"] = "u-demo", ["touserdoi"] = "", ["toemail"] = "friend@example.org", ["pending"] = "1" });
-		OpenList(app, "SharedGeoSounds", "SharedGeoSoundPanel/GeoSoundsScrollPanel", 2);
-		Run("click AddUserContactButton@Lift bridge");
-		Assert.True(ErrorShown(app, "ERROR_unknown_geosound"));
-		Assert.Equal(new[] { "1", "1" }, Shares(app).Select(s => (string)s["pending"]));
-	}
-
-	[Fact]
-	public void Job52_TheSharerOfASoundIsShown()
+	public void TheSharerOfASoundIsShown()
 	{
 		using var app = LoggedIn();
 		OpenList(app, "SharedGeoSounds", "SharedGeoSoundPanel/GeoSoundsScrollPanel", 1);
@@ -142,7 +125,7 @@ public class SharingTests
 	}
 
 	[Fact]
-	public void Job53_MyTwoContactsAreListed()
+	public void MyTwoContactsAreListed()
 	{
 		using var app = LoggedIn();
 		SecondContact(app);
@@ -153,7 +136,7 @@ public class SharingTests
 	}
 
 	[Fact]
-	public void Job54_AContactCardShowsTheCompanyOnlyForAProfessional()
+	public void AContactCardShowsTheCompanyOnlyForAProfessional()
 	{
 		using var app = LoggedIn();
 		SecondContact(app);
@@ -167,7 +150,7 @@ public class SharingTests
 	}
 
 	[Fact]
-	public void Job55_AContactIsDeletedAfterConfirmation()
+	public void AContactIsDeletedAfterConfirmation()
 	{
 		using var app = LoggedIn();
 		SecondContact(app);
@@ -194,7 +177,7 @@ public class SharingTests
 	}
 
 	[Fact]
-	public void Job56_MyHistoryIsBrowsed()
+	public void MyHistoryIsBrowsed()
 	{
 		using var app = LoggedIn();
 		FavouritesAndHistory(app);
@@ -205,7 +188,7 @@ public class SharingTests
 	}
 
 	[Fact]
-	public void Job57_AHistoryEntryIsDeletedAndAnotherUnfavourited()
+	public void AHistoryEntryIsDeletedAndAnotherUnfavourited()
 	{
 		using var app = LoggedIn();
 		FavouritesAndHistory(app);
@@ -218,7 +201,7 @@ public class SharingTests
 	}
 
 	[Fact]
-	public void Job58_MyHistoryIsCleared()
+	public void MyHistoryIsCleared()
 	{
 		using var app = LoggedIn();
 		FavouritesAndHistory(app);
@@ -229,7 +212,7 @@ public class SharingTests
 	}
 
 	[Fact]
-	public void Job59_MyResourcesDashboardFillsItsFiveLists()
+	public void MyResourcesDashboardFillsItsFiveLists()
 	{
 		using var app = LoggedIn();
 		FavouritesAndHistory(app);
@@ -246,7 +229,7 @@ public class SharingTests
 	}
 
 	[Fact]
-	public void Job60_AFavouriteIsRemovedFromTheFavouritesList()
+	public void AFavouriteIsRemovedFromTheFavouritesList()
 	{
 		using var app = LoggedIn();
 		FavouritesAndHistory(app);

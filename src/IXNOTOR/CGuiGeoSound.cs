@@ -523,8 +523,6 @@ namespace IXNOTOR
         {
             dfPanel panel = goGeoSoundSoundPanel.GetComponent<dfPanel>();
             panel.Find<dfButton>("UpdateButton").Disable();
-            _filePath = null;
-            libraryMode = false;
             panel.Find<dfTextbox>("BindEdit_soundfile").Text = string.Empty;
             panel.Find<dfTextbox>("BindEdit_soundfilename").Text = currentGeoSound.soundFileName;
             dfDropdown geoSoundType = panel.Find<dfDropdown>("BindEdit_geoSoundType");
@@ -617,10 +615,10 @@ namespace IXNOTOR
             // An index outside GeoSoundType falls back to balise.
             GeoSoundType geoSoundType = (Enum.IsDefined(typeof (GeoSoundType), i)) ? (GeoSoundType) i : GeoSoundType.balise;
 
-		    if (string.IsNullOrEmpty(pathToFile)) {
+		    Globals.waiting.SetWaitingMessage(CMessage.getMessage(MessageID.MESS_loadinginprogress)).OpenWaitingPanel();
+		    if (pathToFile == string.Empty) {
 				return;
 			}
-		    Globals.waiting.SetWaitingMessage(CMessage.getMessage(MessageID.MESS_loadinginprogress)).OpenWaitingPanel();
             if (libraryMode)
             {
                 Debug.Log("Lib mode: "+pathToFile);
