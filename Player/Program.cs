@@ -62,7 +62,7 @@ namespace Player
 				case "drag": var to = rest(1).Split(" to "); Control(to[0]).DoDrag(Control(to[1])); break;
 				case "pick":
 					var p = w.Length > 2 ? rest(2) : null;
-					Console.WriteLine(w[1] == "image" ? ImageBrowser.Pick(p) : w[1] == "audio" ? AudioBrowser.Pick(p) : (w[1] == "intent" ? AndroidJavaObject.Pick(p) : UniFileBrowser.Pick(p)) ? "picked" : "no picker open");
+					Console.WriteLine((w[1] == "image" ? ImageBrowser.Pick(p) : w[1] == "audio" ? AudioBrowser.Pick(p) : w[1] == "intent" ? AndroidJavaObject.Pick(p) : UniFileBrowser.Pick(p)) ? "picked" : "no picker open");
 					break;
 				case "tap": Tap(place(w.Length > 2)); break;
 				case "hold":
@@ -139,11 +139,11 @@ namespace Player
 			Frames(2);
 		}
 
-		/// <summary>Prints a control and its children, indented, with type, text and visible/checked states.</summary>
+		/// <summary>Prints a control and its children, indented, with type, text, visible/checked/enabled states and a web picture's address.</summary>
 		public static void Show(dfControl c, string indent)
 		{
 			var state = (c.IsVisible ? "" : " hidden") + (c is dfCheckbox cb && cb.IsChecked ? " checked" : "") + (c.IsEnabled && c.enabled ? "" : " disabled");
-			Console.WriteLine($"{indent}{c.name}: {c.GetType().Name}{state}{(string.IsNullOrEmpty(c.Text) ? "" : " \"" + c.Text + "\"")}");
+			Console.WriteLine($"{indent}{c.name}: {c.GetType().Name}{state}{(string.IsNullOrEmpty(c.Text) ? "" : " \"" + c.Text + "\"")}{(c is dfWebSprite w && !string.IsNullOrEmpty(w.URL) ? " " + w.URL : "")}");
 			foreach (var ch in c.Controls) Show(ch, indent + "  ");
 		}
 	}
