@@ -91,15 +91,14 @@ namespace Player
 			var row = name.Contains('@') ? name.Substring(name.IndexOf('@') + 1) : null;
 			if (row != null) name = name.Substring(0, name.IndexOf('@'));
 			var all = Scene.Roots.SelectMany(r => r.GetComponentsInChildren<dfControl>(true)).Concat(Object.FindObjectsOfType<dfControl>()).Distinct().ToList();
-			bool shown(dfControl c) => c.IsVisible && c.gameObject.activeInHierarchy;
 			var found = all.Where(c => c.name.Replace("(Clone)", "") == name || Path(c).EndsWith("/" + name)).ToList();
-			if (row == null) found = found.OrderBy(c => shown(c) ? 0 : 1).ToList();
-			else if (int.TryParse(row, out var n)) found = found.Where(shown).Skip(n - 1).ToList();
+			if (row == null) found = found.OrderBy(c => c.IsShown ? 0 : 1).ToList();
+			else if (int.TryParse(row, out var n)) found = found.Where(c => c.IsShown).Skip(n - 1).ToList();
 			else
 			{
 				// The depth of the nearest parent holding a shown control with that text (deeper is nearer).
-				int depth(dfControl c) { for (var a = c; a != null; a = a.Parent) if (a.GetComponentsInChildren<dfControl>().Any(x => x.Text == row && shown(x))) return Path(a).Count(ch => ch == '/'); return -1; }
-				found = found.Where(shown).Select(c => (c, d: depth(c))).Where(x => x.d >= 0).OrderByDescending(x => x.d).Select(x => x.c).ToList();
+				int depth(dfControl c) { for (var a = c; a != null; a = a.Parent) if (a.GetComponentsInChildren<dfControl>().Any(x => x.Text == row && x.IsShown)) return Path(a).Count(ch => ch == '/'); return -1; }
+				found = found.Where(c => c.IsShown).Select(c => (c, d: depth(c))).Where(x => x.d >= 0).OrderByDescending(x => x.d).Select(x => x.c).ToList();
 			}
 			return found.FirstOrDefault() ?? throw new Exception("no control " + name + (row == null ? "" : "@" + row));
 		}

@@ -38,6 +38,15 @@ public sealed class App : IDisposable
 		return Until(() => CUser.Instance.IsConnected);
 	}
 
+	/// <summary>Chooses a channel by ticking its row in the selector, opened by the left menu's CANAUX.</summary>
+	public bool ChooseChannel(string row, string doi)
+	{
+		Player.Program.Run("click ChannelsButton");
+		if (!Until(() => Player.Program.Control("ChannelScrollPanel").Controls.Count > 0)) return false;
+		Player.Program.Run("check ChannelCheckbox@" + row + " true");
+		return Until(() => CChannel.Instance.CurrentChannel.doi == doi);
+	}
+
 	/// <summary>A picked picture: a PNG file in the data folder, red above and blue below.</summary>
 	public static string Picture(string name, int w = 600, int h = 400)
 	{

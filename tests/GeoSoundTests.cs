@@ -192,10 +192,8 @@ public class GeoSoundTests
 	public void CreatingIsRefusedOnThePublicChannel()
 	{
 		using var app = Start();
-		Run("click ChannelsButton");
-		Assert.True(app.Until(() => ListRows("ChannelScrollPanel").Length > 0));
-		Run("check ChannelCheckbox@Ressources publiques true");
-		Assert.True(app.Until(() => CChannel.Instance.CurrentChannel.doi == CChannel.PUBLIC && Shown("NavigationPanel/AddGeoSound")));
+		Assert.True(app.ChooseChannel("Ressources publiques", CChannel.PUBLIC));
+		Assert.True(app.Until(() => Shown("NavigationPanel/AddGeoSound")));
 		Run("click NavigationPanel/AddGeoSound");
 		Assert.True(app.Until(() => Shown("InformationMessagePanel")));
 		Assert.Equal(4, app.Server.Records("geosounds").Count);

@@ -75,10 +75,7 @@ public class SoundCourseTests : IDisposable
 		Assert.False(C("SoundCoursePanel").IsVisible);
 		Run("click SoundCourseListPanel/CloseButton");
 		Assert.False(C("SoundCourseListPanel").IsVisible);
-		Run("click ChannelsButton");
-		Assert.True(app.Until(() => C("ChannelScrollPanel").Controls.Count > 0));
-		Run("check ChannelCheckbox@Mes ressources true");
-		Assert.True(app.Until(() => CChannel.Instance.CurrentChannel.doi == CChannel.PRIVATE));
+		Assert.True(app.ChooseChannel("Mes ressources", CChannel.PRIVATE));
 		Run("click SoundCourses");
 		Assert.True(app.Until(() => Labels(rows, "SoundCourseLabel").SequenceEqual(new[] { "Draft", "Along the quay" })));
 	}

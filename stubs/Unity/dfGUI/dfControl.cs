@@ -135,7 +135,8 @@ public class dfControl : MonoBehaviour
 	}
 
 	// Simulated user actions; a disabled control (or one whose component is disabled) or one not shown takes none.
-	public bool IsUsable { get { return IsEnabled && enabled && IsVisible && gameObject.activeInHierarchy; } }
+	public bool IsShown { get { return IsVisible && gameObject.activeInHierarchy; } }
+	public bool IsUsable { get { return IsEnabled && enabled && IsShown; } }
 	public virtual dfMouseEventArgs DoClick()
 	{
 		if (!IsUsable) return new dfMouseEventArgs(this) { Used = true };
