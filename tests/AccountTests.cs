@@ -66,14 +66,14 @@ public class AccountTests
 	}
 
 	[Fact]
-	public void LogInShowsTheUserConnectedWithTheConditionsAcceptedAndTheParametersFetched()
+	public void LogInShowsTheUserConnectedWithTheParametersFetchedAndNoAgreementOnceAccepted()
 	{
 		using var app = Start();
-		User(app, "demo")["_cgu_1.0"] = 0L;
-		Run("click MenuPanel/CONNECTION", "type login demo", "type password demo", "click LoginButton");
+		Run("click MenuButton", "click MenuPanel/CONNECTION", "type login demo", "type password demo", "click LoginButton");
 		Assert.True(app.Until(() => CUser.Instance.IsConnected && C("NavigationPanel/AddGeoSound").gameObject.activeSelf && !Shown("LoginPanel")));
 		Assert.Equal("u-demo", CUser.Instance.CurrentUser.userdoi);
-		Assert.True(app.Until(() => (long)User(app, "demo")["_cgu_1.0"] == 1 && CUserParameters.Instance.CurrentUserParameters.totalContact == 1));
+		Assert.True(app.Until(() => CUserParameters.Instance.CurrentUserParameters.totalContact == 1));
+		Assert.False(app.Until(() => Shown("AgreementPanel"), 30));
 	}
 
 	[Fact]
@@ -113,21 +113,25 @@ public class AccountTests
 	}
 
 	[Fact]
-	public void AcceptingTheConditionsClosesTheAgreementAndRejectingThemLogsOut()
+	public void TheAgreementOpensAtLoginUntilAcceptedAndRejectingItLogsOut()
 	{
 		using var app = Start();
 		Run("click Agreement", "click OKButton");
 		Assert.True(app.Until(() => Shown("ErrorPanel"), 300) && Shown("AgreementPanel"));
 		Run("click ErrorPanel/CloseButton", "click AgreementPanel/Container/CloseButton");
+		var (demo, guide) = (User(app, "demo"), User(app, "guide"));
+		(demo["_cgu_1.0"], guide["_cgu_1.0"]) = (0L, 2L);
 		LogIn("demo", "demo");
-		Assert.True(app.Until(() => CUser.Instance.IsConnected && !Shown("LoginPanel")));
-		var demo = User(app, "demo");
-		demo["_cgu_1.0"] = 0L;
-		Run("click Agreement", "click OKButton");
+		Assert.True(app.Until(() => Shown("AgreementPanel") && Shown("DeclineButton") && !Shown("AgreementPanel/Container/CloseButton")));
+		Run("click OKButton");
 		Assert.True(app.Until(() => !Shown("AgreementPanel") && (long)demo["_cgu_1.0"] == 1));
-		Run("click Agreement", "click DeclineButton");
+		Run("click Logout", "click ValidateButton");
+		Assert.True(app.Until(() => !CUser.Instance.IsConnected));
+		LogIn("guide", "guide");
+		Assert.True(app.Until(() => Shown("AgreementPanel")));
+		Run("click DeclineButton");
 		Assert.True(app.Until(() => !Shown("AgreementPanel") && !CUser.Instance.IsConnected));
-		Assert.Equal(2L, demo["_cgu_1.0"]);
+		Assert.Equal(2L, guide["_cgu_1.0"]);
 	}
 
 	[Fact]
@@ -220,7 +224,7 @@ public class AccountTests
 	}
 
 	[Fact]
-	public void MyQuotasAreShownAndTheHistorySwitchIsSaved()
+	public void MyQuotasAreShownAndTheHistoryAndLocationSwitchesAreSaved()
 	{
 		using var app = Start("demo", "demo");
 		OpenMenu();
@@ -229,9 +233,14 @@ public class AccountTests
 		Assert.True(app.Until(() => rows.Controls.Count == 5));
 		var contacts = rows.Controls.Single(r => r.Find<dfLabel>("Item")?.Text == CTextResources.Instance.getLabel(LabelID.maxContact));
 		Assert.Equal(("100", "1", true), (contacts.Find<dfLabel>("Value").Text, contacts.Find<dfLabel>("ExtraValue").Text, contacts.IsVisible));
-		Run("check historyOnOff false", "click UserParametersPanel/SaveButton");
+		Run("check historyOnOff false", "check locationOnOff true", "click UserParametersPanel/SaveButton");
 		Assert.True(app.Until(() => !Shown("UserParametersPanel")));
-		Assert.Equal("0", IxnoServer.WebServer.S(User(app, "demo"), "_historyOnOff"));
+		Assert.Equal(("0", "1"), (IxnoServer.WebServer.S(User(app, "demo"), "_historyOnOff"), IxnoServer.WebServer.S(User(app, "demo"), "_locationOnOff")));
+		OpenMenu();
+		Run("click MenuPanel/SETTINGS");
+		Assert.True(app.Until(() => rows.Controls.Count == 5 && ((dfCheckbox)C("locationOnOff")).IsChecked));
+		Run("check locationOnOff false", "click UserParametersPanel/SaveButton");
+		Assert.True(app.Until(() => IxnoServer.WebServer.S(User(app, "demo"), "_locationOnOff") == "0"));
 	}
 
 	[Fact]

@@ -130,7 +130,7 @@ public class ChannelTests
 	}
 
 	[Fact]
-	public void ChoosingAGuideGoesToItsFeaturedChannelAndShowsItInTheMenu()
+	public void ChoosingAGuideGoesToItsFeaturedChannelAndShowsItInTheMenuOrTheErrorWhenItCannotBeHad()
 	{
 		using var app = Start();
 		Run("click ApplicationsButton");
@@ -149,5 +149,8 @@ public class ChannelTests
 		Assert.True(CGuiApplication.Instance.panelOpen);
 		Run("click ApplicationPanel/CloseWindow");
 		Assert.False(CGuiApplication.Instance.panelOpen);
+		app.Server.Stop();
+		Run("click ApplicationsButton", "click app-ourcq/Title", "wait 1");
+		Assert.True(Shown("ErrorPanel") && !CError.Instance.IsError("getApplicationHighlightChannel"), "the failed request's error is shown, not left pending");
 	}
 }

@@ -301,8 +301,7 @@ public class GeoSoundTests
 		using var app = Start();
 		OpenFull(app, "Lift bridge");
 		Run("click EditSoundCloudSound");
-		Assert.False(Shown("GeoSoundSoundCloudPanel")); // the code keeps its entry disabled, so the form is opened as the code does
-		P.Call("CGuiGeoSound", "OpenGeoSoundSoundCloudResource");
+		Assert.True(Shown("GeoSoundSoundCloudPanel"));
 		Run("type BindEdit_soundcloudfile not a stream", "click CheckButton");
 		Assert.True(app.Until(() => Shown("ErrorPanel")));
 		Assert.False(Ui<dfButton>("GeoSoundSoundCloudPanel/UpdateButton").IsEnabled);

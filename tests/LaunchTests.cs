@@ -22,23 +22,24 @@ public class LaunchTests
 		Assert.All(Map.Instance.GeoMarkers.Values, m => Assert.True(m.MarkerSoundReady, m.MarkerDoi + " sound not downloaded"));
 	}
 
-	// In GPS mode a device set to send its position stores it for the channel; one set to read follows the stored one.
+	// In GPS mode a device set to read follows the position another device stores afterwards; one set to send stores its own.
 	[Fact]
-	public void TheLivePositionIsSentThenReadBack()
+	public void TheLivePositionIsReadOnceStoredThenSent()
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
+		var channel = CChannel.Instance.CurrentChannel.doi;
+		app.Root.readGPSData = true;
+		Player.Program.Run("click SetGpsMode");
+		Player.Program.Run("wait 1");
+		using (var other = new System.Net.Http.HttpClient())
+			other.PostAsync(app.Server.BaseUrl + "/interface/location.php?_action=setLocation", new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+				{ ["_action"] = "setLocation", ["data[channel_doi]"] = channel, ["data[longitude]"] = "2.383", ["data[latitude]"] = "48.889", ["data[heading]"] = "0" })).Wait();
+		Assert.True(app.Until(() => Math.Abs(Map.Instance.CenterWGS84[0] - 2.3830) < 1e-4 && Math.Abs(Map.Instance.CenterWGS84[1] - 48.8890) < 1e-4));
+		Player.Program.Run("click SetMapMode");
+		app.Root.readGPSData = false;
 		app.Root.sendGPSData = true;
 		foreach (var line in new[] { "click SetGpsMode", "wait 1", "gps 2.3840 48.8880 90" }) Player.Program.Run(line);
-		var channel = CChannel.Instance.CurrentChannel.doi;
-		bool stored(double lon, double lat) => app.Server.Records("locations").Any(l => (string)l["channel_doi"] == channel && Math.Abs((double)l["longitude"] - lon) < 1e-4 && Math.Abs((double)l["latitude"] - lat) < 1e-4);
-		Assert.True(app.Until(() => stored(2.3840, 48.8880)));
-		Player.Program.Run("click SetMapMode");
-		app.Root.sendGPSData = false;
-		app.Root.readGPSData = true;
-		var location = app.Server.Records("locations").Single();
-		(location["longitude"], location["latitude"]) = (2.3830, 48.8890);
-		Player.Program.Run("click SetGpsMode");
-		Assert.True(app.Until(() => Math.Abs(Map.Instance.CenterWGS84[0] - 2.3830) < 1e-4 && Math.Abs(Map.Instance.CenterWGS84[1] - 48.8890) < 1e-4));
+		Assert.True(app.Until(() => app.Server.Records("locations").Any(l => (string)l["channel_doi"] == channel && Math.Abs((double)l["longitude"] - 2.3840) < 1e-4 && Math.Abs((double)l["latitude"] - 48.8880) < 1e-4)));
 	}
 }

@@ -137,15 +137,13 @@ namespace IXNOTOR {
 					_loc.latitude = (float)rl.latitude;
 					_loc.longitude = (float)rl.longitude;
 					currentHeading = (float)rl.heading;
-					// An empty list never reopens the gate, so polling stops until this is set
-					// again.
-					readGPSDataDone = true;
 					break;
 				}
 			}
 			else {
 				CError.Instance.ResetError("getLocation");
 			}
+			readGPSDataDone = true;
 		}
 		
 		public void StartGps(GpsDelegate gpsResult) {

@@ -228,13 +228,12 @@ namespace IXNOTOR
             }
         }
         /// <summary>
-        /// The error key checked here is spelt "getApplcationHighlightChannel" while the panel
-        /// opened below uses "getApplicationHighlightChannel"; both strings must match what their
-        /// callers use. An empty list changes nothing and shows no error.
+        /// The error key checked here and the one the panel opens below must match what CChannel
+        /// pushes. An empty list changes nothing and shows no error.
         /// </summary>
         private void GoToHighlightChannelDelegate(List<CDataChannel> channels)
         {
-            if (!CError.Instance.IsError("getApplcationHighlightChannel"))
+            if (!CError.Instance.IsError("getApplicationHighlightChannel"))
             {
                 if (channels.Count > 0)
                 {

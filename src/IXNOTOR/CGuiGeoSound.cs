@@ -469,8 +469,7 @@ namespace IXNOTOR
 
 				} else {
 					geoSoundPanel.Find<dfSprite> ("EditNPSE").enabled = true;
-					// The cloud sound editor stays disabled even for owners.
-					geoSoundPanel.Find<dfSprite> ("EditSoundCloudSound").enabled = false;
+					geoSoundPanel.Find<dfSprite> ("EditSoundCloudSound").enabled = true;
 					geoSoundPanel.Find<dfSprite> ("UpdatePicture").enabled = true;
 					geoSoundPanel.Find<dfSprite> ("EditMp3Sound").enabled = true;
 				}

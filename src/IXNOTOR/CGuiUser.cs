@@ -120,13 +120,13 @@ namespace IXNOTOR
         }
         
         private void DoLoginDelegate(List<CDataUser> users) {
-            // On success the terms of use are accepted at once for the current cguVersion, without
-            // showing the agreement.
+            // On success the status of the terms of use for the current cguVersion is asked; the
+            // agreement opens when they aren't accepted.
             if (CError.Instance.IsError("login")) {
                 IxnoTor.Instance.GetComponent<CGuiError> ().OpenErrorPanel ("login");
             } else {
                 CloseLoginPanel();
-                CUser.Instance.AcceptConditions (IxnoTor.Instance.cguVersion, AcceptConditionsDelegate);
+                CUser.Instance.GetConditionsStatus (IxnoTor.Instance.cguVersion, GetConditionsStatusDelegate);
             }            
         }
       

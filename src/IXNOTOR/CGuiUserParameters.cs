@@ -125,12 +125,12 @@ namespace IXNOTOR {
 		
 		public void UpdateUserParameters()
 		{
-			// Only historyOnOff is read back from the panel; locationOnOff keeps the default of a
-			// new object.
 			CDataUserParameters updatedParameters = new CDataUserParameters();
 			dfCheckbox checkbox;
 			checkbox = mainPanel.Find<dfCheckbox> ("historyOnOff");
 			updatedParameters.historyOnOff = checkbox.IsChecked;
+			checkbox = mainPanel.Find<dfCheckbox> ("locationOnOff");
+			updatedParameters.locationOnOff = checkbox.IsChecked;
 			CUserParameters.Instance.updateUserParameters(updatedParameters, UpdateUserParametersDelegate);
 		}
 		
