@@ -138,10 +138,10 @@ namespace Player
 			Frames(2);
 		}
 
-		/// <summary>Prints a control and its children, indented, with type, text, visible/checked/enabled states and a web picture's address.</summary>
+		/// <summary>Prints a control and its children, indented, with type, text, shown/checked/enabled states and a web picture's address.</summary>
 		public static void Show(dfControl c, string indent)
 		{
-			var state = (c.IsVisible ? "" : " hidden") + (c is dfCheckbox cb && cb.IsChecked ? " checked" : "") + (c.IsEnabled && c.enabled ? "" : " disabled");
+			var state = (c.IsShown ? "" : " hidden") + (c is dfCheckbox cb && cb.IsChecked ? " checked" : "") + (c.IsEnabled && c.enabled ? "" : " disabled");
 			Console.WriteLine($"{indent}{c.name}: {c.GetType().Name}{state}{(string.IsNullOrEmpty(c.Text) ? "" : " \"" + c.Text + "\"")}{(c is dfWebSprite w && !string.IsNullOrEmpty(w.URL) ? " " + w.URL : "")}");
 			foreach (var ch in c.Controls) Show(ch, indent + "  ");
 		}

@@ -17,10 +17,8 @@ public class AccountTests
 	}
 	static void Run(params string[] lines) { foreach (var l in lines) Player.Program.Run(l); }
 	static void LogIn(string login, string password) => Run("click Login", "type login " + login, "type password " + password, "click LoginButton");
-	// The left menu reopened by the header's menu button (closing it first when it is open).
-	static void OpenMenu() { if (UnityEngine.Object.FindObjectOfType<CGuiLeftMenu>().IsOpen) Run("click MenuButton"); Run("click MenuButton"); }
 	static dfControl C(string name) => Player.Program.Control(name);
-	static bool Shown(string panel) => C(panel).gameObject.activeInHierarchy;
+	static bool Shown(string panel) => C(panel).IsShown;
 	static string Text(string name) => C(name).Text;
 	static string[] MenuItems() => C("LeftMenu/MenuPanel").GetComponentsInChildren<dfLabel>().Where(l => l.name == "Item").Select(l => l.Text).ToArray();
 	static Rec User(App app, string login) => app.Server.Records("users").Single(u => (string)u["_login"] == login);
@@ -38,6 +36,7 @@ public class AccountTests
 		Assert.True(app.Until(() => Text("WelcomeTitle") == "WELCOME"));
 		Assert.Equal((Language.en, "Click here to start\n\nDon't forget your headphones"), (app.Root.currentLanguage, Text("WelcomeButtonText")));
 		Run("click WelcomeButton");
+		App.OpenMenu();
 		Assert.True(app.Until(() => MenuItems().SequenceEqual(new[] { "ABOUT", "LEGAL INFORMATION", "TERMS OF USE", "HELP", "SIGN UP", "LOG IN" })));
 		Run("click ToggleLanguageButton");
 		Assert.Equal((Language.fr, "FR"), (app.Root.currentLanguage, Text("ToggleLanguageButton")));
@@ -49,6 +48,7 @@ public class AccountTests
 	public void TheInformationPanelsOpenFromTheMenuAndTheNavigationBarAndCloseByTheirButtons()
 	{
 		using var app = Start();
+		App.OpenMenu();
 		foreach (var (opener, panel, close) in new[] { ("MenuPanel/ABOUT", "AboutPanel", "CloseButton"), ("Intro", "IntroPanel", "CloseButton") })
 		{
 			Run("click " + opener);
@@ -69,7 +69,8 @@ public class AccountTests
 	public void LogInShowsTheUserConnectedWithTheParametersFetchedAndNoAgreementOnceAccepted()
 	{
 		using var app = Start();
-		Run("click MenuButton", "click MenuPanel/CONNECTION", "type login demo", "type password demo", "click LoginButton");
+		App.OpenMenu();
+		Run("click MenuPanel/CONNECTION", "type login demo", "type password demo", "click LoginButton");
 		Assert.True(app.Until(() => CUser.Instance.IsConnected && C("NavigationPanel/AddGeoSound").gameObject.activeSelf && !Shown("LoginPanel")));
 		Assert.Equal("u-demo", CUser.Instance.CurrentUser.userdoi);
 		Assert.True(app.Until(() => CUserParameters.Instance.CurrentUserParameters.totalContact == 1));
@@ -138,6 +139,7 @@ public class AccountTests
 	public void BasicAndPremiumAccountRequestsReachTheServerAndThankTheUser()
 	{
 		using var app = Start();
+		App.OpenMenu();
 		Run("click MenuPanel/REGISTRATION");
 		Assert.True(Shown("UserNewAccountPanel") && !Shown("UserNewBasicAccountPanel"));
 		Run("click BasicButton", "type BindEdit_login neo", "type BindEdit_password pw", "type BindEdit_confpassword pw",
@@ -154,6 +156,7 @@ public class AccountTests
 	public void AnAccountRequestWithBadFieldsShowsTheErrorAndKeepsTheForm()
 	{
 		using var app = Start();
+		App.OpenMenu();
 		Run("click MenuPanel/REGISTRATION", "click BasicButton", "type BindEdit_firstname Neo", "type BindEdit_lastname A", "type BindEdit_email neo@example.org",
 			"type BindEdit_confemail neo@other.org", "click UserNewBasicAccountPanel/UpdateButton");
 		Assert.True(ErrorShown(app, "ERROR_notequal_email"));
@@ -227,7 +230,7 @@ public class AccountTests
 	public void MyQuotasAreShownAndTheHistoryAndLocationSwitchesAreSaved()
 	{
 		using var app = Start("demo", "demo");
-		OpenMenu();
+		App.OpenMenu();
 		Run("click MenuPanel/SETTINGS");
 		var rows = C("ParametersScrollPanel");
 		Assert.True(app.Until(() => rows.Controls.Count == 5));
@@ -236,7 +239,7 @@ public class AccountTests
 		Run("check historyOnOff false", "check locationOnOff true", "click UserParametersPanel/SaveButton");
 		Assert.True(app.Until(() => !Shown("UserParametersPanel")));
 		Assert.Equal(("0", "1"), (IxnoServer.WebServer.S(User(app, "demo"), "_historyOnOff"), IxnoServer.WebServer.S(User(app, "demo"), "_locationOnOff")));
-		OpenMenu();
+		App.OpenMenu();
 		Run("click MenuPanel/SETTINGS");
 		Assert.True(app.Until(() => rows.Controls.Count == 5 && ((dfCheckbox)C("locationOnOff")).IsChecked));
 		Run("check locationOnOff false", "click UserParametersPanel/SaveButton");
@@ -247,17 +250,19 @@ public class AccountTests
 	public void TheLeftMenuFollowsLoginAndLogout()
 	{
 		using var app = Start();
-		string[] Items() => C("MenuPanel").Controls.Where(c => c.gameObject.activeInHierarchy).Select(c => c.name).Where(n => n.ToUpper() == n && n != "INFO").ToArray();
+		string[] Items() => C("MenuPanel").Controls.Where(c => c.IsShown).Select(c => c.name).Where(n => n.ToUpper() == n && n != "INFO").ToArray();
 		Assert.Equal(new[] { "ABOUT", "LEGAL", "AGREEMENT", "HELP", "REGISTRATION", "CONNECTION" }, Items());
 		LogIn("demo", "demo");
 		Assert.True(app.Until(() => CUser.Instance.IsConnected && !Shown("LoginPanel")));
-		OpenMenu();
+		App.OpenMenu();
 		Assert.True(app.Until(() => Items().SequenceEqual(new[] { "ABOUT", "LEGAL", "AGREEMENT", "HELP", "SETTINGS", "PROFIL", "DECONNECTION" })));
 		Run("click MenuPanel/PROFIL");
 		Assert.True(app.Until(() => Shown("UserAccountPanel")));
-		Run("click UserAccountPanel/CloseButton", "click MenuPanel/DECONNECTION", "click ValidateButton");
+		Run("click UserAccountPanel/CloseButton");
+		App.OpenMenu();
+		Run("click MenuPanel/DECONNECTION", "click ValidateButton");
 		Assert.True(app.Until(() => !CUser.Instance.IsConnected));
-		OpenMenu();
+		App.OpenMenu();
 		Assert.True(app.Until(() => Items().Contains("CONNECTION") && !Items().Contains("DECONNECTION")));
 	}
 
@@ -265,7 +270,9 @@ public class AccountTests
 	public void AClosingButtonClosesOnlyItsOwnDialog()
 	{
 		using var app = Start();
-		Run("click Login", "click MenuPanel/ABOUT");
+		Run("click Login");
+		App.OpenMenu();
+		Run("click MenuPanel/ABOUT");
 		Assert.True(app.Until(() => Shown("AboutPanel") && Shown("LoginPanel")));
 		Run("click AboutPanel/CloseButton");
 		Assert.True(Closed(app, "AboutPanel"));

@@ -38,9 +38,19 @@ public sealed class App : IDisposable
 		return Until(() => CUser.Instance.IsConnected);
 	}
 
+	/// <summary>Opens the left menu by the header's menu button (closing it first when it is open, so that it is rebuilt), each time once the menu's slide has ended.</summary>
+	public static void OpenMenu()
+	{
+		Engine.RunUntil(() => false, 15);
+		if (UnityEngine.Object.FindObjectOfType<CGuiLeftMenu>().IsOpen) { Player.Program.Run("click MenuButton"); Engine.RunUntil(() => false, 15); }
+		Player.Program.Run("click MenuButton");
+		Engine.RunUntil(() => false, 15);
+	}
+
 	/// <summary>Chooses a channel by ticking its row in the selector, opened by the left menu's CANAUX.</summary>
 	public bool ChooseChannel(string row, string doi)
 	{
+		OpenMenu();
 		Player.Program.Run("click ChannelsButton");
 		if (!Until(() => Player.Program.Control("ChannelScrollPanel").Controls.Count > 0)) return false;
 		Player.Program.Run("check ChannelCheckbox@" + row + " true");

@@ -14,7 +14,7 @@ public class ChannelTests
 		.FirstOrDefault(p => p.Parent != null && p.Parent.name == scroll && p.GetComponent<CDataMonoChannel>().title == title);
 	static void Run(params string[] lines) { foreach (var l in lines) Player.Program.Run(l); }
 	static dfControl C(string name) => Player.Program.Control(name);
-	static bool Shown(string panel) => C(panel).gameObject.activeInHierarchy;
+	static bool Shown(string panel) => C(panel).IsShown;
 	static Rec Channel(App app, string title) { lock (app.Server.Sync) return app.Server.Records("channels").SingleOrDefault(c => (string)c["channel_title"] == title); }
 
 	static App Start(string login = null)
@@ -28,6 +28,7 @@ public class ChannelTests
 	// The left menu's CANAUX opens the selector with its rows.
 	static void OpenSelector(App app)
 	{
+		App.OpenMenu();
 		Run("click ChannelsButton");
 		Assert.True(app.Until(() => Row("ChannelScrollPanel", "Ourcq") != null));
 	}
@@ -130,27 +131,33 @@ public class ChannelTests
 	}
 
 	[Fact]
-	public void ChoosingAGuideGoesToItsFeaturedChannelAndShowsItInTheMenuOrTheErrorWhenItCannotBeHad()
+	public void AGuideIsChosenInTheGuideListThatClosesAndTakesNoTapWhenClosedOrTheErrorIsShownWhenItsChannelCannotBeHad()
 	{
 		using var app = Start();
-		Run("click ApplicationsButton");
-		Assert.True(app.Until(() => GameObject.Find("app-ourcq") != null));
+		void OpenGuides() { App.OpenMenu(); Run("click ApplicationsButton", "wait 0.5"); }
+		Assert.False(Shown("ApplicationPanel"));
+		OpenGuides();
+		Assert.True(app.Until(() => GameObject.Find("app-ourcq") != null) && Shown("app-ourcq/Title"));
 		Assert.Contains("getApplicationIcon&application_doi=app-ourcq", GameObject.Find("app-ourcq").GetComponent<dfPanel>().Find<dfWebSprite>("Picture").URL);
-		Run("click ApplicationPanel/CloseWindow", "click ApplicationsButton", "click ApplicationPanel/CloseWindow", "click ApplicationsButton");
-		app.Until(() => false, 30);
+		for (int i = 0; i < 2; i++)
+		{
+			Run("click ApplicationPanel/CloseWindow", "wait 0.5");
+			Assert.False(Shown("ApplicationPanel"));
+			Run("click app-ourcq/Title", "wait 0.5");
+			Assert.Equal("ch-villette", Ch.CurrentChannel.doi);
+			OpenGuides();
+		}
 		Assert.Single(Object.FindObjectsOfType<CDataMonoApplication>(), a => a.name == "app-ourcq");
 		Run("click app-ourcq/Title");
 		Assert.True(app.Until(() => Ch.CurrentChannel.doi == "ch-ourcq"));
 		Assert.Equal("app-ourcq", app.Root.application_doi);
-		Assert.True(app.Until(() => C("INFO/Bind_title").Text == "Ourcq walk"));
-		Run("click ApplicationsButton", "click YOUR_DOI_KEY");
-		Assert.True(app.Until(() => Ch.CurrentChannel.doi == "ch-villette" && C("INFO/Bind_title").Text == "IxnoTor"));
-		Run("click ApplicationsButton");
-		Assert.True(CGuiApplication.Instance.panelOpen);
-		Run("click ApplicationPanel/CloseWindow");
-		Assert.False(CGuiApplication.Instance.panelOpen);
+		Assert.True(app.Until(() => C("INFO/Bind_title").Text == "Ourcq walk" && !Shown("ApplicationPanel")));
+		OpenGuides();
+		Run("click YOUR_DOI_KEY");
+		Assert.True(app.Until(() => Ch.CurrentChannel.doi == "ch-villette" && C("INFO/Bind_title").Text == "IxnoTor" && !Shown("ApplicationPanel")));
 		app.Server.Stop();
-		Run("click ApplicationsButton", "click app-ourcq/Title", "wait 1");
+		OpenGuides();
+		Run("click app-ourcq/Title", "wait 1");
 		Assert.True(Shown("ErrorPanel") && !CError.Instance.IsError("getApplicationHighlightChannel"), "the failed request's error is shown, not left pending");
 	}
 }

@@ -16,6 +16,7 @@ public class CompositionTests
 		using var app = new App();
 		Assert.True(app.Launched());
 		P.Run("click CompositionModeOnButton");
+		P.Run("wait 0.5");
 		Assert.True(Mode.IsOpen && IxnoTor.Instance.GetComponent<CLocation>().Manual);
 		Assert.False(P.Control("CompositionModePanel/AddGeoSound").IsUsable, "adding needs a connected user");
 		P.Run("click CompositionModeOffButton");
@@ -25,6 +26,7 @@ public class CompositionTests
 		Assert.True(app.LogIn("demo"));
 		int geosounds = app.Server.Records("geosounds").Count;
 		P.Run("click CompositionModeOnButton");
+		P.Run("wait 0.5");
 		Assert.Equal(0, P.Control("CompositionModeOnButton").Opacity);
 		P.Run("click CompositionModePanel/ImportSDScene");
 		Assert.False(UniFileBrowser.Pick("scene.json"), "scene import is off in composition mode");
@@ -42,6 +44,7 @@ public class CompositionTests
 		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey("gs-radio")));
 		var radio = Map.Instance.GeoMarkers["gs-radio"];
 		Assert.True(radio.isStreamLive);
+		App.OpenMenu();
 		P.Run("click SetGpsMode");
 		P.Run("gps 2.3866 48.8879");
 		Assert.True(app.Until(() => radio.IsPlaying()));

@@ -25,6 +25,7 @@ public class GeoSoundTests
 	// The left menu's list of the channel's sounds, until it shows that many rows.
 	static void OpenList(App app, int rows = 3)
 	{
+		App.OpenMenu();
 		Run("click GeoSounds");
 		Assert.True(app.Until(() => ListRows("GeoSoundsScrollPanel").Length == rows));
 	}
@@ -50,10 +51,10 @@ public class GeoSoundTests
 		return app;
 	}
 
-	// A finger on the marker once it is shown (its collider sized to its radius).
+	// A finger on the marker once it is shown (its collider sized to its radius) where the map has placed it.
 	static void Tap(App app, string doi, string command = "tap", string after = "")
 	{
-		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey(doi) && MarkerOf(doi).GetComponent<SphereCollider>().radius != 0.5f));
+		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey(doi) && MarkerOf(doi).GetComponent<SphereCollider>().radius != 0.5f && !Map.Instance.IsDirty));
 		P.Run(FormattableString.Invariant($"{command} {MarkerOf(doi).CoordinatesWGS84[0]} {MarkerOf(doi).CoordinatesWGS84[1]}{after}"));
 	}
 
@@ -321,7 +322,7 @@ public class GeoSoundTests
 		Run("check PublishedCheckbox true", "check InSituCheckbox true");
 		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_published"] == "1" && (string)Geo(app, "gs-bridge").GetValueOrDefault("geosound_insitu") == "1"));
 		Run("click GeoSoundPanel/Container/CloseButton", "click GeoSoundListPanel/CloseButton");
-		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey("gs-bridge") && MarkerOf("gs-bridge").CheckMarkerStatus(MarkerStatusFlag.InSitu)));
+		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey("gs-bridge") && MarkerOf("gs-bridge").DataMonoGeoSound.insitu && MarkerOf("gs-bridge").DataMonoGeoSound.published));
 	}
 
 	[Fact]

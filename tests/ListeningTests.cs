@@ -24,22 +24,29 @@ public class ListeningTests
 		Run(FormattableString.Invariant($"hold {m.CoordinatesWGS84[0]} {m.CoordinatesWGS84[1]} 0 {d.x} {d.y}"));
 	}
 	[Fact]
-	public void TheHeaderButtonAndDragsOpenAndCloseTheLeftMenu()
+	public void TheLeftMenuOpensAndClosesByItsButtonDragsAndItemsAndTakesNoTapWhileClosed()
 	{
 		using var app = new App();
-		Assert.True(app.Launched());
 		var menu = UnityEngine.Object.FindObjectOfType<CGuiLeftMenu>();
+		bool Shown() => C("LeftMenu/MenuPanel").IsShown && C("ApplicationsButton").IsShown;
+		bool Hidden() => !C("LeftMenu/MenuPanel").IsShown && !C("ApplicationsButton").IsShown;
+		Assert.True(Hidden(), "closed at the launch");
+		Assert.True(app.Launched());
 		Wait(app, 0.5f);
-		Assert.True(menu.IsOpen);
+		Assert.True(menu.IsOpen && Shown(), "the featured channel and the welcome button open it");
 		Run("click MenuButton");
 		Wait(app, 0.5f);
-		Assert.False(menu.IsOpen);
-		Run("click MenuButton", "hold 2.3862 48.8869 0.2 100 0");
+		Assert.True(!menu.IsOpen && Hidden());
+		Run("click ApplicationsButton", "wait 0.5");
+		Assert.False(CGuiApplication.Instance.panelOpen, "a closed menu takes no tap");
+		Run("click MenuButton", "wait 0.5", "hold 2.3862 48.8869 0.2 100 0");
 		Wait(app, 0.5f);
-		Assert.True(menu.IsOpen, "a short drag slides the open menu back");
+		Assert.True(menu.IsOpen && Shown() && C("LeftMenu/MenuPanel").RelativePosition.x == 0, "a drag to the right slides it back open");
 		Run("hold 2.3862 48.8869 0.2 -400 0");
 		Wait(app, 0.5f);
-		Assert.False(menu.IsOpen, "a long drag to the left closes it");
+		Assert.True(!menu.IsOpen && Hidden(), "a long drag to the left closes it");
+		Run("click MenuButton", "wait 0.5", "click MenuPanel/ABOUT", "wait 0.5");
+		Assert.True(C("AboutPanel").IsShown && !menu.IsOpen && Hidden(), "an item closes it");
 	}
 
 	[Fact]
@@ -47,10 +54,12 @@ public class ListeningTests
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
+		App.OpenMenu();
 		Run("gps 2.3840 48.8880", "click SetGpsMode");
 		Assert.True(app.Until(() => !Loc.Manual && Near(M.CenterWGS84, 2.3840, 48.8880)));
 		Run("gps 2.3830 48.8890 90");
 		Assert.True(app.Until(() => Near(M.CenterWGS84, 2.3830, 48.8890)));
+		App.OpenMenu();
 		Run("click SetMapMode");
 		Assert.True(Loc.Manual);
 		Assert.True(app.Until(() => Near(M.CenterWGS84, 2.3855842, 48.8873776)));
@@ -149,12 +158,11 @@ public class ListeningTests
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
+		App.OpenMenu();
 		Run("click TogglePlayChannel");
-		Assert.True(app.Until(() => IxnoTor.Instance.PlayListMode && Market.IsPlaying() && C("Footer/GeoSoundBlock/Title").Text == "Market voices"));
-		Assert.True(Near(Listener, 2.3862, 48.8869, 1e-4));
+		Assert.True(app.Until(() => IxnoTor.Instance.PlayListMode && Market.IsPlaying() && C("Footer/GeoSoundBlock/Title").Text == "Market voices" && Near(Listener, 2.3862, 48.8869, 1e-4)));
 		Assert.True(app.Until(() => Canal.IsPlaying() && Near(Listener, 2.3851, 48.8876, 1e-4), 60));
 		Assert.True(app.Until(() => C("Footer/GeoSoundBlock/Title").Text == "Canal water"));
-		Assert.True(IxnoTor.Instance.PlayListMode);
 		Assert.True(app.Until(() => !IxnoTor.Instance.PlayListMode, 60));
 	}
 
@@ -163,6 +171,7 @@ public class ListeningTests
 	{
 		using var app = new App();
 		Assert.True(app.Launched());
+		App.OpenMenu();
 		Run("click ToggleCacheMode");
 		Assert.True(WebController.Instance.CreateCacheMode);
 		Run("click SoundListButton");
@@ -171,6 +180,7 @@ public class ListeningTests
 		Run("click SoundListButton");
 		app.Until(() => rows.Controls.Count == 0);
 		app.Server.Stop();
+		App.OpenMenu();
 		Run("click ToggleOfflineMode");
 		Assert.True(WebController.Instance.OfflineMode && !WebController.Instance.CreateCacheMode);
 		Run("click SoundListButton");

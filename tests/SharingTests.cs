@@ -38,6 +38,7 @@ public class SharingTests
 	/// <summary>Two favourites and two history entries of demo: each sound opened from the channel's list (a view), then its favourite ticked in the list.</summary>
 	static void FavouritesAndHistory(App app)
 	{
+		App.OpenMenu();
 		Run("click GeoSounds");
 		Assert.True(app.Until(() => List("GeoSoundsScrollPanel").Controls.Count == 3));
 		foreach (var (title, count) in new[] { ("Canal water", 1), ("Market voices", 2) })

@@ -135,7 +135,16 @@ public class dfControl : MonoBehaviour
 	}
 
 	// Simulated user actions; a disabled control (or one whose component is disabled) or one not shown takes none.
-	public bool IsShown { get { return IsVisible && gameObject.activeInHierarchy; } }
+	// Shown: visible, active, not fully transparent, not wholly off the screen, in a shown parent.
+	public bool IsShown
+	{
+		get
+		{
+			var r = GetScreenRect();
+			return IsVisible && gameObject.activeInHierarchy && Opacity > 0 && r.x + r.width > 0 && r.x < Screen.width && r.y + r.height > 0 && r.y < Screen.height
+				&& (Parent == null || Parent.IsShown);
+		}
+	}
 	public bool IsUsable { get { return IsEnabled && enabled && IsShown; } }
 	public virtual dfMouseEventArgs DoClick()
 	{

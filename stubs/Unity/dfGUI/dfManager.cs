@@ -9,12 +9,11 @@ using UnityEngine;
 public class dfGUIManager : MonoBehaviour
 {
 	public Vector2 GetScreenSize() { return new Vector2(Screen.width, Screen.height); }
-	// Copies the prefab under the UI root (keeping the prefab's name), active, in front.
+	// Copies the prefab under the UI root (keeping the prefab's name and its own active state), in front.
 	public dfControl AddPrefab(GameObject prefab)
 	{
 		var go = (GameObject)UnityEngine.Object.Instantiate(prefab);
 		go.transform.parent = transform;
-		go.SetActive(true);
 		var control = go.GetComponent<dfControl>();
 		control.BringToFront();
 		return control;
@@ -82,36 +81,48 @@ public class dfPropertyBinding : dfEventBinding
 
 public delegate void TweenNotification(dfTweenComponentBase sender);
 
-// A tween keeps its values and finishes Length seconds after Play, on the frame loop (nothing is animated).
+// A tween changes Member (a field or property) of its control from its value at Play to EndValue over Length seconds, on the frame loop, then finishes.
 public class dfTweenComponentBase : MonoBehaviour
 {
-	public string TweenName = "";
+	public string TweenName = "", Member;
 	public float Length = 1f;
 	public bool IsPlaying;
 	float elapsed;
 	public event TweenNotification TweenCompleted;
-	public void Play() { elapsed = 0; IsPlaying = true; }
+	public void Play() { elapsed = 0; IsPlaying = true; Begin(); }
 	public void Stop() { IsPlaying = false; }
 	public void Reset() { IsPlaying = false; elapsed = 0; }
 	void Update()
 	{
-		if (!IsPlaying || (elapsed += Time.deltaTime) < Length) return;
+		if (!IsPlaying) return;
+		elapsed += Time.deltaTime;
+		if (Member != null) Apply(Length > 0 ? elapsed / Length : 1f);
+		if (elapsed < Length) return;
 		IsPlaying = false;
-		Finish();
 		if (TweenCompleted != null) TweenCompleted(this);
 	}
-	protected virtual void Finish() { }
+	protected virtual void Begin() { }
+	protected virtual void Apply(float t) { }
+	protected object Value
+	{
+		get { var c = GetComponent<dfControl>(); var f = c.GetType().GetField(Member); return f != null ? f.GetValue(c) : c.GetType().GetProperty(Member).GetValue(c); }
+		set { var c = GetComponent<dfControl>(); var f = c.GetType().GetField(Member); if (f != null) f.SetValue(c, value); else c.GetType().GetProperty(Member).SetValue(c, value); }
+	}
 }
-public class dfTweenComponent<T> : dfTweenComponentBase
+public abstract class dfTweenComponent<T> : dfTweenComponentBase
 {
 	public T StartValue, EndValue;
+	protected override void Begin() { if (Member != null) StartValue = (T)Value; }
+	protected override void Apply(float t) { Value = Lerp(StartValue, EndValue, t); }
+	protected abstract T Lerp(T a, T b, float t);
 }
-public class dfTweenFloat : dfTweenComponent<float> { }
-public class dfTweenVector3 : dfTweenComponent<Vector3> { }
+public class dfTweenFloat : dfTweenComponent<float> { protected override float Lerp(float a, float b, float t) { return Mathf.Lerp(a, b, t); } }
+public class dfTweenVector3 : dfTweenComponent<Vector3> { protected override Vector3 Lerp(Vector3 a, Vector3 b, float t) { return Vector3.Lerp(a, b, t); } }
 
 // Loads a text view: "Name: Type" or "Name: Type = text" a line, two spaces of indent a level, the first line the root.
 // Controls become child objects; any other component type is added to the enclosing control's object
-// (dfEventBinding: Name is the event, "= Component.Method" its target in the scene, or "= Component.field" for a dfPropertyBinding; a tween: Name is TweenName; "= a=b; c=d" sets its fields, or a control's, e.g. "= Width=1440").
+// (dfEventBinding: Name is the event, "= Component.Method" its target in the scene, or "= Component.field" for a dfPropertyBinding; a tween: Name is TweenName; "= a=b; c=d" sets its fields, or a control's, e.g. "= Width=1440",
+// a Vector3 written "x,y,z"; "active=false" makes the object inactive).
 public static class dfView
 {
 	static GameObject holder;
@@ -178,10 +189,12 @@ public static class dfView
 	}
 	static void SetMember(object o, string name, string value)
 	{
+		if (name == "active") { ((Component)o).gameObject.SetActive(bool.Parse(value)); return; }
 		var f = o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		var p = f == null ? o.GetType().GetProperty(name) : null;
 		var t = f != null ? f.FieldType : p.PropertyType;
-		object v = t.IsEnum ? Enum.Parse(t, value) : Convert.ChangeType(value, t, System.Globalization.CultureInfo.InvariantCulture);
+		var n = t == typeof(Vector3) ? value.Split(',').Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray() : null;
+		object v = t.IsEnum ? Enum.Parse(t, value) : n != null ? new Vector3(n[0], n[1], n[2]) : Convert.ChangeType(value, t, System.Globalization.CultureInfo.InvariantCulture);
 		if (f != null) f.SetValue(o, v); else p.SetValue(o, v);
 	}
 }
