@@ -193,8 +193,13 @@ public static class dfView
 		var f = o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		var p = f == null ? o.GetType().GetProperty(name) : null;
 		var t = f != null ? f.FieldType : p.PropertyType;
-		var n = t == typeof(Vector3) ? value.Split(',').Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray() : null;
-		object v = t.IsEnum ? Enum.Parse(t, value) : n != null ? new Vector3(n[0], n[1], n[2]) : Convert.ChangeType(value, t, System.Globalization.CultureInfo.InvariantCulture);
+		object v = t.IsEnum ? Enum.Parse(t, value) : t == typeof(Vector3) ? Vector3Of(value) : Convert.ChangeType(value, t, System.Globalization.CultureInfo.InvariantCulture);
 		if (f != null) f.SetValue(o, v); else p.SetValue(o, v);
+	}
+	// "x,y,z"
+	static Vector3 Vector3Of(string value)
+	{
+		var n = value.Split(',').Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+		return new Vector3(n[0], n[1], n[2]);
 	}
 }
