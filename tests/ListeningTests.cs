@@ -200,4 +200,17 @@ public class ListeningTests
 		Run("click ConfirmationPanel/ValidateButton");
 		Assert.True(Application.isQuitting);
 	}
+
+	[Fact]
+	public void TheBackKeyClosesOnePanelAtATimeTheWelcomeToo()
+	{
+		using var app = new App();
+		Assert.True(app.Until(() => IxnoTor.Instance.applicationLaunched && C("WelcomePanel").IsVisible));
+		Run("back", "wait 0.5");
+		Assert.False(C("WelcomePanel").IsVisible || C("ConfirmationPanel").IsVisible);
+		Run("click Login", "click LostPasswordButton", "back", "wait 0.5");
+		Assert.True(C("LoginPanel").IsVisible && !C("LostPasswordPanel").IsVisible);
+		Run("back", "wait 0.5");
+		Assert.False(C("LoginPanel").IsVisible || C("ConfirmationPanel").IsVisible);
+	}
 }

@@ -273,6 +273,18 @@ public class SoundCourseTests : IDisposable
 	}
 
 	[Fact]
+	public void ASoundFoundFromTheDashboardsCourseLeavesTheDashboardToTheBackKey()
+	{
+		Start();
+		Run("click Resources");
+		Assert.True(app.Until(() => Rows("SoundCoursesScrollPanel").Controls.Count == 1));
+		Run("click SoundCourseLabel@Along the quay");
+		Assert.True(app.Until(() => Rows("SoundCoursePanel/GeoSoundsScrollPanel").Controls.Count == 2));
+		Run("click FindLocation@Market voices", "back", "wait 0.5");
+		Assert.False(C("UserResourcesPanel").IsVisible || C("ConfirmationPanel").IsVisible);
+	}
+
+	[Fact]
 	public void ACourseIsDeletedOnceConfirmedByItsOwnerOnly()
 	{
 		Start();

@@ -12,8 +12,7 @@ namespace IXNOTOR
 		private int countListener = 0;
 		public GameObject goPanel         = null;
 		/// <summary>
-		/// Shared by every dialog, yet each Start replaces it with a new list, so the last dialog
-		/// to start decides which stack all of them use.
+		/// Shared by every dialog; the first dialog to start makes it and later ones keep it.
 		/// </summary>
 		private static List<GameObject>		goStack;
 		private float						lastScreenWidth = 0;
@@ -121,7 +120,8 @@ namespace IXNOTOR
 		/// </summary>
 		private void Start()
 		{
-			goStack = new List<GameObject>();
+			if (goStack == null)
+				goStack = new List<GameObject>();
 			lastScreenWidth = Screen.width;
 			
 			/* Ajout et initialisation de l'item de la stack */
@@ -156,6 +156,10 @@ namespace IXNOTOR
 			// Register events.
 			EVENTS.CEvents.instance.AddListener<EVENTS.GameEvent>(DispatchEvent);
 		}
+		private void OnDestroy()
+		{
+			EVENTS.CEvents.instance.RemoveListener<EVENTS.GameEvent>(DispatchEvent);
+		}
 		public abstract void Init();
 		/// <summary>
 		/// Use for calling function by event in all GUIDialog
@@ -177,12 +181,14 @@ namespace IXNOTOR
 
 		private void Update()
 		{
-			// The back key always closes the top of the stack, whichever dialog owns it.
+			// The back key always closes the top of the stack, whichever dialog owns it, and is then
+			// used up so that no other dialog closes a second panel for the same press.
 			if (Input.GetKeyDown(KeyCode.Escape))
 			{
 				int count = goStack.Count();
 				if (count > 0){
 					ClosePanel(goStack[count - 1]);
+					Input.ResetInputAxes();
 				}
 			}
 		}
@@ -236,13 +242,15 @@ namespace IXNOTOR
 		{
 			GameObject go = goOther == null ? goPanel : goOther;
 
+			// Only the closed panel's own entry is removed; the panel below is shown again only when
+			// the closed one was the top.
+			int index = goStack.LastIndexOf(go);
 			int count = goStack.Count();
-			if (count > 0)
+			if (index >= 0)
 			{
-				// Always pops the top entry, even when the panel being closed is not the top one.
-				goStack.RemoveAt(count-1);
+				goStack.RemoveAt(index);
 				count--;
-				if (count > 0)
+				if (count > 0 && index == count)
 				{
 					dfPanel prev = goStack[count - 1].GetComponent<dfPanel>();
 					if (playTweenShow(goStack[count - 1]) == false)
@@ -258,9 +266,9 @@ namespace IXNOTOR
 			if (go.activeSelf){
 				StartCoroutine(Hide(go));
 			}
-			// Held at zero so extra closes cannot push the input level negative; edit mode stays
-			// on while any level is open.
-			if (IxnoTor.MapInputLevel > 0) {
+			// Only a panel that was on the stack lowers the input level, held at zero; edit mode
+			// stays on while any level is open.
+			if (index >= 0 && IxnoTor.MapInputLevel > 0) {
 				IxnoTor.MapInputLevel --;
 			}
 			CGui.ixnoTor.EditMode = IxnoTor.MapInputLevel != 0;
@@ -322,9 +330,9 @@ namespace IXNOTOR
 		{
 			GameObject go = goOther == null ? goPanel : goOther;
 			
-			// The panel's own controls are searched first, then those under this component's
-			// object, and the first name match is returned.
-			return go.GetComponents<dfControl>().Concat(
+			// The panel's own controls and its children are searched first, then those under this
+			// component's object, and the first name match is returned.
+			return go.GetComponentsInChildren<dfControl>().Concat(
 				GetComponentsInChildren<dfControl>()).Where(
 					(component) => component.name == name).FirstOrDefault();
 			
@@ -457,7 +465,7 @@ namespace IXNOTOR
 			if (touch == null)
 			{
 				touch = new CTouchGesture(GestureSetting);
-				StartCoroutine (touch.CheckHorizontalSwipes (leftSwipe, delegate() {}, (float dist) => {
+				touchRoutine = StartCoroutine (touch.CheckHorizontalSwipes (leftSwipe, delegate() {}, (float dist) => {
 					// Moves under 20 units are ignored, so a tap does not count as a drag.
 					if (Math.Abs(dist) > 20) {
 						_dragging = true;
@@ -474,9 +482,8 @@ namespace IXNOTOR
 		{
 			if (touch != null)
 			{
-				// This stops every coroutine on this component, including hides that are still
-				// waiting, not just the swipe watcher.
-				StopAllCoroutines();
+				// Only the swipe watcher is stopped, so hides that are still waiting go on.
+				StopCoroutine(touchRoutine);
 				touch = null;
 			}
 		}
@@ -493,6 +500,7 @@ namespace IXNOTOR
 		dfPanel 	_dragPanel	= null;
 		bool 		_dragging 	= false;
 		CTouchGesture touch = null;
+		Coroutine touchRoutine = null;
 		private float startPositionX = 0;
 	}
 }
