@@ -99,9 +99,9 @@ public class CGuiConfirmation : CGuiDialog
 	private void CloseAndValidatePanel() {
 		ClosePanel(null);
 		if (confCallBack != null) {
-            // The control overload is chosen when a parameter is present; a destroyed control
-            // tests false and falls through to the plain delegate cast.
-            if (confCallBackParameter)
+            // The overload is chosen by the stored delegate's type, so a control destroyed since the
+            // panel opened still reaches the control callback.
+            if (confCallBack is ConfirmationControlDelegate)
             {
                 ((ConfirmationControlDelegate)confCallBack)(false, confCallBackParameter);
             }
