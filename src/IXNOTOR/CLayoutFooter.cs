@@ -216,8 +216,7 @@ namespace IXNOTOR
 				tween = SoundListPanel.GetComponents<dfTweenComponentBase>().FirstOrDefault(i => i.TweenName == "Hide");
 				
 				// The clean is delayed by one second so the rows stay visible while the Hide tween
-				// plays. The cancel inside cleanScrollPanel can drop the pending endTweening,
-				// which would leave _tweening set.
+				// plays.
 				Invoke("cleanScrollPanel", 1f);
 			}
 			else
@@ -303,11 +302,10 @@ namespace IXNOTOR
 		*/
 		private void cleanScrollPanel()
 		{
-			// CancelInvoke() with no arguments cancels every pending Invoke on this component,
-			// including a queued endTweening or loadChannelGeoSound. If the panel is reopened
-			// within a second of hiding, the delayed clean also stops the page loading that was
-			// started.
-			CancelInvoke();
+			// A queued page load or delayed clean is cancelled; a queued endTweening is kept so the
+			// list can still be toggled once its tween ends.
+			CancelInvoke("loadChannelGeoSound");
+			CancelInvoke("cleanScrollPanel");
 			scrollPanel.Reset();
 			CGuiDialog.clearScrollPanel(scrollPanel);
 			displayedGeoSounds.Clear();
