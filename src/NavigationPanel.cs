@@ -36,13 +36,16 @@ public class NavigationPanel : MonoBehaviour {
 		CEvents.instance.AddListener<GameEvent>(DispatchEvent);
 	}
 
+	void OnDestroy () {
+		CEvents.instance.RemoveListener<GameEvent>(DispatchEvent);
+	}
+
 	// Update is called once per frame
 	void Update () {
-		// The next refresh time advances by one period rather than resetting from Time.time, so a
-		// long frame makes the following frames catch up one period each.
+		// The next refresh comes one period after this one, however often it was marked dirty.
 		if(Time.time > panelNextActionTime || isDirty) {
 			isDirty = false;
-			panelNextActionTime += panelRefreshPeriod;
+			panelNextActionTime = Time.time + panelRefreshPeriod;
 			
 			CUser cuser = CUser.Instance;
 			// With no user instance, the add button keeps its last visibility.

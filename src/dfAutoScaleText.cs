@@ -36,8 +36,9 @@ public class dfAutoScaleText : MonoBehaviour
 		// Measure the actual width of the string with the current text scale
 		float renderedWidth = label.Font.ObtainRenderer().MeasureString( label.Text ).x;
 		
-		// Determine the new text scale and assign it to the label
-		label.TextScale = maxWidth / renderedWidth;
+		// Determine the new text scale and assign it to the label; empty text keeps 100%
+		if( renderedWidth > 0 )
+			label.TextScale = maxWidth / renderedWidth;
 	}
 
 }

@@ -712,7 +712,7 @@ public class CGuiLeftMenu : CGui {
 		if (_MenuScrollPanel.RelativePosition.x < - _MenuScrollPanel.Width/4) {
 			CloseLeftMenu();
 		}
-		else { 
+		else if (TweenShowMenu != null) { 
 			TweenShowMenu.Play();
 		}
 	}

@@ -41,6 +41,11 @@ namespace IXNOTOR
 			// tween.
 			ChannelListPanel.gameObject.SetActive(false);
 		}
+
+		void OnDestroy()
+		{
+			CEvents.instance.RemoveListener<GameEvent>(DispatchEvent);
+		}
 		
 		private void populateChannelList()
 		{
