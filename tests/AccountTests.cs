@@ -148,8 +148,8 @@ public class AccountTests
 		Assert.True(app.Until(() => Shown("InformationMessagePanel") && !Shown("UserNewBasicAccountPanel") && !Shown("UserNewAccountPanel")));
 		Assert.Contains(app.Server.Records("users"), u => (string)u["_login"] == "neo" && (string)u["email"] == "neo@example.org");
 		Run("click InformationMessagePanel/CloseButton", "click Login", "click CreateAccountButton", "click PremiumButton", "type BindEdit_company Acme", "type BindEdit_firstname Ann",
-			"type BindEdit_lastname Pro", "type BindEdit_email ann@example.org", "type BindEdit_confemail ann@example.org", "click UserNewPremiumAccountPanel/UpdateButton");
-		Assert.True(app.Until(() => app.Server.Records("requests").Any(r => (string)r["company"] == "Acme" && (string)r["flagpro"] == "1") && !Shown("UserNewPremiumAccountPanel")));
+			"type BindEdit_lastname Pro", "type BindEdit_email ann@example.org", "type BindEdit_confemail ann@example.org", "type BindEdit_information Harbour sounds", "click UserNewPremiumAccountPanel/UpdateButton");
+		Assert.True(app.Until(() => app.Server.Records("requests").Any(r => (string)r["company"] == "Acme" && (string)r["information"] == "Harbour sounds" && (string)r["flagpro"] == "1") && !Shown("UserNewPremiumAccountPanel")));
 	}
 
 	[Fact]
@@ -201,8 +201,11 @@ public class AccountTests
 		Assert.True(app.Until(() => !Shown("UserAccountLPPanel")));
 		var demo = app.Server.Records("users").Single(u => (string)u["userdoi"] == "u-demo");
 		Assert.Equal(("demo2", "secret"), ((string)demo["_login"], (string)demo["_password"]));
-		Assert.Equal(("demo2", "secret"), (PlayerPrefs.GetString("UserLogin"), PlayerPrefs.GetString("UserPassword")));
+		Assert.Equal(("demo2", false), (PlayerPrefs.GetString("UserLogin"), PlayerPrefs.HasKey("UserPassword")));
 		Assert.Equal("demo2", Text("UserAccountPanel/Bind_login"));
+		Run("click UserAccountPanel/CloseButton", "click Account", "click EditLogin", "type BindEdit_login demo3", "type BindEdit_oldpassword secret", "click UserAccountLPPanel/UpdateButton");
+		Assert.True(app.Until(() => !Shown("UserAccountLPPanel") && (string)demo["_login"] == "demo3"));
+		Assert.Equal(("secret", "***********"), (CUser.Instance.CurrentUser.password, Text("UserAccountPanel/Bind_password")));
 	}
 
 	[Fact]

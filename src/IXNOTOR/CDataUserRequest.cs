@@ -14,6 +14,7 @@ namespace IXNOTOR
         public string email;
         public string confemail;
         public string company;
+        public string information;
         public bool flagpro;
 
 		public CDataUserRequest()

@@ -233,8 +233,8 @@ namespace IXNOTOR
 		
 		/// <summary>
 		/// Edit mode binds the user into the editable BindEdit_ fields. View mode binds the
-		/// read-only Bind_ fields and also sets the avatar URL. In view mode the avatar update
-		/// button is enabled only when ownermode is true.
+		/// read-only Bind_ fields, masks the password and also sets the avatar URL. In view mode
+		/// the avatar update button is enabled only when ownermode is true.
 		/// </summary>
 		private void bindUserAccount(ref CDataUser userData, ref dfPanel userAccountPanel, bool editmode,bool ownermode)
 		{
@@ -245,6 +245,9 @@ namespace IXNOTOR
 			else
 			{
 				CData.BindData<CDataUser>(userData,ref userAccountPanel);
+				// A fixed mask is shown in place of the password, so the account panel never
+				// displays the real password and the user's own stays as it is.
+				userAccountPanel.Find<dfLabel>("Bind_password").Text="***********";
 				userAccountPanel.Find<dfWebSprite>("Bind_avatarfilename").URL=userData.avatarfilename;
 				userAccountPanel.Find<dfSprite>("UpdateAvatar").enabled=ownermode;
 			}
@@ -445,9 +448,6 @@ namespace IXNOTOR
 				}else{
 					companyField.enabled=true;
 				}
-				// A fixed mask is put in the password before binding, so the account panel never
-				// displays the real password.
-				currentUser.password="***********";
 				bindUserAccount(ref currentUser,ref userAccountPanel,false,true);
 			}
 		}
@@ -523,6 +523,7 @@ namespace IXNOTOR
 					userRequestData.email=userNewPremiumAccountPanel.Find<dfTextbox>("BindEdit_email").Text;
 					userRequestData.confemail=userNewPremiumAccountPanel.Find<dfTextbox>("BindEdit_confemail").Text;
 					userRequestData.company=userNewPremiumAccountPanel.Find<dfTextbox>("BindEdit_company").Text;
+					userRequestData.information=userNewPremiumAccountPanel.Find<dfTextbox>("BindEdit_information").Text;
 
 					userRequestData.flagpro=true;
 			}else

@@ -228,6 +228,7 @@ namespace IXNOTOR
 			webRequest.addParameter("data[confemail]", userRequest.confemail);
 			if (userRequest.flagpro) {
 				webRequest.addParameter("data[company]", userRequest.company);
+				webRequest.addParameter("data[information]", userRequest.information);
 			} else {
 				webRequest.addParameter("data[login]", userRequest.login);
 				webRequest.addParameter("data[password]", userRequest.password);
@@ -267,7 +268,7 @@ namespace IXNOTOR
 								callBacksBasic ["login"] = callBack;
 								WebRequest webrequest = new WebRequest ("login", this);
 								webrequest.addParameter ("login", PlayerPrefs.GetString ("UserLogin"));
-								webrequest.addParameter ("password", PlayerPrefs.GetString ("UserPassword"));
+								webrequest.addParameter ("password", currentUser.password);
 								webrequest.delegateFunction = new WebRequestDelegate (this.ReconnectDelegate);
 								webController.loginRequest (webrequest);
 								return (true);
@@ -411,7 +412,7 @@ namespace IXNOTOR
 				{
 						PlayerPrefs.SetInt ("UserLogged", 1);
 						PlayerPrefs.SetString ("UserLogin", login);
-						PlayerPrefs.SetString ("UserPassword", password);
+						PlayerPrefs.DeleteKey ("UserPassword");
                         CDataChannel channel = CChannel.Instance.CurrentChannel;
 						PlayerPrefs.SetString("Channel", channel.doi);
 						PlayerPrefs.SetString("wlDoi", wlDoi);

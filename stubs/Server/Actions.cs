@@ -196,7 +196,7 @@ public partial class WebServer
 			if (email != x.Get("data[confemail]")) return Err("ERROR_notequal_email");
 			if (L("users").Any(u => S(u, "email").Equals(email, StringComparison.OrdinalIgnoreCase))) return Err("ERROR_user_alreadyregistred");
 			if (L("requests").Any(u => S(u, "email").Equals(email, StringComparison.OrdinalIgnoreCase))) return Err("ERROR_request_alreadysent");
-			var req = new Rec { ["firstname"] = x.Get("data[firstname]"), ["lastname"] = x.Get("data[lastname]"), ["email"] = email, ["company"] = x.Get("data[company]"), ["flagpro"] = pro ? "1" : "0", ["date"] = Now };
+			var req = new Rec { ["firstname"] = x.Get("data[firstname]"), ["lastname"] = x.Get("data[lastname]"), ["email"] = email, ["company"] = x.Get("data[company]"), ["information"] = x.Get("data[information]"), ["flagpro"] = pro ? "1" : "0", ["date"] = Now };
 			if (pro) { if (x.Get("data[company]") == "") return Err("ERROR_empty_company"); L("requests").Add(req); return Ok(); }
 			if (login == "") return Err("ERROR_empty_login");
 			if (x.Get("data[password]") == "") return Err("ERROR_empty_password");
