@@ -246,7 +246,11 @@ public class AccountTests
 		Run("click MenuPanel/SETTINGS");
 		Assert.True(app.Until(() => rows.Controls.Count == 5 && ((dfCheckbox)C("locationOnOff")).IsChecked));
 		Run("check locationOnOff false", "click UserParametersPanel/SaveButton");
-		Assert.True(app.Until(() => IxnoServer.WebServer.S(User(app, "demo"), "_locationOnOff") == "0"));
+		Assert.True(app.Until(() => IxnoServer.WebServer.S(User(app, "demo"), "_locationOnOff") == "0" && !Shown("UserParametersPanel")));
+		app.Server.Stop();
+		App.OpenMenu();
+		Run("click MenuPanel/SETTINGS");
+		Assert.True(app.Until(() => Shown("ErrorPanel") && Shown("UserParametersPanel")) && rows.Controls.Count == 0);
 	}
 
 	[Fact]

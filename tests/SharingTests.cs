@@ -144,10 +144,36 @@ public class SharingTests
 		OpenList(app, "Contacts", "UserContactListPanel/ContactsScrollPanel", 2);
 		Run("click ContactRow/ContactLabel@GUIDE Anna");
 		Assert.Equal(("Anna", "guide@example.org", true), (C("UserContactPanel/Bind_firstname").Text, C("UserContactPanel/Bind_email").Text, C("UserContactPanel/Bind_company").enabled));
+		Run("click UserContactPanel/CloseButton", "call CGuiUserContact OpenUserContactPanel");
+		Assert.Equal(("Demo", false), (C("UserContactPanel/Bind_firstname").Text, C("UserContactPanel/Bind_company").enabled));
 		Run("click UserContactPanel/CloseButton");
 		Assert.True(app.Until(() => !Shown("UserContactPanel")));
 		Run("click ContactRow/ContactLabel@WALKER Neo");
 		Assert.Equal(("Neo", false), (C("UserContactPanel/Bind_firstname").Text, C("UserContactPanel/Bind_company").enabled));
+	}
+
+	[Fact]
+	public void ContactAndHistoryPagesGoBackNoFurtherThanTheFirst()
+	{
+		using var app = LoggedIn();
+		lock (app.Server.Sync) for (int i = 0; i < 30; i++)
+		{
+			app.Server.Records("users").Add(new Rec { ["userdoi"] = "u-" + i, ["firstname"] = "Ann", ["lastname"] = "Walker" + i, ["email"] = i + "@example.org", ["userType"] = "Part" });
+			app.Server.Records("contacts").Add(new Rec { ["userdoi"] = "u-demo", ["linkeduserdoi"] = "u-" + i });
+			app.Server.Records("history").Add(new Rec { ["history_doi"] = "h-" + i, ["userdoi"] = "u-demo", ["geosound_doi"] = "gs-canal", ["_wlDoi"] = "", ["history_creationdate"] = "2026-01-01" });
+		}
+		foreach (var (button, panel, first, second) in new[] { ("Contacts", "UserContactListPanel", 30, 1), ("History", "UserHistoryListPanel", 20, 10) })
+		{
+			var rows = OpenList(app, button, panel + "/" + button + "ScrollPanel", first);
+			Run("click NextPage");
+			Assert.True(app.Until(() => rows.Controls.Count == second), button);
+			// A double tap on previous: the second lands on page 1 before the first page arrives.
+			Run("click PreviousPage", "click PreviousPage");
+			Assert.True(app.Until(() => rows.Controls.Count == first), button);
+			Run("click NextPage");
+			Assert.True(app.Until(() => rows.Controls.Count == second), button);
+			Run("click " + panel + "/CloseButton");
+		}
 	}
 
 	[Fact]

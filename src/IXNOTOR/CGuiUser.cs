@@ -142,8 +142,8 @@ namespace IXNOTOR
             CGuiConfirmation confirmation = IxnoTor.Instance.GetComponent<CGuiConfirmation> ();
 
             if (flagDisplayConfPanel) {
-                // The confirmation calls back the parameterless overload, which passes true again;
-                // the actual sign-out happens only through DoLogout(false).
+                // The confirmation calls back DoLogout(bool) with false, which does the actual
+                // sign-out.
                 confirmation.OpenConfirmationPanel (MessageID.MESS_logout, DoLogout);
             } else {
                 CUser.Instance.Logout (DoLogoutDelegate);

@@ -78,8 +78,8 @@ namespace IXNOTOR
                 CDataUser data = new CDataUser();
                 CDataUser userData = data.Init<CDataMonoUser, CDataUser>(userMono);
 
-                // The company field is toggled before opening, so it keeps its state for later
-                // opens that do not go through this method.
+                // The company field is toggled before opening, and again by the card for whichever
+                // user it binds.
                 if (userData.userType == UserType.Part)
                 {
 
@@ -108,6 +108,7 @@ namespace IXNOTOR
                 {
                     userData = CUser.Instance.CurrentUser;
                 }
+                companyField.enabled = userData.userType != UserType.Part;
 
                 bindUserContact(ref userData, ref panel);
             }

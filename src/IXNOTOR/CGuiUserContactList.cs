@@ -27,9 +27,8 @@ namespace IXNOTOR {
 		}
 		
 		public void PreviousPage() {
-			// Pages start at 1 here, yet this check lets the page drop to 0 before previous is
-			// disabled.
-			if (navigControl.page > 0) {
+			// Pages start at 1 here, so previous stops at page 1.
+			if (navigControl.page > 1) {
 				navigControl.page --;
 				clearScrollPanel(contactsScrollPanel);
 				userContact.listUserContact(bindUserContact, navigControl);			
@@ -86,10 +85,9 @@ namespace IXNOTOR {
 					dfPanel cr = UnityEngine.Object.Instantiate(prefab) as dfPanel;
 					cr.gameObject.AddComponent<CDataMonoUser>().Init<CDataUser, CDataMonoUser>(entry);
 					scrollPanel.AddControl(cr);
-					// Count is read after AddControl, so the first row sits one row height down,
-					// not at 0; for example, with rows of height 40 the first row is at y 40 and
-					// the second at y 80.
-					cr.RelativePosition = new Vector3(0, scrollPanel.Controls.Count * cr.Size.y);
+					// Count is read after AddControl, so one is taken off and the first row sits at
+					// 0; for example, with rows of height 40 the second row is at y 40.
+					cr.RelativePosition = new Vector3(0, (scrollPanel.Controls.Count - 1) * cr.Size.y);
 					cr.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
 					cr.Find<dfLabel>("ContactLabel").Text = entry.fullname;
 					cr.Find<dfWebSprite>("avatarfilename").URL = entry.avatarfilename;
@@ -134,10 +132,9 @@ namespace IXNOTOR {
 		}
 
 		void DeleteContactDelegate(Dictionary<string, object> j) {
-			// Clearing the flag keeps a failed delete from being seen as an error by a later
-			// check.
+			// A failed delete is shown, since its row is already gone.
 			if (CError.Instance.IsError("deleteUserContact"))
-				CError.Instance.ResetError("deleteUserContact");
+				IxnoTor.Instance.GetComponent<CGuiError>().OpenErrorPanel("deleteUserContact");
 		}
 		
 		public void OpenContactListPanel() {

@@ -131,9 +131,8 @@ public class CGuiUserHistoryList : CGuiDialog
 
     public void PreviousPage()
     {
-        // Page 1 is the first page, yet this still decrements it to 0 because the guard tests
-        // against 0.
-        if (navigControl.page > 0)
+        // Page 1 is the first page, so previous stops there.
+        if (navigControl.page > 1)
         {
             navigControl.page--;
             clearScrollPanel(historyScrollPanel);
@@ -260,12 +259,12 @@ public class CGuiUserHistoryList : CGuiDialog
     }
 
     /// <summary>
-    /// Both actions share this callback, so both error states are reset.
+    /// Both actions share this callback, so both error states are checked and shown.
     /// </summary>
     private void ToggleHistoryFavoritesDelegate(Dictionary<string, object> json)
     {
-        CError.Instance.ResetError("createUserFavorites");
-        CError.Instance.ResetError("deleteUserFavorites");
+        guiError.CheckAndDisplayError("createUserFavorites");
+        guiError.CheckAndDisplayError("deleteUserFavorites");
     }
 	
     /// <summary>

@@ -113,6 +113,11 @@ namespace IXNOTOR {
 		
 		private void bindPanelData(CDataUserParameters parameters) {
 			int rank = 0;
+			// A failed fetch shows its error instead of binding the defaults.
+			if (CError.Instance.IsError("getUserParameters")) {
+				guiError.OpenErrorPanel("getUserParameters");
+				return;
+			}
 			// Before Init sets the scroll panel, nothing is drawn.
 			if (scrollPanel != null) {			
 				createExtraItemValue (LabelID.maxSoundDuration, parameters.maxSoundDuration, LabelID.totalSoundDuration, parameters.totalSoundDuration, ref rank);

@@ -131,10 +131,9 @@ namespace IXNOTOR
                     panel.gameObject.AddComponent<CDataMonoGeoSound>().Init<CDataGeoSound, CDataMonoGeoSound>(g);
         
                     scrollPanel.AddControl(panel);
-                    // Controls.Count is read after AddControl, so the first row sits one row
-                    // height down. With rows 40 high, the rows are placed at 40, 80, 120 and so
-                    // on.
-                    panel.RelativePosition = new Vector3(0,scrollPanel.Controls.Count*panel.Size.y);
+                    // Controls.Count is read after AddControl, so one is taken off and the first
+                    // row sits at 0. With rows 40 high, the rows are placed at 0, 40, 80 and so on.
+                    panel.RelativePosition = new Vector3(0,(scrollPanel.Controls.Count-1)*panel.Size.y);
                     // Each row fills the panel's inner width, without the horizontal scroll
                     // padding.
                     panel.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
@@ -213,7 +212,7 @@ namespace IXNOTOR
                     panel.gameObject.AddComponent<CDataMonoSoundCourse>().Init<CDataSoundCourse, CDataMonoSoundCourse>(s);
         
                     scrollPanel.AddControl(panel);
-                    panel.RelativePosition = new Vector3(0,scrollPanel.Controls.Count*panel.Size.y);
+                    panel.RelativePosition = new Vector3(0,(scrollPanel.Controls.Count-1)*panel.Size.y);
                     panel.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
 
                     panel.Find<dfLabel>("SoundCourseLabel").Text = s.title;
@@ -248,7 +247,7 @@ namespace IXNOTOR
                     panel.gameObject.AddComponent<CDataMonoUser>().Init<CDataUser, CDataMonoUser>(g);
         
                     scrollPanel.AddControl(panel);
-                    panel.RelativePosition = new Vector3(0,scrollPanel.Controls.Count*panel.Size.y);
+                    panel.RelativePosition = new Vector3(0,(scrollPanel.Controls.Count-1)*panel.Size.y);
                     panel.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
                     panel.Find<dfLabel>("ContactLabel").Text = g.fullname;   
                     panel.Find<dfWebSprite>("avatarfilename").URL = g.avatarfilename;
@@ -264,7 +263,7 @@ namespace IXNOTOR
             if (CError.Instance.IsError("listUserContact") == false)
                 bindUserResources(ref userContacts, ref contactsScrollPanel, ContactsListElementPrefab, true, true);
             else
-                IxnoTor.Instance.GetComponent<CGuiError>().OpenErrorPanel("listUserHistory");
+                IxnoTor.Instance.GetComponent<CGuiError>().OpenErrorPanel("listUserContact");
         }
 
         #endregion
@@ -438,6 +437,7 @@ namespace IXNOTOR
         }
         void DeleteContactDelegate(Dictionary<string, object> j)
         {
+            guiError.CheckAndDisplayError("deleteUserContact");
         }      
         /// <summary>
         /// Passing true asks for confirmation first. The confirmed call deletes on the server and
