@@ -130,6 +130,8 @@ public class GeoSoundTests
 	{
 		using var app = Start(seed: a => a.Server.Records("shares")[0]["pending"] = "0");
 		OpenList(app);
+		Run("click PreviousPage");
+		Assert.False(Ui<dfSprite>("PreviousPage").IsUsable);
 		Run("type SearchFor market");
 		Assert.True(app.Until(() => Titles("GeoSoundsScrollPanel").SequenceEqual(new[] { "Market voices" })));
 		Run("type SearchFor");

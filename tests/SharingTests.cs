@@ -97,6 +97,8 @@ public class SharingTests
 		using var app = LoggedIn();
 		lock (app.Server.Sync) app.Server.Records("shares").Add(new Rec { ["geosound_doi"] = "gs-canal", ["fromuserdoi"] = "u-demo", ["touserdoi"] = "u-guide", ["toemail"] = "", ["pending"] = "0" });
 		var rows = OpenList(app, "SharedGeoSounds", "SharedGeoSoundPanel/GeoSoundsScrollPanel", 2);
+		Run("click PreviousPage");
+		Assert.False(C("PreviousPage").IsUsable);
 		Assert.Equal(new[] { "Canal water", "Market voices" }, Labels(rows, "GeoLabel"));
 		Assert.Equal(("Anna Guide", true, false), (rows.Controls[0].Find("SharedWithLabel").Text, rows.Controls[0].Find("SharedWith").enabled, rows.Controls[1].Find("SharedWith").enabled));
 		Assert.Equal(new[] { false, true }, rows.Controls.Select(r => r.Find("AddUserContactButton").enabled));

@@ -44,7 +44,7 @@ public class CGuiGeoSoundList : CGuiDialog
 
     public void PreviousPage()
     {
-        if (navigControl.page > 0)
+        if (navigControl.page > 1)
         {
             navigControl.page--;
             clearScrollPanel(geoSoundScrollPanel);

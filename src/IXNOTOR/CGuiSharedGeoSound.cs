@@ -33,9 +33,9 @@ namespace IXNOTOR
 
 				public void PreviousPage ()
 				{
-						// Moves back while the page is above zero. Otherwise the previous sprite
+						// Moves back while above the first page. Otherwise the previous sprite
 						// is disabled.
-						if (navigControl.page > 0) {								
+						if (navigControl.page > 1) {								
 								navigControl.page--;
 								clearScrollPanel (geoSoundScrollPanel);
 								loadData ();

@@ -38,8 +38,8 @@ namespace IXNOTOR
 		}
 		public void PreviousPage()
 		{
-			// Decrements only while the page is above zero; otherwise the button is disabled.
-			if( navigControl.page > 0 )
+			// Decrements only while above the first page; otherwise the button is disabled.
+			if( navigControl.page > 1 )
 			{
 				navigControl.page--;
 
