@@ -291,6 +291,11 @@ public class GeoSoundTests
 		OpenFull(app, "Lift bridge");
 		Run("click EditMp3Sound", "click BrowseLibrary");
 		Assert.True(app.Until(() => ListRows("SoundLibraryPanel/SoundScrollPanel").Length == 1));
+		Run("click SoundLabel@market", "type GeoSoundSoundPanel/BindEdit_soundfile", "click GeoSoundSoundPanel/UpdateButton");
+		Frames(30);
+		Assert.False(Shown("WaitingPanel"));
+		Run("click BrowseLibrary");
+		Assert.True(app.Until(() => ListRows("SoundLibraryPanel/SoundScrollPanel").Length == 1));
 		Run("click SoundLabel@market");
 		Assert.True(app.Until(() => !Shown("SoundLibraryPanel")));
 		Run("click GeoSoundSoundPanel/UpdateButton");

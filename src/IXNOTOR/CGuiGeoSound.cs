@@ -614,10 +614,10 @@ namespace IXNOTOR
             // An index outside GeoSoundType falls back to balise.
             GeoSoundType geoSoundType = (Enum.IsDefined(typeof (GeoSoundType), i)) ? (GeoSoundType) i : GeoSoundType.balise;
 
-		    Globals.waiting.SetWaitingMessage(CMessage.getMessage(MessageID.MESS_loadinginprogress)).OpenWaitingPanel();
 		    if (pathToFile == string.Empty) {
 				return;
 			}
+		    Globals.waiting.SetWaitingMessage(CMessage.getMessage(MessageID.MESS_loadinginprogress)).OpenWaitingPanel();
             if (libraryMode)
             {
                 Debug.Log("Lib mode: "+pathToFile);
