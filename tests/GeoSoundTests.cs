@@ -71,6 +71,13 @@ public class GeoSoundTests
 	}
 
 	[Fact]
+	public void ASoundSeenMoreThan32767TimesIsStillOnTheMap()
+	{
+		using var app = Start(null, a => Geo(a, "gs-canal")["geosound_nbview"] = 40000L);
+		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey("gs-canal")));
+	}
+
+	[Fact]
 	public void TheSheetsCarouselTurnsAndItsPictureZooms()
 	{
 		using var app = Start(null);

@@ -209,8 +209,7 @@ namespace IXNOTOR {
             geoSound.ambient = j.ContainsKey("geosound_ambient") && (string)j["geosound_ambient"] == "1";
             geoSound.once = j.ContainsKey("geosound_once") && (string)j["geosound_once"] == "1";
             geoSound.information = j.ContainsKey("geosound_information") && (string)j["geosound_information"] == "1";
-            // ToInt16 overflows with an exception above 32767 views.
-            geoSound.nbviews = System.Convert.ToInt16(j["geosound_nbview"]);
+            geoSound.nbviews = System.Convert.ToInt32(j["geosound_nbview"]);
             geoSound.userdoi = (string)j["userdoi"];
             geoSound.firstname = (string)j["firstname"];
             geoSound.lastname = (string)j["lastname"];
