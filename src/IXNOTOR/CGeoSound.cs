@@ -364,13 +364,10 @@ namespace IXNOTOR {
             webController.geosoundRequest(webRequest);
         }
 
-        /// <summary>
-        /// The callback key and the action both use the user-avatar action name, not a
-        /// sound-picture one, and no sound id is sent.
-        /// </summary>
-        public void deleteGeoSoundPicture(GeoSoundActionDelegate callBack) {
-            callBacksAction["deleteUserProfileAvatar"] = callBack;
-            WebRequest webRequest = new WebRequest("deleteUserProfileAvatar", this);
+        public void deleteGeoSoundPicture(string geosounddoi, GeoSoundActionDelegate callBack) {
+            callBacksAction["deleteGeoSoundPicture"] = callBack;
+            WebRequest webRequest = new WebRequest("deleteGeoSoundPicture", this);
+            webRequest.addParameter("geosounddoi", geosounddoi);
             webRequest.delegateFunction = genericActionDelegate;
             webController.geosoundRequest(webRequest);
         }
