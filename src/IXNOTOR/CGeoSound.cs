@@ -109,18 +109,13 @@ namespace IXNOTOR {
             get {
                 // Double-checked creation. The field is volatile, so a reader outside the lock
                 // cannot see a partly built instance. The inner null check stops two threads that
-                // both passed the outer check from each creating an instance.
+                // both passed the outer check from each creating and initialising an instance.
                 if (_instance == null)
                     lock(_lock) {
                     if (_instance == null) {
                         _instance = new CGeoSound();
+                        _instance.Init(); 
                     }
-		            // Init runs on every Instance read where _instance was null, even on a thread
-		            // that lost the race. It replaces both callback dictionaries, so callbacks
-		            // that are already registered can be lost while a second thread is getting the
-		            // instance. Reads after the first creation skip the lock and never call Init
-		            // again.
-		            _instance.Init(); 
 		        }
 		        return _instance;                   
             }

@@ -37,10 +37,12 @@ namespace IXNOTOR
 					lock( _lock )
 					{
 						if( _instance == null )
+						{
 							// la première fois, on crée l'unique objet Singleton 
 							_instance = new CSoundLibrary();
-						// Init builds fresh callback dictionaries and a new navigation control.
-						_instance.Init();
+							// Init builds fresh callback dictionaries and a new navigation control.
+							_instance.Init();
+						}
 					}
 				}
 				return _instance;
