@@ -590,7 +590,7 @@ namespace IXNOTOR
 				// bounded.
 				CTextureScale.Bilinear (image.Texture, 300, 300);
 				byte[] imageData = image.Texture.EncodeToPNG();
-				CGeoSound.Instance.updateGeoSoundPicture(this.currentSoundCourse.doi,imageData,UploadPictureDelegate);
+				CSoundCourse.Instance.updateSoundCoursePicture(this.currentSoundCourse.doi,imageData,UploadPictureDelegate);
 			} else {
 				this.guiError.DisplayError("ERROR_invalid_imageselected");
 			}

@@ -329,6 +329,18 @@ namespace IXNOTOR
 			return;
 		}
 
+		public void updateSoundCoursePicture(string soundcoursedoi, byte[] binarydataFile, SoundCourseActionDelegate callBack)
+		{
+			callBacksAction["updateSoundCoursePicture"] = callBack;
+			WebRequest request = new WebRequest("updateSoundCoursePicture", this);
+			request.addParameter("soundcoursedoi", soundcoursedoi);
+			request.addBinaryData("picture", binarydataFile);
+
+			request.delegateFunction = genericActionDelegate;
+			webController.soundcourseRequest(request);
+			return;
+		}
+
 		public void deleteSoundCoursePicture(string soundcoursedoi, SoundCourseActionDelegate callBack)
 		{
 			callBacksAction["deleteSoundCoursePicture"] = callBack;
