@@ -397,8 +397,9 @@ namespace IXNOTOR
 			    CData.BindEditData<CDataGeoSound>(geoSoundData, ref geoSoundPanel);
                 dfDropdown geoSoundType = geoSoundPanel.Find<dfDropdown>("BindEdit_geoSoundType");
                 geoSoundType.Items = new string [5] { CLabel.getLabel(LabelID.SOUNDTYPE_STEREO), CLabel.getLabel(LabelID.SOUNDTYPE_BALISE), CLabel.getLabel(LabelID.SOUNDTYPE_DIRECTIONNEL), CLabel.getLabel(LabelID.SOUNDTYPE_AMBIENT), CLabel.getLabel(LabelID.SOUNDTYPE_ZONE)};
-                // The dropdown index is the enum value, so the item order must match GeoSoundType.
-                geoSoundType.SelectedIndex = (int)geoSoundData.geoSoundType;
+                // The dropdown index is the enum value, so the item order must match GeoSoundType;
+                // a type past the list (message, binaural) selects nothing.
+                geoSoundType.SelectedIndex = ((int)geoSoundData.geoSoundType < geoSoundType.Items.Length) ? (int)geoSoundData.geoSoundType : -1;
             } else {
 			    CData.BindData<CDataGeoSound>(geoSoundData, ref geoSoundPanel);
 
@@ -760,8 +761,9 @@ namespace IXNOTOR
 		    dfPanel panel = goGeoSoundTDPanel.GetComponent<dfPanel>();
             CData.BindEditData<CDataGeoSound>(ref panel, currentGeoSound);
 			// The dropdown index is cast straight to the type, so the list order must follow the
-			// enum.
-			currentGeoSound.geoSoundType = (GeoSoundType)panel.Find<dfDropdown>("BindEdit_geoSoundType").SelectedIndex;
+			// enum; with nothing selected the type is kept.
+			int i = panel.Find<dfDropdown>("BindEdit_geoSoundType").SelectedIndex;
+			if (i >= 0) currentGeoSound.geoSoundType = (GeoSoundType)i;
 			CGeoSound.Instance.updateGeoSound(currentGeoSound.doi, currentGeoSound, UpdateGeoSoundTDDelegate);
 	    }
 
