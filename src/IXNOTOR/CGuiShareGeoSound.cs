@@ -84,7 +84,6 @@ namespace IXNOTOR
 				// The selector gets this panel as its parent, so contacts already added are not
 				// offered again. Each pick adds a row through ContactSelectorSelectDelegate.
 				guiUserContactSelector.OpenContactSelectorPanel (contactsScrollPanel, ContactSelectorSelectDelegate, ContactSelectorCloseDelegate);
-				tempEditedEmails = string.Empty;
 		}
 		
 		public void ContactSelectorSelectDelegate (CDataMonoUser userContact)
