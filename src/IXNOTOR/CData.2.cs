@@ -219,9 +219,9 @@ namespace IXNOTOR
         {
             get
             {
-                // An empty author falls back to the owner's full name, so a geosound always shows
-                // someone as its author.
-                return author.Length == 0 ? this.owner : this.author;
+                // An empty or unset author falls back to the owner's full name, so a geosound always
+                // shows someone as its author.
+                return string.IsNullOrEmpty(author) ? this.owner : this.author;
 
             }
         }

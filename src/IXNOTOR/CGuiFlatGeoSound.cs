@@ -237,9 +237,8 @@ public class CGuiFlatGeoSound : CGuiDialog{
         var header = panel.Find<dfLabel>("HeaderTitle");
         header.Text = geo.title;
         var webSite = panel.Find<dfLabel>("WebSite");
-        // The website label is only enabled when a URL is present; a null url still counts as
-        // present here.
-        webSite.enabled = geo.url != string.Empty;
+        // The website label is only enabled when a URL is present.
+        webSite.enabled = !string.IsNullOrEmpty(geo.url);
 
         loadStaticPicture(geo);
 
