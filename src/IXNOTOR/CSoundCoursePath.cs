@@ -61,6 +61,7 @@ namespace IXNOTOR
 
 			// initialize the path
 			int index = 0;
+			lineRenderer.SetVertexCount(geoSounds.Count);
 			UnitySlippyMap.Marker marker;
 			foreach (CDataGeoSound d in geoSounds)
 			{

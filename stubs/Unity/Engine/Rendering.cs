@@ -65,6 +65,7 @@ namespace UnityEngine
 	{
 		readonly List<Vector3> points = new List<Vector3>();
 		public void SetPosition(int index, Vector3 position) { while (points.Count <= index) points.Add(Vector3.zero); points[index] = position; }
+		public void SetVertexCount(int count) { while (points.Count > count) points.RemoveAt(count); while (points.Count < count) points.Add(Vector3.zero); }
 		public void SetWidth(float start, float end) { }
 	}
 
