@@ -431,7 +431,7 @@ namespace IXNOTOR
                 }
 
 				// Owner
-                if(geoSoundData.author.Length > 0) { geoSoundPanel.Find<dfLabel>("Bind_owner").Text = geoSoundData.author; } 
+                if(!string.IsNullOrEmpty(geoSoundData.author)) { geoSoundPanel.Find<dfLabel>("Bind_owner").Text = geoSoundData.author; } 
 
 				// Sound
 				GameObject go = GameObject.Find("GeoSoundPanel/Container/AudioSource");
