@@ -227,6 +227,9 @@ public class AccountTests
 		Assert.True(app.Until(() => (string)demo["avatarfilename"] != first));
 		Run("click WebCamPanel/CloseButton");
 		Assert.True(Closed(app, "WebCamPanel"));
+		app.Server.Stop();
+		Run("click UpdateAvatar", "pick image " + png);
+		Assert.True(app.Until(() => Shown("ErrorPanel") && !Shown("WaitingPanel"), 300), "a failed upload is told");
 	}
 
 	[Fact]

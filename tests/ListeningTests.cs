@@ -170,21 +170,24 @@ public class ListeningTests
 	public void WithTheCacheFilledTheListsComeBackOffline()
 	{
 		using var app = new App();
-		Assert.True(app.Launched());
+		Assert.True(app.Launched() && app.LogIn("demo"));
 		App.OpenMenu();
 		Run("click ToggleCacheMode");
 		Assert.True(WebController.Instance.CreateCacheMode);
 		Run("click SoundListButton");
 		var rows = C("SoundScrollPanel");
-		Assert.True(app.Until(() => rows.Controls.Count == 2));
-		Run("click SoundListButton");
-		app.Until(() => rows.Controls.Count == 0);
+		Assert.True(app.Until(() => rows.Controls.Count == 3));
+		Run("wait 1", "click SoundListButton");
+		Assert.True(app.Until(() => rows.Controls.Count == 0), "closed");
+		App.OpenMenu();
+		Run("click ToggleCacheMode", "click Logout", "click ValidateButton");
+		Assert.True(app.Until(() => !CUser.Instance.IsConnected) && app.LogIn("demo"), "another session");
 		app.Server.Stop();
 		App.OpenMenu();
 		Run("click ToggleOfflineMode");
 		Assert.True(WebController.Instance.OfflineMode && !WebController.Instance.CreateCacheMode);
 		Run("click SoundListButton");
-		Assert.True(app.Until(() => rows.Controls.Count == 2));
+		Assert.True(app.Until(() => rows.Controls.Count == 3));
 		Run("click ChannelTitle");
 		Assert.False(app.Until(() => C("ChannelListPanel/ChannelScrollPanel").Controls.Count > 0, 60), "the channel list was not cached");
 	}

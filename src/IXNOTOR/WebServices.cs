@@ -501,7 +501,7 @@ namespace IXNOTOR
                 // been received.
                 if (webRequest.sender != null)
                 {
-                    webRequest.delegateFunction(webRequest, www.text);
+                    webRequest.delegateFunction(webRequest, (!string.IsNullOrEmpty(www.error) ? strNok : www.text));
                 }
             }
             else
@@ -533,7 +533,7 @@ namespace IXNOTOR
 
             if (webRequest.sender != null)
             {
-                webRequest.delegateFunction(webRequest, www.text);
+                webRequest.delegateFunction(webRequest, (!string.IsNullOrEmpty(www.error) ? strNok : www.text));
             }
         }
 
@@ -569,12 +569,13 @@ namespace IXNOTOR
         }
 
         /// <summary>
-        /// Sends or replays a request. The cache file name is the MD5 of the URL followed by the
-        /// parameters joined without separators, so the same call gives the same key.
+        /// Sends or replays a request. The cache file name is the MD5 of the URL without the session
+        /// cookie followed by the parameters joined without separators, so the same call gives the
+        /// same key in any session.
         /// </summary>
         IEnumerator WaitForRequest(WWW www, WebRequest webRequest, WWWForm form, string url)
         {
-            string strRequest = url;
+            string strRequest = baseUrl + "/interface/" + webRequest.webService + "?_action=" + webRequest.actionName;
             if (webRequest.parameters != null && webRequest.parameters.Count > 0)
             {
                 ICollection keys = webRequest.parameters.Keys;
