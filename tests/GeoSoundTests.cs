@@ -281,13 +281,11 @@ public class GeoSoundTests
 		OpenFull(app, "Lift bridge");
 		Run("click EditMp3Sound", "click BrowseMicrophone");
 		Frames(2);
-		Run("click RecordButton");
-		Frames(30);
-		Run("click RecordButton", "click OKButton", "click GeoSoundSoundPanel/UpdateButton");
+		Run("click RecordButton", "wait 1", "click RecordButton", "click OKButton", "click GeoSoundSoundPanel/UpdateButton");
 		Assert.True(app.Until(() => (string)Geo(app, "gs-bridge")["geosound_soundfile"] != ""));
 		var wav = Stored(app, Geo(app, "gs-bridge")["geosound_soundfile"]);
 		Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(wav, 0, 4));
-		Assert.True((double)Geo(app, "gs-bridge")["geosound_duration"] > 0);
+		Assert.InRange((double)Geo(app, "gs-bridge")["geosound_duration"], 0.9, 19);
 	}
 
 	[Fact]

@@ -24,6 +24,7 @@ namespace IXNOTOR
         private int minFreq;
         private int maxFreq;
         private AudioSource goAudioSource;
+        private float recordStartTime;
         #endregion
 
         private void Start()
@@ -64,6 +65,9 @@ namespace IXNOTOR
 
         public void ToggleRecord()
         {
+            // Without a microphone Start found no device and fetched no audio source.
+            if (!this.micConnected)
+                return;
             if (!Microphone.IsRecording(Microphone.devices[0]))
             {
                 this.recordButton.Text = CLabel.getLabel(LabelID.STOPRECORDING);
@@ -71,6 +75,7 @@ namespace IXNOTOR
                 Debug.Log("RECORDING...");
                 // Default device, looping 20 s buffer at maxFreq: at 44100 Hz the clip holds
                 // 882,000 samples per channel, and recording past 20 s overwrites the start.
+                this.recordStartTime = Time.realtimeSinceStartup;
                 goAudioSource.clip = Microphone.Start(null, true, 20, maxFreq);
             }
             else
@@ -80,8 +85,16 @@ namespace IXNOTOR
                 this.okButton.Enable();
                 this.currentlyRecordingLabel.Opacity = 0;
                 Debug.Log("STOP RECORDING !");
-                // Stopping keeps the clip at its full buffer length, so Save writes all 20 s.
+                // The take is cut at the write position; a take longer than the buffer keeps its
+                // last 20 s, read on from the write position so that they stay in order.
+                int position = Microphone.GetPosition(null);
                 Microphone.End(null);
+                AudioClip buffer = goAudioSource.clip;
+                int length = (Time.realtimeSinceStartup - this.recordStartTime < 20) ? Mathf.Max(position, 1) : buffer.samples;
+                float[] samples = new float[length * buffer.channels];
+                buffer.GetData(samples, (length == buffer.samples) ? position : 0);
+                goAudioSource.clip = AudioClip.Create(buffer.name, length, buffer.channels, buffer.frequency, false);
+                goAudioSource.clip.SetData(samples, 0);
             }
         }
 

@@ -87,16 +87,18 @@ namespace UnityEngine
 
 	public static class Microphone
 	{
-		static readonly Dictionary<string, float> recording = new Dictionary<string, float>();
+		static readonly Dictionary<string, (float at, AudioClip clip)> recording = new Dictionary<string, (float, AudioClip)>();
 		public static string[] devices { get; set; } = { "Stand-in microphone" };
 		static string Key(string d) => string.IsNullOrEmpty(d) ? devices.Length > 0 ? devices[0] : "" : d;
 		public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
 		{
 			if (frequency <= 0) frequency = 44100;
 			var c = AudioClip.Create("Microphone", lengthSec * frequency, 1, frequency, false);
-			recording[Key(deviceName)] = Time.realtimeSinceStartup;
+			recording[Key(deviceName)] = (Time.realtimeSinceStartup, c);
 			return c;
 		}
+		// The sample the clip is being written at: the seconds since Start at its frequency, wrapped at its length.
+		public static int GetPosition(string deviceName) => recording.TryGetValue(Key(deviceName), out var r) ? (int)((Time.realtimeSinceStartup - r.at) * r.clip.frequency) % r.clip.samples : 0;
 		public static void End(string deviceName) => recording.Remove(Key(deviceName));
 		public static bool IsRecording(string deviceName) => recording.ContainsKey(Key(deviceName));
 		public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = 44100; maxFreq = 44100; }
