@@ -51,4 +51,19 @@ public class CompositionTests
 		Assert.False(radio.MarkerAudioSource.isPlaying, "the stream, not the marker's clip, plays");
 		Assert.True(app.Until(() => P.Control("Footer/GeoSoundBlock/Title").Text == "Quay live"));
 	}
+
+	[Fact]
+	public void ALiveStreamThatCannotBeOpenedIsNotTakenAsPlaying()
+	{
+		using var app = new App();
+		lock (app.Server.Sync) app.Server.Records("geosounds").Single(g => (string)g["geosound_doi"] == "gs-radio")["geosound_streamurl"] = "{base}/files/quay-live";
+		Assert.True(app.Launched());
+		Assert.True(app.LogIn("guide"));
+		Assert.True(app.Until(() => Map.Instance.GeoMarkers.ContainsKey("gs-radio")));
+		var radio = Map.Instance.GeoMarkers["gs-radio"];
+		App.OpenMenu();
+		P.Run("click SetGpsMode");
+		P.Run("gps 2.3866 48.8879");
+		Assert.False(app.Until(() => radio.IsPlaying(), 900), "the stream's server has no such mount point");
+	}
 }

@@ -188,13 +188,13 @@ namespace IXNOTOR
             else if (this.streamAudioSource != string.Empty && !this.isStreamPlaying)
             {
                 markerSoundPaused = false;
-                // The flags are set before the stream is created, so they stay true even if
-                // creation fails.
-                this.marker.MarkerSoundPlaying = this.isStreamPlaying = true;
                 BASS_SetDevice(streamDevice);
                 // A new stream is created on each Play; Stop frees it, so stream handles are never
                 // reused.
                 this.streamId = BASS_StreamCreateURL(streamAudioSource, 0, flags.BASS_DEFAULT, IntPtr.Zero, IntPtr.Zero);
+                // A URL that cannot be opened gives a zero handle and leaves the flags false, so the
+                // next Play tries again.
+                this.marker.MarkerSoundPlaying = this.isStreamPlaying = (this.streamId != 0);
                 BASS_ChannelSetAttribute(this.streamId, ChannelAttributes.BASS_ATTRIB_VOL, this.streamVolume);
                 BASS_ChannelPlay(this.streamId, false);
             }
