@@ -193,6 +193,20 @@ public class ListeningTests
 	}
 
 	[Fact]
+	public void NoMoreThanTwentySoundsAreLoadedAtOnce()
+	{
+		using var app = new App();
+		lock (app.Server.Sync)
+			for (int i = 0; i < 21; i++)
+			{
+				app.Server.Records("geosounds").Add(new System.Collections.Generic.Dictionary<string, object>(app.Server.Records("geosounds").Single(g => (string)g["geosound_doi"] == "gs-canal")) { ["geosound_doi"] = "gs-lap" + i, ["geosound_title"] = "Lap " + i });
+				app.Server.Records("chanlinks").Add(new System.Collections.Generic.Dictionary<string, object> { ["channel_doi"] = "ch-villette", ["geosound_doi"] = "gs-lap" + i });
+			}
+		Assert.True(app.Launched() && M.GeoMarkers.Count > 21);
+		Assert.Equal(20, M.GeoMarkers.Values.Count(m => m.MarkerSoundReady && !m.isStreamLive));
+	}
+
+	[Fact]
 	public void TheBackKeyAsksBeforeQuitting()
 	{
 		using var app = new App();

@@ -93,6 +93,8 @@ namespace IXNOTOR
 														fileCache.CreateCacheFile(_soundFile, sounddata);
 														isCached = true;
 												}
+										} else {
+												isDownloading = false;
 										}
 
 
@@ -139,6 +141,7 @@ namespace IXNOTOR
 								}
 								stopSoundLoading = false;
 								isDownloading = true;
+								nbSourcesLoaded++;
 								isError = false;
 								maxAttempts = 2;
 								CFileCacheManager fileCache = CFileCacheManager.Instance;
