@@ -54,9 +54,10 @@ namespace IXNOTOR
 				if(_instance == null) {
 					lock(_lock) {
 						if(_instance == null) {
-							_instance = new CApplication();
+							CApplication application = new CApplication();
+							application.Init();
+							_instance = application;
 						}
-						_instance.Init();
 					}
 				}
 				return _instance; 

@@ -36,9 +36,10 @@ namespace IXNOTOR {
 					{
 						if(_instance == null)
 						{
-							_instance = new CDictionary();
+							CDictionary dictionary = new CDictionary();
+							dictionary.Init();
+							_instance = dictionary;
 						}
-						_instance.Init();
 					}
 				}
 				return _instance;

@@ -46,12 +46,10 @@ namespace IXNOTOR
 					{
 						if(_instance == null)
 						{
-							_instance = new CTextResources();
+							CTextResources resources = new CTextResources();
+							resources.Init();
+							_instance = resources;
 						}
-						// Init sits inside the lock but outside the inner null check, so a thread
-						// that waited on the lock rebuilds all three tables from the defaults. Any
-						// overrides already loaded by LoadLocal are lost that way.
-						_instance.Init();
 					}
 				}
 				
