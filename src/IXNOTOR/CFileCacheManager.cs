@@ -160,8 +160,9 @@ namespace IXNOTOR {
 		*/
 		void deleteCachedFile(FileInfo file) {		
 				try {
-					cacheSize -= file.Length;
+					long length = file.Length;
 					file.Delete();
+					cacheSize -= length;
 				} catch (IOException) {
 					// I/O exception
 				}
@@ -187,9 +188,11 @@ namespace IXNOTOR {
 						cacheSize += bytes.Length;
 					} catch (IOException) {
 						// A failed write lowers the limit by the file's size, but only while the
-						// limit is larger than that size.
+						// limit is larger than that size; the truncated file is removed.
 						if(maxCacheSize > bytes.Length) 
 							maxCacheSize -= bytes.Length;
+						SourceStream.Close();
+						File.Delete(cacheFullPath  + "/" + localFileName);
 					}
 				} 
 			}
@@ -211,10 +214,12 @@ namespace IXNOTOR {
 						writer.Flush();
 						SourceStream.Flush();					
 						SourceStream.Close();
-						cacheSize += str.Length;
+						cacheSize += writer.Encoding.GetByteCount(str);
 					} catch (IOException) {
 						if(maxCacheSize > str.Length) 
 							maxCacheSize -= str.Length;
+						SourceStream.Close();
+						File.Delete(cacheFullPath  + "/" + localFileName);
 					}
 				} 
 			}

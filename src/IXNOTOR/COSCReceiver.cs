@@ -100,7 +100,9 @@ namespace IXNOTOR {
 			receiver = null;
 			connected = false;
 
-	        processQueue.Clear();
+			lock(processQueue) {
+				processQueue.Clear();
+			}
 	    }
 		
 		private void listen() {  

@@ -91,6 +91,7 @@ namespace IXNOTOR
 			
 			StreamReader sr = new StreamReader(filePath);
 			string s = sr.ReadToEnd ();
+			sr.Close ();
 			
 			_rootObj = new JSONObject (s, -2, false, false);
 			
