@@ -229,7 +229,7 @@ public class AccountTests
 		Assert.True(Closed(app, "WebCamPanel"));
 		app.Server.Stop();
 		Run("click UpdateAvatar", "pick image " + png);
-		Assert.True(app.Until(() => Shown("ErrorPanel") && !Shown("WaitingPanel"), 300), "a failed upload is told");
+		Assert.True(app.Until(() => Shown("ErrorPanel") && !Shown("WaitingPanel")), "a failed upload is told");
 	}
 
 	[Fact]
