@@ -74,6 +74,8 @@ public partial class WebServer
 	void Serve(HttpListenerContext c)
 	{
 		var q = c.Request; var rs = c.Response;
+		// A connection kept alive from before Stop is dropped, as a stopped server's would be.
+		if (!listener.IsListening) { rs.Abort(); return; }
 		string path = q.Url.AbsolutePath, type = "application/json; charset=utf-8";
 		byte[] body;
 		try
