@@ -674,7 +674,7 @@ namespace UnitySlippyMap
 			// Shifts x by one earth circumference when the offset exceeds half of it, keeping
 			// markers near the map center across the date line.
 			if (absvalue > GeoHelpers.HalfEarthCircumference) {
-				position[0] +=  GeoHelpers.EarthCircumference;
+				position[0] += position[0] > 0 ? -GeoHelpers.EarthCircumference : GeoHelpers.EarthCircumference;
 			}
 					
 			this.gameObject.transform.position = new Vector3(
