@@ -262,9 +262,8 @@ namespace IXNOTOR
 
 		/// <summary>
 		/// Returns the world width of a tile at the given zoom, measured from the first child of
-		/// OSM whose name starts with "tile_" + zoom. A width is cached only once a matching tile
-		/// exists; otherwise this returns 0 and a later call measures again. The prefix match also
-		/// accepts longer zooms, e.g. zoom 1 matches "tile_12...".
+		/// OSM whose name starts with "tile_" + zoom + "_". A width is cached only once a matching
+		/// tile exists; otherwise this returns 0 and a later call measures again.
 		/// </summary>
 		public static float WidthForZoom(int zoom)
 		{
@@ -279,7 +278,7 @@ namespace IXNOTOR
 				while (enumerator.MoveNext())
 				{
 					Transform transform = (Transform)enumerator.Current;
-					if (transform.name.StartsWith("tile_" + zoom))
+					if (transform.name.StartsWith("tile_" + zoom + "_"))
 					{
 						// extents are half-sizes, so doubling gives the full width.
 						num = 2f * transform.GetComponent<Renderer>().bounds.extents.x;
@@ -487,13 +486,15 @@ namespace IXNOTOR
 		/// <summary>
 		/// Rescales the circle to its audible radius at the current zoom. Skipped until the grow-in
 		/// has finished, while the map is dirty, and when neither camera height nor radius has
-		/// changed since the last render.
+		/// changed since the last render, unless Invalidate was called.
 		/// </summary>
 		public void UpdateDisplayedMarker()
 		{
 			if (this.invalidate)
 			{
 				this.invalidate = false;
+				// Forgets the last render so the rescale below is not skipped.
+				this.lastRadius = double.NaN;
 			}
 			if (!this.markerDisplayed || this.showing)
 			{
@@ -573,8 +574,8 @@ namespace IXNOTOR
 			float tileSize = (float)UnitySlippyMap.Map.Instance.TileResolution * (float)UnitySlippyMap.Map.Instance.RoundedMetersPerPixel;
 			// Same scale formula as UpdateDisplayedMarker; the two must stay in sync.
 			float radiusScale = 200f * width * (float)marker.RadiusInMeters / (SettingsManager.GetValueFloat(Settings.MAP_TILE_SCALE) * tileSize) * 0.002139069f;
-			// With a zero scale, showing stays true and markerDisplayed stays false, so ShowMarker
-			// refuses every later call for this instance.
+			// With a zero scale (no tile of the zoom yet), showing is cleared so that a later
+			// ShowMarker tries again.
 			if (radiusScale != 0f)
 			{
 				while (delta < this.apparitionDuration)
@@ -594,6 +595,7 @@ namespace IXNOTOR
 				this.markerDisplayed = true;
 				this.showing = false;
 			} else {
+				this.showing = false;
 				yield return null;
 			}
 		}
