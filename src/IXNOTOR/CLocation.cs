@@ -109,6 +109,7 @@ namespace IXNOTOR
 			userFollowsCamera = false;
 			cameraFollowsUser = true;
 			_gpsButton = GameObject.Find("FollowUserButton").GetComponent<dfButton>();
+			_compositionModeController = GameObject.Find("CompositionModeOnButton").GetComponent<CompositionModeController>();
 		}
 		
 		
@@ -547,6 +548,7 @@ namespace IXNOTOR
 			if (maxWait < 1) {
 				// Service didn't initialize in 20 seconds
 				Debug.Log("LocationService timed out");
+				Input.location.Stop();
 				yield break;
 			}
 			
@@ -554,6 +556,7 @@ namespace IXNOTOR
 				// Connection has failed
 				Debug.Log("Unable to determine device location");
 				_gpsOk = false;
+				Input.location.Stop();
 				yield break;
 			}
 			Debug.Log("Location found: " + Input.location.lastData.latitude + " " +
@@ -563,7 +566,7 @@ namespace IXNOTOR
 							Input.location.lastData.timestamp);
 			
 			// A reading with every field equal to zero counts as no fix. The service is stopped
-			// only after a fix is found.
+			// either way.
 			if ((Input.location.lastData.longitude!=0.0f) || (Input.location.lastData.latitude!=0.0f) ||
 				(Input.location.lastData.horizontalAccuracy!=0.0f) || (Input.location.lastData.timestamp!=0.0f)) {
 				_gpsOk = true;
@@ -572,7 +575,7 @@ namespace IXNOTOR
 			} else {
 				_gpsOk = false;
 			}
-			if (_gpsOk) Input.location.Stop();
+			Input.location.Stop();
 		}
 		
 		
@@ -647,9 +650,8 @@ namespace IXNOTOR
 			}
 			if(www.error != null){
 				Debug.Log(www.error);
-				// On an error the callback is called here and then called again as false below,
-				// since isDone with an error fails the success test.
 				gpsResult(false);
+				yield break;
 			}
 			if (www.isDone && www.error == null && www.text!=null) {
 				_ipOk = true;
