@@ -236,11 +236,12 @@ namespace IXNOTOR
 
 			// Callbacks are keyed by action name, so only one callback per action can be pending.
 			// A second request with the same name replaces the first callback before the reply
-			// arrives. The entry is removed after one use, so a later reply for that name finds
-			// nothing.
+			// arrives. The entry is removed before its one use, so a request made by the callback
+			// keeps its own.
 			if (callBacksAction.ContainsKey (webRequest.actionName)) {
-				callBacksAction [webRequest.actionName] (jdata2);
+				ChannelActionDelegate callBack = callBacksAction [webRequest.actionName];
 				callBacksAction.Remove (webRequest.actionName);
+				callBack (jdata2);
 			}
 		}
 
@@ -544,8 +545,9 @@ namespace IXNOTOR
 			// On an error status the callback still runs, with an empty list. Callers cannot tell
 			// a failed request from an empty result.
 			if (callBacksResult.ContainsKey (webRequest.actionName)) {
-				callBacksResult [webRequest.actionName] (resultList);
+				ChannelResultDelegate callBack = callBacksResult [webRequest.actionName];
 				callBacksResult.Remove (webRequest.actionName);
+				callBack (resultList);
 			} else {
                    Debug.Log(webRequest.actionName + " - Not found");
 			}
