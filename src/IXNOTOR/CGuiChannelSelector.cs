@@ -38,6 +38,7 @@ namespace IXNOTOR
         /// applies a channel.
         /// </summary>
         string lastDisplayedChannelDoi;
+        string previousChannelDoi;
         dfPanel lastDisplayedChannelControl;
 
         #region [ Properties ]
@@ -112,7 +113,8 @@ namespace IXNOTOR
         public void SetCurrentChanel(string channelDoi)
         {
             // The doi is stored before the switch so the current channel shows the requested doi
-            // while the server call is pending.
+            // while the server call is pending; a failed fetch puts the previous one back.
+            previousChannelDoi = CChannel.Instance.CurrentChannel.doi;
             CChannel.Instance.CurrentChannel.doi = channelDoi;
             switch (channelDoi)
             {
@@ -148,8 +150,8 @@ namespace IXNOTOR
                 } else {
                     CChannel.Instance.SetCurrentChannelToPublic();
                 }
-                // Any exception while applying map settings is swallowed, so
-                // lastDisplayedChannelDoi keeps its old value when one of these steps fails.
+                // An exception while applying map settings is logged, and lastDisplayedChannelDoi
+                // keeps its old value when one of these steps fails.
                 try {
                     Map.Instance.MapLight.GetComponent<Light>().intensity = (float)CChannel.Instance.CurrentChannel.lightintensity;
                     Map.Instance.ZoomTo(CChannel.Instance.CurrentChannel.zoomlevel);
@@ -158,10 +160,13 @@ namespace IXNOTOR
 
                     lastDisplayedChannelDoi = CChannel.Instance.CurrentChannel.doi;
 
-                } catch(Exception){}
+                } catch(Exception e){
+                    Debug.LogException(e);
+                }
             }
             else
             {
+                CChannel.Instance.CurrentChannel.doi = previousChannelDoi;
                 guiError.OpenErrorPanel("getChannel");
             }
         }
@@ -642,7 +647,8 @@ namespace IXNOTOR
             channelCloseDelegate = closeDelegate;
 
             // Clears the list before the asynchronous fetch so that entries are not duplicated
-            // when the panel is opened again.
+            // when the panel is opened again; a cleanup still pending from a close is cancelled.
+            CancelInvoke("doPanelCleanUp");
             doPanelCleanUp();
 
             channel.listChannel(bindListChannel);
@@ -665,9 +671,8 @@ namespace IXNOTOR
             {
                 channelCloseDelegate();
             }
-            // The list is cleared one second later so it stays visible during the close animation.
-            // If the panel is reopened within that second, the delayed cleanup also wipes the new
-            // list.
+            // The list is cleared one second later so it stays visible during the close animation;
+            // reopening within that second cancels it.
             Invoke("doPanelCleanUp", 1.0f);
             ClosePanel(null);
         }
