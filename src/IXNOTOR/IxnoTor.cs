@@ -940,7 +940,7 @@ namespace IXNOTOR
 					// Swipe inertia decays by 1/1.025 per frame; a 10 px velocity falls below 0.1
 					// after about 187 frames.
 					swipeVelocity /= 1.025f;
-					if ((Math.Abs(swipeVelocity.x) < 0.1f) && (Math.Abs(swipeVelocity.x) < 0.1f))
+					if ((Math.Abs(swipeVelocity.x) < 0.1f) && (Math.Abs(swipeVelocity.y) < 0.1f))
 					{
 						flagSwipe = false;
 					}
