@@ -225,7 +225,7 @@ public class AccountTests
 		Assert.Equal("255,0,0 0,0,255", App.Corners(app.Server.GetFile(first.Replace("{base}", ""))));
 		Run("click WebCamButton", "click ToggleVideoPhoto");
 		Assert.True(app.Until(() => (string)demo["avatarfilename"] != first));
-		Run("click WebCamPanel/CloseButton");
+		Run("wait 0.5", "click WebCamPanel/CloseButton");
 		Assert.True(Closed(app, "WebCamPanel"));
 		app.Server.Stop();
 		Run("click UpdateAvatar", "pick image " + png);
