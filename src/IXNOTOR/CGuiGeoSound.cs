@@ -1503,11 +1503,11 @@ namespace IXNOTOR
             }
             else
             {
-                // On a failed listing the error is cleared and the request is sent again at once,
-                // so a persistent failure keeps retrying from this callback.
+                // On a failed listing the error is cleared and the request is sent again a second
+                // later, not from within this callback, which an offline reply reaches at once.
                 Debug.Log("Netword Error");
                 CError.Instance.ResetError(action);
-                loadData();
+                Invoke("loadData", 1f);
             }
             // The template is only needed while creating markers in this pass and is deleted on
             // both the success and error paths.

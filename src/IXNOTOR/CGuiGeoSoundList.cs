@@ -229,9 +229,9 @@ public class CGuiGeoSoundList : CGuiDialog
 
                 scrollPanel.AddControl(panel);
                 panel.ZOrder = zorder++;
-                // Controls.Count already includes the new row, so the first row sits one
-                // row-height down, not at zero.
-                panel.RelativePosition = new Vector3(0, scrollPanel.Controls.Count * panel.Size.y);
+                // Controls.Count already includes the new row, so one is taken off and the first
+                // row sits at zero.
+                panel.RelativePosition = new Vector3(0, (scrollPanel.Controls.Count - 1) * panel.Size.y);
                 panel.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
 
                 panel.Find<dfLabel>("GeoLabel").Text = dataGeoSound.title;

@@ -454,6 +454,8 @@ namespace IXNOTOR
 			{
 				Debug.Log("GPS not started...");
 				_gpsOk = false;
+				// The waiting panel opened by ToggleGPS is closed before the error is shown.
+				Globals.waiting.ClosePanel(null);
 				IxnoTor.Instance.GetComponent<CGuiError>().DisplayError(ErrorID.ERROR_GPS);
 			}
 			
