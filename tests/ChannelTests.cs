@@ -38,6 +38,8 @@ public class ChannelTests
 	{
 		using var app = Start();
 		OpenSelector(app);
+		Run("click ChannelSelectorPanel/CloseButton", "wait 0.2", "click ChannelsButton", "wait 1.5");
+		Assert.NotNull(Row("ChannelScrollPanel", "Ourcq"));
 		Run("check ChannelCheckbox@Ourcq true");
 		Assert.True(app.Until(() => OnMap("gs-market")));
 		Assert.Equal("ch-ourcq", Ch.CurrentChannel.doi);
