@@ -65,7 +65,7 @@ namespace IXNOTOR
 		{		
 			var jsonResponse = Json.Deserialize(returnedString) as Dictionary<string, object>;
 
-			if( (string)jsonResponse["error"] == "ok" )
+			if( jsonResponse != null && jsonResponse.ContainsKey("error") && (string)jsonResponse["error"] == "ok" )
 			{
 					
 			}else{
@@ -132,7 +132,7 @@ namespace IXNOTOR
 
 			var jsonResponse = Json.Deserialize(returnedString) as Dictionary<string, object>;
 			
-			if( (string)jsonResponse["error"] == "ok" )
+			if( jsonResponse != null && jsonResponse.ContainsKey("error") && (string)jsonResponse["error"] == "ok" )
 			{
 				// populate the list of sounds
 				int maxItem = Mathf.FloorToInt( (long)jsonResponse["nbItem"] );
