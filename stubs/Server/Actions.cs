@@ -289,7 +289,7 @@ public partial class WebServer
 			g[field] = Math.Min(max, (long)N(g, field) + 1);
 			return Ok();
 		};
-		A["geosound/incGeoSoundView"] = Inc("geosound_nbview", short.MaxValue);
+		A["geosound/incGeoSoundView"] = Inc("geosound_nbview", int.MaxValue);
 		A["geosound/incGeoSoundPlay"] = Inc("_nbplay", long.MaxValue);
 
 		// ---- geosound.php: sound resource and picture ----
@@ -333,7 +333,6 @@ public partial class WebServer
 		{
 			string d = x.Get("geosounddoi");
 			var r = Find("geosounds", "geosound_doi", d); string p = "geosound_";
-			if (r == null) { r = Find("soundcourses", "soundcourse_doi", d); p = "soundcourse_"; }
 			if (r == null) return Err(d == "" ? "ERROR_empty_geosounddoi" : "ERROR_unknown_geosound");
 			if (!Mine(r, x)) return Err("nok");
 			if (x.Upload == null) return Err("ERROR_invalid_imageselected");
