@@ -409,6 +409,7 @@ namespace IXNOTOR
         }
         void DeleteHistoryDelegate(Dictionary<string, object> j)
         {
+            guiError.CheckAndDisplayError("deleteUserHistory");
         }
 
         /// <summary>
