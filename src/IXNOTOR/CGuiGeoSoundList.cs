@@ -417,10 +417,10 @@ public class CGuiGeoSoundList : CGuiDialog
 
     private void ToggleFavoritesDelegate(Dictionary<string, object> j)
     {
-        // Both favourite error flags are reset after any reply, so a past failure does not block a
-        // later toggle.
-        CError.Instance.ResetError("createUserFavorites");
-        CError.Instance.ResetError("deleteUserFavorites");
+        // Both favourite error flags are checked, shown and so reset after any reply, so a past
+        // failure does not block a later toggle.
+        guiError.CheckAndDisplayError("createUserFavorites");
+        guiError.CheckAndDisplayError("deleteUserFavorites");
     }
 
     private void DeleteGeoSound(bool flagDisplayConfPanel, dfControl control)

@@ -628,10 +628,9 @@ namespace IXNOTOR
 		}
 		private void ToggleFavoritesDelegate(Dictionary<string,object> j)
 		{
-			// The result of a favourite change is not checked here. Pending errors for both calls
-			// are cleared.
-			CError.Instance.ResetError("createUserFavorites");
-			CError.Instance.ResetError("deleteUserFavorites");
+			// A failed favourite change shows its error, which also clears it.
+			this.guiError.CheckAndDisplayError("createUserFavorites");
+			this.guiError.CheckAndDisplayError("deleteUserFavorites");
 		}
 
 		private void LinkGeoSound(dfControl control)
