@@ -76,7 +76,7 @@ namespace IXNOTOR
 		{
 			Dictionary<string, object> j = Json.Deserialize(returnedString) as Dictionary<string, object>;
 
-			if (j != null && j.ContainsKey("error") && (string)j["error"] == "ok")
+			if (CWebInterface.checkJsonErrorStatus(ref j))
 			{
 			}
 			else
@@ -163,7 +163,7 @@ namespace IXNOTOR
 			Dictionary<string, object> j = Json.Deserialize(returnedString) as Dictionary<string, object>;
 
 			// Only the first walk in "soundcourses" is used; an empty list throws.
-			if (j != null && j.ContainsKey("error") && (string)j["error"] == "ok")
+			if (CWebInterface.checkJsonErrorStatus(ref j))
 			{
 				CDataSoundCourse soundCourse = new CDataSoundCourse();
 				result.Add(PopulateSoundCourse(ref soundCourse, (Dictionary<string, object>)((List<object>)j["soundcourses"])[0]));
@@ -216,7 +216,7 @@ namespace IXNOTOR
 			CNavigControlInfo controlInfo = new CNavigControlInfo();
 			Dictionary<string, object> j = Json.Deserialize(returnedString) as Dictionary<string, object>;
 
-			if (j != null && j.ContainsKey("error") && (string)j["error"] == "ok")
+			if (CWebInterface.checkJsonErrorStatus(ref j))
 			{
 				// Loop count comes from nbItem, not the array length; a larger nbItem throws on
 				// indexing.

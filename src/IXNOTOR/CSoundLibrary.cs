@@ -65,7 +65,7 @@ namespace IXNOTOR
 		{		
 			var jsonResponse = Json.Deserialize(returnedString) as Dictionary<string, object>;
 
-			if( jsonResponse != null && jsonResponse.ContainsKey("error") && (string)jsonResponse["error"] == "ok" )
+			if( CWebInterface.checkJsonErrorStatus(ref jsonResponse) )
 			{
 					
 			}else{
@@ -132,7 +132,7 @@ namespace IXNOTOR
 
 			var jsonResponse = Json.Deserialize(returnedString) as Dictionary<string, object>;
 			
-			if( jsonResponse != null && jsonResponse.ContainsKey("error") && (string)jsonResponse["error"] == "ok" )
+			if( CWebInterface.checkJsonErrorStatus(ref jsonResponse) )
 			{
 				// populate the list of sounds
 				int maxItem = Mathf.FloorToInt( (long)jsonResponse["nbItem"] );

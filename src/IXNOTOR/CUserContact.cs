@@ -51,7 +51,7 @@ namespace IXNOTOR {
 			
 			// Any status other than "ok" is recorded under the action name, so callbacks check
 			// CError rather than the reply itself.
-			if (j != null && j.ContainsKey("error") && (string)j["error"] == "ok") {
+			if (CWebInterface.checkJsonErrorStatus(ref j)) {
 			}
 			else
 				CError.Instance.PushJSonError(returnedString, webRequest.actionName);
@@ -94,7 +94,7 @@ namespace IXNOTOR {
 			List<CDataUser> userContacts = new List<CDataUser>();
 			CNavigControlInfo controlInfo = new CNavigControlInfo();
 			Dictionary<string, object> j = Json.Deserialize(returnedString) as Dictionary<string, object>;
-			if (j != null && j.ContainsKey("error") && (string)j["error"] == "ok")	{
+			if (CWebInterface.checkJsonErrorStatus(ref j))	{
 				// nbItem sets how many userprofiles entries are read, so a list shorter than
 				// nbItem would fail on indexing.
 				int nbItem = Mathf.FloorToInt((long)j["nbItem"]);

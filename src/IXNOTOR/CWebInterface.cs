@@ -32,8 +32,9 @@ namespace IXNOTOR
 
 		public static bool checkJsonErrorStatus(ref Dictionary<string, object> j)
 		{
-			// Success means the "error" field holds "ok"; a missing field counts as failure.
-			return (j.ContainsKey(ERROR_KEY) && (string)j[ERROR_KEY] == STATUS_OK);
+			// Success means the "error" field holds "ok"; a reply that is no JSON object, or has no
+			// such field, counts as failure.
+			return (j != null && j.ContainsKey(ERROR_KEY) && (string)j[ERROR_KEY] == STATUS_OK);
 		}
 
 		public static string getJsonString(ref Dictionary<string, object> j, string field, string defaultvalue = "")
