@@ -1,4 +1,4 @@
-using usps=UnityEngine;
+using UnityEngine;
 using EVENTS;
 using System.Collections.Generic;
 
