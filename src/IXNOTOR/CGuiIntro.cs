@@ -43,9 +43,9 @@ namespace IXNOTOR
 				// "off" sprite with white text; both buttons are always updated together so they
 				// never show the same state.
 				this.gpsButton.BackgroundSprite = "bouton-left-on";
-				this.gpsButton.Color = (Color32) this.black;
+				this.gpsButton.Color = this.black;
 				this.mapButton.BackgroundSprite = "bouton-right-off";		
-				this.mapButton.Color = (Color32) this.white;
+				this.mapButton.Color = this.white;
 				// Overwrites the rich label directly with the in-situ text, while the localization
 				// map still points to the from-home text.
 				this.introContent.Text = CTextResources.Instance.getLabel(LabelID.INTRO_CONTENT_INSITU);
@@ -53,9 +53,9 @@ namespace IXNOTOR
 			else
 			{
 				this.gpsButton.BackgroundSprite = "bouton-left-off";
-				this.gpsButton.Color = (Color32) this.white;
+				this.gpsButton.Color = this.white;
 				this.mapButton.BackgroundSprite = "bouton-right-on";	
-				this.mapButton.Color = (Color32) this.black;
+				this.mapButton.Color = this.black;
 			
 				this.introContent.Text = CTextResources.Instance.getLabel(LabelID.INTRO_CONTENT_FROMHOME);
 			}
