@@ -387,7 +387,7 @@ namespace IXNOTOR
 		}
 		protected IEnumerator Hide(GameObject go)
 		{
-			dfTweenComponentBase tween = go.GetComponents<dfTweenComponentBase>().FirstOrDefault((i) => ((i as dfTweenComponentBase).TweenName == "Hide"));
+			dfTweenComponentBase tween = go.GetComponents<dfTweenComponentBase>().FirstOrDefault((i) => i.TweenName == "Hide");
 			if (tween != null)
 			{
 				tween.Play();
@@ -403,7 +403,7 @@ namespace IXNOTOR
 		}
 		protected bool playHideTween(GameObject go)
 		{
-		  	dfTweenComponentBase tween = go.GetComponents<dfTweenComponentBase>().FirstOrDefault((i) => ((i as dfTweenComponentBase).TweenName == "Hide"));
+		  	dfTweenComponentBase tween = go.GetComponents<dfTweenComponentBase>().FirstOrDefault((i) => i.TweenName == "Hide");
 			if (tween != null)
 			{
 				tween.Play();
@@ -425,7 +425,7 @@ namespace IXNOTOR
 			}
 			updateLocalizedData(go);
 			go.GetComponent<dfPanel>().BringToFront();
-			dfTweenComponentBase tween = go.GetComponents<dfTweenComponentBase>().FirstOrDefault((i) => ((i as dfTweenComponentBase).TweenName == "Show"));
+			dfTweenComponentBase tween = go.GetComponents<dfTweenComponentBase>().FirstOrDefault((i) => i.TweenName == "Show");
 			if (tween != null)
 			{
 				tween.Play();
@@ -439,7 +439,7 @@ namespace IXNOTOR
 
 		protected bool playTweenShow(GameObject go)
 		{
-			dfTweenComponentBase tween = go.GetComponents<dfTweenComponentBase>().FirstOrDefault((i) => ((i as dfTweenComponentBase).TweenName == "Show"));
+			dfTweenComponentBase tween = go.GetComponents<dfTweenComponentBase>().FirstOrDefault((i) => i.TweenName == "Show");
 			if (tween != null)
 			{
 				tween.Play();
