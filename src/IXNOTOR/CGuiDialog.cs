@@ -195,8 +195,8 @@ namespace IXNOTOR
 
 		void updateSize (GameObject go)
 		{
-			dfPanel sprite   = go.GetComponent<dfPanel>();
-			sprite.RelativePosition = new Vector3(0, 0, 0);
+			dfPanel panel = go.GetComponent<dfPanel>();
+			panel.RelativePosition = new Vector3(0, 0, 0);
 		}
 
 		/// <summary>
