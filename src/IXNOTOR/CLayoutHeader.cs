@@ -99,12 +99,12 @@ namespace IXNOTOR
 				if (iconMenu != null)
 				{
 					iconMenu.enabled = true;
-					var URLiconMenuURL = WebController.GetApplicationIconMenuURL(CApplication.CurrentApplication.doi, (int)iconMenu.Width, (int)iconMenu.Height);
+					var iconMenuURL = WebController.GetApplicationIconMenuURL(CApplication.CurrentApplication.doi, (int)iconMenu.Width, (int)iconMenu.Height);
 					// Assigning URL only when it differs avoids reloading an image that is already
 					// shown.
-					if (iconMenu.URL != URLiconMenuURL)
+					if (iconMenu.URL != iconMenuURL)
 					{
-						iconMenu.URL = URLiconMenuURL;
+						iconMenu.URL = iconMenuURL;
 					}
 				}
 
@@ -135,8 +135,8 @@ namespace IXNOTOR
 				var picture = item.Find<dfWebSprite>("Picture");
 				if (c.hasPicture)
 				{
-					var URLPictureURL = WebController.GetChannelPictureURL(c.doi, (int)picture.Width, (int)picture.Height);
-					picture.URL = URLPictureURL;
+					var pictureURL = WebController.GetChannelPictureURL(c.doi, (int)picture.Width, (int)picture.Height);
+					picture.URL = pictureURL;
 				}
 				else
 				{
