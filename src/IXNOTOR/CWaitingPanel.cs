@@ -50,11 +50,11 @@ namespace IXNOTOR
 			}
 		}
 
-		public void OpenWaitingPanel(bool flagProgress)
+		public void OpenWaitingPanel(bool showProgress)
 		{
 			// Reset to zero before opening so the previous download's progress is never shown.
 			this.slider.Value = 0;
-			this.slider.enabled = flagProgress;
+			this.slider.enabled = showProgress;
 			OpenPanel();
 		}
 
