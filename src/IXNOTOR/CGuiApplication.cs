@@ -38,17 +38,17 @@ namespace IXNOTOR
 		/// "Button" shows the category title.
 		/// </summary>
 		private dfPanel createPage(string name,string title) {
-			dfPanel dfp;
+			dfPanel page;
 			
-			dfp= UnityEngine.Object.Instantiate(pagePrefab) as dfPanel;
+			page= UnityEngine.Object.Instantiate(pagePrefab) as dfPanel;
 			
-			dfp.Width = mainPanel.Width;
-			dfp.Height = scrollPages.Height;
+			page.Width = mainPanel.Width;
+			page.Height = scrollPages.Height;
 			
-			dfButton dfb = dfp.Find<dfButton>("Button");
-			dfp.name = name;
-			dfb.Text = title;
-			return dfp;
+			dfButton pageButton = page.Find<dfButton>("Button");
+			page.name = name;
+			pageButton.Text = title;
+			return page;
 		}
 		
 
@@ -65,76 +65,76 @@ namespace IXNOTOR
 		private dfPanel createItem( CDataApplication application ,float itemSize = 120) {
 			
 		
-			dfPanel dfp;
-			dfWebSprite dfpg ;
+			dfPanel item;
+			dfWebSprite sprite ;
 			string url;
 
 			if(!fullItem)
-				dfp = (dfPanel)GameObject.Instantiate (itemPrefab)as dfPanel;
+				item = (dfPanel)GameObject.Instantiate (itemPrefab)as dfPanel;
 			else
-				dfp = (dfPanel)GameObject.Instantiate (itemPrefab_full)as dfPanel;
-			dfp.name = application.doi;
+				item = (dfPanel)GameObject.Instantiate (itemPrefab_full)as dfPanel;
+			item.name = application.doi;
 
-			dfp.Find<dfLabel>("Title").Text = application.title;
+			item.Find<dfLabel>("Title").Text = application.title;
 
 			if (fullItem) {
-					dfp.Find<dfLabel>("Subtitle").Text = application.subtitle.Replace("\n", string.Empty);
+					item.Find<dfLabel>("Subtitle").Text = application.subtitle.Replace("\n", string.Empty);
 
-					dfp.Find<dfLabel>("Location").Text = application.location;
+					item.Find<dfLabel>("Location").Text = application.location;
 		
-					dfp.Find<dfLabel>("Author").Text = application.author;
+					item.Find<dfLabel>("Author").Text = application.author;
 
-					dfp.Find<dfLabel>("Category").Text = application.category;
+					item.Find<dfLabel>("Category").Text = application.category;
 		
-					string objsprite = "Sprite_" + application.codecategory;
+					string spriteName = "Sprite_" + application.codecategory;
 		
 					// Only the sprite named after the category code is turned on; an unknown code
 					// leaves every category sprite off.
-					dfSprite dfsprite = dfp.Find<dfSprite>(objsprite);
-					if (dfsprite != null) {
-						dfsprite.enabled = true;
+					dfSprite categorySprite = item.Find<dfSprite>(spriteName);
+					if (categorySprite != null) {
+						categorySprite.enabled = true;
 					}
 		
 		
 		
-						dfpg = dfp.Find<dfWebSprite>("IconBackground");
-						dfpg.Width = itemSize;
-						url = WebController.GetApplicationIconBackgroundURL(application.doi, (int)dfpg.Width, (int)dfpg.Height);
-						dfpg.URL = url;
+						sprite = item.Find<dfWebSprite>("IconBackground");
+						sprite.Width = itemSize;
+						url = WebController.GetApplicationIconBackgroundURL(application.doi, (int)sprite.Width, (int)sprite.Height);
+						sprite.URL = url;
 					}
 					
 				// Copies the guide's public fields and properties onto a component of the item, so
 				// SelectApplication can rebuild the guide from the clicked control.
-				CDataMonoApplication dma = dfp.gameObject.AddComponent<CDataMonoApplication>();
-			dma.Init<CDataApplication,CDataMonoApplication>(application);
+				CDataMonoApplication monoData = item.gameObject.AddComponent<CDataMonoApplication>();
+			monoData.Init<CDataApplication,CDataMonoApplication>(application);
 
 
 			if (fullItem) {
-				dfp.Width = itemSize;
+				item.Width = itemSize;
 			} else {
-				dfp.Height = dfp.Width = itemSize;
+				item.Height = item.Width = itemSize;
 			}
 
-			dfp.ZOrder = rank++;
+			item.ZOrder = rank++;
 		
 			// The picture URL is taken after the resize, so the requested size matches the final
 			// sprite size.
-			dfpg = dfp.Find<dfWebSprite>("Picture");
+			sprite = item.Find<dfWebSprite>("Picture");
 
-			url = WebController.GetApplicationIconURL(application.doi, (int)dfpg.Width, (int)dfpg.Height);
-			dfpg.URL = url;
+			url = WebController.GetApplicationIconURL(application.doi, (int)sprite.Width, (int)sprite.Height);
+			sprite.URL = url;
 
 			// The prefab's click binding is retargeted to this screen's SelectApplication; an item
 			// without a binding can't be clicked.
-			dfEventBinding eb = dfp.GetComponent<dfEventBinding> ();
-			if (eb != null) {
-				eb.Unbind ();
-				eb.DataTarget.Component = this;
-				eb.DataTarget.MemberName = "SelectApplication";
-				eb.Bind ();
+			dfEventBinding binding = item.GetComponent<dfEventBinding> ();
+			if (binding != null) {
+				binding.Unbind ();
+				binding.DataTarget.Component = this;
+				binding.DataTarget.MemberName = "SelectApplication";
+				binding.Bind ();
 				}
 
-			return dfp;
+			return item;
 			}
 		
 		/// <summary>
@@ -162,8 +162,8 @@ namespace IXNOTOR
 				return;
 			
 			bool bCategory = true;
-			dfPanel dfp = null;
-			dfScrollPanel dfs = null;
+			dfPanel page = null;
+			dfScrollPanel pageItems = null;
 
 			float dfitemSize = 120;
 
@@ -174,7 +174,7 @@ namespace IXNOTOR
 				
 				// nbPage still grows in onePageMode for categories that get no page. Such items
 				// take the else branch only if their id was stored, so they go into the last
-				// created page through dfp/dfs.
+				// created page through page/pageItems.
 				if (!pageList.ContainsKey(application.categoryId)) {
 					nbPage ++;
 					
@@ -182,41 +182,41 @@ namespace IXNOTOR
 					// false.
 					if ((onePageMode && bCategory!=false) || !onePageMode) {
 						pageList[application.categoryId] = nbPage;
-						dfp = createPage("Page "+nbPage,application.category);
-						scrollPages.AddControl (dfp);
+						page = createPage("Page "+nbPage,application.category);
+						scrollPages.AddControl (page);
 						
-						dfp.ZOrder = nbPage;
+						page.ZOrder = nbPage;
 						
-						dfs = dfp.Find<dfScrollPanel> ("PageItems");
+						pageItems = page.Find<dfScrollPanel> ("PageItems");
 
 						if (fullItem) {
 							// Full items fill the page width less the horizontal padding and stack
 							// in one column.
-							dfitemSize = dfs.Width - dfs.ScrollPadding.horizontal;
+							dfitemSize = pageItems.Width - pageItems.ScrollPadding.horizontal;
 
-							dfs.FlowDirection = dfScrollPanel.LayoutDirection.Vertical;
-							dfs.WrapLayout = false;
+							pageItems.FlowDirection = dfScrollPanel.LayoutDirection.Vertical;
+							pageItems.WrapLayout = false;
 						} else {
 
-							float largeur = dfs.Width - dfs.ScrollPadding.horizontal;
+							float largeur = pageItems.Width - pageItems.ScrollPadding.horizontal;
 						
 							// Grid mode: 120 px items with 10 px gaps. Below 4 per row, items
 							// shrink to 100 px. Example: 480 px wide gives 3 at 120, then 4 at
 							// 100.
-							int moreItem = (int)(largeur / (120 + 10));
+							int itemsPerRow = (int)(largeur / (120 + 10));
 
-							if (moreItem<4) {
+							if (itemsPerRow<4) {
 
 								dfitemSize = 100;
-								moreItem = (int)(largeur / (dfitemSize + 10));
+								itemsPerRow = (int)(largeur / (dfitemSize + 10));
 
 							}
 
 							// Leftover width is split in half to centre the row. Example: 480 -
 							// 4*110 = 40, so 20, plus 20 gives a left padding of 40.
-							int nah = (int)((largeur - moreItem * (dfitemSize + 10)) / 2);
+							int sideMargin = (int)((largeur - itemsPerRow * (dfitemSize + 10)) / 2);
 
-							dfs.ScrollPadding.left = nah+20;
+							pageItems.ScrollPadding.left = sideMargin+20;
 						}
 				}
 					// add page header
@@ -226,8 +226,8 @@ namespace IXNOTOR
 					}
 
 				} else {
-					dfp = scrollPages.Find<dfPanel>("Page "+pageList[application.categoryId]);
-					dfs = dfp.Find<dfScrollPanel>("PageItems");
+					page = scrollPages.Find<dfPanel>("Page "+pageList[application.categoryId]);
+					pageItems = page.Find<dfScrollPanel>("PageItems");
 
 				}
 
@@ -237,9 +237,9 @@ namespace IXNOTOR
 
 
 
-				// dfs is the page of this category, or the page made last if the category got
+				// pageItems is on the page of this category, or the page made last if the category got
 				// none.
-				dfs.AddControl (createItem (application, dfitemSize));
+				pageItems.AddControl (createItem (application, dfitemSize));
 				// Create Item
 
 			}
@@ -282,12 +282,12 @@ namespace IXNOTOR
 			
 			pageList = new Dictionary<uint, int>();
 	
-			foreach (dfTweenComponentBase tc in GetComponents<dfTweenComponentBase>()) {
-						if (tc.TweenName == "Show") {
-							TweenShowApplication = tc;
+			foreach (dfTweenComponentBase tween in GetComponents<dfTweenComponentBase>()) {
+						if (tween.TweenName == "Show") {
+							TweenShowApplication = tween;
 						}
-						if (tc.TweenName == "Hide") {
-							TweenHideApplication = tc;
+						if (tween.TweenName == "Hide") {
+							TweenHideApplication = tween;
 						}
 					}
 					// dispatch message
@@ -307,10 +307,10 @@ public void Update() {
 						dfControl control = scrollPages.Find<dfControl> ("Page " + currentPage);
 						scrollPages.ScrollIntoView (control);
 						playScrollPage = false;
-						dfButton tb  = control.Find<dfButton> ("Button");
+						dfButton pageButton  = control.Find<dfButton> ("Button");
 
 						if (!onePageMode)
-								headerTitle.Text = tb.Text;
+								headerTitle.Text = pageButton.Text;
 					}
 			}
 		
@@ -347,9 +347,9 @@ public void Update() {
 		/// </summary>
 		public void OnScrollPositionChanged(dfControl control, Vector2 scrollPosition) {
 			if (scrolling && !playScrollPage) {
-					float _xpos = scrollPosition.x - currentScrollPosition;
-					if (Mathf.Abs (_xpos) > 20)
-							direction = _xpos > 0 ? SCROLL_LEFT : SCROLL_RIGHT;
+					float scrollDelta = scrollPosition.x - currentScrollPosition;
+					if (Mathf.Abs (scrollDelta) > 20)
+							direction = scrollDelta > 0 ? SCROLL_LEFT : SCROLL_RIGHT;
 					else
 							direction = NO_SCROLL;
 			} 
@@ -402,10 +402,10 @@ public void Update() {
 		public void SelectApplication( dfControl control, dfMouseEventArgs mouseEvent) {
 			
 			// Select Application DOI
-			CDataApplication c = new CDataApplication();
+			CDataApplication application = new CDataApplication();
 			// Rebuilds the guide from the data component that createItem added. The text reload
 			// counter changes before the local texts load.
-			CApplication.CurrentApplication = c.Init<CDataMonoApplication,CDataApplication>(control.GetComponent<CDataMonoApplication>());
+			CApplication.CurrentApplication = application.Init<CDataMonoApplication,CDataApplication>(control.GetComponent<CDataMonoApplication>());
 			
 			CGui.ixnoTor.application_doi = CApplication.CurrentApplication.doi;
 			IxnoTor.Instance.GetComponent<CGuiChannelSelector>().GoToHighlightChannel();
