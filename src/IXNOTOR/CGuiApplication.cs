@@ -70,9 +70,9 @@ namespace IXNOTOR
 			string url;
 
 			if(!fullItem)
-				item = (dfPanel)GameObject.Instantiate (itemPrefab)as dfPanel;
+				item = GameObject.Instantiate (itemPrefab)as dfPanel;
 			else
-				item = (dfPanel)GameObject.Instantiate (itemPrefab_full)as dfPanel;
+				item = GameObject.Instantiate (itemPrefab_full)as dfPanel;
 			item.name = application.doi;
 
 			item.Find<dfLabel>("Title").Text = application.title;
