@@ -166,9 +166,9 @@ public class CGuiLeftMenu : CGui {
 		menu_item.Width = _MenuScrollPanel.Width - _MenuScrollPanel.ScrollPadding.horizontal;
 
 		// Label
-		dfLabel l = menu_item.Find<dfLabel>("Item");
-		if ( l != null)
-			l.Text = CTextResources.Instance.getLabel(label);
+		dfLabel itemLabel = menu_item.Find<dfLabel>("Item");
+		if ( itemLabel != null)
+			itemLabel.Text = CTextResources.Instance.getLabel(label);
 
 		return ( menu_item );
 	}
