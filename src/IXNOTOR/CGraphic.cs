@@ -15,17 +15,17 @@ namespace IXNOTOR
 		{
 			// Expects "r,g,b,a" with values from 0 to 255, e.g. "255,128,0,255" gives (1, 0.502,
 			// 0, 1); fewer than four numbers throws.
-			var arr = strcolor.Split(new[] { "," }, System.StringSplitOptions.RemoveEmptyEntries);
+			var parts = strcolor.Split(new[] { "," }, System.StringSplitOptions.RemoveEmptyEntries);
 
-			return CreateRGBAColor(System.Convert.ToInt16(arr[0]), System.Convert.ToInt16(arr[1]), System.Convert.ToInt16(arr[2]), System.Convert.ToInt16(arr[3]));
+			return CreateRGBAColor(System.Convert.ToInt16(parts[0]), System.Convert.ToInt16(parts[1]), System.Convert.ToInt16(parts[2]), System.Convert.ToInt16(parts[3]));
 
 		}
 
 		public static Color CreateRGBAColor(string strcolor, int newalpha)
 		{
-			var arr = strcolor.Split(new[] { "," }, System.StringSplitOptions.RemoveEmptyEntries);
+			var parts = strcolor.Split(new[] { "," }, System.StringSplitOptions.RemoveEmptyEntries);
 
-			return CreateRGBAColor(System.Convert.ToInt16(arr[0]), System.Convert.ToInt16(arr[1]), System.Convert.ToInt16(arr[2]), newalpha);
+			return CreateRGBAColor(System.Convert.ToInt16(parts[0]), System.Convert.ToInt16(parts[1]), System.Convert.ToInt16(parts[2]), newalpha);
 		
 		}		
 		
