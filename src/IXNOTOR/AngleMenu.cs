@@ -26,8 +26,8 @@ public class AngleMenu : MonoBehaviour {
         // The scene must hold an object named CompositionModeOnButton with this component, or
         // Start throws.
         _compositionModeController = GameObject.Find("CompositionModeOnButton").GetComponent <CompositionModeController>();
-        int z = 0;
-        // z counts enabled buttons only, so disabled ones leave no gap: with FirstPosition 40 and
+        int enabledIndex = 0;
+        // enabledIndex counts enabled buttons only, so disabled ones leave no gap: with FirstPosition 40 and
         // DeltaY 40, the third enabled button's Show tween ends at y 120.
         for (int i = 0; i < buttons.Length; i++)
         {
@@ -40,9 +40,9 @@ public class AngleMenu : MonoBehaviour {
                 buttons[i].Position = new Vector3(buttons[i].Position.x, initY, buttons[i].Position.z);
                 foreach (dfTweenVector3 tween in buttons[i].GetComponents<dfTweenVector3>())
                     if (tween.TweenName == "Show")
-                        tween.EndValue = new Vector3(tween.EndValue.x, FirstPosition + DeltaY * z, 0);
+                        tween.EndValue = new Vector3(tween.EndValue.x, FirstPosition + DeltaY * enabledIndex, 0);
 
-                z++;
+                enabledIndex++;
             }
         }
     }
