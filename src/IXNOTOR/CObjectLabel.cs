@@ -22,13 +22,13 @@ namespace IXNOTOR
 
 			if (target != null) {
 
-				Vector3 p = targetCamera.WorldToScreenPoint (target.position);
+				Vector3 screenPoint = targetCamera.WorldToScreenPoint (target.position);
 
 				// Moves the label 30 pixels right and up; z keeps the depth from targetCamera.
-				p.x += 30;
-				p.y += 30;
+				screenPoint.x += 30;
+				screenPoint.y += 30;
 
-				transform.position = labelCamera.ScreenToWorldPoint (p);
+				transform.position = labelCamera.ScreenToWorldPoint (screenPoint);
                 
 			} else {
                 
