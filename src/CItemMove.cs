@@ -47,11 +47,11 @@ public class CItemMove : MonoBehaviour {
 	{
 		Debug.Log("OnDragEnter: " + dest.Find<dfLabel>("GeoLabel").Text);
 		CItemMove itemMove = (CItemMove)args.Data;
-		Vector3 p = dest.Position;
+		Vector3 destPosition = dest.Position;
 		// Swaps slot position and ZOrder with the entered row; the dragged row takes that row's
 		// slot as its drop target.
 		dest.Position = itemMove.position;
-		itemMove.position = p;
+		itemMove.position = destPosition;
 		int zOrder = dest.ZOrder;
 		dest.ZOrder = itemMove.controlMoving.ZOrder;
 		itemMove.controlMoving.ZOrder = zOrder;
