@@ -426,16 +426,16 @@ public class CGuiLeftMenu : CGui {
 
 		if (gpsMode) {
 			gpsButton.BackgroundSprite = "bouton-left-on";
-			gpsButton.Color = new Color(0,0,0);
+			gpsButton.Color = black;
 			mapButton.BackgroundSprite = "bouton-right-off";
-			mapButton.Color = new Color(1,1,1);
+			mapButton.Color = white;
 			CEvents.instance.Raise(new GameEvent(GameEventType.StopPlayList, "CLayoutFooter"));
 
 		}else {
 			gpsButton.BackgroundSprite = "bouton-left-off";
-			gpsButton.Color = new Color(1,1,1);
+			gpsButton.Color = white;
 			mapButton.BackgroundSprite = "bouton-right-on";
-			mapButton.Color = new Color(0,0,0);
+			mapButton.Color = black;
 			// Map mode jumps the position to the current channel's coordinates before GPS is
 			// switched off.
 			IxnoTor.Instance.GetComponent<CLocation>().JumpToPosition(CChannel.Instance.CurrentChannel.longitude,CChannel.Instance.CurrentChannel.latitude);
@@ -448,11 +448,11 @@ public class CGuiLeftMenu : CGui {
 		if (IxnoTor.Instance.PlayListMode) {
 			CEvents.instance.Raise(new GameEvent(GameEventType.StopPlayList, "CLayoutFooter"));
 			togglePlayChannelButton.BackgroundSprite = "bouton-off";
-			togglePlayChannelButton.Color = new Color(1,1,1);
+			togglePlayChannelButton.Color = white;
 		} else {
 			CEvents.instance.Raise(new GameEvent(GameEventType.StartPlayList, "CLayoutFooter"));
 			togglePlayChannelButton.BackgroundSprite = "bouton-on";
-			togglePlayChannelButton.Color = new Color(0,0,0);
+			togglePlayChannelButton.Color = black;
 		}
 		// Channel playback always falls back to map mode. setGPSMode also closes the menu and
 		// returns early if map mode is already on.
