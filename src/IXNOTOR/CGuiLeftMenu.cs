@@ -123,8 +123,8 @@ public class CGuiLeftMenu : CGui {
 	/// <returns>The menu item.</returns>
 	/// <param name="label">Label for text</param>
 	/// <param name="name">DF Control Name</param>
-	/// <param name="Item">Paneles, if none using LeftMenuItem</param>
-	private dfPanel createMenuItem(LabelID label, string name, ref int rank, dfPanel Item = null) {
+	/// <param name="template">Paneles, if none using LeftMenuItem</param>
+	private dfPanel createMenuItem(LabelID label, string name, ref int rank, dfPanel template = null) {
 		float DEFAULT_SCREEN_HEIGHT = 768f; 
 		// Computed but never applied below.
 		float GUI_SCALE = Screen.height / DEFAULT_SCREEN_HEIGHT;
@@ -132,10 +132,10 @@ public class CGuiLeftMenu : CGui {
 		dfPanel menu_item;
 
 		if ( ! staticLeftMenu ) {
-			if ( Item == null )
+			if ( template == null )
 				menu_item = Instantiate(LeftMenuItem) as dfPanel;
 			else
-				menu_item = Instantiate(Item) as dfPanel;
+				menu_item = Instantiate(template) as dfPanel;
 
 			menu_item.name = name;
 
