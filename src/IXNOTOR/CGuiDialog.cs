@@ -135,9 +135,9 @@ namespace IXNOTOR
 				}
 				else
 				{					
-					dfControl dfc = dfGui.AddPrefab(goPanel);
-					dfc.Size = dfGui.GetScreenSize();
-					goPanel = dfc.transform.gameObject;
+					dfControl panelInstance = dfGui.AddPrefab(goPanel);
+					panelInstance.Size = dfGui.GetScreenSize();
+					goPanel = panelInstance.transform.gameObject;
 					InitPanel (goPanel);
 				}
 			}else 
