@@ -117,25 +117,25 @@ namespace IXNOTOR
 			}
 
 			// populate with data
-			foreach (var c in channels)
+			foreach (var channel in channels)
 			{
 				dfPanel item = UnityEngine.Object.Instantiate(ChannelListElementPrefab) as dfPanel;
-				item.gameObject.AddComponent<CDataMonoChannel> ().Init( c );
+				item.gameObject.AddComponent<CDataMonoChannel> ().Init( channel );
 
 				scroll.AddControl(item);
 				item.ZOrder = orderControl++;
 				item.Width = scroll.Width-scroll.ScrollPadding.horizontal;
 				
 				dfLabel title = item.Find<dfLabel>("Title");
-				title.Text = c.title;
+				title.Text = channel.title;
 				
 				dfLabel subTitle = item.Find<dfLabel>("SubTitle");
-				subTitle.Text = c.subtitle;
+				subTitle.Text = channel.subtitle;
 
 				var picture = item.Find<dfWebSprite>("Picture");
-				if (c.hasPicture)
+				if (channel.hasPicture)
 				{
-					var pictureURL = WebController.GetChannelPictureURL(c.doi, (int)picture.Width, (int)picture.Height);
+					var pictureURL = WebController.GetChannelPictureURL(channel.doi, (int)picture.Width, (int)picture.Height);
 					picture.URL = pictureURL;
 				}
 				else
