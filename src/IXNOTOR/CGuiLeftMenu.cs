@@ -142,13 +142,13 @@ public class CGuiLeftMenu : CGui {
 			
 			// Rebinds the copied template's click handler to this menu's SelectItem. The control
 			// name then becomes the key looked up in the menu table.
-			dfEventBinding ev = menu_item.GetComponent<dfEventBinding>();
-			if ( ev != null) {
-				ev.enabled = true;
-				ev.Unbind();
-				ev.DataTarget.Component = this;
-				ev.DataTarget.MemberName = "SelectItem";
-				ev.Bind();
+			dfEventBinding binding = menu_item.GetComponent<dfEventBinding>();
+			if ( binding != null) {
+				binding.enabled = true;
+				binding.Unbind();
+				binding.DataTarget.Component = this;
+				binding.DataTarget.MemberName = "SelectItem";
+				binding.Bind();
 			}
 			
 			_MenuScrollPanel.AddControl(menu_item);
