@@ -151,21 +151,21 @@ namespace IXNOTOR
 			}
 		}
 
-		public CAudioManager(GameObject obj, UnitySlippyMap.Marker m, AudioSource audio)
+		public CAudioManager(GameObject markerObject, UnitySlippyMap.Marker marker, AudioSource audioSource)
 		{
-			this.mainObj = obj;
-			this.marker = m;
-			this.audioSource = audio;
+			this.mainObj = markerObject;
+			this.marker = marker;
+			this.audioSource = audioSource;
 			this.streamAudioSource = string.Empty;
 		}
 		
-		public CAudioManager(GameObject obj, UnitySlippyMap.Marker m, string audio)
+		public CAudioManager(GameObject markerObject, UnitySlippyMap.Marker marker, string streamUrl)
 		{
-			this.mainObj = obj;
-			this.marker = m;
+			this.mainObj = markerObject;
+			this.marker = marker;
 			this.audioSource = null;
 			
-			this.streamAudioSource = audio;
+			this.streamAudioSource = streamUrl;
 			if (!initBass)
 			{
 				initBass = true;
