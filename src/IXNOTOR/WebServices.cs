@@ -546,13 +546,13 @@ namespace IXNOTOR
             if (www.responseHeaders.ContainsKey("SET-COOKIE"))
             {
                     char[] charSeparators = new char[] { ';'};
-                    string[] s2 = www.responseHeaders["SET-COOKIE"].Split(charSeparators);
-                    foreach (string s1 in s2)
+                    string[] cookieParts = www.responseHeaders["SET-COOKIE"].Split(charSeparators);
+                    foreach (string cookiePart in cookieParts)
                     {
-                        if (string.IsNullOrEmpty(s1) || s1.Length < 10)
+                        if (string.IsNullOrEmpty(cookiePart) || cookiePart.Length < 10)
                             continue;
                         charSeparators = new char[] { ',' };
-                        string[] result = s1.Split(charSeparators);
+                        string[] result = cookiePart.Split(charSeparators);
                         int cpt = 0;
                         int desired = 1;
                         foreach (string r in result)
