@@ -97,7 +97,7 @@ namespace IXNOTOR {
 			List<CDataDictionary> lstResults = new List<CDataDictionary>();
 			Dictionary<string, object> j = MiniJSON.Json.Deserialize(returnedString) as Dictionary<string, object>;
 			if (checkJsonErrorStatus (ref j)) {
-				int nbItem = Mathf.FloorToInt ((float)(long)j ["nbItem"]);
+				int nbItem = Mathf.FloorToInt ((long)j ["nbItem"]);
 				// Assumes items holds at least nbItem entries.
 				for (int i = 0; i < nbItem; i++) {
 					CDataDictionary dictEntry = new CDataDictionary();

@@ -201,10 +201,10 @@ namespace IXNOTOR
 				if (latbgObj && lngbgObj && lathdObj && lnghdObj) 
 				{
 					// The map corners are read again for every source, from the same preset slot.
-					_bottomLeftLat = (float)GetFloatForObject (latbgObj);
-					_bottomLeftLong = (float)GetFloatForObject (lngbgObj);
-					_topRightLat = (float)GetFloatForObject (lathdObj);
-					_topRightLong = (float)GetFloatForObject (lnghdObj);
+					_bottomLeftLat = GetFloatForObject (latbgObj);
+					_bottomLeftLong = GetFloatForObject (lngbgObj);
+					_topRightLat = GetFloatForObject (lathdObj);
+					_topRightLong = GetFloatForObject (lnghdObj);
 
 					storageKey = pageUrl + pageIndex + defSourceKey + sourceIndex + "::x";
 					Debug.Log ("**** KEY ***** " + storageKey );
@@ -212,7 +212,7 @@ namespace IXNOTOR
 					JSONObject xObj = _rootObj["pattrstorage"]["slots"][presetIndex.ToString()]["data"][storageKey];
 					if (xObj)
 					{
-						_x = (float)GetFloatForObject(xObj);
+						_x = GetFloatForObject(xObj);
 						
 						Debug.Log ("  >> " + storageKey + " [OK] = " + _x);
 						
@@ -220,7 +220,7 @@ namespace IXNOTOR
 						JSONObject yObj = _rootObj["pattrstorage"]["slots"][presetIndex.ToString()]["data"][storageKey];
 						if (yObj)
 						{
-							_y = (float)GetFloatForObject(yObj);
+							_y = GetFloatForObject(yObj);
 							
 							Debug.Log ("  >> " + storageKey + " [OK] = " + _y);
 							
@@ -228,7 +228,7 @@ namespace IXNOTOR
 							JSONObject sizeObj = _rootObj["pattrstorage"]["slots"][presetIndex.ToString()]["data"][storageKey];
 							if (sizeObj)
 							{
-								_size = (float)GetFloatForObject(sizeObj);
+								_size = GetFloatForObject(sizeObj);
 								
 								Debug.Log ("  >> " + storageKey + " [OK] = " + _size);
 								
