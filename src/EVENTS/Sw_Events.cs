@@ -19,15 +19,15 @@ namespace EVENTS
 						_gameEvent = e;
 				}
 		
-				public GameEvent(GameEventType e, string type) { 
+				public GameEvent(GameEventType e, string target) { 
 						_gameEvent = e;
-						_target = type;
+						_target = target;
 				}
  
-				public GameEvent(GameEventType e, string type, dfControl controlSource) 
+				public GameEvent(GameEventType e, string target, dfControl controlSource) 
 				{
 						_gameEvent = e;
-						_target = type;
+						_target = target;
 						_control = controlSource;
 				}
 
