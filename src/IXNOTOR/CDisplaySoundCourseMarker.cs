@@ -90,16 +90,16 @@ namespace IXNOTOR
 					soundCourseDisplayed = true;
 					Marker m1 = null;
 					Marker m2 = null;
-					List<int> tempList = GeoMarkers.Keys.ToList<int>();
+					List<int> ranks = GeoMarkers.Keys.ToList<int>();
 					// Ranks are sorted so bars join markers in walk order.
-					tempList.Sort();
+					ranks.Sort();
 					// Labels are renumbered from 1 over non-borne markers only, so borne markers
 					// leave no gaps in the numbering.
 					int rank = 1;// start rank for path with rank increasing
 					List<Vector3> markerPoint = new List<Vector3>();
 					Vector3 v1 = Vector3.zero;
 					Vector3 v2 = Vector3.zero;
-					foreach (int key in tempList)
+					foreach (int key in ranks)
 					{
 						MarkerInfo info = GeoMarkers[key];
 						Marker m = info.marker;
@@ -127,16 +127,16 @@ namespace IXNOTOR
 							MeshRenderer mr = bendTransform1.GetComponent<MeshRenderer>();
 							Material mat = new Material(Shader.Find("Transparent/Diffuse"));
 							// 如果当前 GeoSound 没有指定颜色，则使用声道默认颜色
-							string text2;
+							string markerColor;
 							if (m1.DataMonoGeoSound.color == null || m1.DataMonoGeoSound.color == string.Empty)
 							{
-								text2 = CChannel.Instance.CurrentChannel.color;
+								markerColor = CChannel.Instance.CurrentChannel.color;
 							}
 							else
 							{
-								text2 = m1.DataMonoGeoSound.color;
+								markerColor = m1.DataMonoGeoSound.color;
 							}
-							Color colorPlayingMarker = CGraphic.CreateRGBAColor(text2, 80);
+							Color colorPlayingMarker = CGraphic.CreateRGBAColor(markerColor, 80);
 							if (mat != null)
 							{
 								mat.color = colorPlayingMarker;
