@@ -105,8 +105,7 @@ namespace IXNOTOR
 						Marker m = info.marker;
 						if (!m.CheckMarkerStatus(MarkerStatusFlag.Borne))
 						{
-							MarkerInfo info2 = GeoMarkers[key];
-							if (info2.rankLabel != null)
+							if (info.rankLabel != null)
 							{
 								GeoMarkers[key].rankLabel.Text = rank.ToString();
 								rank++;
