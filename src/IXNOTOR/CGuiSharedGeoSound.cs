@@ -64,8 +64,8 @@ namespace IXNOTOR
 						mainPanel = goPanel.GetComponent<dfPanel> ();
 						geoSoundScrollPanel = mainPanel.Find<dfScrollPanel> ("GeoSoundsScrollPanel");
 						navigPanel = mainPanel.Find<dfPanel> ("Navig");
-						nextPage = (dfSprite)navigPanel.Find<dfSprite> ("NextPage");
-						previousPage = (dfSprite)navigPanel.Find<dfSprite> ("PreviousPage");
+						nextPage = navigPanel.Find<dfSprite> ("NextPage");
+						previousPage = navigPanel.Find<dfSprite> ("PreviousPage");
 						navigControl = new CNavigControl();
 				}
 				

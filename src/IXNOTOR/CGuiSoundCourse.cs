@@ -237,11 +237,11 @@ namespace IXNOTOR
 				// bindGeoSounds set ZOrder = geosoundrank - 1, so adding 1 restores the 1-based
 				// rank. For example, geosoundrank 3 gives ZOrder 2 and key 3. Two controls with
 				// the same ZOrder would throw on Add.
-				geoMarkers.Add((int)this.geoSoundScrollPanel.Controls[i].ZOrder + 1, m);
+				geoMarkers.Add(this.geoSoundScrollPanel.Controls[i].ZOrder + 1, m);
 
 				// Update local rank
-				nextGeoRank = (int)this.geoSoundScrollPanel.Controls[i].ZOrder + 1;
-				m.MarkerRank = (int)this.geoSoundScrollPanel.Controls[i].ZOrder + 1;
+				nextGeoRank = this.geoSoundScrollPanel.Controls[i].ZOrder + 1;
+				m.MarkerRank = this.geoSoundScrollPanel.Controls[i].ZOrder + 1;
 				m.MarkerLinkedToSoundCourse = true;
 			}
 
@@ -293,7 +293,7 @@ namespace IXNOTOR
 				CSoundCourse.Instance.linkGeoSound(
 					this.currentSoundCourse.doi,
 					dataMonoGeoSound.doi,
-					(int)this.nextGeoRank,
+					this.nextGeoRank,
 					LinkGeoSoundFromMapDelegate);
 				selectedMarker = m;
 			}
@@ -310,8 +310,8 @@ namespace IXNOTOR
 				if(selectedMarker != null)
 				{
 					UnityEngine.Debug.Log("Add: " + nextGeoRank);
-					selectedMarker.MarkerRank = (int)nextGeoRank;
-					this.geoMarkers.Add((int)nextGeoRank,selectedMarker);
+					selectedMarker.MarkerRank = nextGeoRank;
+					this.geoMarkers.Add(nextGeoRank,selectedMarker);
 					selectedMarker.MarkerLinkedToSoundCourse = true;
 					// Ranks keep increasing with each link, and removals do not lower this
 					// counter.
@@ -356,7 +356,7 @@ namespace IXNOTOR
 					int rank = 1;
 					foreach(int key in keys)
 					{
-						tempSortListGeoSounds.Add((int)rank, this.geoMarkers[key].MarkerDoi);
+						tempSortListGeoSounds.Add(rank, this.geoMarkers[key].MarkerDoi);
 						rank++;
 					}
 					CSoundCourse.Instance.updateGeoSoundOrder(this.currentSoundCourse.doi,tempSortListGeoSounds.Values.ToArray(),UpdateGeoSoundOrderDelegate);
@@ -416,7 +416,7 @@ namespace IXNOTOR
 					GeoSoundPanel.Find<dfLabel>("GeoLabel").Text = GeoSoundData.title;
 					GeoSoundPanel.Find<dfLabel>("GeoAuthor").Text = GeoSoundData.owner;
 						
-					dfCheckbox favoritesCheckbox = (dfCheckbox)GeoSoundPanel.Find<dfCheckbox>("FavoritesCheckbox");
+					dfCheckbox favoritesCheckbox = GeoSoundPanel.Find<dfCheckbox>("FavoritesCheckbox");
 					
 					if(favoritesCheckbox != null)
 					{
@@ -697,7 +697,7 @@ namespace IXNOTOR
 			for(int i=0;i<this.geoSoundScrollPanel.Controls.Count;i++)
 			{
 				CDataMonoGeoSound dataMonoGeoSound = this.geoSoundScrollPanel.Controls[i].GetComponent<CDataMonoGeoSound>();
-				tempSortListGeoSounds.Add((int)this.geoSoundScrollPanel.Controls[i].ZOrder, dataMonoGeoSound.doi);
+				tempSortListGeoSounds.Add(this.geoSoundScrollPanel.Controls[i].ZOrder, dataMonoGeoSound.doi);
 			}
 			if(tempSortListGeoSounds.Count > 0)
 			{
