@@ -191,7 +191,7 @@ namespace IXNOTOR
 
 		private void Start()
 		{
-			Globals.waiting = (base.gameObject.GetComponent<CWaitingPanel>() as CWaitingPanel);
+			Globals.waiting = base.gameObject.GetComponent<CWaitingPanel>();
 			Globals.waiting.enabled = true;
 
 			UICamera = GameObject.FindWithTag("UICamera").GetComponent<Camera>();
@@ -215,7 +215,7 @@ namespace IXNOTOR
 			dfInputManager manager = GameObject.Find("UI Root").GetComponent<dfInputManager>();
 			manager.UseMouse = false;
 
-			(base.GetComponent<CGuiError>() as CGuiError).enabled = true;
+			base.GetComponent<CGuiError>().enabled = true;
 
 			// The user is marked as not logged in at each start.
 			PlayerPrefs.SetInt("UserLogged", 0);
@@ -235,25 +235,25 @@ namespace IXNOTOR
 
 		private void initComponents()
 		{
-			(base.GetComponent<CGuiConfirmation>() as CGuiConfirmation).enabled = true;
-			(base.GetComponent<CGuiGeoSound>() as CGuiGeoSound).enabled = true;
-			(base.GetComponent<CGuiUserAccount>() as CGuiUserAccount).enabled = true;
-			(base.GetComponent<CGuiUserContact>() as CGuiUserContact).enabled = true;
-			(base.GetComponent<CGuiSoundCourse>() as CGuiSoundCourse).enabled = true;
-			(base.GetComponent<CGuiInformationMessage>() as CGuiInformationMessage).enabled = true;
-			(base.GetComponent<CGuiGeoSoundList>() as CGuiGeoSoundList).enabled = true;
-			(base.GetComponent<CGuiUserHistoryList>() as CGuiUserHistoryList).enabled = true;
-			(base.GetComponent<CGuiUserFavoritesList>() as CGuiUserFavoritesList).enabled = true;
-			(base.GetComponent<CGuiSoundCourseList>() as CGuiSoundCourseList).enabled = true;
-			(base.GetComponent<CGuiUserContactList>() as CGuiUserContactList).enabled = true;
-			(base.GetComponent<CGuiGeoSoundSelector>() as CGuiGeoSoundSelector).enabled = true;
-			(base.GetComponent<CGuiUserContactSelector>() as CGuiUserContactSelector).enabled = true;
-			(base.GetComponent<CGuiShareGeoSound>() as CGuiShareGeoSound).enabled = true;
-			(base.GetComponent<CGuiSharedGeoSound>() as CGuiSharedGeoSound).enabled = true;
-			(base.GetComponent<CGuiChannelSelector>() as CGuiChannelSelector).enabled = true;
-			(base.GetComponent<CGuiSoundLibrary>() as CGuiSoundLibrary).enabled = true;
-			(base.GetComponent<CGuiUserParameters>() as CGuiUserParameters).enabled = true;
-			(base.GetComponent<CGps>() as CGps).enabled = true;
+			base.GetComponent<CGuiConfirmation>().enabled = true;
+			base.GetComponent<CGuiGeoSound>().enabled = true;
+			base.GetComponent<CGuiUserAccount>().enabled = true;
+			base.GetComponent<CGuiUserContact>().enabled = true;
+			base.GetComponent<CGuiSoundCourse>().enabled = true;
+			base.GetComponent<CGuiInformationMessage>().enabled = true;
+			base.GetComponent<CGuiGeoSoundList>().enabled = true;
+			base.GetComponent<CGuiUserHistoryList>().enabled = true;
+			base.GetComponent<CGuiUserFavoritesList>().enabled = true;
+			base.GetComponent<CGuiSoundCourseList>().enabled = true;
+			base.GetComponent<CGuiUserContactList>().enabled = true;
+			base.GetComponent<CGuiGeoSoundSelector>().enabled = true;
+			base.GetComponent<CGuiUserContactSelector>().enabled = true;
+			base.GetComponent<CGuiShareGeoSound>().enabled = true;
+			base.GetComponent<CGuiSharedGeoSound>().enabled = true;
+			base.GetComponent<CGuiChannelSelector>().enabled = true;
+			base.GetComponent<CGuiSoundLibrary>().enabled = true;
+			base.GetComponent<CGuiUserParameters>().enabled = true;
+			base.GetComponent<CGps>().enabled = true;
 		}
 
 		public IEnumerator initMap()
@@ -264,8 +264,8 @@ namespace IXNOTOR
 			this.map.InputsEnabled = true;
 			this.map.UpdateCenterWithLocation = false;
 			this.map.InputDelegate = (UnitySlippyMap.Input.InputDelegate) Delegate.Combine(this.map.InputDelegate, new UnitySlippyMap.Input.InputDelegate(MapInputs));
-			this.map.CurrentZoom = (float)SettingsManager.GetValueFloat(Settings.MAP_CURRENTZOOM);
-			this.map.MaxZoom = (float)SettingsManager.GetValueFloat(Settings.MAP_MAXZOOM);
+			this.map.CurrentZoom = SettingsManager.GetValueFloat(Settings.MAP_CURRENTZOOM);
+			this.map.MaxZoom = SettingsManager.GetValueFloat(Settings.MAP_MAXZOOM);
 			this.layers = new List<Layer>();
 			OSMTileLayer osmLayer = this.map.CreateLayer<OSMTileLayer>("OSM");
 			osmLayer.BaseURL = SettingsManager.GetValue(Settings.MAP_OSM_BASEURL);
@@ -280,7 +280,7 @@ namespace IXNOTOR
 		{
 			if (CUser.Instance.IsConnected)
 			{
-				(base.GetComponent<CGuiUserParameters>() as CGuiUserParameters).LoadCurrentUserParameters(new UserParametersDelegate(this.continueLaunching));
+				base.GetComponent<CGuiUserParameters>().LoadCurrentUserParameters(new UserParametersDelegate(this.continueLaunching));
 			}
 			else
 			{
@@ -317,7 +317,7 @@ namespace IXNOTOR
 			}
 
 			AppliMenu.gameObject.SetActive(false);
-			this.markerHoldDelay = (float)SettingsManager.GetValueFloat(Settings.MAP_MARKER_HOLDDELAY);
+			this.markerHoldDelay = SettingsManager.GetValueFloat(Settings.MAP_MARKER_HOLDDELAY);
 			this.markerHoldTime = Time.time;
 
 			CGuiGeoSound guiGeosound = base.GetComponent<CGuiGeoSound>();
@@ -330,7 +330,7 @@ namespace IXNOTOR
 			this.map.GUIDelegate = (UnitySlippyMap.GUI.GUIDelegate) Delegate.Combine(this.map.GUIDelegate, new UnitySlippyMap.GUI.GUIDelegate(ManageGui));
 
 			//Activate location scripts
-			CLocation locationScript = (base.gameObject.GetComponent<CLocation>() as CLocation);
+			CLocation locationScript = base.gameObject.GetComponent<CLocation>();
 			locationScript.enabled = true;
 			locationScript.InitWithMap(this.map);
 		}
@@ -369,10 +369,10 @@ namespace IXNOTOR
 			var proto = instantiatedUserMarker.gameObject;
 			// A second copy is made from the instantiated prefab, and that first instance is then
 			// destroyed, so only the copy remains as the location marker.
-			var go = (GameObject)Instantiate(proto);
+			var go = Instantiate(proto);
 			this.map.SetLocationMarker<LocationMarker>(go);
 
-			(((Transform)go.transform.parent).GetComponent<LocationMarker>()).OrientationMarker = go.transform;
+			go.transform.parent.GetComponent<LocationMarker>().OrientationMarker = go.transform;
 			DestroyImmediate(proto);
 
 			base.gameObject.GetComponent<CLocation>().RefreshLocationMarkerCoordinate(); 
@@ -506,7 +506,7 @@ namespace IXNOTOR
 			{
 				MBTilesLayer mbTilesLayer = this.map.CreateLayer<MBTilesLayer>("MBTiles");
 				mbTilesLayer.Filepath = filepath;
-				((Component)mbTilesLayer).gameObject.SetActive(false);
+				mbTilesLayer.gameObject.SetActive(false);
 				this.layers.Add(mbTilesLayer);
 			}
 		}
@@ -514,7 +514,7 @@ namespace IXNOTOR
 		public void BringToLoc()
 		{
 			double[] center = Map.Instance.CenterWGS84;
-			(base.gameObject.GetComponent<CLocation>() as CLocation).JumpToPosition(center[0], center[1]);
+			base.gameObject.GetComponent<CLocation>().JumpToPosition(center[0], center[1]);
 		}
 
 		public bool StopMovingMarkerMode()
@@ -881,7 +881,7 @@ namespace IXNOTOR
 
 		private void OnApplicationQuit()
 		{
-			this.map = (UnitySlippyMap.Map)null;
+			this.map = null;
 			CancelInvoke();
 			CAudioManager.FreeAudioManager();
 		}
