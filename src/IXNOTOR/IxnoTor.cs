@@ -263,7 +263,7 @@ namespace IXNOTOR
 			this.map.UseLocation = false;
 			this.map.InputsEnabled = true;
 			this.map.UpdateCenterWithLocation = false;
-			this.map.InputDelegate = (UnitySlippyMap.Input.InputDelegate) Delegate.Combine(this.map.InputDelegate, new UnitySlippyMap.Input.InputDelegate(MapInputs));
+			this.map.InputDelegate += MapInputs;
 			this.map.CurrentZoom = SettingsManager.GetValueFloat(Settings.MAP_CURRENTZOOM);
 			this.map.MaxZoom = SettingsManager.GetValueFloat(Settings.MAP_MAXZOOM);
 			this.layers = new List<Layer>();
@@ -327,7 +327,7 @@ namespace IXNOTOR
 			guiChannel.EndInit();
 
 			this.map.ShowGUIControls = true;
-			this.map.GUIDelegate = (UnitySlippyMap.GUI.GUIDelegate) Delegate.Combine(this.map.GUIDelegate, new UnitySlippyMap.GUI.GUIDelegate(ManageGui));
+			this.map.GUIDelegate += ManageGui;
 
 			//Activate location scripts
 			CLocation locationScript = base.gameObject.GetComponent<CLocation>();
