@@ -711,12 +711,9 @@ namespace IXNOTOR
 				{
 					if (Input.multiTouchEnabled && Input.touchCount > 0)
 					{
-						Touch thisTouch;
-					
 						foreach (Touch touch in Input.touches)
 						{
-							thisTouch = touch;
-							screenPosition = thisTouch.position;
+							screenPosition = touch.position;
 							break;
 						}
 					}
@@ -729,8 +726,8 @@ namespace IXNOTOR
 				// return true and do nothing if the mouse is over a UI
 				if (screenPosition != Vector3.zero)
 				{
-					var controlo = dfInputManager.ControlUnderMouse;
-					if (controlo != null)
+					var control = dfInputManager.ControlUnderMouse;
+					if (control != null)
 					{
 						return true;
 					}
@@ -886,7 +883,7 @@ namespace IXNOTOR
 			CAudioManager.FreeAudioManager();
 		}
 
-		private void Quit(bool flag)
+		private void Quit(bool confirmed)
 		{
 			Application.Quit();
 		}
