@@ -1229,7 +1229,7 @@ namespace IXNOTOR
 		/// </summary>
 		public void DisplaySoundCoursePath(Dictionary<int,Marker> geoMarkers) {
 			// Test this function only in Mode Display Sound Course Path and DIsplay Sound Course Mode
-            if (IxnoTor.Instance.SelectGeoSoundFromMapMode || IxnoTor.Instance.DisplaySoundCoursePathModeMode) {
+            if (IxnoTor.Instance.SelectGeoSoundFromMapMode || IxnoTor.Instance.DisplaySoundCoursePathMode) {
 
 				if(geoMarkers.Count > 0) { 
 					Marker lastMarker = null;
@@ -1280,7 +1280,7 @@ namespace IXNOTOR
 		public void FreeMarkers()
 		{
 			stopMarkerUpdate = true;
-			IxnoTor.Instance.DisplaySoundCoursePathModeMode = false;
+			IxnoTor.Instance.DisplaySoundCoursePathMode = false;
 			IxnoTor.Instance.SelectGeoSoundFromMapMode = false;
 
 			foreach (Marker marker in map.Markers) {
@@ -1485,7 +1485,7 @@ namespace IXNOTOR
                     CGuiSoundCourse guiSoundCourse = IxnoTor.Instance.GetComponent<CGuiSoundCourse>();
                     DisplaySoundCoursePath(guiSoundCourse.GeoMarkers);
                 }
-                else if(IxnoTor.Instance.DisplaySoundCoursePathModeMode)
+                else if(IxnoTor.Instance.DisplaySoundCoursePathMode)
                 {
                     CGuiSoundCourseList guisoldList = IxnoTor.Instance.GetComponent<CGuiSoundCourseList>();
                     DisplaySoundCoursePath(guisoldList.GeoMarkers);

@@ -752,7 +752,7 @@ namespace IXNOTOR
 			CSoundCourse SoundCourse = CSoundCourse.Instance;
 			CGuiGeoSound GuiGeoSound = IxnoTor.Instance.GetComponent<CGuiGeoSound>();
 			GuiGeoSound.ResetSoundCoursePath();
-			IxnoTor.Instance.DisplaySoundCoursePathModeMode = false;
+			IxnoTor.Instance.DisplaySoundCoursePathMode = false;
 			IxnoTor.Instance.SelectGeoSoundFromMapMode = false;
 
 			// The list is cleared before the panel opens, so rows from a previously shown course

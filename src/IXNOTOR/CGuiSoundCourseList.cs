@@ -220,7 +220,7 @@ namespace IXNOTOR
 				marker.MarkerRank = d.geosoundrank;
 				marker.MarkerLinkedToSoundCourse = true;
 			}
-			IxnoTor.Instance.DisplaySoundCoursePathModeMode = true;
+			IxnoTor.Instance.DisplaySoundCoursePathMode = true;
 			guiGeoSound.DisplaySoundCoursePath(geoMarkers);
 		}
 

@@ -32,7 +32,7 @@ namespace IXNOTOR
 		private bool editMode;
 		private bool selectApplicationMode;
 		public bool SelectGeoSoundFromMapMode;
-		public bool DisplaySoundCoursePathModeMode;
+		public bool DisplaySoundCoursePathMode;
 		public bool PlayListMode;
 		private Marker currentMarker;
 		private List<Layer> layers;
