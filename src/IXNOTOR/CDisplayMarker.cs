@@ -271,19 +271,19 @@ namespace IXNOTOR
 			{
 				return widthForZoom[zoom];
 			}
-			float num = 0f;
+			float width = 0f;
 			IEnumerator enumerator = OSM.GetEnumerator();
 			try
 			{
 				while (enumerator.MoveNext())
 				{
-					Transform transform = (Transform)enumerator.Current;
-					if (transform.name.StartsWith("tile_" + zoom + "_"))
+					Transform tile = (Transform)enumerator.Current;
+					if (tile.name.StartsWith("tile_" + zoom + "_"))
 					{
 						// extents are half-sizes, so doubling gives the full width.
-						num = 2f * transform.GetComponent<Renderer>().bounds.extents.x;
-						widthForZoom.Add(zoom, num);
-						return num;
+						width = 2f * tile.GetComponent<Renderer>().bounds.extents.x;
+						widthForZoom.Add(zoom, width);
+						return width;
 					}
 				}
 			}
@@ -327,29 +327,29 @@ namespace IXNOTOR
 				return;
 			}
 			this.LoadingScaleUpdated = true;
-			float num = 1f;
+			float progress = 1f;
 			if (this.marker.DownloadProgress < 1f)
 			{
 				// Progress is divided by 0.08, so 0.04 maps to 0.5 and anything from 0.08 upward
 				// maps to 1 or more.
-				num = this.marker.DownloadProgress / 0.08f;
+				progress = this.marker.DownloadProgress / 0.08f;
 			}
 			else
 			{
 				return;
 			}
-			if (this.RadiusTransform.gameObject.activeInHierarchy && num <= 0.01f)
+			if (this.RadiusTransform.gameObject.activeInHierarchy && progress <= 0.01f)
 			{
 				this.RadiusTransform.gameObject.SetActive(false);
 			}
-			else if (!this.RadiusTransform.gameObject.activeInHierarchy && num >= 0.01f)
+			else if (!this.RadiusTransform.gameObject.activeInHierarchy && progress >= 0.01f)
 			{
 				this.RadiusTransform.gameObject.SetActive(true);
 			}
-			// Example: num 1 gives a target of 0.5, and the alpha moves 10% of the way toward it
+			// Example: progress 1 gives a target of 0.5, and the alpha moves 10% of the way toward it
 			// from its previous value.
-			num = num * 0.4f + 0.1f;
-			this.loadingAlpha = num * 0.1f + this.loadingAlpha * 0.9f;
+			progress = progress * 0.4f + 0.1f;
+			this.loadingAlpha = progress * 0.1f + this.loadingAlpha * 0.9f;
 			if (this.RadiusTransform.gameObject.activeInHierarchy)
 			{
 				this.RadiusTransform.GetComponent<Renderer>().material.color = new Color(1f, 1f, 1f, this.loadingAlpha);
@@ -363,19 +363,19 @@ namespace IXNOTOR
 		/// </summary>
 		public void InitPlayingColor()
 		{
-			string text2;
+			string color;
 			if (this.marker.DataMonoGeoSound.color == null || this.marker.DataMonoGeoSound.color == string.Empty)
 			{
 				// 如果 GeoSound 没有指定颜色，则使用声道默认颜色
-				text2 = CChannel.Instance.CurrentChannel.color;
+				color = CChannel.Instance.CurrentChannel.color;
 			}
 			else
 			{
-				text2 = this.marker.DataMonoGeoSound.color;
+				color = this.marker.DataMonoGeoSound.color;
 			}
-			this.colorNotPlayingMarker = CGraphic.CreateRGBAColor(text2, 64);
-			this.colorPlayingMarker = CGraphic.CreateRGBAColor(text2, 128);
-			this.outlineColor = CGraphic.CreateRGBAColor(text2, 255);
+			this.colorNotPlayingMarker = CGraphic.CreateRGBAColor(color, 64);
+			this.colorPlayingMarker = CGraphic.CreateRGBAColor(color, 128);
+			this.outlineColor = CGraphic.CreateRGBAColor(color, 255);
 			this.SplineCircle.fillColor1 = this.colorNotPlayingMarker;
 			this.SplineCircle.outlineColor1 = this.outlineColor;
 			this.SplineCircle.RefreshMesh();
@@ -396,12 +396,12 @@ namespace IXNOTOR
 				return;
 			}
 			this.updatingPlayingColor = true;
-			bool flag = this.marker.PlayingSoundVolume > 0f;
-			if (this.lastPlayingStatus != flag)
+			bool playing = this.marker.PlayingSoundVolume > 0f;
+			if (this.lastPlayingStatus != playing)
 			{
-				this.SplineCircle.fillColor1 = (flag ? this.colorPlayingMarker : this.colorNotPlayingMarker);
+				this.SplineCircle.fillColor1 = (playing ? this.colorPlayingMarker : this.colorNotPlayingMarker);
 				this.SplineCircle.RefreshMesh();
-				this.lastPlayingStatus = flag;
+				this.lastPlayingStatus = playing;
 			}
 			this.updatingPlayingColor = false;
 		}
@@ -440,15 +440,15 @@ namespace IXNOTOR
 				if (this.marker.MarkerLinkedToSoundCourse)
 				{
 					float radius = this.marker.GetComponent<SphereCollider>().radius;
-					Transform transform = this.GeoSoundTransform.FindChild("CubeRank");
-					if (transform != null)
+					Transform cubeRank = this.GeoSoundTransform.FindChild("CubeRank");
+					if (cubeRank != null)
 					{
-						Transform transform2 = transform.FindChild("Info");
-						transform2.GetComponent<TextMesh>().text = this.marker.MarkerRank.ToString();
-						transform.transform.localPosition = new Vector3(0f, radius * 1.6f, 0f);
+						Transform info = cubeRank.FindChild("Info");
+						info.GetComponent<TextMesh>().text = this.marker.MarkerRank.ToString();
+						cubeRank.transform.localPosition = new Vector3(0f, radius * 1.6f, 0f);
 						if (this.marker.DataMonoGeoSound.borne)
 						{
-							transform.transform.GetComponent<Renderer>().material.color = new Color(1f, 0f, 0f, 0.5f);
+							cubeRank.transform.GetComponent<Renderer>().material.color = new Color(1f, 0f, 0f, 0.5f);
 						}
 					}
 				}
@@ -469,10 +469,10 @@ namespace IXNOTOR
 					this.BorneTransform.gameObject.SetActive(false);
 					this.VoidTransform.gameObject.SetActive(false);
 					this.RadiusTransform.gameObject.SetActive(false);
-					Transform transform = this.GeoSoundTransform.FindChild("CubeRank");
-					if (transform != null)
+					Transform cubeRank = this.GeoSoundTransform.FindChild("CubeRank");
+					if (cubeRank != null)
 					{
-						transform.transform.localPosition = new Vector3(0f, 0.02f, 0f);
+						cubeRank.transform.localPosition = new Vector3(0f, 0.02f, 0f);
 					}
 				}
 				else
@@ -502,35 +502,35 @@ namespace IXNOTOR
 			}
 			// Outline width grows with camera height relative to the radius, so the outline keeps
 			// a similar on-screen weight. A RadiusInMeters of 0 gives infinity here.
-			float num = 100f * (UnityEngine.Camera.main.transform.position.y / (float)this.marker.RadiusInMeters);
+			float outlineWidth = 100f * (UnityEngine.Camera.main.transform.position.y / (float)this.marker.RadiusInMeters);
 			if (UnitySlippyMap.Map.Instance.IsDirty)
 			{
 				return;
 			}
-			if (this.lastRender == num && this.lastRadius == this.marker.RadiusInMeters)
+			if (this.lastRender == outlineWidth && this.lastRadius == this.marker.RadiusInMeters)
 			{
 				return;
 			}
-			this.lastRender = num;
+			this.lastRender = outlineWidth;
 			this.lastRadius = this.marker.RadiusInMeters;
-			float num2 = WidthForZoom(UnitySlippyMap.Map.Instance.RoundedZoom);
-			float num3 = (float)UnitySlippyMap.Map.Instance.TileResolution * (float)UnitySlippyMap.Map.Instance.RoundedMetersPerPixel;
+			float width = WidthForZoom(UnitySlippyMap.Map.Instance.RoundedZoom);
+			float tileSize = (float)UnitySlippyMap.Map.Instance.TileResolution * (float)UnitySlippyMap.Map.Instance.RoundedMetersPerPixel;
 			// World scale = tile world width × radius / (tile scale setting × tile size in
 			// meters), times fixed factors. The result is 0 when WidthForZoom finds no tile yet,
 			// in which case nothing is rescaled.
-			float num4 = 200f * num2 * (float)this.marker.RadiusInMeters / (SettingsManager.GetValueFloat(Settings.MAP_TILE_SCALE) * num3) * 0.002139069f;
-			if (num4 > 0f)
+			float radiusScale = 200f * width * (float)this.marker.RadiusInMeters / (SettingsManager.GetValueFloat(Settings.MAP_TILE_SCALE) * tileSize) * 0.002139069f;
+			if (radiusScale > 0f)
 			{
-				this.SphereTransform.localScale = new Vector3(num4, num4, num4);
-				SphereCollider component = this.mainObj.GetComponent<SphereCollider>();
+				this.SphereTransform.localScale = new Vector3(radiusScale, radiusScale, radiusScale);
+				SphereCollider collider = this.mainObj.GetComponent<SphereCollider>();
 				// Collider radius is kept at 2.3 times the sphere scale; playShowMarker uses the
 				// same factor.
-				component.radius = num4 * 2.3f;
+				collider.radius = radiusScale * 2.3f;
 				this.updateSpline();
 			}
 			else
 			{
-				Debug.Log("width: " + num2 + " / Map.Instance.RoundedZoom: " + UnitySlippyMap.Map.Instance.RoundedZoom);
+				Debug.Log("width: " + width + " / Map.Instance.RoundedZoom: " + UnitySlippyMap.Map.Instance.RoundedZoom);
 			}
 		}
 
