@@ -366,7 +366,7 @@ namespace IXNOTOR
 			string color;
 			if (this.marker.DataMonoGeoSound.color == null || this.marker.DataMonoGeoSound.color == string.Empty)
 			{
-				// 如果 GeoSound 没有指定颜色，则使用声道默认颜色
+				// A geosound without a colour of its own takes the channel's colour
 				color = CChannel.Instance.CurrentChannel.color;
 			}
 			else
