@@ -255,7 +255,7 @@ namespace UnitySlippyMap
 		public CDataMonoGeoSound DataMonoGeoSound {
 			get{
 				if(dataMonoGeoSound == null && gameObject.GetComponent<CDataMonoGeoSound>()!=null){
-					dataMonoGeoSound = (gameObject.GetComponent<CDataMonoGeoSound>() as CDataMonoGeoSound);		
+					dataMonoGeoSound = gameObject.GetComponent<CDataMonoGeoSound>();		
 				}
 				return dataMonoGeoSound;
 			}
