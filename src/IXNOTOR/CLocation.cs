@@ -131,8 +131,8 @@ namespace IXNOTOR
 			
 			// The drag delta is scaled by 0.00001 and divided by zoom, so the same pixel drag
 			// moves fewer degrees when zoomed in.
-			double pixelMoveLg = deltaX * 0.00001f / (double)_map.CurrentZoom;
-			double pixelMoveLat = deltaY * 0.00001f / (double)_map.CurrentZoom;	
+			double pixelMoveLg = deltaX * 0.00001f / _map.CurrentZoom;
+			double pixelMoveLat = deltaY * 0.00001f / _map.CurrentZoom;	
 			_map.CenterWGS84 = new double[]{_map.CenterWGS84[0] + pixelMoveLg, _map.CenterWGS84[1] + pixelMoveLat};
 			JumpToPosition(_map.CenterWGS84[0], _map.CenterWGS84[1]);
 		}
@@ -488,9 +488,6 @@ namespace IXNOTOR
 		////// Methodes privées
 		//Locate : GPS ou IP
 		public IEnumerator Locate(){		//INFO public car appelée depuis GuiTother
-			bool done = false;
-			bool success = false;
-
 			if (CUserParameters.Instance.IsLocation)			// optional
 			{
 				yield return StartCoroutine(GetCountryCodeViaGPS());
