@@ -607,24 +607,24 @@ namespace IXNOTOR
 				
 				
 				//longitude
-				int lpos = www.text.IndexOf("longitude") + 9 + 3;
-				int llen = www.text.IndexOf(',', lpos) - 1;			//- 1 to eliminate last '"'
+				int valueStart = www.text.IndexOf("longitude") + 9 + 3;
+				int valueEnd = www.text.IndexOf(',', valueStart) - 1;			//- 1 to eliminate last '"'
 				
 				// If parsing fails the coordinate becomes 0, which Locate treats as "no location
 				// found" only when both coordinates are 0.
-				if (!double.TryParse(www.text.Substring(lpos, llen - lpos), NumberStyles.Any, CultureInfo.InvariantCulture, out _longitude)) {
+				if (!double.TryParse(www.text.Substring(valueStart, valueEnd - valueStart), NumberStyles.Any, CultureInfo.InvariantCulture, out _longitude)) {
 					_longitude = 0.0d;
 				}
 				
 				//latitude
-				lpos = www.text.IndexOf("latitude") + 8 + 3;
-				llen = www.text.IndexOf(',', lpos) - 1;	//- 1 to eliminate last '"'
+				valueStart = www.text.IndexOf("latitude") + 8 + 3;
+				valueEnd = www.text.IndexOf(',', valueStart) - 1;	//- 1 to eliminate last '"'
 
-				string latTxt = www.text.Substring(lpos, llen - lpos);
+				string latTxt = www.text.Substring(valueStart, valueEnd - valueStart);
 				if (!double.TryParse(latTxt, NumberStyles.Any, CultureInfo.InvariantCulture, out _latitude)) {
 					_latitude = 0.0d;
 				}
-				Debug.Log("lat: " + www.text.Substring(lpos, llen - lpos) + ": " + latTxt + " >> " +_latitude);
+				Debug.Log("lat: " + www.text.Substring(valueStart, valueEnd - valueStart) + ": " + latTxt + " >> " +_latitude);
 				
 				
 				Debug.Log("#######" + _longitude + ", " + _latitude);
@@ -658,18 +658,18 @@ namespace IXNOTOR
 				Debug.Log("CountryCode from IP: " + countryCode);
 				
 				//longitude
-				int lpos = www.text.IndexOf("longitude") + 9 + 3;
-				int llen = www.text.IndexOf(',', lpos) - 1;    	//- 1 to eliminate last '"'
+				int valueStart = www.text.IndexOf("longitude") + 9 + 3;
+				int valueEnd = www.text.IndexOf(',', valueStart) - 1;    	//- 1 to eliminate last '"'
 				
-				if (!double.TryParse(www.text.Substring(lpos, llen - lpos), NumberStyles.Any, CultureInfo.InvariantCulture, out _longitude)) {
+				if (!double.TryParse(www.text.Substring(valueStart, valueEnd - valueStart), NumberStyles.Any, CultureInfo.InvariantCulture, out _longitude)) {
 					_longitude = 0.0d;
 				}
 				
 				//latitude
-				lpos = www.text.IndexOf("latitude") + 8 + 3;
-				llen = www.text.IndexOf(',', lpos) - 1; 	//- 1 to eliminate last '"'
+				valueStart = www.text.IndexOf("latitude") + 8 + 3;
+				valueEnd = www.text.IndexOf(',', valueStart) - 1; 	//- 1 to eliminate last '"'
 				
-				string latTxt = www.text.Substring(lpos, llen - lpos);
+				string latTxt = www.text.Substring(valueStart, valueEnd - valueStart);
 				if (!double.TryParse(latTxt, NumberStyles.Any, CultureInfo.InvariantCulture, out _latitude)) {
 					_latitude = 0.0d;
 				}
