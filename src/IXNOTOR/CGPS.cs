@@ -181,25 +181,25 @@ namespace IXNOTOR {
 			}
 			
 			float heading = 0;
-			float param = Input.compass.trueHeading;
+			float reading = Input.compass.trueHeading;
 			
-			param %= 360;
+			reading %= 360;
 
             // The wrap across 0/360 is unwound so the blend does not swing through 180; for
             // example, last 355 and reading 5 is treated as last -5.
-            if (lastHeading > 270 && lastHeading <= 360 && param >=0 && param < 90) {
+            if (lastHeading > 270 && lastHeading <= 360 && reading >=0 && reading < 90) {
             	lastHeading -= 360;
             }
-	        else if (lastHeading >=0 && lastHeading < 90 && param > 270 && param <= 360) {
+	        else if (lastHeading >=0 && lastHeading < 90 && reading > 270 && reading <= 360) {
 	            lastHeading += 360;
 	        }
 	        
 	        // Near north the filter is ten times slower, 1% against 5% per call.
-	        if (param > 350 || param < 10) {
-	        	heading = lastHeading * 0.99F + param * 0.01F;
+	        if (reading > 350 || reading < 10) {
+	        	heading = lastHeading * 0.99F + reading * 0.01F;
 	        }
 	        else {
-	        	heading = lastHeading * 0.95F + param * 0.05F;
+	        	heading = lastHeading * 0.95F + reading * 0.05F;
 	        }
 			
 			// The result can fall outside 0 to 360 after unwrapping.
