@@ -86,14 +86,14 @@ namespace IXNOTOR
 			}
 
 			// Step per frame grows with drag length: 100 px moves 0.0001 degrees each frame.
-			float addLon = distance * 0.000001f;
+			float step = distance * 0.000001f;
 
 			locationMarker.transform.localEulerAngles = new Vector3( 0, angle , 0);
 
 			// Longitude uses sin and latitude uses cos of the heading, so a heading of 0 moves
 			// north.
-			double lon = Map.Instance.GetLocationMarkerLongitude()  + (addLon* Mathf.Sin((locationMarker.transform.localEulerAngles.y)*Mathf.Deg2Rad));
-			double lat = Map.Instance.GetLocationMarkerLatitude()  + (addLon* Mathf.Cos((locationMarker.transform.localEulerAngles.y)*Mathf.Deg2Rad));
+			double lon = Map.Instance.GetLocationMarkerLongitude()  + (step* Mathf.Sin((locationMarker.transform.localEulerAngles.y)*Mathf.Deg2Rad));
+			double lat = Map.Instance.GetLocationMarkerLatitude()  + (step* Mathf.Cos((locationMarker.transform.localEulerAngles.y)*Mathf.Deg2Rad));
 
 			Map.Instance.CenterWGS84 = new double[]{lon, lat};
 
@@ -130,9 +130,9 @@ namespace IXNOTOR
 
 		private void updateZOrder()
 		{
-			dfControl  d = mainControl.GetRootContainer();
+			dfControl  root = mainControl.GetRootContainer();
 			// Puts the pad's root container at ZOrder 35, below the header panel's 49.
-			d.ZOrder = 35;
+			root.ZOrder = 35;
 		}
 	}
 }
