@@ -70,9 +70,7 @@ namespace IXNOTOR
 
 		public void updateDraggingPosition()
 		{
-			var pos = new Vector2();
-			
-			pos = new Vector2( Input.mousePosition.x, Input.mousePosition.y);
+			var pos = new Vector2( Input.mousePosition.x, Input.mousePosition.y);
 
 			// Atan2(dx, dy) measures the angle from screen up, clockwise, so it can be used
 			// directly as a Y rotation.
