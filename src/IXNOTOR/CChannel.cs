@@ -226,10 +226,10 @@ namespace IXNOTOR
 		/// </summary>
 		public void genericActionDelegate (WebRequest webRequest, string returnedString)
 		{
-			var jdata2 = MiniJSON.Json.Deserialize (returnedString) as Dictionary<string,object>;
+			var jdata = MiniJSON.Json.Deserialize (returnedString) as Dictionary<string,object>;
 
             Debug.Log(returnedString);
-            if (checkJsonErrorStatus (ref jdata2)) {
+            if (checkJsonErrorStatus (ref jdata)) {
 			} else {
 				CError.Instance.PushJSonError (returnedString, webRequest.actionName);
 			}
@@ -241,7 +241,7 @@ namespace IXNOTOR
 			if (callBacksAction.ContainsKey (webRequest.actionName)) {
 				ChannelActionDelegate callBack = callBacksAction [webRequest.actionName];
 				callBacksAction.Remove (webRequest.actionName);
-				callBack (jdata2);
+				callBack (jdata);
 			}
 		}
 
@@ -527,17 +527,17 @@ namespace IXNOTOR
 		{
 			List<CDataChannel> resultList = new List<CDataChannel> ();
 
-			var jdata2 = MiniJSON.Json.Deserialize (returnedString) as Dictionary<string,object>;
+			var jdata = MiniJSON.Json.Deserialize (returnedString) as Dictionary<string,object>;
 
-			if (checkJsonErrorStatus (ref jdata2)) {
+			if (checkJsonErrorStatus (ref jdata)) {
 				// MiniJSON returns whole numbers as long, so the count is unboxed as long before
 				// converting. The loop trusts nbItem and indexes "channels" by it, so the list
 				// must hold at least nbItem entries.
-				int nb = Mathf.FloorToInt ((long)jdata2 ["nbItem"]);
-				for(int i=0; i<nb; ++i)
+				int nbItem = Mathf.FloorToInt ((long)jdata ["nbItem"]);
+				for(int i=0; i<nbItem; ++i)
 				{
 					CDataChannel channelData = new CDataChannel ();
-					resultList.Add (PopulateChannel (ref channelData, (Dictionary<string, System.Object>)((List<System.Object>)jdata2 ["channels"])[i]));
+					resultList.Add (PopulateChannel (ref channelData, (Dictionary<string, System.Object>)((List<System.Object>)jdata ["channels"])[i]));
 				}
 			} else {
 				CError.Instance.PushJSonError (returnedString, webRequest.actionName);
