@@ -83,8 +83,8 @@ namespace IXNOTOR
 
             CData.BindData<CDataChannel>(channel, ref panel);
 
-            dfLabel similar = panel.Find<dfLabel>("HeaderTitle");
-            similar.Text = channel.title;
+            dfLabel headerTitle = panel.Find<dfLabel>("HeaderTitle");
+            headerTitle.Text = channel.title;
 
             dfScrollPanel scrollPanel = panel.Find<dfScrollPanel>("Scroll Panel");
             scrollPanel.Reset();
@@ -114,8 +114,8 @@ namespace IXNOTOR
         {
             // The event control sits inside the entry that holds the channel component. If the
             // parent has none, the panel does not open.
-            CDataMonoChannel ixnotorData = control.Parent.GetComponent<CDataMonoChannel>();
-            OpenChannelPanel(ixnotorData);
+            CDataMonoChannel channelData = control.Parent.GetComponent<CDataMonoChannel>();
+            OpenChannelPanel(channelData);
         }
         public void OpenChannelPanel(CDataChannel data)
         {
