@@ -284,7 +284,7 @@ namespace IXNOTOR
 				Invoke("setMarkerDirty", 3);
 			}
 			
-			double cutFrequency = 0.8;
+			double cameraCutFrequency = 0.8;
 			
 			
 			
@@ -293,21 +293,21 @@ namespace IXNOTOR
 				// Exponential smoothing: each step keeps 80% of the old camera centre and adds 20%
 				// of the target, so a 1.0 gap shrinks to 0.8, then 0.64, and reaches under 0.1
 				// after about 11 steps.
-				_filteredCameraLongitude = _longitude * (1 - cutFrequency) + _filteredCameraLongitude * cutFrequency;
-				_filteredCameraLatitude = _latitude * (1 - cutFrequency) + _filteredCameraLatitude * cutFrequency;
+				_filteredCameraLongitude = _longitude * (1 - cameraCutFrequency) + _filteredCameraLongitude * cameraCutFrequency;
+				_filteredCameraLatitude = _latitude * (1 - cameraCutFrequency) + _filteredCameraLatitude * cameraCutFrequency;
 				_map.CenterWGS84 = new double[]{_filteredCameraLongitude, _filteredCameraLatitude};
 			}
 			
 			
-			double cutFrequency2 = 0.99;
+			double markerCutFrequency = 0.99;
 			
 			if(_userIsReachingCamera){
-				cutFrequency2 = 0.8;
+				markerCutFrequency = 0.8;
 			}
 			
 			//Filt
-			_filteredLongitude = _longitude * (1 - cutFrequency2) + _filteredLongitude * cutFrequency2;
-			_filteredLatitude = _latitude * (1 - cutFrequency2) + _filteredLatitude * cutFrequency2;
+			_filteredLongitude = _longitude * (1 - markerCutFrequency) + _filteredLongitude * markerCutFrequency;
+			_filteredLatitude = _latitude * (1 - markerCutFrequency) + _filteredLatitude * markerCutFrequency;
 			
 			
 			_map.SetLocationMarkerCoordinate(_filteredLongitude, _filteredLatitude);
