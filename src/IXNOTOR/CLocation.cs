@@ -131,8 +131,8 @@ namespace IXNOTOR
 			
 			// The drag delta is scaled by 0.00001 and divided by zoom, so the same pixel drag
 			// moves fewer degrees when zoomed in.
-			double pixelMoveLg = deltaX * 0.00001f / (double)_map.CurrentZoom;
-			double pixelMoveLat = deltaY * 0.00001f / (double)_map.CurrentZoom;	
+			double pixelMoveLg = deltaX * 0.00001f / _map.CurrentZoom;
+			double pixelMoveLat = deltaY * 0.00001f / _map.CurrentZoom;	
 			_map.CenterWGS84 = new double[]{_map.CenterWGS84[0] + pixelMoveLg, _map.CenterWGS84[1] + pixelMoveLat};
 			JumpToPosition(_map.CenterWGS84[0], _map.CenterWGS84[1]);
 		}
@@ -284,7 +284,7 @@ namespace IXNOTOR
 				Invoke("setMarkerDirty", 3);
 			}
 			
-			double cutFrequency = 0.8;
+			double cameraCutFrequency = 0.8;
 			
 			
 			
@@ -293,21 +293,21 @@ namespace IXNOTOR
 				// Exponential smoothing: each step keeps 80% of the old camera centre and adds 20%
 				// of the target, so a 1.0 gap shrinks to 0.8, then 0.64, and reaches under 0.1
 				// after about 11 steps.
-				_filteredCameraLongitude = _longitude * (1 - cutFrequency) + _filteredCameraLongitude * cutFrequency;
-				_filteredCameraLatitude = _latitude * (1 - cutFrequency) + _filteredCameraLatitude * cutFrequency;
+				_filteredCameraLongitude = _longitude * (1 - cameraCutFrequency) + _filteredCameraLongitude * cameraCutFrequency;
+				_filteredCameraLatitude = _latitude * (1 - cameraCutFrequency) + _filteredCameraLatitude * cameraCutFrequency;
 				_map.CenterWGS84 = new double[]{_filteredCameraLongitude, _filteredCameraLatitude};
 			}
 			
 			
-			double cutFrequency2 = 0.99;
+			double markerCutFrequency = 0.99;
 			
 			if(_userIsReachingCamera){
-				cutFrequency2 = 0.8;
+				markerCutFrequency = 0.8;
 			}
 			
 			//Filt
-			_filteredLongitude = _longitude * (1 - cutFrequency2) + _filteredLongitude * cutFrequency2;
-			_filteredLatitude = _latitude * (1 - cutFrequency2) + _filteredLatitude * cutFrequency2;
+			_filteredLongitude = _longitude * (1 - markerCutFrequency) + _filteredLongitude * markerCutFrequency;
+			_filteredLatitude = _latitude * (1 - markerCutFrequency) + _filteredLatitude * markerCutFrequency;
 			
 			
 			_map.SetLocationMarkerCoordinate(_filteredLongitude, _filteredLatitude);
@@ -488,9 +488,6 @@ namespace IXNOTOR
 		////// Methodes privées
 		//Locate : GPS ou IP
 		public IEnumerator Locate(){		//INFO public car appelée depuis GuiTother
-			bool done = false;
-			bool success = false;
-
 			if (CUserParameters.Instance.IsLocation)			// optional
 			{
 				yield return StartCoroutine(GetCountryCodeViaGPS());
@@ -610,24 +607,24 @@ namespace IXNOTOR
 				
 				
 				//longitude
-				int lpos = www.text.IndexOf("longitude") + 9 + 3;
-				int llen = www.text.IndexOf(',', lpos) - 1;			//- 1 to eliminate last '"'
+				int valueStart = www.text.IndexOf("longitude") + 9 + 3;
+				int valueEnd = www.text.IndexOf(',', valueStart) - 1;			//- 1 to eliminate last '"'
 				
 				// If parsing fails the coordinate becomes 0, which Locate treats as "no location
 				// found" only when both coordinates are 0.
-				if (!double.TryParse(www.text.Substring(lpos, llen - lpos), NumberStyles.Any, CultureInfo.InvariantCulture, out _longitude)) {
+				if (!double.TryParse(www.text.Substring(valueStart, valueEnd - valueStart), NumberStyles.Any, CultureInfo.InvariantCulture, out _longitude)) {
 					_longitude = 0.0d;
 				}
 				
 				//latitude
-				lpos = www.text.IndexOf("latitude") + 8 + 3;
-				llen = www.text.IndexOf(',', lpos) - 1;	//- 1 to eliminate last '"'
+				valueStart = www.text.IndexOf("latitude") + 8 + 3;
+				valueEnd = www.text.IndexOf(',', valueStart) - 1;	//- 1 to eliminate last '"'
 
-				string latTxt = www.text.Substring(lpos, llen - lpos);
+				string latTxt = www.text.Substring(valueStart, valueEnd - valueStart);
 				if (!double.TryParse(latTxt, NumberStyles.Any, CultureInfo.InvariantCulture, out _latitude)) {
 					_latitude = 0.0d;
 				}
-				Debug.Log("lat: " + www.text.Substring(lpos, llen - lpos) + ": " + latTxt + " >> " +_latitude);
+				Debug.Log("lat: " + www.text.Substring(valueStart, valueEnd - valueStart) + ": " + latTxt + " >> " +_latitude);
 				
 				
 				Debug.Log("#######" + _longitude + ", " + _latitude);
@@ -661,18 +658,18 @@ namespace IXNOTOR
 				Debug.Log("CountryCode from IP: " + countryCode);
 				
 				//longitude
-				int lpos = www.text.IndexOf("longitude") + 9 + 3;
-				int llen = www.text.IndexOf(',', lpos) - 1;    	//- 1 to eliminate last '"'
+				int valueStart = www.text.IndexOf("longitude") + 9 + 3;
+				int valueEnd = www.text.IndexOf(',', valueStart) - 1;    	//- 1 to eliminate last '"'
 				
-				if (!double.TryParse(www.text.Substring(lpos, llen - lpos), NumberStyles.Any, CultureInfo.InvariantCulture, out _longitude)) {
+				if (!double.TryParse(www.text.Substring(valueStart, valueEnd - valueStart), NumberStyles.Any, CultureInfo.InvariantCulture, out _longitude)) {
 					_longitude = 0.0d;
 				}
 				
 				//latitude
-				lpos = www.text.IndexOf("latitude") + 8 + 3;
-				llen = www.text.IndexOf(',', lpos) - 1; 	//- 1 to eliminate last '"'
+				valueStart = www.text.IndexOf("latitude") + 8 + 3;
+				valueEnd = www.text.IndexOf(',', valueStart) - 1; 	//- 1 to eliminate last '"'
 				
-				string latTxt = www.text.Substring(lpos, llen - lpos);
+				string latTxt = www.text.Substring(valueStart, valueEnd - valueStart);
 				if (!double.TryParse(latTxt, NumberStyles.Any, CultureInfo.InvariantCulture, out _latitude)) {
 					_latitude = 0.0d;
 				}
