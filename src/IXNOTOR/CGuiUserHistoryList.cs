@@ -159,23 +159,23 @@ public class CGuiUserHistoryList : CGuiDialog
 
             foreach (var geoSound in geoSounds)
             {
-                dfPanel groTemp = UnityEngine.Object.Instantiate(prefab) as dfPanel;
-                groTemp.gameObject.AddComponent<CDataMonoGeoSound>().Init<CDataGeoSound, CDataMonoGeoSound>(geoSound);
+                dfPanel row = UnityEngine.Object.Instantiate(prefab) as dfPanel;
+                row.gameObject.AddComponent<CDataMonoGeoSound>().Init<CDataGeoSound, CDataMonoGeoSound>(geoSound);
 
-                scrollPanel.AddControl(groTemp);
-                groTemp.ZOrder = i++;
-                groTemp.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
+                scrollPanel.AddControl(row);
+                row.ZOrder = i++;
+                row.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
 
             
 
                 var detailGeoLabel = (geoSound.history_creationdate != string.Empty) ? geoSound.history_creationdate + " - " : string.Empty;
 
-                groTemp.Find<dfLabel>("GeoLabel").Text = detailGeoLabel + geoSound.title;
+                row.Find<dfLabel>("GeoLabel").Text = detailGeoLabel + geoSound.title;
                 // An empty author falls back to the owner name.
-                groTemp.Find<dfLabel>("GeoAuthor").Text = geoSound.author.Length > 0 ? geoSound.author : geoSound.owner;
+                row.Find<dfLabel>("GeoAuthor").Text = geoSound.author.Length > 0 ? geoSound.author : geoSound.owner;
 
 
-                var deleteGeosound = groTemp.Find<dfButton>("DeleteGeoSound");
+                var deleteGeosound = row.Find<dfButton>("DeleteGeoSound");
                 if (deleteGeosound != null)
                 {
                     // Deleting the sound is only enabled for its owner.
@@ -189,7 +189,7 @@ public class CGuiUserHistoryList : CGuiDialog
                     }
                 }
 
-                dfCheckbox favoriteCheckbox = groTemp.Find<dfCheckbox>("FavoritesCheckbox");
+                dfCheckbox favoriteCheckbox = row.Find<dfCheckbox>("FavoritesCheckbox");
                 if (favoriteCheckbox != null)
                 {
                     // Events are muted while setting the checkbox so that binding does not trigger
