@@ -82,15 +82,15 @@ namespace IXNOTOR {
 		void bindUserResources(ref List<CDataUser> userContacts, ref dfScrollPanel scrollPanel, dfControl prefab, bool editmode, bool ownermode) {
 			if (scrollPanel != null) {
 				foreach (CDataUser entry in userContacts) {
-					dfPanel cr = UnityEngine.Object.Instantiate(prefab) as dfPanel;
-					cr.gameObject.AddComponent<CDataMonoUser>().Init<CDataUser, CDataMonoUser>(entry);
-					scrollPanel.AddControl(cr);
+					dfPanel row = UnityEngine.Object.Instantiate(prefab) as dfPanel;
+					row.gameObject.AddComponent<CDataMonoUser>().Init<CDataUser, CDataMonoUser>(entry);
+					scrollPanel.AddControl(row);
 					// Count is read after AddControl, so one is taken off and the first row sits at
 					// 0; for example, with rows of height 40 the second row is at y 40.
-					cr.RelativePosition = new Vector3(0, (scrollPanel.Controls.Count - 1) * cr.Size.y);
-					cr.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
-					cr.Find<dfLabel>("ContactLabel").Text = entry.fullname;
-					cr.Find<dfWebSprite>("avatarfilename").URL = entry.avatarfilename;
+					row.RelativePosition = new Vector3(0, (scrollPanel.Controls.Count - 1) * row.Size.y);
+					row.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
+					row.Find<dfLabel>("ContactLabel").Text = entry.fullname;
+					row.Find<dfWebSprite>("avatarfilename").URL = entry.avatarfilename;
 				}
 				scrollPanel.Reset();
 			}
@@ -118,14 +118,14 @@ namespace IXNOTOR {
 		/// confirmation panel, which removes the row and asks the server to delete.
 		/// </summary>
 		void DeleteContact(bool flagDisplayConfPanel, dfControl control) {
-			CDataMonoUser cmu = control.Parent.GetComponent<CDataMonoUser>();
+			CDataMonoUser user = control.Parent.GetComponent<CDataMonoUser>();
 
 			if (flagDisplayConfPanel) {
-				CGuiConfirmation cgc = IxnoTor.Instance.GetComponent<CGuiConfirmation>();
-				cgc.OpenConfirmationPanel(MessageID.MESS_deletecontact, control, DeleteContact);
+				CGuiConfirmation confirmation = IxnoTor.Instance.GetComponent<CGuiConfirmation>();
+				confirmation.OpenConfirmationPanel(MessageID.MESS_deletecontact, control, DeleteContact);
 			}
-			else if (cmu != null) {
-				CUserContact.Instance.deleteUserContact(cmu.userdoi, DeleteContactDelegate);
+			else if (user != null) {
+				CUserContact.Instance.deleteUserContact(user.userdoi, DeleteContactDelegate);
 				// The row is removed at once, without waiting for the server's answer.
 				contactsScrollPanel.RemoveControl(control.Parent);
 			}

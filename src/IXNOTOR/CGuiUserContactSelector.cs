@@ -65,12 +65,12 @@ namespace IXNOTOR {
 							continue;
 					}
 
-					dfPanel cr = UnityEngine.Object.Instantiate(prefab) as dfPanel;
-					cr.gameObject.AddComponent<CDataMonoUser>().Init<CDataUser, CDataMonoUser>(entry);
-					scrollPanel.AddControl(cr);
-					cr.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
-					cr.Find<dfLabel>("ContactLabel").Text = entry.fullname;
-					cr.Find<dfWebSprite>("avatarfilename").URL = entry.avatarfilename;
+					dfPanel row = UnityEngine.Object.Instantiate(prefab) as dfPanel;
+					row.gameObject.AddComponent<CDataMonoUser>().Init<CDataUser, CDataMonoUser>(entry);
+					scrollPanel.AddControl(row);
+					row.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
+					row.Find<dfLabel>("ContactLabel").Text = entry.fullname;
+					row.Find<dfWebSprite>("avatarfilename").URL = entry.avatarfilename;
 				}
 				scrollPanel.Reset();
 			}
@@ -88,13 +88,13 @@ namespace IXNOTOR {
 		}
 
 		void SelectContact(dfControl control) {
-			CDataMonoUser cmu = control.Parent.GetComponent<CDataMonoUser>();
-			if (cmu != null) {
+			CDataMonoUser user = control.Parent.GetComponent<CDataMonoUser>();
+			if (user != null) {
 				// The row is removed before the delegate runs, so the same contact cannot be
 				// picked again while the dialog stays open.
 				contactsScrollPanel.RemoveControl(control.Parent);
 				if (contactSelectDelegate != null)
-					contactSelectDelegate(cmu);
+					contactSelectDelegate(user);
 			}
 		}
 		
