@@ -159,10 +159,10 @@ namespace IXNOTOR
 
                     if(checkbox != null)
                     {
-                        ((dfControl)checkbox).GetComponent<CButton>().ignoreEvents = true;
+                        checkbox.GetComponent<CButton>().ignoreEvents = true;
                         // A non-empty favoriteDoi means the sound is already a favorite.
                         checkbox.IsChecked = !string.IsNullOrEmpty(g.favoriteDoi);
-                        ((dfControl)checkbox).GetComponent<CButton>().ignoreEvents = false;
+                        checkbox.GetComponent<CButton>().ignoreEvents = false;
                     }
                 }
 
