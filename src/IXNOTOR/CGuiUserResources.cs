@@ -318,12 +318,12 @@ namespace IXNOTOR
             
             if (geoSound != null)
             {
-                dfCheckbox c = (dfCheckbox)control;
+                dfCheckbox checkbox = (dfCheckbox)control;
                       
                 // By the time this event arrives, the checkbox already shows its new state, so
                 // unchecked means the user just removed the favorite. The delete needs
                 // favoriteDoi, the favorite record, as well as the sound doi.
-                if (c.IsChecked == false)
+                if (checkbox.IsChecked == false)
                     CUserFavorites.Instance.deleteUserFavorites(geoSound.favoriteDoi, geoSound.doi, ToggleFavoritesDelegate);
                 else
                     CUserFavorites.Instance.createUserFavorites(geoSound.doi, ToggleFavoritesDelegate);
@@ -346,9 +346,9 @@ namespace IXNOTOR
             
             if (geoSound != null)
             {
-                dfCheckbox c = (dfCheckbox)control;
+                dfCheckbox checkbox = (dfCheckbox)control;
                       
-                if (c.IsChecked == false)
+                if (checkbox.IsChecked == false)
                     CUserFavorites.Instance.deleteUserFavorites(geoSound.favoriteDoi, geoSound.doi, ToggleHistoryFavoritesDelegate);
                 else
                     CUserFavorites.Instance.createUserFavorites(geoSound.doi, ToggleHistoryFavoritesDelegate);
