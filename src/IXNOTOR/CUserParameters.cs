@@ -121,7 +121,7 @@ namespace IXNOTOR {
 			if (checkJsonErrorStatus (ref j)) {
 				// nbItem is a long in MiniJSON output; only the first row of usersparameters is
 				// used.
-				int nbItem = Mathf.FloorToInt ((float)(long)j ["nbItem"]);
+				int nbItem = Mathf.FloorToInt ((long)j ["nbItem"]);
 				if (nbItem > 0) {
 					PopulateUserParameters (ref userParameters, (Dictionary<string, object>)((List<object>)j ["usersparameters"])[0]);
 				}
