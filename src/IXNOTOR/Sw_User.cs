@@ -362,7 +362,6 @@ namespace IXNOTOR
 								ResetUserPref ();
 								resetUser ();
 				
-								CGuiChannelSelector geoMessageSender = IxnoTor.Instance.GetComponent<CGuiChannelSelector> ();
 								if (CChannel.Instance.CurrentChannel.doi == "Private") {
 						IxnoTor.Instance.GetComponent<CGuiChannelSelector> ().SetCurrentChanel ("Public");
 								}
