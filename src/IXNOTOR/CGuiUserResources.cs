@@ -240,17 +240,17 @@ namespace IXNOTOR
             CGuiUserResources.clearScrollPanel(scrollPanel);
             if (scrollPanel != null)
             {                              
-                foreach (CDataUser g in userContacts)
+                foreach (CDataUser contact in userContacts)
                 {
                     dfPanel panel = Instantiate(prefab) as dfPanel;
 
-                    panel.gameObject.AddComponent<CDataMonoUser>().Init<CDataUser, CDataMonoUser>(g);
+                    panel.gameObject.AddComponent<CDataMonoUser>().Init<CDataUser, CDataMonoUser>(contact);
         
                     scrollPanel.AddControl(panel);
                     panel.RelativePosition = new Vector3(0,(scrollPanel.Controls.Count-1)*panel.Size.y);
                     panel.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
-                    panel.Find<dfLabel>("ContactLabel").Text = g.fullname;   
-                    panel.Find<dfWebSprite>("avatarfilename").URL = g.avatarfilename;
+                    panel.Find<dfLabel>("ContactLabel").Text = contact.fullname;   
+                    panel.Find<dfWebSprite>("avatarfilename").URL = contact.avatarfilename;
                 }
 
                 scrollPanel.Reset();
