@@ -308,12 +308,12 @@ namespace IXNOTOR
 			if (goUserAccountNPSEPanel.activeInHierarchy){
 					dfPanel userAccountNPSEPanel=goUserAccountNPSEPanel.GetComponent<dfPanel>();
 					
-					dfTextbox edData=userAccountNPSEPanel.Find<dfTextbox>("BindEdit_information");
+					dfTextbox information=userAccountNPSEPanel.Find<dfTextbox>("BindEdit_information");
 					// The description is edited through an immediate-mode TextArea drawn over the
 					// textbox's screen rectangle. The buffer persists across frames and is copied
 					// into the textbox every frame, so the later binding reads the typed text.
-					tempEditedAccountDescription=GUI.TextArea(edData.GetScreenRect(),tempEditedAccountDescription);
-					edData.Text=tempEditedAccountDescription;
+					tempEditedAccountDescription=GUI.TextArea(information.GetScreenRect(),tempEditedAccountDescription);
+					information.Text=tempEditedAccountDescription;
 			}else
 			if (goUserNewPremiumAccountPanel.activeInHierarchy)
 			{
@@ -579,11 +579,11 @@ namespace IXNOTOR
 			
 						dfPanel userNewPanel=goUserNewPremiumAccountPanel.GetComponent<dfPanel>();
 						
-						dfTextbox edData=userNewPanel.Find<dfTextbox>("BindEdit_information");
+						dfTextbox information=userNewPanel.Find<dfTextbox>("BindEdit_information");
 						// The control is named so its focus can be tested below.
 						GUI.SetNextControlName("InformationTextArea");
-						tempEditedNewAccountInformation=GUI.TextArea(edData.GetScreenRect(),tempEditedNewAccountInformation);
-						edData.Text=tempEditedNewAccountInformation;
+						tempEditedNewAccountInformation=GUI.TextArea(information.GetScreenRect(),tempEditedNewAccountInformation);
+						information.Text=tempEditedNewAccountInformation;
 			
 						dfTextbox company=userNewPanel.Find<dfTextbox>("BindEdit_company");
 						dfTextbox email=userNewPanel.Find<dfTextbox>("BindEdit_email");
