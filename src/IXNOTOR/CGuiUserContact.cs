@@ -75,8 +75,7 @@ namespace IXNOTOR
             CDataMonoUser userMono = control.Parent.GetComponent<CDataMonoUser>();
             if (userMono != null) // From a user control
             {
-                CDataUser data = new CDataUser();
-                CDataUser userData = data.Init<CDataMonoUser, CDataUser>(userMono);
+                CDataUser userData = new CDataUser().Init<CDataMonoUser, CDataUser>(userMono);
 
                 // The company field is toggled before opening, and again by the card for whichever
                 // user it binds.
