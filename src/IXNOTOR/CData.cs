@@ -31,30 +31,30 @@ namespace IXNOTOR
 			
 			// loop fields
 			
-			foreach (System.Reflection.FieldInfo fi in typeToInit.GetFields()) {
+			foreach (System.Reflection.FieldInfo sourceField in typeToInit.GetFields()) {
 				
-				System.Reflection.FieldInfo fif = currentType.GetField(fi.Name);
+				System.Reflection.FieldInfo targetField = currentType.GetField(sourceField.Name);
 				
-				if (fif == null)
+				if (targetField == null)
 					continue;
 				
 				// Set Value
-				fif.SetValue(this,fi.GetValue(classdata));
+				targetField.SetValue(this,sourceField.GetValue(classdata));
 			}
 			
 			
 			
 			// loop property
 			
-			foreach (System.Reflection.PropertyInfo fi in typeToInit.GetProperties()) {
+			foreach (System.Reflection.PropertyInfo sourceProperty in typeToInit.GetProperties()) {
 				
-				System.Reflection.PropertyInfo fif = currentType.GetProperty(fi.Name);
+				System.Reflection.PropertyInfo targetProperty = currentType.GetProperty(sourceProperty.Name);
 
-				if (fif == null)
+				if (targetProperty == null)
 					continue;
 
 				// Set Value
-				fif.SetValue(this,fi.GetValue(classdata,null),null);
+				targetProperty.SetValue(this,sourceProperty.GetValue(classdata,null),null);
 			}
 
 			return (T) Convert.ChangeType(this,typeof(T));
