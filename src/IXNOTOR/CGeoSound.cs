@@ -812,14 +812,14 @@ namespace IXNOTOR {
                 // nbItem drives the loop, not geosounds.Count. If nbItem is larger than the array,
                 // the index throws. If it is smaller, the remaining entries are ignored. MiniJSON
                 // gives whole numbers as long, so the cast to long must match that type.
-                int dim = Mathf.FloorToInt((long)j["nbItem"]);
-                List<object> arrObj = (List<object>)j["geosounds"];
+                int nbItem = Mathf.FloorToInt((long)j["nbItem"]);
+                List<object> jsonGeoSounds = (List<object>)j["geosounds"];
 
-                for (int i = 0; i < dim; i++) {
+                for (int i = 0; i < nbItem; i++) {
                     CDataGeoSound geosound = new CDataGeoSound();
                     // Each entry gets its own new record. Reusing one instance would leave every
                     // list slot pointing at the last sound parsed.
-                    lstGeoSound.Add(PopulateGeoSound(ref geosound, (Dictionary<string, object>)arrObj[i]));
+                    lstGeoSound.Add(PopulateGeoSound(ref geosound, (Dictionary<string, object>)jsonGeoSounds[i]));
                 }
                 if (j.ContainsKey("info")) {
                     Dictionary<string, object> info = (Dictionary<string, object>)j["info"];
