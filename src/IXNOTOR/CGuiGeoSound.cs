@@ -640,7 +640,7 @@ namespace IXNOTOR
                 currentGeoSound.soundfilesource = string.Empty;
                 currentGeoSound.externalsound = false;
                 // The type string is parsed without case sensitivity.
-                currentGeoSound.geoSoundType = (GeoSoundType)(int)Enum.Parse(typeof(GeoSoundType), j["geosound_type"].ToString(), true);
+                currentGeoSound.geoSoundType = (GeoSoundType)Enum.Parse(typeof(GeoSoundType), j["geosound_type"].ToString(), true);
                 dfPanel panel = goPanel.GetComponent<dfPanel>();
                 bindGeoSound(ref currentGeoSound, ref panel, false, CUserRights.IsOwner(ref currentGeoSound));
                 CloseGeoSoundSoundResource();
@@ -657,7 +657,7 @@ namespace IXNOTOR
                 currentGeoSound.soundFileName = (string)j["geosound_soundfilename"];
 				currentGeoSound.soundfilesource = string.Empty;
 		        currentGeoSound.externalsound = false;
-				currentGeoSound.geoSoundType = (GeoSoundType)(int)Enum.Parse(typeof(GeoSoundType), j["geosound_type"].ToString(), true);
+				currentGeoSound.geoSoundType = (GeoSoundType)Enum.Parse(typeof(GeoSoundType), j["geosound_type"].ToString(), true);
                 dfPanel panel = goPanel.GetComponent<dfPanel>();
                 bindGeoSound(ref currentGeoSound, ref panel, false, CUserRights.IsOwner(ref currentGeoSound));
                 CloseGeoSoundSoundResource();
@@ -730,7 +730,7 @@ namespace IXNOTOR
                 currentGeoSound.soundFileName = (string)j["geosound_soundfilename"];
                 currentGeoSound.soundfilesource = (string)j["soundfilesource"];
                 currentGeoSound.externalsound = true;
-                currentGeoSound.geoSoundType = (GeoSoundType)(int)Enum.Parse(typeof(GeoSoundType), j["geosound_type"].ToString(), true);
+                currentGeoSound.geoSoundType = (GeoSoundType)Enum.Parse(typeof(GeoSoundType), j["geosound_type"].ToString(), true);
                 dfPanel panel = goPanel.GetComponent<dfPanel>();
                 bindGeoSound(ref currentGeoSound, ref panel, false, CUserRights.IsOwner(ref currentGeoSound));
                 CloseGeoSoundSoundCloudResource();
