@@ -22,7 +22,7 @@ namespace IXNOTOR
 		private Marker					currentMarker = null;
 		private CDataChannel			currentChannel = null;
 		private GeoSoundPanelDelegate	geoSoundPanelDelegate = null;
-		private float 					markerRefreshPeriod = (float)10;
+		private float 					markerRefreshPeriod = 10;
 		private float 					markerNextActionTime;
 		private bool 					markerDirty = false;
 		private bool 					displaySoundCourse = false;
