@@ -243,11 +243,11 @@ namespace IXNOTOR
                 www.Dispose();
             } else { 
 
-                AudioClip _audio = www.GetAudioClip(false, true, AudioType.MPEG);
+                AudioClip clip = www.GetAudioClip(false, true, AudioType.MPEG);
                 dfPanel geoSoundPanel = goPanel.GetComponent<dfPanel>();
                 GameObject go = GameObject.Find("GeoSoundPanel/Container/AudioSource");
                 AudioSource audio = go.GetComponent<AudioSource> ();
-                audio.clip = _audio;
+                audio.clip = clip;
 
                 soundready = true;
                 geoSoundPanel.Find<dfSprite>("AudioSource").IsVisible = true;
@@ -1175,7 +1175,7 @@ namespace IXNOTOR
 		/// </summary>
 		public void UpdateGeoSoundCoordinates() 
 		{
-            CDataGeoSound d = new CDataGeoSound();
+            CDataGeoSound geoSound = new CDataGeoSound();
 		    // Suspends marker refresh while the marker list is iterated and requests are queued.
 		    stopMarkerUpdate = true;
 
@@ -1185,9 +1185,9 @@ namespace IXNOTOR
 					data.DirtyCoordinates = false;
 
 				    // One data object is reused and re-initialised for each dirty marker.
-				    d.Init<CDataMonoGeoSound, CDataGeoSound>(data);
-                    CGeoSound.Instance.updateGeoSoundCoordinates(d.doi, d, UpdateGeoSoundDelegate);
-                    CGeoSound.Instance.setGeoSoundVolume(d.doi, (float)d.volume, UpdateGeoSoundDelegate);
+				    geoSound.Init<CDataMonoGeoSound, CDataGeoSound>(data);
+                    CGeoSound.Instance.updateGeoSoundCoordinates(geoSound.doi, geoSound, UpdateGeoSoundDelegate);
+                    CGeoSound.Instance.setGeoSoundVolume(geoSound.doi, (float)geoSound.volume, UpdateGeoSoundDelegate);
 				}
 			}
 
@@ -1211,15 +1211,15 @@ namespace IXNOTOR
 			foreach (Marker marker in map.Markers) {
 				marker.MarkerLinkedToSoundCourse = false;
 
-				Transform m_geosound = marker.transform.FindChild("GEOSOUND(Clone)");
-				Transform m_cylinder = m_geosound.FindChild("Cylinder(Clone)");
-				m_geosound.FindChild("CubeRank").gameObject.SetActive(false);
-				m_geosound.FindChild("Cylinder(Clone)").gameObject.SetActive(true);
+				Transform geosound = marker.transform.FindChild("GEOSOUND(Clone)");
+				Transform cylinder = geosound.FindChild("Cylinder(Clone)");
+				geosound.FindChild("CubeRank").gameObject.SetActive(false);
+				geosound.FindChild("Cylinder(Clone)").gameObject.SetActive(true);
 
-                Vector3 localScale = m_cylinder.transform.localScale;
+                Vector3 localScale = cylinder.transform.localScale;
                 localScale.y = 0f;
-				m_cylinder.transform.localScale = localScale;
-				m_cylinder.transform.localPosition = new Vector3(0f,0f,0f);
+				cylinder.transform.localScale = localScale;
+				cylinder.transform.localPosition = new Vector3(0f,0f,0f);
 			}	
 		}
  
@@ -1239,9 +1239,9 @@ namespace IXNOTOR
 				        currentMarker = geoMarkers [key];
 
 						// Display markers
-						Transform m_geosound = currentMarker.transform.FindChild("GEOSOUND(Clone)");
-						m_geosound.FindChild("CubeRank").gameObject.SetActive(true);
-						m_geosound.FindChild("Cylinder(Clone)").gameObject.SetActive(true);
+						Transform geosound = currentMarker.transform.FindChild("GEOSOUND(Clone)");
+						geosound.FindChild("CubeRank").gameObject.SetActive(true);
+						geosound.FindChild("Cylinder(Clone)").gameObject.SetActive(true);
 
 						if(lastMarker == null) {
 							lastMarker = currentMarker;
@@ -1284,8 +1284,8 @@ namespace IXNOTOR
 			IxnoTor.Instance.SelectGeoSoundFromMapMode = false;
 
 			foreach (Marker marker in map.Markers) {
-				CMarkerSoundLoader SoundLoader = marker.GetComponent<CMarkerSoundLoader>();
-				SoundLoader.UnLoadSound(true);
+				CMarkerSoundLoader soundLoader = marker.GetComponent<CMarkerSoundLoader>();
+				soundLoader.UnLoadSound(true);
 			}
 			map.RemoveAllMarker();
 
@@ -1436,21 +1436,21 @@ namespace IXNOTOR
 							currentMarker.ToBeDeleted = false;
 						}
 
-						CMarkerSoundLoader SoundLoader = currentMarker.GetComponent<CMarkerSoundLoader>();
+						CMarkerSoundLoader soundLoader = currentMarker.GetComponent<CMarkerSoundLoader>();
 
 						// Load Sound
 						if(distance < 80d || 
 							(CChannel.Instance.isSynchro && currentMarker.CheckMarkerStatus(MarkerStatusFlag.Synchro))) {  
 
 							currentMarker.ToBeDeleted = false;
-							if(SoundLoader != null) {
+							if(soundLoader != null) {
 								// Distance is the dictionary key, so equal distances are nudged
 								// apart until unique; e.g. two markers at 40.0 m become 40.0 and
 								// about 40.121–40.22, and the later one loads second.
 								while(sounds.ContainsKey(distance)) {
 									distance +=  0.12f + UnityEngine.Random.Range(1,100) * 0.001f;
 								}
-								sounds.Add(distance, SoundLoader);
+								sounds.Add(distance, soundLoader);
 									// Each synchro marker is counted once across passes;
 									// SynchroCountDone stops a later refresh from counting it
 									// again.
@@ -1462,8 +1462,8 @@ namespace IXNOTOR
 							}
 
 						} else {
-							if(SoundLoader != null) {
-								SoundLoader.UnLoadSound(false);
+							if(soundLoader != null) {
+								soundLoader.UnLoadSound(false);
 							}
 						}
 					}
@@ -1487,8 +1487,8 @@ namespace IXNOTOR
                 }
                 else if(IxnoTor.Instance.DisplaySoundCoursePathModeMode)
                 {
-                    CGuiSoundCourseList guisoldList = IxnoTor.Instance.GetComponent<CGuiSoundCourseList>();
-                    DisplaySoundCoursePath(guisoldList.GeoMarkers);
+                    CGuiSoundCourseList guiSoundCourseList = IxnoTor.Instance.GetComponent<CGuiSoundCourseList>();
+                    DisplaySoundCoursePath(guiSoundCourseList.GeoMarkers);
                 }
 
 				// This must run after every marker has had its chance to clear ToBeDeleted,
