@@ -129,7 +129,7 @@ public class CGuiGeoSoundInfoMarker : MonoBehaviour
         }
     }
 
-    public void LinkMarker(UnitySlippyMap.Marker m)
+    public void LinkMarker(UnitySlippyMap.Marker marker)
     {
         gameObject.SetActive(true);
         // Stays false until every control is filled, so the checkbox change made below does not
@@ -142,9 +142,9 @@ public class CGuiGeoSoundInfoMarker : MonoBehaviour
         // sound's photo is never shown.
         sprite.Texture = sprite.LoadingImage;
 
-        currentMarker = m;
+        currentMarker = marker;
 
-        currentMonoGeoSound = m.GetComponent<CDataMonoGeoSound>();
+        currentMonoGeoSound = marker.GetComponent<CDataMonoGeoSound>();
 
         if (CUser.Instance.IsConnected)
         {
@@ -191,7 +191,7 @@ public class CGuiGeoSoundInfoMarker : MonoBehaviour
         // after a marker is linked.
         guiError = IxnoTor.Instance.GetComponent<CGuiError>();
 
-        target = m.transform;
+        target = marker.transform;
         this.panelReady = true;
     }
 

@@ -49,12 +49,12 @@ public class CGuiGeoSoundMarker : MonoBehaviour
    }
 
    
-    public void LinkMarker(UnitySlippyMap.Marker m)
+    public void LinkMarker(UnitySlippyMap.Marker marker)
     {
         this.gameObject.SetActive(true);
-        currentMarker = m;
+        currentMarker = marker;
 
-        currentMonoGeoSound = m.GetComponent<CDataMonoGeoSound>();
+        currentMonoGeoSound = marker.GetComponent<CDataMonoGeoSound>();
 
         radius = currentMonoGeoSound.radius;
         // Sliders work in float, so the double values are narrowed when shown.
@@ -66,7 +66,7 @@ public class CGuiGeoSoundMarker : MonoBehaviour
 
         GeoCoord = currentMonoGeoSound.geocoord;
 
-        target = m.transform;
+        target = marker.transform;
     }
 
     public void UnlinkMarker()
