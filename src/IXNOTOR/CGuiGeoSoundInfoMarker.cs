@@ -106,8 +106,8 @@ public class CGuiGeoSoundInfoMarker : MonoBehaviour
         }
         else
         {
-            CGuiConfirmation ConfPanel = IxnoTor.Instance.GetComponent<CGuiConfirmation>();
-            ConfPanel.OpenConfirmationPanel(MessageID.MESS_deletegeosound, DeleteGeoSoundConf);
+            CGuiConfirmation confirmation = IxnoTor.Instance.GetComponent<CGuiConfirmation>();
+            confirmation.OpenConfirmationPanel(MessageID.MESS_deletegeosound, DeleteGeoSoundConf);
         }
     }
 
