@@ -239,10 +239,10 @@ public class CGeoSoundMarker : MonoBehaviour {
 	public UnitySlippyMap.Marker CreateGeoSoundMarker(GameObject template, CDataGeoSound geoSound) {
 
 		// instantiate template
-		GameObject new_go = Instantiate(template) as GameObject;
+		GameObject geoSoundObject = Instantiate(template) as GameObject;
 		
-		// create marker from new_go instantiated template
-		UnitySlippyMap.Marker marker = UnitySlippyMap.Map.Instance.CreateMarker<UnitySlippyMap.Marker>(geoSound.doi, new double[] { geoSound.longitude, geoSound.latitude }, new_go);
+		// create marker from geoSoundObject instantiated template
+		UnitySlippyMap.Marker marker = UnitySlippyMap.Map.Instance.CreateMarker<UnitySlippyMap.Marker>(geoSound.doi, new double[] { geoSound.longitude, geoSound.latitude }, geoSoundObject);
 		
 		// Ensure GUI is disabled
 		marker.MarkerReady = false;
@@ -251,7 +251,7 @@ public class CGeoSoundMarker : MonoBehaviour {
 		marker.gameObject.AddComponent<CDataMonoGeoSound>().Init(geoSound);
 		
 		// Add component Marker Sound Loader, it will handle the sound of the marker
-		marker.gameObject.AddComponent<CMarkerSoundLoader>().Init(new_go.GetComponent<AudioSource>());
+		marker.gameObject.AddComponent<CMarkerSoundLoader>().Init(geoSoundObject.GetComponent<AudioSource>());
 
 		// Add Course Marker Displayer
 		marker.gameObject.AddComponent<CDisplaySoundCourseMarker>();
@@ -261,7 +261,7 @@ public class CGeoSoundMarker : MonoBehaviour {
 
 
 		// Find sphere
-		Transform collider = new_go.transform.FindChild("Sphere");
+		Transform collider = geoSoundObject.transform.FindChild("Sphere");
 		// The trigger collider and rigidbody are added only when the template has a "Sphere"
 		// child. Without one the marker gets no RadiusInMeters and no trigger.
 		if (collider) 
@@ -272,7 +272,7 @@ public class CGeoSoundMarker : MonoBehaviour {
 			collider.localScale = UnityEngine.Vector3.zero;
 			
 			// Add Collider Sphere
-			SphereCollider sphereCollider = new_go.transform.parent.gameObject.AddComponent<SphereCollider>();
+			SphereCollider sphereCollider = geoSoundObject.transform.parent.gameObject.AddComponent<SphereCollider>();
 			// The collider and rigidbody go on the parent of the instantiated template, which is
 			// the marker object built by CreateMarker. The sphere itself stays at scale zero and
 			// is never visible.
@@ -280,7 +280,7 @@ public class CGeoSoundMarker : MonoBehaviour {
 			sphereCollider.isTrigger = true;
 			
 			// Add Rigidbody
-			Rigidbody rigidbody = new_go.transform.parent.gameObject.AddComponent<Rigidbody>();
+			Rigidbody rigidbody = geoSoundObject.transform.parent.gameObject.AddComponent<Rigidbody>();
 			rigidbody.useGravity = false;
 			// A kinematic body with no gravity lets trigger events fire without physics moving the
 			// marker.
@@ -326,7 +326,7 @@ public class CGeoSoundMarker : MonoBehaviour {
 
 
 		// Audio Source Spatial / Binaural  / Natural
-		new_go.AddComponent<HoaAudioSource>();
+		geoSoundObject.AddComponent<HoaAudioSource>();
 		HoaAudioSource hoaAudioSource = marker.GetComponentInChildren<HoaAudioSource>();;
 		// Binaural uses the spatializer with full 3D blend. Natural uses plain Unity 3D panning
 		// (blend 1) without the spatializer. Any other type plays as 2D (blend 0).
@@ -349,7 +349,7 @@ public class CGeoSoundMarker : MonoBehaviour {
 		GameObject myCube = Instantiate(IxnoTor.Instance.goCubeRenderer) as GameObject;
 		// Rank cube is parented to the marker at its origin and starts inactive; something else
 		// has to enable it.
-		myCube.transform.parent = new_go.transform;
+		myCube.transform.parent = geoSoundObject.transform;
 		myCube.transform.localPosition = new Vector3(0,0,0);
 		myCube.transform.localScale = new Vector3(0.02f, 0.02f, 0.01f);
 		myCube.name = "CubeRank";
@@ -358,7 +358,7 @@ public class CGeoSoundMarker : MonoBehaviour {
 
 		// Create Cylinder for direction
 		GameObject myCylinder = Instantiate(IxnoTor.Instance.goCylinderRenderer) as GameObject;
-		myCylinder.transform.parent = new_go.transform;
+		myCylinder.transform.parent = geoSoundObject.transform;
 		// The cylinder starts with zero Y scale and lies along X after the -90° Z rotation. It
 		// stays hidden until length and activity are set elsewhere.
 		myCylinder.transform.localScale = new Vector3(0.01f, 0.0f, 0.01f);
@@ -403,11 +403,11 @@ public class CGeoSoundMarker : MonoBehaviour {
 		go.name = "GEOSOUND";
 		
 		// Prepare as Sphere for collider
-		Transform new_sphere = Instantiate(IxnoTor.Instance.spherePrefab) as Transform;
-		new_sphere.name = "Sphere";
-		new_sphere.parent = go.transform;
+		Transform sphere = Instantiate(IxnoTor.Instance.spherePrefab) as Transform;
+		sphere.name = "Sphere";
+		sphere.parent = go.transform;
 		// Zero scale keeps the sphere hidden; it only serves as a marker for the collider setup.
-		new_sphere.localScale = UnityEngine.Vector3.zero;
+		sphere.localScale = UnityEngine.Vector3.zero;
 		
 		
 		// Add Audio Source
