@@ -159,10 +159,10 @@ namespace IXNOTOR
 
                     if(checkbox != null)
                     {
-                        ((dfControl)checkbox).GetComponent<CButton>().ignoreEvents = true;
+                        checkbox.GetComponent<CButton>().ignoreEvents = true;
                         // A non-empty favoriteDoi means the sound is already a favorite.
                         checkbox.IsChecked = !string.IsNullOrEmpty(g.favoriteDoi);
-                        ((dfControl)checkbox).GetComponent<CButton>().ignoreEvents = false;
+                        checkbox.GetComponent<CButton>().ignoreEvents = false;
                     }
                 }
 
@@ -240,17 +240,17 @@ namespace IXNOTOR
             CGuiUserResources.clearScrollPanel(scrollPanel);
             if (scrollPanel != null)
             {                              
-                foreach (CDataUser g in userContacts)
+                foreach (CDataUser contact in userContacts)
                 {
                     dfPanel panel = Instantiate(prefab) as dfPanel;
 
-                    panel.gameObject.AddComponent<CDataMonoUser>().Init<CDataUser, CDataMonoUser>(g);
+                    panel.gameObject.AddComponent<CDataMonoUser>().Init<CDataUser, CDataMonoUser>(contact);
         
                     scrollPanel.AddControl(panel);
                     panel.RelativePosition = new Vector3(0,(scrollPanel.Controls.Count-1)*panel.Size.y);
                     panel.Width = scrollPanel.Width - scrollPanel.ScrollPadding.horizontal;
-                    panel.Find<dfLabel>("ContactLabel").Text = g.fullname;   
-                    panel.Find<dfWebSprite>("avatarfilename").URL = g.avatarfilename;
+                    panel.Find<dfLabel>("ContactLabel").Text = contact.fullname;   
+                    panel.Find<dfWebSprite>("avatarfilename").URL = contact.avatarfilename;
                 }
 
                 scrollPanel.Reset();
@@ -318,12 +318,12 @@ namespace IXNOTOR
             
             if (geoSound != null)
             {
-                dfCheckbox c = (dfCheckbox)control;
+                dfCheckbox checkbox = (dfCheckbox)control;
                       
                 // By the time this event arrives, the checkbox already shows its new state, so
                 // unchecked means the user just removed the favorite. The delete needs
                 // favoriteDoi, the favorite record, as well as the sound doi.
-                if (c.IsChecked == false)
+                if (checkbox.IsChecked == false)
                     CUserFavorites.Instance.deleteUserFavorites(geoSound.favoriteDoi, geoSound.doi, ToggleFavoritesDelegate);
                 else
                     CUserFavorites.Instance.createUserFavorites(geoSound.doi, ToggleFavoritesDelegate);
@@ -346,9 +346,9 @@ namespace IXNOTOR
             
             if (geoSound != null)
             {
-                dfCheckbox c = (dfCheckbox)control;
+                dfCheckbox checkbox = (dfCheckbox)control;
                       
-                if (c.IsChecked == false)
+                if (checkbox.IsChecked == false)
                     CUserFavorites.Instance.deleteUserFavorites(geoSound.favoriteDoi, geoSound.doi, ToggleHistoryFavoritesDelegate);
                 else
                     CUserFavorites.Instance.createUserFavorites(geoSound.doi, ToggleHistoryFavoritesDelegate);
