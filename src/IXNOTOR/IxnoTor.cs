@@ -180,7 +180,7 @@ namespace IXNOTOR
 		{
 			Instance = this;
 			Application.runInBackground = true;
-			Screen.sleepTimeout = -1;
+			Screen.sleepTimeout = SleepTimeout.NeverSleep;
 			QualitySettings.SetQualityLevel(3);
 
 			SettingsManager.Init();

@@ -36,6 +36,11 @@ namespace UnityEngine
 		public static DeviceOrientation orientation { get; set; } = DeviceOrientation.Portrait;
 	}
 
+	public static class SleepTimeout
+	{
+		public const int NeverSleep = -1;
+	}
+
 	public static class Debug
 	{
 		static void Write(string level, object message) => Console.WriteLine(level + (message ?? "Null"));
