@@ -362,6 +362,12 @@ namespace IXNOTOR
             }
         }
 
+        // The action's address without the session cookie.
+        string ActionUrl(WebRequest webRequest)
+        {
+            return baseUrl + "/interface/" + webRequest.webService + "?_action=" + webRequest.actionName;
+        }
+
         /// <summary>
         /// Builds the URL with the action and the session cookie. With exactly one file or one byte
         /// array, the parameters go into the escaped query string and the upload starts. Otherwise
@@ -374,7 +380,7 @@ namespace IXNOTOR
             WWWForm form = new WWWForm();
             ICollection keys = null;
 
-            string request = baseUrl + "/interface/" + webRequest.webService + "?_action=" + webRequest.actionName;
+            string request = ActionUrl(webRequest);
 
             form.AddField("_action", webRequest.actionName);
 
@@ -575,7 +581,7 @@ namespace IXNOTOR
         /// </summary>
         IEnumerator WaitForRequest(WWW www, WebRequest webRequest, WWWForm form, string url)
         {
-            string strRequest = baseUrl + "/interface/" + webRequest.webService + "?_action=" + webRequest.actionName;
+            string strRequest = ActionUrl(webRequest);
             if (webRequest.parameters != null && webRequest.parameters.Count > 0)
             {
                 ICollection keys = webRequest.parameters.Keys;
